@@ -1,0 +1,10 @@
+using Foundation;
+using System.CodeDom.Compiler;
+
+namespace Mac_MarcEdit
+{
+	[Register ("frmExportSettings")]
+	partial class frmExportSettings
+	{
+	}
+}
