@@ -6,8 +6,6 @@ using System.Threading;
 using Foundation;
 using AppKit;
 using System.Diagnostics;
-using Mac_MarcEdit.Util;
-using marcDownloader;
 using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
 using static Mac_MarcEdit.clsGlobal;

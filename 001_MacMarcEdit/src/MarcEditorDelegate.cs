@@ -4,7 +4,6 @@ namespace Mac_MarcEdit
 	using AppKit;
 	using CoreGraphics;
 	using Foundation;
-	using MarcEditor;
 
 	/// <summary>
 	/// Controls closing of the editor window, prompting when txt_change is set.

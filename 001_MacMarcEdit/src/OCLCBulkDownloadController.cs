@@ -7,8 +7,6 @@ using ObjCRuntime;
 
 using mengine60;
 using oclc_api;
-using m_format;
-using ExtentionMethods;
 
 
 namespace Mac_MarcEdit

@@ -3,7 +3,6 @@ namespace Mac_MarcEdit
 	using AppKit;
 	using CoreGraphics;
 	using Foundation;
-	using MarcEditor;
 
 	/// <summary>
 	/// Marks the owning editor's text as changed on every edit, so closing the window can prompt to

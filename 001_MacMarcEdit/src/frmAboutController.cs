@@ -1,7 +1,6 @@
 using System;
 
 using AppKit;
-using Folder;
 using Foundation;
 
 namespace Mac_MarcEdit

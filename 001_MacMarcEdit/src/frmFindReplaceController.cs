@@ -5,8 +5,6 @@ using Foundation;
 using AppKit;
 using System.Collections;
 
-using Marc_Engine;
-using MelteRex_s_Mystic_Library_Demo;
 using System.IO;
 
 namespace Mac_MarcEdit

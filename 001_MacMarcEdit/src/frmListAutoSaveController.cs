@@ -5,8 +5,6 @@ using Foundation;
 using AppKit;
 using ObjCRuntime;
 
-using m_format;
-using ExtentionMethods;
 
 namespace Mac_MarcEdit
 {

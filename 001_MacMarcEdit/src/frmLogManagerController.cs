@@ -7,8 +7,6 @@ using Foundation;
 using AppKit;
 using ObjCRuntime;
 
-using m_format;
-using ExtentionMethods;
 using local_api;
 
 

@@ -9,13 +9,10 @@ using System.Text.RegularExpressions;
 using System.Text;
 
 using Interfaces;
-using cmanaged;
 
 
 using meedit60;
 using mengine60;
-using cxmllite;
-using cxmlini;
 using check_url;
 
 namespace Mac_MarcEdit

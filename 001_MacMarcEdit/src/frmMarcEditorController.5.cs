@@ -6,21 +6,9 @@ using AppKit;
 using mengine60;
 using Interfaces;
 using System.Text;
-using cnmarc;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
-using Xml_Functions;
-using check_url40;
-using cxml;
-using linkeddata;
-using Excel_API;
-using cmarc;
-using Z3950;
-using libxmlnet_api;
-using libxslt_api;
-using cts;
-using MarcValidator;
 
 namespace Mac_MarcEdit
 {

@@ -5,29 +5,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO;
 using System.Timers;
-using Xamarin.Mac;
 using AppKit;
 using Foundation;
 using Interfaces;
-using helpers;
-using MarcEditor;
-using reports;
-using Merge;
-using log;
-using instanceMgmt;
-using zinformation;
-using oai;
-using zoomPanel;
-using converter;
-using mylistview;
 using System.Runtime.InteropServices;
-using MARCEngine;
-using marcValidatePanel;
-using matchValidatePanel;
-using localParameters;
-using MarcEditor_Tools;
-using mnuFunctions;
-using MapBuilder;
 using System.Diagnostics;
 
 namespace Mac_MarcEdit
@@ -186,7 +167,7 @@ namespace Mac_MarcEdit
 
 		public override void AwakeFromNib()
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			pAutoSaveFile = objHelper.AutoSavePath() + String.Format("{0}", Guid.NewGuid());
 
 			string sXmlSetting = "";
@@ -419,17 +400,17 @@ namespace Mac_MarcEdit
 			}
 
 			#region Plugin loading
-			if (helpers.helpers.domains.Count > 0)
+			if (helpers.domains.Count > 0)
 			{
 				// The keys are copied into an array first, so the loop doesn't walk the shared
 				// dictionary directly.
-				String[] obj = new String[helpers.helpers.domains.Count];
-				helpers.helpers.domains.Keys.CopyTo(obj, 0);
+				String[] obj = new String[helpers.domains.Count];
+				helpers.domains.Keys.CopyTo(obj, 0);
 				try 
 				{
 					foreach(String d in obj)
                     {
-						helpers.helpers.plugin_funct pfunct = (helpers.helpers.plugin_funct)helpers.helpers.domains[d];
+						helpers.plugin_funct pfunct = (helpers.plugin_funct)helpers.domains[d];
 						NSMenuItem mnuItem = new NSMenuItem();
 						mnuItem.Title = pfunct.name;
 						// The tooltip holds the domains key. Item_Activated reads it back to find
@@ -450,7 +431,7 @@ namespace Mac_MarcEdit
 
 		private void Item_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			System.Reflection.Assembly tmpAssembly = null;
 
 			try
@@ -458,7 +439,7 @@ namespace Mac_MarcEdit
 				NSMenuItem tmp = (NSMenuItem)sender;
 				// A missing key or a menu item that isn't a plug-in entry throws here. The user
 				// sees a message instead of running a null assembly.
-				tmpAssembly = ((helpers.helpers.plugin_funct)helpers.helpers.domains[tmp.ToolTip]).assembly;
+				tmpAssembly = ((helpers.plugin_funct)helpers.domains[tmp.ToolTip]).assembly;
 			}
 			catch (Exception t)
 			{
@@ -482,7 +463,7 @@ namespace Mac_MarcEdit
 		/// </summary>
 		private void SaveOpenRecent(string sfilename)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			if (File.Exists(objHelper.ConfigPath() + "openrecent.txt"))
 			{
 				try
@@ -524,7 +505,7 @@ namespace Mac_MarcEdit
 		/// </summary>
 		private void ProcessOpenRecent()
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			if (File.Exists(objHelper.ConfigPath() + "openrecent.txt"))
 			{
 				try
@@ -587,7 +568,7 @@ namespace Mac_MarcEdit
 			string current_session_file = "";
 			log_manager.MarcEditor_Window = this;
 
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 
 			if (logfilehandler != null)
 			{
@@ -612,7 +593,7 @@ namespace Mac_MarcEdit
 
 		private void MnuFilePackage4Debugging_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			if (!objHelper.MessageBox(this, "This function will package all application temporary files and save files.  If you are working with large data files, this could take a while.  Would you like to proceed?", "Generate Debug Package", true, true))
 				return;
 
@@ -654,7 +635,7 @@ namespace Mac_MarcEdit
 				if (File.Exists(gTempSpecial))
 					Copy2DebugPackage(gTempSpecial, tmpPath + new FileInfo(gTempSpecial).Name);
 
-				foreach (String file in helpers.helpers.TmpColl)
+				foreach (String file in helpers.TmpColl)
 				{
 					if (File.Exists(file))
 						Copy2DebugPackage(file, tmpPath + new FileInfo(file).Name);
@@ -731,7 +712,7 @@ namespace Mac_MarcEdit
 
 		private void MnuReportsLogViewCurrent_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			if (logfilehandler != null)
 			{
 				try
@@ -768,13 +749,13 @@ namespace Mac_MarcEdit
 
 		private void MnuReportsLogsViewAll_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			System.Diagnostics.Process.Start(objHelper.LogDataPath());
 		}
 
 		private void MnuReportsDeleteLogs_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			foreach (string s in Directory.GetFiles(objHelper.LogDataPath()))
 			{
 				if (File.Exists(s))
@@ -790,7 +771,7 @@ namespace Mac_MarcEdit
 
         private void OpenRecentItem_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			string recentPath = "";
 			if (objRecentList.ContainsKey(((NSMenuItem)sender).Handle.ToString()))
 				recentPath = objRecentList[((NSMenuItem)sender).Handle.ToString()].ToString();
@@ -833,7 +814,7 @@ namespace Mac_MarcEdit
 		{
 			try
 			{
-				helpers.helpers objHelper = new helpers.helpers();
+				helpers objHelper = new helpers();
 				if (!Directory.Exists(objHelper.AutoSavePath()))
 				{
 					Directory.CreateDirectory(objHelper.AutoSavePath());
@@ -842,7 +823,7 @@ namespace Mac_MarcEdit
 			}
 			catch(Exception objErr)
 			{
-				helpers.helpers objHelper = new helpers.helpers();
+				helpers objHelper = new helpers();
 				objHelper.MessageBox(this, objErr.Message, "error");
 			}
 		}
@@ -888,7 +869,7 @@ namespace Mac_MarcEdit
 
 		internal void MnuEditShortCutsClearSmartCharacters_Activated(object sender, EventArgs e)
 		{
-			helpers.helpers objHelper = new helpers.helpers();
+			helpers objHelper = new helpers();
 			try 
 			{
 				// When the list is missing, the copy built into the app is extracted. A failure is

@@ -4,8 +4,6 @@ using Foundation;
 using AppKit;
 using ObjCRuntime;
 
-using m_format;
-using ExtentionMethods;
 using oclc_api;
 
 namespace Mac_MarcEdit

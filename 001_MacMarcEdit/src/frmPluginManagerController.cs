@@ -2,7 +2,6 @@ using System;
 
 using Foundation;
 using AppKit;
-using MarcEditWinForms;
 using System.Collections;
 using System.IO;
 using System.Reflection;

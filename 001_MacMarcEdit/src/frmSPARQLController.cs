@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using AppKit;
 using Foundation;
-using MarcEditLibrary;
 using mengine60;
 
 namespace Mac_MarcEdit

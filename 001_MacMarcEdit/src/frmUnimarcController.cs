@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using AppKit;
 using Foundation;
-using MarcEditLibrary;
 using mengine60;
 
 namespace Mac_MarcEdit

@@ -6,14 +6,8 @@ using System.Diagnostics;
 
 using System.Text;
 using AppKit;
-using Folder;
 using Foundation;
-using MarcEditor;
-using MarcEdit;
-using globalui;
-using MarcValidator;
 
-using cs_converter;
 namespace Mac_MarcEdit
 {
 	/// <summary>

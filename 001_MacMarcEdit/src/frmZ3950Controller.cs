@@ -3,12 +3,10 @@ using System.Collections;
 using System.IO;
 using System.Text;
 using AppKit;
-using CoreSpotlight;
 using Foundation;
 using ObjCRuntime;
 
 using _Zoom = Zoom.Net;
-using _sru = sru.sru;
 namespace Mac_MarcEdit
 {
 	public partial class frmZ3950Controller : AppKit.NSWindowController

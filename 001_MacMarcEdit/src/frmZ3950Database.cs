@@ -2,7 +2,6 @@ using System;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using UniformTypeIdentifiers;
 
 
 namespace Mac_MarcEdit

@@ -3,7 +3,6 @@ using System.Xml;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using UniformTypeIdentifiers;
 
 
 namespace Mac_MarcEdit

@@ -1,0 +1,1 @@
+namespace mengine60 { public class mengine60 { } }
