@@ -19,7 +19,19 @@ namespace Mac_MarcEdit
 		AppKit.NSButton ckExtractRecordsFromLogs { get; set; }
 
 		[Outlet]
+		AppKit.NSButton cmdBrowse { get; set; }
+
+		[Outlet]
 		AppKit.NSButton cmdClose { get; set; }
+
+		[Outlet]
+		AppKit.NSButton cmdDelete { get; set; }
+
+		[Outlet]
+		AppKit.NSButton cmdDisplay { get; set; }
+
+		[Outlet]
+		AppKit.NSButton cmdOpenFile { get; set; }
 
 		[Outlet]
 		AppKit.NSButton cmdOpenLogFile { get; set; }
@@ -35,6 +47,9 @@ namespace Mac_MarcEdit
 
 		[Outlet]
 		AppKit.NSTextField txtEnhancedLogsFields { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField txtLogFile { get; set; }
 
 		[Outlet]
 		AppKit.NSTextField txtRecordFile { get; set; }
@@ -54,9 +69,29 @@ namespace Mac_MarcEdit
 				ckExtractRecordsFromLogs = null;
 			}
 
+			if (cmdBrowse != null) {
+				cmdBrowse.Dispose ();
+				cmdBrowse = null;
+			}
+
 			if (cmdClose != null) {
 				cmdClose.Dispose ();
 				cmdClose = null;
+			}
+
+			if (cmdDelete != null) {
+				cmdDelete.Dispose ();
+				cmdDelete = null;
+			}
+
+			if (cmdDisplay != null) {
+				cmdDisplay.Dispose ();
+				cmdDisplay = null;
+			}
+
+			if (cmdOpenFile != null) {
+				cmdOpenFile.Dispose ();
+				cmdOpenFile = null;
 			}
 
 			if (cmdOpenLogFile != null) {
@@ -77,6 +112,11 @@ namespace Mac_MarcEdit
 			if (txtEnhancedLogsFields != null) {
 				txtEnhancedLogsFields.Dispose ();
 				txtEnhancedLogsFields = null;
+			}
+
+			if (txtLogFile != null) {
+				txtLogFile.Dispose ();
+				txtLogFile = null;
 			}
 
 			if (txtRecordFile != null) {

@@ -108,7 +108,7 @@ namespace Mac_MarcEdit
     /// task lists) the status text is not reset, errors are not shown and no completion message
     /// appears.
     /// </summary>
-    internal void RunTask(string lpath, bool suppress)
+    internal void RunTask(string lpath, bool suppress = false)
     {
       helpers h = new helpers();
       try

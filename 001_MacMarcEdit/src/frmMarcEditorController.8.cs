@@ -15,6 +15,7 @@ namespace Mac_MarcEdit
 			mrk = 0,
 			mrk8 = 1,
 			rtf = 2,
+			needs_location = 4,
 			txt = 3
 		}
 
@@ -597,6 +598,27 @@ namespace Mac_MarcEdit
 				mnuFilePackage4Debugging.Dispose();
 				mnuFilePackage4Debugging = null;
 			}
+		}
+
+		/// <summary>
+		/// Loads the records of the folder dir into the editor's record browser.
+		/// </summary>
+		internal void LoadBrowseWindow(string dir)
+		{
+			throw new System.NotImplementedException();
+		}
+
+		internal void ShowBrowseWindow()
+		{
+			throw new System.NotImplementedException();
+		}
+
+		/// <summary>
+		/// The databases of the record browsers that are open now.
+		/// </summary>
+		internal System.Collections.Generic.IList<string> GetAnyDatabaseBrowserWindowOpen()
+		{
+			throw new System.NotImplementedException();
 		}
 	}
 

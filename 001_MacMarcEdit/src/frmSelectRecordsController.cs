@@ -32,6 +32,12 @@ namespace Mac_MarcEdit
 		}
 		#endregion
 		TableController tableController;
+		enum columns
+		{
+			index = 0,
+			displayField = 1,
+			field = 1
+		}
 		ArrayList myRecords = new ArrayList();  //Used to store file offsets for use when extracting records...
 
 		private bool bool_Delete;

@@ -6,6 +6,7 @@ using System.IO;
 using ObjCRuntime;
 using mengine60;
 using meedit60;
+using check_url;
 using System.Collections;
 using System.Collections.Generic;
 using Interfaces;

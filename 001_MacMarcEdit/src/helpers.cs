@@ -819,6 +819,11 @@ namespace Mac_MarcEdit
             }
         }
         
+        public bool IsDirectory(string sPath)
+        {
+            return Directory.Exists(sPath);
+        }
+
         public bool IsNumeric(string s, string allowed = "")
         {
             if (string.IsNullOrEmpty(s)) return false;
@@ -1641,6 +1646,7 @@ namespace Mac_MarcEdit
         public enum xml_type : int
         {
             marc,
+            mnemonic = 0,
             xmlmarc,
             other
         }
@@ -1650,7 +1656,13 @@ namespace Mac_MarcEdit
             none = 0,
             mods3 = 1,
             dc = 2,
+            notdefined = 4,
             marc21xml = 3
+        }
+
+        public enum mnemonic_master_control : int
+        {
+            special_value = 1
         }
 
         public void LoadPlugins()

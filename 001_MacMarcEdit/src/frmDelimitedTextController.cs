@@ -1,0 +1,48 @@
+using System;
+
+using Foundation;
+using AppKit;
+
+namespace Mac_MarcEdit
+{
+	public partial class frmDelimitedTextController : NSWindowController
+	{
+		#region Constructors
+		// Called when created from unmanaged code
+		public frmDelimitedTextController (IntPtr handle) : base (handle)
+		{
+		}
+
+		// Called when created directly from a XIB file
+		[Export ("initWithCoder:")]
+		public frmDelimitedTextController (NSCoder coder) : base (coder)
+		{
+		}
+
+		// Call to load from the XIB/NIB file
+		public frmDelimitedTextController () : base ("frmDelimitedText")
+		{
+		}
+		#endregion
+
+		//strongly typed window accessor
+		public new frmDelimitedText Window
+		{
+			get { return (frmDelimitedText)base.Window; }
+		}
+
+		public override void AwakeFromNib ()
+		{
+			base.AwakeFromNib ();
+			cmdClose.Activated += CmdClose_Activated;
+
+			helpers h = new helpers();
+			h.SizeLabels(this.Window, null);
+		}
+
+		private void CmdClose_Activated (object sender, EventArgs e)
+		{
+			this.Close ();
+		}
+	}
+}
