@@ -134,7 +134,8 @@ namespace mengine60
 
             MemoryStream ms = new MemoryStream(total);
             string leader = FixLeader(Leader);
-            leader = total.ToString("D5") + leader.Substring(5, 5) + "22" + baseAddress.ToString("D5") + leader.Substring(17, 3) + "4500";
+            string map = leader.Substring(20, 3) == "450" ? leader.Substring(20, 4) : "4500";
+            leader = total.ToString("D5") + leader.Substring(5, 5) + "22" + baseAddress.ToString("D5") + leader.Substring(17, 3) + map;
             byte[] lb = Encoding.ASCII.GetBytes(leader);
             ms.Write(lb, 0, lb.Length);
             int pos = 0;

@@ -389,7 +389,7 @@ namespace mengine60
         internal string TransformToString(XmlReader xr, string sXSLT, bool bRemote, Hashtable htParams)
         {
             XslCompiledTransform xsl = LoadXslt(sXSLT, bRemote);
-            StringWriter sw = new StringWriter();
+            StringWriter sw = new Utf8StringWriter();
             XmlWriterSettings ws = xsl.OutputSettings.Clone();
             ws.Encoding = UTF8NoBom;
             ws.ConformanceLevel = ConformanceLevel.Auto;
@@ -752,6 +752,15 @@ namespace mengine60
                 }
             }
             recs.Add(r);
+        }
+    }
+
+    /// <summary>A string writer whose XML declaration says UTF-8, the encoding the text is saved in.</summary>
+    internal class Utf8StringWriter : StringWriter
+    {
+        public override Encoding Encoding
+        {
+            get { return new UTF8Encoding(false); }
         }
     }
 

@@ -309,16 +309,20 @@ namespace meedit60
             }
         }
 
+        /// <summary>
+        /// sFind as a whole word: no letter or digit right before it (a subfield code "$a" does
+        /// not count) or right after it.
+        /// </summary>
         internal static string WholeWord(string sFind)
         {
             string sPattern = Regex.Escape(sFind);
             if (sFind.Length > 0 && char.IsLetterOrDigit(sFind[0]))
             {
-                sPattern = @"\b" + sPattern;
+                sPattern = @"(?:(?<=\$[a-z0-9])|(?<![\p{L}\p{N}]))" + sPattern;
             }
             if (sFind.Length > 0 && char.IsLetterOrDigit(sFind[sFind.Length - 1]))
             {
-                sPattern = sPattern + @"\b";
+                sPattern = sPattern + @"(?![\p{L}\p{N}])";
             }
             return sPattern;
         }

@@ -69,14 +69,15 @@
     </xsl:if>
   </xsl:template>
 
-  <!-- drops ISBD punctuation (' /', ' :', ' ;', ' =', ',' and a final '.') at the end of a value -->
+  <!-- drops ISBD punctuation (' /', ' :', ' ;', ' =', ',' and, unless $dots is false, a final '.') at the end of a value -->
   <xsl:template name="trim">
     <xsl:param name="s"/>
+    <xsl:param name="dots" select="true()"/>
     <xsl:variable name="t" select="normalize-space($s)"/>
     <xsl:variable name="last" select="substring($t, string-length($t), 1)"/>
     <xsl:choose>
-      <xsl:when test="string-length($t) &gt; 1 and contains('/:;=,.', $last)">
-        <xsl:call-template name="trim"><xsl:with-param name="s" select="substring($t, 1, string-length($t) - 1)"/></xsl:call-template>
+      <xsl:when test="string-length($t) &gt; 1 and (contains('/:;=,+', $last) or ($dots and $last = '.'))">
+        <xsl:call-template name="trim"><xsl:with-param name="s" select="substring($t, 1, string-length($t) - 1)"/><xsl:with-param name="dots" select="$dots"/></xsl:call-template>
       </xsl:when>
       <xsl:otherwise><xsl:value-of select="$t"/></xsl:otherwise>
     </xsl:choose>
@@ -86,6 +87,7 @@
   <xsl:template name="subfields">
     <xsl:param name="map"/>
     <xsl:param name="trim" select="false()"/>
+    <xsl:param name="dots" select="true()"/>
     <xsl:for-each select="marc:subfield">
       <xsl:variable name="to" select="substring(substring-after($map, concat(' ', @code, '=')), 1, 1)"/>
       <xsl:if test="string-length($to) = 1">
@@ -93,7 +95,7 @@
           <xsl:when test="$trim">
             <xsl:call-template name="sf">
               <xsl:with-param name="code" select="$to"/>
-              <xsl:with-param name="value"><xsl:call-template name="trim"><xsl:with-param name="s" select="."/></xsl:call-template></xsl:with-param>
+              <xsl:with-param name="value"><xsl:call-template name="trim"><xsl:with-param name="s" select="."/><xsl:with-param name="dots" select="$dots"/></xsl:call-template></xsl:with-param>
             </xsl:call-template>
           </xsl:when>
           <xsl:otherwise>
@@ -133,7 +135,7 @@
   </xsl:template>
 
   <xsl:template match="marc:datafield[@tag='250']">
-    <marc:datafield tag="205" ind1=" " ind2=" "><xsl:call-template name="subfields"><xsl:with-param name="map" select="' a=a b=f '"/><xsl:with-param name="trim" select="true()"/></xsl:call-template></marc:datafield>
+    <marc:datafield tag="205" ind1=" " ind2=" "><xsl:call-template name="subfields"><xsl:with-param name="map" select="' a=a b=f '"/><xsl:with-param name="trim" select="true()"/><xsl:with-param name="dots" select="false()"/></xsl:call-template></marc:datafield>
   </xsl:template>
 
   <xsl:template match="marc:datafield[@tag='260' or @tag='264']">
@@ -141,11 +143,11 @@
   </xsl:template>
 
   <xsl:template match="marc:datafield[@tag='300']">
-    <marc:datafield tag="215" ind1=" " ind2=" "><xsl:call-template name="subfields"><xsl:with-param name="map" select="' a=a b=c c=d e=e '"/><xsl:with-param name="trim" select="true()"/></xsl:call-template></marc:datafield>
+    <marc:datafield tag="215" ind1=" " ind2=" "><xsl:call-template name="subfields"><xsl:with-param name="map" select="' a=a b=c c=d e=e '"/><xsl:with-param name="trim" select="true()"/><xsl:with-param name="dots" select="false()"/></xsl:call-template></marc:datafield>
   </xsl:template>
 
   <xsl:template match="marc:datafield[@tag='490']">
-    <marc:datafield tag="225" ind1="2" ind2=" "><xsl:call-template name="subfields"><xsl:with-param name="map" select="' a=a v=v x=x '"/><xsl:with-param name="trim" select="true()"/></xsl:call-template></marc:datafield>
+    <marc:datafield tag="225" ind1="2" ind2=" "><xsl:call-template name="subfields"><xsl:with-param name="map" select="' a=a v=v x=x '"/><xsl:with-param name="trim" select="true()"/><xsl:with-param name="dots" select="false()"/></xsl:call-template></marc:datafield>
   </xsl:template>
 
   <xsl:template match="marc:datafield[@tag='500' or @tag='504' or @tag='505' or @tag='520']">

@@ -103,7 +103,16 @@ namespace Zoom.Net.YazSharp
                 pConnection = Native.ZOOM_connection_create(IntPtr.Zero);
                 ApplyOptions();
                 Native.ZOOM_connection_connect(pConnection, Native.CString(sHost), iPort);
-                Native.CheckError(pConnection);
+                try
+                {
+                    Native.CheckError(pConnection);
+                }
+                catch
+                {
+                    // A failed connection is dropped, so that the next Search connects afresh.
+                    Dispose();
+                    throw;
+                }
             }
             else
             {
