@@ -8,11 +8,19 @@ namespace Mac_MarcEdit
 		[Outlet]
 		AppKit.NSButton cmdClose { get; set; }
 
+		[Outlet]
+		AppKit.NSTableView tblRecords { get; set; }
+
 		void ReleaseDesignerOutlets ()
 		{
 			if (cmdClose != null) {
 				cmdClose.Dispose ();
 				cmdClose = null;
+			}
+
+			if (tblRecords != null) {
+				tblRecords.Dispose ();
+				tblRecords = null;
 			}
 		}
 	}

@@ -191,8 +191,8 @@ namespace Mac_MarcEdit
             XmlDocument oDoc = new XmlDocument();
             oDoc.XmlResolver = null;
             XmlNode oNode;
-            // Unlike GetSettings, a missing file leaves sReturn as the caller passed it. A read
-            // failure sets it to an empty string rather than to the default.
+            // Unlike GetSettings, a missing file leaves sReturn as the caller passed it. A missing
+            // node gives the default.
             if (sPath.Length == 0 | File.Exists(sPath) == false)
             {
                 return false;
@@ -212,7 +212,7 @@ namespace Mac_MarcEdit
             }
             catch
             {
-                sReturn = "";
+                sReturn = sdefault;
                 return false;
             }
         }

@@ -14,7 +14,13 @@ namespace Mac_MarcEdit
 		public IList<string> DatabaseList
 		{
 			get { return pDatabaseList; }
-			set { pDatabaseList = value; }
+			set
+			{
+				pDatabaseList = value;
+				tableController.ClearItems();
+				foreach (string sDatabase in pDatabaseList)
+					tableController.Add(new TObject(sDatabase));
+			}
 		}
 
 		public string RecordLog
@@ -51,9 +57,33 @@ namespace Mac_MarcEdit
 		{
 			base.AwakeFromNib ();
 			cmdClose.Activated += CmdClose_Activated;
+			cmdOpen.Activated += CmdOpen_Activated;
+			tableController = new TableController(tblDatabases);
 
 			helpers h = new helpers();
 			h.SizeLabels(this.Window, null);
+		}
+
+		TableController tableController;
+
+		/// <summary>
+		/// Opens the record log in the browser chosen in the list.
+		/// </summary>
+		private void CmdOpen_Activated (object sender, EventArgs e)
+		{
+			helpers objHelper = new helpers();
+			if (tblDatabases.SelectedRow < 0)
+			{
+				objHelper.MessageBox(this, "Select a browser.");
+				return;
+			}
+			string sDatabase = pDatabaseList[(int)tblDatabases.SelectedRow];
+			BrowseWindow objBrowser = BrowseWindow.OpenBrowsers.Find(b => b.RecordLog == sDatabase);
+			if (objBrowser != null && objBrowser.LogManagerRecordURL(pRecordLog))
+			{
+				objBrowser.ShowWindow(this);
+				this.Close();
+			}
 		}
 
 		private void CmdClose_Activated (object sender, EventArgs e)

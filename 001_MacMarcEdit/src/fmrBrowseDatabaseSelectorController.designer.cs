@@ -8,11 +8,27 @@ namespace Mac_MarcEdit
 		[Outlet]
 		AppKit.NSButton cmdClose { get; set; }
 
+		[Outlet]
+		AppKit.NSButton cmdOpen { get; set; }
+
+		[Outlet]
+		AppKit.NSTableView tblDatabases { get; set; }
+
 		void ReleaseDesignerOutlets ()
 		{
 			if (cmdClose != null) {
 				cmdClose.Dispose ();
 				cmdClose = null;
+			}
+
+			if (cmdOpen != null) {
+				cmdOpen.Dispose ();
+				cmdOpen = null;
+			}
+
+			if (tblDatabases != null) {
+				tblDatabases.Dispose ();
+				tblDatabases = null;
 			}
 		}
 	}

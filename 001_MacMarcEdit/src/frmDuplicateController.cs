@@ -46,6 +46,14 @@ namespace Mac_MarcEdit {
 			NSControl xckSaveDedups = ckSaveDedups;
 			xckSaveDedups.Activated += new EventHandler(CkSaveDedups_Activated);
 
+			// The items the nib held.
+			foreach (string sItem in new string[] { "Custom", "001", "020$a", "022$a", "245$a" })
+				cmbControlField.Add (NSObject.FromObject (sItem));
+			foreach (string sItem in new string[] { "First record", "Last record", "Newest (005)" })
+				cmbDedupField.Add (NSObject.FromObject (sItem));
+			foreach (string sItem in new string[] { "95%", "90%", "85%", "80%", "75%", "70%", "65%" })
+				cmbConfidenceLevel.Add (NSObject.FromObject (sItem));
+
 			helpers xoHelper = new helpers();
 			xoHelper.SizeLabels (this.Window);
 		}
@@ -94,9 +102,7 @@ namespace Mac_MarcEdit {
 				return;
 			}
 
-			// The sources are gathered into the working file only when a duplicates path is set;
-			// otherwise the dedup step reads an empty temp file.
-			if (!String.IsNullOrEmpty (txtSaveDedups.StringValue) && cmbSourceFile.Count > 0) {
+			if (cmbSourceFile.Count > 0) {
 				// The first source's extension decides the route for every file, so mixing binary
 				// and mnemonic sources sends all of them down one path.
 				if (cmbSourceFile.GetItem ((nint)0).ToString ().EndsWith (".mrc")) {
@@ -296,7 +302,8 @@ namespace Mac_MarcEdit {
 			extensions = new string[] { "mrc", "mrk", "txt" };
 			input = oHelper.OpenDialog (sender, "Open File", "", extensions, true);
 
-			cmbSourceFile.Add (NSObject.FromObject (input));
+			if (!String.IsNullOrEmpty (input))
+				cmbSourceFile.Add (NSObject.FromObject (input));
 		}
 
 		void CmdClose_Activated (object sender, EventArgs e)

@@ -10,6 +10,7 @@ namespace Mac_MarcEdit
 	{
 		private frmMarcEditorController pCaller;
 		private ArrayList penums;
+		private TableController tblJumpList;
 
 		public frmMarcEditorController MarcEditor_Window
 		{
@@ -51,9 +52,32 @@ namespace Mac_MarcEdit
 		{
 			base.AwakeFromNib ();
 			cmdClose.Activated += CmdClose_Activated;
+			lstJumpList.Activated += LstJumpList_Activated;
+
+			// One row a hit: the record number and the line found.
+			tblJumpList = new TableController(lstJumpList);
+			if (penums != null)
+			{
+				foreach (meedit60.meedit60.Find_Enum objEnum in penums)
+				{
+					tblJumpList.Add(new TObject(objEnum.record_number.ToString(), objEnum.found_line));
+				}
+			}
 
 			helpers h = new helpers();
 			h.SizeLabels(this.Window, null);
+		}
+
+		/// <summary>
+		/// A hit chosen: the editor moves to its record.
+		/// </summary>
+		private void LstJumpList_Activated (object sender, EventArgs e)
+		{
+			if (lstJumpList.SelectedRow > -1 && pCaller != null)
+			{
+				meedit60.meedit60.Find_Enum objEnum = (meedit60.meedit60.Find_Enum)penums[(int)lstJumpList.SelectedRow];
+				pCaller.JumpToRecord(objEnum.record_number);
+			}
 		}
 
 		private void CmdClose_Activated (object sender, EventArgs e)

@@ -8,11 +8,19 @@ namespace Mac_MarcEdit
 		[Outlet]
 		AppKit.NSButton cmdClose { get; set; }
 
+		[Outlet]
+		AppKit.NSTableView lstJumpList { get; set; }
+
 		void ReleaseDesignerOutlets ()
 		{
 			if (cmdClose != null) {
 				cmdClose.Dispose ();
 				cmdClose = null;
+			}
+
+			if (lstJumpList != null) {
+				lstJumpList.Dispose ();
+				lstJumpList = null;
 			}
 		}
 	}

@@ -214,6 +214,8 @@ namespace Mac_MarcEdit
 
                 string fPath = objHelper.SaveDialog(this.Window, "Save File: Changed Records",
                                             data_path, sExtension);
+                if (String.IsNullOrEmpty(fPath))
+                    return;
 
                 sChangedRecords = fPath; ;
                 cxmlini.SaveSettings(objHelper.XMLPath(), "settings",

@@ -1070,9 +1070,9 @@ namespace Mac_MarcEdit
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.pCaller.pEncoding;
 			// If the if-present box has any non-blank text, the overload that takes extra text is
-			// called. It is passed the field data, not the if-present text.
+			// called with the if-present text.
 			if (this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0){
-				string sDupIfPresent = this.txtAddDeleteFieldData.StringValue;
+				string sDupIfPresent = this.txtAddDeleteIfPresent.StringValue;
 				sMessage = ME60.AddField(ref sTempFile, ref sMsg, iOption, sDupIfPresent, ref i);
 			}else{
 				sMessage = ME60.AddField(ref sTempFile, ref sMsg, iOption, ref i);

@@ -605,12 +605,18 @@ namespace Mac_MarcEdit
 		/// </summary>
 		internal void LoadBrowseWindow(string dir)
 		{
-			throw new System.NotImplementedException();
+			if (pBrowseWindow == null || !BrowseWindow.OpenBrowsers.Contains(pBrowseWindow))
+				pBrowseWindow = new BrowseWindow();
+			if (!pBrowseWindow.LogManagerRecordURL(dir))
+				pBrowseWindow = null;
 		}
+
+		private BrowseWindow pBrowseWindow;
 
 		internal void ShowBrowseWindow()
 		{
-			throw new System.NotImplementedException();
+			if (pBrowseWindow != null)
+				pBrowseWindow.ShowWindow(this);
 		}
 
 		/// <summary>
@@ -618,7 +624,7 @@ namespace Mac_MarcEdit
 		/// </summary>
 		internal System.Collections.Generic.IList<string> GetAnyDatabaseBrowserWindowOpen()
 		{
-			throw new System.NotImplementedException();
+			return BrowseWindow.OpenBrowsers.ConvertAll(b => b.RecordLog);
 		}
 	}
 

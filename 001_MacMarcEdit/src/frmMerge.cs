@@ -49,6 +49,10 @@ namespace Mac_MarcEdit {
 			xcmdSave.Activated += new EventHandler (CmdSave_Activated);
 			NSControl xcmdClose = cmdClose;
 			xcmdClose.Activated += new EventHandler (CmdClose_Activated);
+
+			// The items the nib held.
+			foreach (string sItem in new string[] { "marc21", "001", "020$a", "022$a", "035$a" })
+				cmbMergeMethod.Add (NSObject.FromObject (sItem));
 			
 			// Each record the engine reports bumps the counter shown in the status label.
 			objEdit.UpdateStatus += new ProcessedRecord (ObjEdit_UpdateStatus);
@@ -89,7 +93,7 @@ namespace Mac_MarcEdit {
 			string sFieldNames = null;
 			// For any method other than "marc21" every flag is cleared first so only the key
 			// chosen below is used.
-			if (this.cmbMergeMethod.SelectedValue.ToString ().ToLower () != "marc21") {
+			if (this.cmbMergeMethod.StringValue.ToLower () != "marc21") {
 				private_merge_options.b_ldr6 = false;
 				private_merge_options.b_ldr7 = false;
 				private_merge_options.f008_dates = false;
@@ -119,20 +123,26 @@ namespace Mac_MarcEdit {
 
 			// A value not in this list is taken as a custom field list and passed through as
 			// sFieldNames.
-			switch (this.cmbMergeMethod.SelectedValue.ToString ().ToLower ()) {
+			switch (this.cmbMergeMethod.StringValue.ToLower ()) {
+			case "marc21":
+				break;
 			case "001":
 				// The 001 key also matches on 019$a.
 				private_merge_options.f001 = true;
 				private_merge_options.f019_a = true;
+				sFieldNames = "001|019$a";
 				break;
 			case "020$a":
 				private_merge_options.f020_a = true;
+				sFieldNames = "020$a";
 				break;
 			case "022$a":
 				private_merge_options.f022_a = true;
+				sFieldNames = "022$a";
 				break;
 			case "035$a":
 				private_merge_options.f035_a = true;
+				sFieldNames = "035$a";
 				break;
 			default:
 				sFieldNames = this.cmbMergeMethod.StringValue;

@@ -883,7 +883,7 @@ namespace Mac_MarcEdit
                 case "oai marc":
                     this.txtCrossWalkPath.StringValue = h.XSLTPath() + "OAIMARC2MARC21slim.xsl";
                     break;
-                case "marc21xsl":
+                case "marc21xml":
                     this.txtCrossWalkPath.StringValue = h.XSLTPath() + "OAIMARC21XML.xsl";
                     break;
             }

@@ -41,6 +41,13 @@ namespace Mac_MarcEdit
 			cmbProfile.Activated += CmbProfile_Activated;
 			cmdSave.Activated += CmdSave_Activated;
 			cmbSchema.Activated += CmbSchema_Activated;
+			// The items the nib held.
+			foreach (string sItem in new string[] { "MARCXML", "MODS", "Dublin Core" })
+				cmbSchema.Add(NSObject.FromObject(sItem));
+			foreach (string sItem in new string[] { "Bath", "Dublin Core", "SRW", "Custom" })
+				cmbProfile.Add(NSObject.FromObject(sItem));
+			foreach (string sItem in new string[] { "1.1", "1.2", "2.0" })
+				cmbVersion.Add(NSObject.FromObject(sItem));
 			// This runs after AwakeFromNib, so a Path set before the window loads is kept and only
 			// a blank one is replaced.
 			if (Path.Trim().Length == 0)

@@ -515,13 +515,11 @@ namespace Mac_MarcEdit
 				{
 					if (searchstr.IndexOf(">") > -1)
 					{
-						// Both branches pass 1, so a size search always selects records larger
-						// than the given number, whether or not the text contains "<".
 						found = Generic_Search(searchstr.Substring("SIZE#:".Length).Trim(" <>".ToCharArray()), NSCellStateValue.On, 1);
 					}
 					else
 					{
-						found = Generic_Search(searchstr.Substring("SIZE#:".Length).Trim(" <>".ToCharArray()), NSCellStateValue.On, 1);
+						found = Generic_Search(searchstr.Substring("SIZE#:".Length).Trim(" <>".ToCharArray()), NSCellStateValue.On, -1);
 					}
 				}
 				else
@@ -920,6 +918,7 @@ namespace Mac_MarcEdit
 			lbStatus.StringValue	= "Processing file...please wait.";
 			gen_Helper.DoEvents();
 
+				gTempFile = "";
 				if (gen_Helper.IsMARC(sourceFile))
 				{
 					int errorNum = 0;

@@ -65,6 +65,11 @@ namespace Mac_MarcEdit
 
 			h.SizeLabels(Window, null);
 
+			// The step kinds of the nib's list, in the order CmdTaskAdd_Activated reads them.
+			cmbTaskCommand.RemoveAll();
+			foreach (string sItem in new string[] { "Replace Text", "Add Field", "Delete Field", "Edit Field Data", "Edit Indicators", "Swap Field Data", "Copy Field Data", "Remove Subfield", "Edit Subfield Data", "Task List", "RDA Helper", "Linked Data", "Build New Field", "Lower Case", "Upper Case", "Title Case", "Initial Case", "Initial Character Case", "Clean Smart Characters", "Convert to Decimal Degrees", "Comment", "Remove Blank Lines" })
+				cmbTaskCommand.Add(NSObject.FromObject(sItem));
+
 
 			// TaskPath and TaskName must be set before the window loads; with an empty path the
 			// table starts empty.
@@ -217,6 +222,8 @@ namespace Mac_MarcEdit
 					BuildTask("converttodecimal", "");break;
 				case 20:
 					BuildTask("comment", "");break;
+				case 21:
+					BuildTask("removeblanklines", "");break;
 				default:
                     break;
             }
@@ -952,8 +959,6 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            // No case in CmdTaskAdd_Activated passes "removeblanklines", so this branch runs only
-            // when called with that type directly.
             if (stype.ToLower() == "removeblanklines")
             {
                 frmMarcEditorController editor = new frmMarcEditorController();

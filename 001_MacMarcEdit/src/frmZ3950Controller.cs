@@ -90,6 +90,14 @@ namespace Mac_MarcEdit
 		    this.mnuSettingsEditCurrentDatabase.Activated += MnuSettingsEditCurrentDatabase_Activated;
 		    this.mnuSettingsModifyDatabase.Activated += MnuSettingsModifyDatabase_Activated;
 		    this.mnuSettingsSelectDatabase.Activated += MnuSettingsSelectDatabase_Activated;
+		    // The items and values the nib held.
+		    foreach (string sItem in new string[] { "Title", "Author", "Subject", "ISBN", "ISSN", "Record Number", "Keyword", "Raw (Adv.)" })
+		        list_query_type.Add(NSObject.FromObject(sItem));
+		    foreach (string sItem in new string[] { "MARC8", "UTF8", "28591 (Latin 1)" })
+		        list_CharacterSet.Add(NSObject.FromObject(sItem));
+		    list_query_type.SelectItem(0);
+		    txtRecordLimit.StringValue = "25";
+		    txtTitleField.StringValue = "245";
 		    helpers h = new helpers();
 		    h.SizeLabels(this.Window);
 		    
@@ -453,6 +461,7 @@ namespace Mac_MarcEdit
 	                        xType = XMLTYPES.marc21xml;
 	                        filters = new string[] {"xml", "mrc"};
 	                        break;
+	                    case "mods":
 	                    case "mods3":
 	                        xType = XMLTYPES.mods3;
 	                        filters = new string[] {"xml"};
@@ -478,7 +487,7 @@ namespace Mac_MarcEdit
 	                    bool Overwrite  = false;
                         if (File.Exists(master_output_path))
 	                    {
-	                        Overwrite = h.MessageBox(this, this.master_output_path +
+	                        Overwrite = !h.MessageBox(this, this.master_output_path +
 	                                                       " exists...do you want to append to the existing file (selecting No will overwrite the file)",
 	                            "Existing File Warning", true,true);
 	                    }
@@ -487,6 +496,7 @@ namespace Mac_MarcEdit
 	                        if (tableResults.IsRowSelected(i))
 	                        {
 	                            WriteXMLRecord(this.master_output_path, xType, _record[i], Overwrite, bWriteAsMARC );
+	                            Overwrite = false;
 	                        }
 	                    }
 	
@@ -568,6 +578,7 @@ namespace Mac_MarcEdit
                             }
                             else
                             {
+                                tableController.ClearItems();
                                 SingleSearch(0, sLine, false);
                                 if (_record != null && _record.Length != 0)
                                 {

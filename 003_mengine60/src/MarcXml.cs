@@ -139,8 +139,12 @@ namespace mengine60
             MarcField field = null;
             List<KeyValuePair<string, string>> subs = null;
             char ind1 = ' ', ind2 = ' ';
-            while (xr.Read())
+            // ReadElementContentAsString leaves the reader on the node after the element, which
+            // must be looked at before reading on.
+            bool bOnNext = false;
+            while (bOnNext || xr.Read())
             {
+                bOnNext = false;
                 if (xr.NodeType == XmlNodeType.Element)
                 {
                     string name = xr.LocalName;
@@ -159,12 +163,16 @@ namespace mengine60
                     }
                     else if (name == "leader")
                     {
+                        bool bEmpty = xr.IsEmptyElement;
                         cur.Leader = MarcRecord.FixLeader(xr.ReadElementContentAsString());
+                        bOnNext = !bEmpty;
                     }
                     else if (name == "controlfield")
                     {
                         string tag = xr.GetAttribute("tag") ?? "000";
-                        cur.Fields.Add(new MarcField(tag, xr.IsEmptyElement ? string.Empty : xr.ReadElementContentAsString()));
+                        bool bEmpty = xr.IsEmptyElement;
+                        cur.Fields.Add(new MarcField(tag, bEmpty ? string.Empty : xr.ReadElementContentAsString()));
+                        bOnNext = !bEmpty;
                     }
                     else if (name == "datafield")
                     {
@@ -186,7 +194,9 @@ namespace mengine60
                     {
                         string code = xr.GetAttribute("code") ?? " ";
                         if (code.Length == 0) code = " ";
-                        string value = xr.IsEmptyElement ? string.Empty : xr.ReadElementContentAsString();
+                        bool bEmpty = xr.IsEmptyElement;
+                        string value = bEmpty ? string.Empty : xr.ReadElementContentAsString();
+                        bOnNext = !bEmpty;
                         subs.Add(new KeyValuePair<string, string>(code.Substring(0, 1), value));
                     }
                 }
@@ -515,12 +525,30 @@ namespace mengine60
             string text = sXML;
             if (!string.IsNullOrEmpty(sXSLT) && (File.Exists(sXSLT) || IsUrl(sXSLT)))
             {
-                using (XmlReader xr = XmlReader.Create(new StringReader(sXML.TrimStart('\uFEFF')), ReaderSettings()))
+                try
                 {
-                    text = TransformToString(xr, sXSLT, false, null);
+                    using (XmlReader xr = XmlReader.Create(new StringReader(sXML.TrimStart('\uFEFF')), ReaderSettings()))
+                    {
+                        text = TransformToString(xr, sXSLT, false, null);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    XSLTError = ex.Message;
+                    lCount = ERR_XSLT;
+                    return string.Empty;
                 }
             }
-            List<MarcRecord> recs = RecordsFromText(text);
+            List<MarcRecord> recs;
+            try
+            {
+                recs = RecordsFromText(text);
+            }
+            catch (Exception)
+            {
+                lCount = ERR_FORMAT;
+                return string.Empty;
+            }
             int err;
             byte[] data = EncodeRecords(recs, mode == 3, out err);
             if (data == null)
@@ -559,9 +587,17 @@ namespace mengine60
                 }
             }
             List<MarcRecord> recs;
-            using (XmlReader xr = XmlReader.Create(new StringReader(xml), ReaderSettings()))
+            try
             {
-                recs = ParseMarcXml(xr);
+                using (XmlReader xr = XmlReader.Create(new StringReader(xml), ReaderSettings()))
+                {
+                    recs = ParseMarcXml(xr);
+                }
+            }
+            catch (Exception)
+            {
+                lError = ERR_FORMAT;
+                return string.Empty;
             }
             StringBuilder sb = new StringBuilder();
             foreach (MarcRecord r in recs)

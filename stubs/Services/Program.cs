@@ -24,7 +24,8 @@ namespace Services
                 .Where(t => typeof(IEndpoint).IsAssignableFrom(t) && !t.IsInterface)
                 .Select(t => (IEndpoint)Activator.CreateInstance(t)).ToArray();
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + args[0] + "/");
+            // Any host name: the server is also the HTTP proxy (http_proxy) for the fixed addresses in the code.
+            listener.Prefixes.Add("http://*:" + args[0] + "/");
             listener.Start();
             listener.BeginGetContext(OnRequest, Tuple.Create(listener, endpoints, sData));
             Console.WriteLine("listening");

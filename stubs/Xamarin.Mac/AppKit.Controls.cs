@@ -28,10 +28,8 @@ namespace AppKit
         public NSView() { }
         public NSView(IntPtr handle) : base(handle) { }
         public NSView(NSCoder coder) : base(coder) { }
-        public NSView(CGRect frameRect) { Frame = frameRect; }
 
         public virtual bool Hidden { get; set; }
-        public virtual CGRect Frame { get; set; }
         public NSView[] Subviews { get { return lSubviews.ToArray(); } }
         public NSView Superview { get; private set; }
 
@@ -72,20 +70,6 @@ namespace AppKit
         public virtual string StringValue { get; set; } = "";
         public virtual bool Enabled { get; set; } = true;
         public NSFont Font { get; set; }
-        public NSObject ObjectValue { get; set; }
-        public string ToolTip { get; set; }
-
-        public int IntValue
-        {
-            get { int i; int.TryParse(StringValue, out i); return i; }
-            set { StringValue = value.ToString(); }
-        }
-
-        public double DoubleValue
-        {
-            get { double d; double.TryParse(StringValue, out d); return d; }
-            set { StringValue = value.ToString(); }
-        }
     }
 
     public class NSButton : NSControl
@@ -106,8 +90,6 @@ namespace AppKit
         public NSTextField(NSCoder coder) : base(coder) { }
 
         public NSColor BackgroundColor { get; set; }
-        public NSColor TextColor { get; set; }
-        public bool Editable { get; set; } = true;
     }
 
     public class NSSecureTextField : NSTextField
@@ -151,11 +133,6 @@ namespace AppKit
             lItems.Add(value);
         }
 
-        public void Add(NSObject[] values)
-        {
-            lItems.AddRange(values);
-        }
-
         public void RemoveAll()
         {
             lItems.Clear();
@@ -193,12 +170,6 @@ namespace AppKit
                 IndexOfSelectedItem = 0;
         }
 
-        public void RemoveAllItems()
-        {
-            Menu.RemoveAllItems();
-            IndexOfSelectedItem = -1;
-        }
-
         public void SelectItem(nint index)
         {
             IndexOfSelectedItem = index >= 0 && index < Menu.Count ? index : -1;
@@ -215,8 +186,6 @@ namespace AppKit
         public NSImageView() { }
         public NSImageView(IntPtr handle) : base(handle) { }
         public NSImageView(NSCoder coder) : base(coder) { }
-
-        public NSImage Image { get; set; }
     }
 
     public class NSImage : NSObject
@@ -228,8 +197,6 @@ namespace AppKit
         public NSBox() { }
         public NSBox(IntPtr handle) : base(handle) { }
         public NSBox(NSCoder coder) : base(coder) { }
-
-        public string Title { get; set; } = "";
     }
 
     public class NSScrollView : NSView
@@ -321,11 +288,6 @@ namespace AppKit
 
     public class NSTabViewItem : NSObject
     {
-        public NSTabViewItem() { }
-        public NSTabViewItem(NSObject identifier) { Identifier = identifier; }
-
-        public NSObject Identifier { get; set; }
-        public string Label { get; set; } = "";
         public NSView View { get; set; } = new NSView();
     }
 
@@ -371,13 +333,10 @@ namespace AppKit
 
     public class NSTableColumn : NSObject
     {
-        public NSTableColumn() { }
-        public NSTableColumn(string identifier) { Identifier = identifier; Title = identifier; }
+        public NSTableColumn(string identifier) { Identifier = identifier; }
 
         public string Identifier { get; set; }
-        public string Title { get; set; } = "";
         public NSCell HeaderCell { get; set; }
-        public nfloat Width { get; set; }
     }
 
     public class NSTableViewDataSource : NSObject
@@ -413,13 +372,11 @@ namespace AppKit
 
         public NSTableViewDataSource DataSource { get; set; }
         public NSColor BackgroundColor { get; set; }
-        public bool AllowsMultipleSelection { get; set; } = true;
 
         public nint RowCount { get { return DataSource == null ? 0 : DataSource.GetRowCount(this); } }
         public nint ColumnCount { get { return lColumns.Count; } }
         public nint SelectedRowCount { get { return lSelected.Count; } }
         public nint SelectedRow { get { return lSelected.Count == 0 ? -1 : (nint)lSelected.Min; } }
-        public long[] SelectedRows { get { return lSelected.ToArray(); } }
 
         public void ReloadData()
         {
@@ -435,11 +392,6 @@ namespace AppKit
         public NSTableColumn FindTableColumn(NSObject identifier)
         {
             return lColumns.FirstOrDefault(c => c.Identifier == identifier.ToString());
-        }
-
-        public void AddColumn(NSTableColumn tableColumn)
-        {
-            lColumns.Add(tableColumn);
         }
 
         public void RemoveColumn(NSTableColumn tableColumn)
@@ -516,9 +468,6 @@ namespace AppKit
         public NSRange SelectedRange { get; set; }
         public NSFont Font { get; set; }
         public bool Editable { get; set; } = true;
-        public bool Selectable { get; set; } = true;
-        public NSColor BackgroundColor { get; set; }
-        public NSColor TextColor { get; set; }
 
         public void ScrollRangeToVisible(NSRange range)
         {
@@ -563,20 +512,13 @@ namespace AppKit
 
         public NSMenu() { }
         public NSMenu(string title) { Title = title; }
-        public NSMenu(IntPtr handle) : base(handle) { }
 
         public string Title { get; set; } = "";
-        public NSMenuItem[] Items { get { return lItems.ToArray(); } }
         public nint Count { get { return lItems.Count; } }
 
         public void AddItem(NSMenuItem newItem)
         {
             lItems.Add(newItem);
-        }
-
-        public void RemoveItem(NSMenuItem item)
-        {
-            lItems.Remove(item);
         }
 
         public void RemoveAllItems()
@@ -608,7 +550,6 @@ namespace AppKit
         public NSMenuItem(IntPtr handle) : base(handle) { }
         public NSMenuItem(NSCoder coder) : base(coder) { }
         public NSMenuItem(string title) { Title = title; }
-        public NSMenuItem(string title, EventHandler handler) { Title = title; Activated += handler; }
 
         public event EventHandler Activated;
 
@@ -622,9 +563,6 @@ namespace AppKit
         public string ToolTip { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Hidden { get; set; }
-        public NSCellStateValue State { get; set; }
-        public nint Tag { get; set; }
-        public NSMenu Submenu { get; set; }
 
         // A menu item from a nib that holds other items: its menu.
         public NSMenu Menu
@@ -653,10 +591,8 @@ namespace AppKit
         NSColor(string name) { Name = name; }
 
         public static NSColor White { get; } = new NSColor("White");
-        public static NSColor Black { get; } = new NSColor("Black");
         public static NSColor Red { get; } = new NSColor("Red");
         public static NSColor Green { get; } = new NSColor("Green");
-        public static NSColor Clear { get; } = new NSColor("Clear");
 
         public override string ToString()
         {
@@ -683,11 +619,6 @@ namespace AppKit
         public static NSFont UserFontOfSize(nfloat fontSize)
         {
             return new NSFont("Helvetica", fontSize);
-        }
-
-        public static NSFont SystemFontOfSize(nfloat fontSize)
-        {
-            return new NSFont("System", fontSize);
         }
     }
 
@@ -719,12 +650,6 @@ namespace AppKit
         public static NSPasteboard GeneralPasteboard { get { return oGeneral; } }
 
         public nint DeclareTypes(string[] newTypes, NSObject newOwner)
-        {
-            dItems.Clear();
-            return 1;
-        }
-
-        public nint ClearContents()
         {
             dItems.Clear();
             return 1;

@@ -81,11 +81,6 @@ namespace AppKit
             Show();
         }
 
-        public void OrderFront(NSObject sender)
-        {
-            Show();
-        }
-
         public void OrderOut(NSObject sender)
         {
             lock (NSApplication.lOpenWindows)
@@ -141,11 +136,9 @@ namespace AppKit
         public NSWindowController(IntPtr handle) : base(handle) { }
         public NSWindowController(nint handle) : base((IntPtr)handle) { }
         public NSWindowController(NSCoder coder) : base(coder) { }
-        public NSWindowController(NSWindow window) { Window = window; }
         public NSWindowController(string windowNibName) { WindowNibName = windowNibName; }
 
         public string WindowNibName { get; private set; }
-        public bool IsWindowLoaded { get { return bLoaded || oWindow != null; } }
 
         public NSWindow Window
         {
@@ -191,11 +184,6 @@ namespace AppKit
             Nib.FillOutlets(this, objWindow.ContentView);
             objWindow.AwakeFromNib();
             AwakeFromNib();
-            WindowDidLoad();
-        }
-
-        public virtual void WindowDidLoad()
-        {
         }
 
         public virtual void ShowWindow(NSObject sender)
@@ -318,7 +306,6 @@ namespace AppKit
         public string MessageText { get; set; } = "";
         public string InformativeText { get; set; } = "";
         public NSWindow Window { get; } = new NSPanel();
-        public NSButton[] Buttons { get { return lButtons.ToArray(); } }
 
         public NSButton AddButton(string title)
         {
@@ -345,17 +332,6 @@ namespace AppKit
             return RunModal();
         }
 
-        public void BeginSheet(NSWindow sheetWindow)
-        {
-            RunModal();
-        }
-
-        public void BeginSheetForResponse(NSWindow sheetWindow, Action<nint> onEnded)
-        {
-            nint r = RunModal();
-            if (onEnded != null)
-                onEnded(r);
-        }
     }
 
     // The panel's title is printed and one line of standard input answers it: a path (several
@@ -368,13 +344,9 @@ namespace AppKit
         public bool AllowsOtherFileTypes { get; set; }
         public NSUrl DirectoryUrl { get; set; }
         public bool ExtensionHidden { get; set; }
-        public bool CanCreateDirectories { get; set; } = true;
         public string NameFieldStringValue { get; set; } = "";
-        public string Prompt { get; set; }
-        public string Message { get; set; }
 
         public NSUrl Url { get { return lUrls.Count > 0 ? lUrls[0] : null; } }
-        public string Filename { get { return Url == null ? null : Url.Path; } }
 
         protected virtual bool AllowsMany { get { return false; } }
         protected virtual string DefaultTitle { get { return "Save"; } }
@@ -394,30 +366,14 @@ namespace AppKit
             }
             return lUrls.Count > 0 ? 1 : 0;
         }
-
-        public void Begin(Action<nint> onCompletion)
-        {
-            nint r = RunModal();
-            if (onCompletion != null)
-                onCompletion(r);
-        }
-
-        public void BeginSheet(NSWindow window, Action<nint> onCompletion)
-        {
-            Begin(onCompletion);
-        }
     }
 
     public class NSOpenPanel : NSSavePanel
     {
-        public static NSOpenPanel OpenPanel { get { return new NSOpenPanel(); } }
-
         public bool CanChooseFiles { get; set; } = true;
         public bool CanChooseDirectories { get; set; }
         public bool AllowsMultipleSelection { get; set; }
-        public bool ResolvesAliases { get; set; } = true;
         public NSUrl[] Urls { get { return lUrls.ToArray(); } }
-        public string[] Filenames { get { return lUrls.Select(u => u.Path).ToArray(); } }
 
         protected override bool AllowsMany { get { return AllowsMultipleSelection; } }
         protected override string DefaultTitle { get { return "Open"; } }

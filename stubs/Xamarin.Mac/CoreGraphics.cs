@@ -37,10 +37,5 @@ namespace CoreGraphics
             Location = new CGPoint(x, y);
             Size = new CGSize(width, height);
         }
-
-        public nfloat X { get { return Location.X; } }
-        public nfloat Y { get { return Location.Y; } }
-        public nfloat Width { get { return Size.Width; } }
-        public nfloat Height { get { return Size.Height; } }
     }
 }

@@ -126,8 +126,6 @@ namespace Foundation
             sValue = str ?? "";
         }
 
-        public nint Length { get { return sValue.Length; } }
-
         // The whole line (with its line end) that holds the given range.
         public NSRange LineRangeForRange(NSRange range)
         {
@@ -258,15 +256,6 @@ namespace Foundation
             get { NSObject o; return dItems.TryGetValue(key, out o) ? o : null; }
         }
 
-        public NSObject this[NSObject key]
-        {
-            get { return this[key.ToString()]; }
-        }
-
-        public NSObject ObjectForKey(NSObject key)
-        {
-            return this[key.ToString()];
-        }
     }
 
     public class NSBundle : NSObject
@@ -283,9 +272,6 @@ namespace Foundation
                 return oMain;
             }
         }
-
-        public string BundlePath { get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar); } }
-        public string ResourcePath { get { return BundlePath; } }
 
         // Info.plist beside the program: a <dict> of <key>/<string> pairs.
         public NSDictionary InfoDictionary
@@ -351,7 +337,6 @@ namespace Foundation
         static readonly NSRunLoop oCurrent = new NSRunLoop();
 
         public static NSRunLoop Current { get { return oCurrent; } }
-        public static NSRunLoop Main { get { return oCurrent; } }
 
         public void RunUntil(NSDate date)
         {
