@@ -429,7 +429,7 @@ namespace Mac_MarcEdit
         {
             helpers h = new helpers();
             string sDepCheck = "";
-            cxmlini.GetSettings(h.ConfigPath(), "z3950", "dependency_check", "yes", ref sDepCheck);
+            cxmlini.GetSettings(h.XMLPath(), "z3950", "dependency_check", "yes", ref sDepCheck);
 
             if (sDepCheck.ToLower() == "yes")
             {
@@ -440,7 +440,7 @@ namespace Mac_MarcEdit
                     bool blnMessage = h.MessageBox(this, "Have you installed Yaz via another method (manual compile or MacPorts)? \nIf yes, MarcEdit will disable this dependency check.  Please be aware however, the preference is for the library to be compiled as the universal (preferred) or 64-bit binary and must be able to be found as: libyaz.dylib", "Z39.50 Dependency Error", true, true);
                     if(blnMessage == true)
                     {
-                        cxmlini.SaveSettings(h.ConfigPath(), "z3950", "dependency_check", "no");
+                        cxmlini.SaveSettings(h.XMLPath(), "z3950", "dependency_check", "no");
                     }
                 }
                 else if (status == YAZ_STATUS.not_universal)

@@ -62,6 +62,11 @@ namespace Mac_MarcEdit
 			mnuToolsMerge.Activated += MnuToolsMerge_Activated;
 			mnuToolsUnimarc.Activated += MnuToolsUnimarc_Activated;
 			cmbFunctionList.SelectItem(0);
+			// The encoding list and its default, as the window's nib holds them.
+			cmb_file_encoding.Add(NSObject.FromObject("MARC8"));
+			cmb_file_encoding.Add(NSObject.FromObject("UTF8"));
+			cmb_file_encoding.Add(NSObject.FromObject("1252 (Windows Latin 1)"));
+			cmb_file_encoding.SelectItem(0);
 			helpers h = new helpers();
 			h.SizeLabels(this.Window, null);
 		

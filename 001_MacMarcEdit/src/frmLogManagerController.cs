@@ -111,6 +111,8 @@ namespace Mac_MarcEdit
 		private void cmdBrowse_Activated(object sender, EventArgs e)
 		{
 			helpers help = new helpers();
+			if (Editor_Window == null)
+				Editor_Window = new frmMarcEditorController();
 			if (help.IsDirectory(txtLogFile.StringValue))
 			{
 				Editor_Window.LoadBrowseWindow(txtLogFile.StringValue);

@@ -110,6 +110,14 @@ namespace Mac_MarcEdit
 			this.txtJoinResultsContainer.Hidden = true;
 			// Fills the function list before any handler can read sortedList.
 			BuildList();
+			// The encoding lists and their defaults, as the window's nib holds them.
+			foreach (string sEncoding in new string[] {"MARC8", "UTF8", "1252 (Windows Latin 1)"})
+			{
+				this.cmbCharConversionOrigEncoding.Add(NSObject.FromObject(sEncoding));
+				this.cmbCharConversionFinalEncoding.Add(NSObject.FromObject(sEncoding));
+			}
+			this.cmbCharConversionOrigEncoding.SelectItem(0);
+			this.cmbCharConversionFinalEncoding.SelectItem(1);
 
 			this.cmdBatchClose.Activated += cmdBatchClose_Activated;
 			// All Close buttons share one handler, and every one closes the whole window, not just
@@ -858,12 +866,10 @@ namespace Mac_MarcEdit
 			}
 			else if (orig == 0 && dest != 1)
 			{
-				// This branch reads from s, which is still empty at this point, not from
-				// strSource.
-				objMARC.ReadMnemonic(ref s,ref t1,out ret,2);
+				objMARC.ReadMnemonic(ref strSource,ref t1,out ret,2);
 				objMARC.ReadMarc(ref t1,ref t2,out ret);
-				s = objMARC.ConvertCustomEncoding(ref t1,dest);
-				objMARC.ReadMnemonic(ref t1,ref strDest,out ret);
+				s = objMARC.ConvertCustomEncoding(ref t2,dest);
+				objMARC.ReadMnemonic(ref s,ref strDest,out ret);
 			}
 			else if (orig != 0 && orig != 1 && dest == 0)
 			{

@@ -1261,7 +1261,7 @@ namespace Mac_MarcEdit
                     }
                     else
                     {
-                        ckAddDeleteInsertBefore.State = NSCellStateValue.On;
+                        ckAddDeleteInsertBefore.State = (lOption == 0 ? NSCellStateValue.Off : NSCellStateValue.On);
                         ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                         ck_A_addifnotduplicate.State = NSCellStateValue.Off;
@@ -1345,8 +1345,8 @@ namespace Mac_MarcEdit
 
 
 		/// <summary>
-		/// lOption selects the checkboxes: 1 for match case, 2 for regex, 0 for neither. Any other
-		/// value leaves them unchanged.
+		/// lOption selects the checkboxes as the task line stores it: 0 for match case, 2 for regex,
+		/// 1 for neither. Any other value leaves them unchanged.
 		/// </summary>
 		internal void PopulateEditField(string sField, string sFind, string sReplace, string sPosition, int lOption, bool brun)
 		{
@@ -1357,10 +1357,10 @@ namespace Mac_MarcEdit
 			this.txtEditFieldPosition.StringValue = sPosition;
 			this.txtEditFieldReplace.StringValue = sReplace;
 			
-			if (lOption == 0){
+			if (lOption == 1){
 				this.ckEditFieldMatchCase.State = NSCellStateValue.Off;
 				this.ckEditFieldUseRegularExpression.State = NSCellStateValue.Off;
-			}else if (lOption == 1){
+			}else if (lOption == 0){
 				this.ckEditFieldMatchCase.State = NSCellStateValue.On;
 				this.ckEditFieldUseRegularExpression.State = NSCellStateValue.Off;
 			}else if (lOption == 2){

@@ -412,7 +412,7 @@ namespace Mac_MarcEdit
             string sFilePath = objHelper.GenerateTempFile();
             string sTempPath = objHelper.GenerateTempFile();
 
-            SaveFile(sFilePath, true, true);
+            SaveFile(sFilePath, true, false);
             StreamReader sr = new StreamReader(sFilePath, pEncoding, false);
             StreamWriter saveFile = new StreamWriter(sTempPath, false, pEncoding);
 

@@ -118,7 +118,7 @@ namespace Mac_MarcEdit
 			MyTempFile = clsH.GenerateTempFile();
 
 			//save file
-			SaveFile(MyTempFile);
+			SaveFile(MyTempFile, true, false);
 
 			//func
 			meedit60.meedit60 clsMeEdit = new meedit60.meedit60();
@@ -143,7 +143,7 @@ namespace Mac_MarcEdit
 			MyTempFile = clsH.GenerateTempFile();
 
 			//save file
-			SaveFile(MyTempFile);
+			SaveFile(MyTempFile, true, false);
 
 			//func
 			meedit60.meedit60 clsMeEdit = new meedit60.meedit60();
@@ -168,7 +168,7 @@ namespace Mac_MarcEdit
 			MyTempFile = clsH.GenerateTempFile();
 
 			//save file
-			SaveFile(MyTempFile);
+			SaveFile(MyTempFile, true, false);
 			//func
 			meedit60.meedit60 clsMeEdit = new meedit60.meedit60();
 			clsMeEdit.FileEncoding = pEncoding;
@@ -226,7 +226,7 @@ namespace Mac_MarcEdit
 
 			// The file is saved to a temp path first because the marking pass streams line by line
 			// from disk rather than from the editor text.
-			SaveFile(MyTempFile, true, true);
+			SaveFile(MyTempFile, true, false);
 
 			StreamReader input = new StreamReader(MyTempFile, EditorEncoding, false);
 			StreamWriter writer = new StreamWriter(OutputFile, false, EditorEncoding);
@@ -746,7 +746,7 @@ namespace Mac_MarcEdit
 			helpers clsH = new helpers();
 			string MyTempFile = clsH.GenerateTempFile();
 			string OutputFile = clsH.GenerateTempFile();
-			SaveFile(MyTempFile, true, true);
+			SaveFile(MyTempFile, true, false);
 			StreamReader input = new StreamReader(MyTempFile, pEncoding, false);
 			StreamWriter writer = new StreamWriter(OutputFile, false, pEncoding);
 

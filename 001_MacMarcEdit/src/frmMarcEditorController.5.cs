@@ -392,7 +392,7 @@ namespace Mac_MarcEdit
               offset1 = 0;
               offsetstart1 = 0;
               // Columns 10 to 14 are optional and added in order, so a later one is read only when
-              // all earlier ones are present. Column 14 is an integer where non-zero means true.
+              // all earlier ones are present. Column 14 is an integer where 0 means match all.
               if (largs.Length >= 11)
                 sel_delim = Convert.ToInt32(largs[10]);
 
@@ -406,7 +406,7 @@ namespace Mac_MarcEdit
                 offsetstart1 = Convert.ToInt32(largs[13]);
 
               if (largs.Length >= 15)
-                regex_clear = Convert.ToBoolean(Convert.ToInt32(largs[14]));
+                regex_clear = Convert.ToInt32(largs[14]) == 0;
 
               TMP_GBE_SWAP.PopulateSwapField(field_source, subfield_source, field_target, subfield_target, from_ind1, to_ind1, regex1, lxtmpl1, lsfinstance1, lrange1, sel_delim, offset1, offsetstart1, true, regex_clear);
               break;

@@ -91,6 +91,7 @@ namespace Mac_MarcEdit
 
 		public override void Close()
 		{
+			base.Close();
 		}
 
 		internal System.Timers.Timer MyTimer
@@ -446,7 +447,7 @@ namespace Mac_MarcEdit
 				objHelper.MessageBox(this, "Unable to load the plug-in.  Error message to follow:\n" + t.Message);
 				return;
 			}
-			objHelper.RunPlugin(tmpAssembly, this);
+			objHelper.RunPlugin(tmpAssembly, this, this);
 		}
 
 		private void MnuPluginPluginManager_Activated(object sender, EventArgs e)
@@ -586,7 +587,7 @@ namespace Mac_MarcEdit
 			// The current editor text is written to a temp file so the log manager can work on a
 			// snapshot, not the live view.
 			string data_file = objHelper.GenerateTempFile();
-			SaveFile(data_file, false);
+			SaveFile(data_file, false, false, true);
 			log_manager.masked_file = data_file;
 			log_manager.ShowWindow(this);
 		}
@@ -819,7 +820,7 @@ namespace Mac_MarcEdit
 				{
 					Directory.CreateDirectory(objHelper.AutoSavePath());
 				}
-				SaveFile(pAutoSaveFile, false);
+				SaveFile(pAutoSaveFile, false, false, true);
 			}
 			catch(Exception objErr)
 			{
@@ -890,8 +891,13 @@ namespace Mac_MarcEdit
 				// processing until that process ends, so edits made there are used.
 				Process prc = new Process();
 				prc.StartInfo.FileName = objHelper.ConfigPath() + "smartlist.txt";
-				prc.Start();
-				prc.WaitForExit();
+				// Where no program is set to open a text file, the list is used as it is.
+				try
+				{
+					prc.Start();
+					prc.WaitForExit();
+				}
+				catch (System.ComponentModel.Win32Exception) { }
 			}
 
 			if (File.Exists(objHelper.ConfigPath() + "smartlist.txt") == false)

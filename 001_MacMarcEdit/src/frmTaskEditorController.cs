@@ -544,7 +544,7 @@ namespace Mac_MarcEdit
                 EDF.LoadWindow();
 
                 string sField = "", sFind = "", sReplace = "", sOptions = "";
-                int iFlags = 0;
+                int iFlags = 1;
 
                 //Populate if this is an edit...
                 if (args != "")
@@ -719,9 +719,8 @@ namespace Mac_MarcEdit
                     }
                     if (perms.Length >= 15)
                     {
-                        // The last field is stored as 0 or 1 and becomes a boolean through the
-                        // integer.
-                        perm11 = Convert.ToBoolean(Convert.ToInt32(perms[14]));
+                        // The last field is stored as 0 (match all) or 1.
+                        perm11 = Convert.ToInt32(perms[14]) == 0;
                     }
                     
                 }

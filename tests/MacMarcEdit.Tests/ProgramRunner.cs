@@ -20,6 +20,9 @@ namespace MacMarcEdit.Tests
 
         public string UserData => Path.Combine(Home, "marcedit") + Path.DirectorySeparatorChar;
 
+        /// <summary>Extra environment variables for the program (e.g. http_proxy, PATH).</summary>
+        public System.Collections.Generic.Dictionary<string, string> Environment { get; } = new System.Collections.Generic.Dictionary<string, string>();
+
         public string TempFile(string name, string text = null)
         {
             string sPath = Path.Combine(Home, name);
@@ -42,6 +45,10 @@ namespace MacMarcEdit.Tests
                 WorkingDirectory = Home,
             };
             info.EnvironmentVariables["HOME"] = Home;
+            foreach (var variable in Environment)
+            {
+                info.EnvironmentVariables[variable.Key] = variable.Value;
+            }
             using (Process p = Process.Start(info))
             {
                 var err = p.StandardError.ReadToEndAsync();

@@ -59,7 +59,7 @@ namespace MacMarcEdit.Tests
         public static ServiceRunner YazZtest()
         {
             int port = FreePort();
-            return new ServiceRunner("yaz-ztest", "-1 tcp:127.0.0.1:" + port, port, "yaz-ztest");
+            return new ServiceRunner("yaz-ztest", "-S tcp:127.0.0.1:" + port, port, "yaz-ztest");
         }
 
         static int FreePort()
