@@ -8,11 +8,35 @@ namespace Mac_MarcEdit
 		[Outlet]
 		AppKit.NSButton cmdClose { get; set; }
 
+		[Outlet]
+		AppKit.NSButton cmdSave { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField lbField { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField txtFixedData { get; set; }
+
 		void ReleaseDesignerOutlets ()
 		{
 			if (cmdClose != null) {
 				cmdClose.Dispose ();
 				cmdClose = null;
+			}
+
+			if (cmdSave != null) {
+				cmdSave.Dispose ();
+				cmdSave = null;
+			}
+
+			if (lbField != null) {
+				lbField.Dispose ();
+				lbField = null;
+			}
+
+			if (txtFixedData != null) {
+				txtFixedData.Dispose ();
+				txtFixedData = null;
 			}
 		}
 	}

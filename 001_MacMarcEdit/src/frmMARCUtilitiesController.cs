@@ -1795,14 +1795,14 @@ namespace Mac_MarcEdit
 				}
 			} 
 
-			// This editor is created even when the file is skipped, and LoadWindow is not called
-			// before LoadFile as it is in DoBatch.
+			// This editor is created even when the file is skipped.
 			frmMarcEditorController fm = new frmMarcEditorController();
 
 			if (sInputFolder != "")
 			{
 				try
 				{
+					fm.LoadWindow();
 					fm.LoadFile(sInputFolder,false,true,false);
 					fm.RunTask(dir1, true);
 					sTestFile = sSourceDir + "processed_files" + temp1 + Path.GetFileNameWithoutExtension(sInputFolder) + ".mrk";

@@ -518,10 +518,8 @@ namespace Mac_MarcEdit
             string[] extensions = null;
 
             extensions = new string[3] {"json", "tsv", "."};
-            objFiles.SaveDialog(this.Window, "Save File", "", extensions);
+            sNewPath = objFiles.SaveDialog(this.Window, "Save File", "", extensions);
 
-            // sNewPath is never assigned from the dialog, so this returns and the export below
-            // does not run.
             if (sNewPath.Trim().Length == 0)
                 return;
 
@@ -713,6 +711,8 @@ namespace Mac_MarcEdit
 									string sHost = "";
 									cxmlini.GetSettings(objHelper.XMLPath(), "settings", "ils_hostname", "", ref sHost);
 									objAction.Database_Host = sHost;
+									if (System.IO.File.Exists(sHost) == false)
+										objAction.CreateDatabase(sHost, System.IO.File.ReadAllText(objHelper.ConfigPath() + "local_ils.sql"));
 									objAction.UpdateRecord(sTemp, sHoldingsFieldsString);
 									lbStatus.StringValue = "Updating record #: " + count.ToString();
 									count++;

@@ -438,17 +438,20 @@ namespace Mac_MarcEdit
 						string[] sFlds = sData.Substring(("=" + sField).Length + 5).Split("$".ToCharArray());
 						foreach (string sFld in sFlds)
 						{
-							// When a subfield was entered, every split segment is tested, not only
-							// the chosen subfield. Each branch breaks after the first tested
-							// value, so at most one value per field line is checked.
+							// When a subfield was entered, only that subfield is tested. Each
+							// branch breaks after the first tested value, so at most one value per
+							// field line is checked.
 							if (sSFlds.Length > 0)
 							{
+								if (!sFld.StartsWith(sSFlds))
+									continue;
 								string sString = sFld.Substring(1).Trim();
 								if (sString.IndexOf(" ") > -1)
 								{
 									sString = sString.Substring(0, sString.IndexOf(" "));
 								}
-								if (check_url.isbn.TryValidate(sString))
+								// An ISSN has eight characters; longer numbers are ISBNs.
+								if (sString.Replace("-", "").Length == 8 && check_url.isbn.TryValidate(sString))
 								{
 									break;
 								}
@@ -473,7 +476,8 @@ namespace Mac_MarcEdit
 								{
 									sString = sString.Substring(0, sString.IndexOf(" "));
 								}
-								if (check_url.isbn.TryValidate(sString))
+								// An ISSN has eight characters; longer numbers are ISBNs.
+								if (sString.Replace("-", "").Length == 8 && check_url.isbn.TryValidate(sString))
 								{
 									break;
 								}

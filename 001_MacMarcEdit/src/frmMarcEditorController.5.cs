@@ -957,6 +957,8 @@ namespace Mac_MarcEdit
             h.MessageBox(this, status_msg, "Processing Error");
             return;
           }
+          sfilename = tempfile1;
+          ReadRichTextStream(rEdit, tempfile1);
         }
         else
         {

@@ -656,6 +656,8 @@ namespace Mac_MarcEdit
 					catch { }
 				}
 
+				// A home folder without a desktop folder (not made on every system) gets one.
+				Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 				ICSharpCode.SharpZipLib.Zip.FastZip fz = new ICSharpCode.SharpZipLib.Zip.FastZip();
 				// The package folder is zipped recursively. The empty filter string adds every
 				// file.

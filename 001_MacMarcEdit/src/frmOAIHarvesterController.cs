@@ -75,6 +75,9 @@ namespace Mac_MarcEdit
             this.cmdServer.Activated += CmdServer_Activated;
             this.cmdProcess.Activated += CmdProcess_Activated;
             this.cmdDebugURL.Activated += CmdDebugURL_Activated;
+            // The items the nib held.
+            foreach (string sItem in new string[] { "Dublin Core", "OAI MARC", "MODS", "MARC21XML" })
+                this.cmbMetadataPrefix.Add(NSObject.FromObject(sItem));
             // Dublin Core is the assumed starting format, so its crosswalk is filled in before any
             // prefix is picked.
             this.txtCrossWalkPath.StringValue = h.XSLTPath() + "OAIDCtoMARCXML.xsl";

@@ -139,6 +139,8 @@ namespace Mac_MarcEdit
             // An empty result means the dialog was cancelled, and the current folder is kept.
             if (dir.Trim().Length > 0)
             {
+                if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    dir += Path.DirectorySeparatorChar;
                 txtLocationsTaskFolder.StringValue = dir;
                 // The copy button appears only for network paths. It is not hidden again if a
                 // local folder is chosen later.
@@ -147,8 +149,8 @@ namespace Mac_MarcEdit
                     cmdCopyLocalFiles.Hidden = false;
                 }
 
-                // dir is joined to the file name with no separator, so this relies on SelectFolder
-                // returning a path that ends with one. Failure to create the file is ignored.
+                // dir ends with a separator (added above), so the list is made inside the folder.
+                // Failure to create the file is ignored.
                 if (!File.Exists(dir + "_tasks.txt"))
                 {
                     try

@@ -579,7 +579,7 @@ namespace Mac_MarcEdit
 
 				foreach (string line in Name.Split("|".ToCharArray()))
 				{
-					taskcontents += System.IO.Path.GetFileName(line) + "\t" + System.IO.Path.GetFileName(line) + "\t";
+					taskcontents += System.IO.Path.GetFileName(line) + "\t" + System.IO.Path.GetFileName(line) + "\t" + Environment.NewLine;
 				}
 				System.IO.File.WriteAllText(h.TaskDataPath(false) + "_tasks.txt", taskcontents, Encoding.UTF8);
 				h.MessageBox(this, "Selected files have been added to the current task index at: \nFile: " + h.TaskDataPath(false) + "_tasks.txt", "");

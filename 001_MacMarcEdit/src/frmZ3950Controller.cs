@@ -279,7 +279,7 @@ namespace Mac_MarcEdit
                             // create a template when none exist.
                             worknumber = obj.Extract001Mnemonic(data);
                             string IDList = obj.GetHoldingsListFromBib(worknumber);
-                            if (IDList.Trim().Length > 0)
+                            if (IDList.Trim().Length > 0 || createNewHolding == true)
                             {
                                 string Holdings = obj.GetHoldingsRecords(IDList, worknumber);
                                 if (Holdings.Trim().Length > 0)

@@ -36,8 +36,7 @@ namespace Mac_MarcEdit
             if (lcValue.IndexOf("$") > -1)
             {
                 // For input like "776\$a", the subfield code sits after the "$" at index 4 and the
-                // tag is the first three characters. lcIndicator only needs to be non-empty; its
-                // value is never compared below.
+                // tag is the first three characters.
                 lcIndicator = lcValue.Substring(4);
                 lcValue = lcValue.Substring(0, 3);
             }
@@ -77,6 +76,8 @@ namespace Mac_MarcEdit
                             //Selected Indicator from preflight check...
                             if (lcIndicator.Length > 0)
                             {
+                                if (!value.StartsWith(lcIndicator))
+                                    continue;
                                 // The first character of each split piece is the subfield code.
                                 // Only the text up to the first space is validated, so a qualifier
                                 // such as "(pbk.)" after the number is dropped.
@@ -85,9 +86,9 @@ namespace Mac_MarcEdit
                                 {
                                     match = match.Substring(0, match.IndexOf(" "));
                                 }
-                                // Only the first subfield piece is examined per field line,
-                                // because both the valid and the invalid branch break out of the
-                                // loop.
+                                // Only the first piece of the chosen subfield is examined per
+                                // field line, because both the valid and the invalid branch break
+                                // out of the loop.
                                 if (isbn.TryValidate(match))
                                     break;
                                 else
@@ -1076,6 +1077,7 @@ namespace Mac_MarcEdit
             helpers loHelpers = new helpers();
             //Initialize the MarcEngine Object
             meedit60.meedit60 oMarcEditor = new meedit60.meedit60();
+            oMarcEditor.FileEncoding = this.pEncoding;
 
             string lcFile = loHelpers.GenerateTempFile();
             string lcReturn = "";

@@ -154,6 +154,7 @@ namespace local_api
 					File.Create(host).Close();
 				}
 				SqliteConnection sqlConnection1 = new Mono.Data.Sqlite.SqliteConnection("uri=file:" + host);
+				sqlConnection1.Open();
 				SqliteCommand cmd = sqlConnection1.CreateCommand();
 				cmd.CommandText = "PRAGMA synchronous = OFF";
 				cmd.ExecuteNonQuery();
@@ -307,8 +308,6 @@ namespace local_api
 			API_KEY = API_KEY + "TARRAY COUNT: " + results.Count;
 			if (results.Count > 0)
 				return results;
-
-			results.Add(string.Empty);
 
 			return results;
 		}

@@ -59,13 +59,14 @@ namespace MacMarcEdit.Tests
                 string source = run.TempFile("in.mrk", Records);
                 string merge = run.TempFile("merge.mrk",
                     "=LDR  00000nam  2200000 a 4500\n=001  900\n=020  \\\\$a0306406152\n=245  10$aFirst book.\n=500  \\\\$aFrom ISBN.\n\n" +
-                    "=LDR  00000nam  2200000 a 4500\n=001  102\n=245  10$aOther.\n=500  \\\\$aFrom 001.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=001  101\n=245  10$aOther.\n=500  \\\\$aFrom 001.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=001  901\n=022  \\\\$a1234-5679\n=500  \\\\$aFrom ISSN.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=001  902\n=035  \\\\$a555\n=500  \\\\$aFrom 035.\n\n");
                 StringBuilder script = new StringBuilder("click mnuToolsMerge\nset txtSource " + source + "\nset txtMerge " + merge + "\n");
-                foreach (string key in new string[] { "marc21", "001", "020$a", "022$a", "035$a" })
+                string[] keys = { "marc21", "001", "020$a", "022$a", "035$a" };
+                for (int i = 0; i < keys.Length; i++)
                 {
-                    script.Append("select cmbMergeMethod " + key + "\nset txtSave " + run.Home + "/" + key.Replace("$", "") + ".mrk\nclick cmdProcess\n");
+                    script.Append("select cmbMergeMethod " + i + "\nset txtSave " + run.Home + "/" + keys[i].Replace("$", "") + ".mrk\nclick cmdProcess\n");
                 }
                 script.Append("set cmbMergeMethod 245$a\nset txtSave " + run.Home + "/custom.mrk\nclick cmdProcess\nprint lbStatusMessage\nquit\n");
                 string output = run.Run(script.ToString());
@@ -137,18 +138,20 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("alert: 1 records have been selected.", output);   // regular expression
                 Assert.Equal("100 103", Ids(run.Home + "/selected.mrk"));
                 Assert.Equal("101 102", Ids(run.Home + "/rest.mrk"));
-                Assert.Equal("101", Ids(run.Home + "/remaining.mrk"));    // every 2nd row of the 2 left
+                Assert.Equal("100 102", Ids(run.Home + "/remaining.mrk"));    // 50%: every 2nd row deleted
 
                 // A binary file: sizes from the leader.
                 File.WriteAllBytes(run.Home + "/in.mrc", Marc(
                     new[] { "001", "1", "245", "10\u001FaShort." },
                     new[] { "001", "2", "245", "10\u001FaA much longer title that makes this record the larger one." }));
-                output = run.Run("click mnuToolsExtractDeleteSelected\nset txtSource " + run.Home + "/in.mrc\nclick cmdImport\n" +
-                    "set txtSearch SIZE#:>80\nclick cmdSearch\nprint tableRecordList\nset txtSearch SIZE#:<80\nclick cmdSearch\n" +
-                    "click cmdExportSelected\n" + run.Home + "/small.mrk\n" + run.Home + "/big.mrk\nquit\n");
+                output = run.Run("click mnuToolsExtractDeleteSelected\nset txtSource " + run.Home + "/in.mrc\nclick cmdImport\nprint tableRecordList\n" +
+                    "set txtSearch SIZE#:>80\nclick cmdSearch\nclick cmdExportSelected\n" + run.Home + "/big.mrk\n" + run.Home + "/small.mrk\n" +
+                    "click cmdImport\nset txtSearch SIZE#:<80\nclick cmdSearch\nclick cmdExportSelected\n" + run.Home + "/small2.mrk\n" + run.Home + "/big2.mrk\nquit\n");
                 Assert.Contains("1\tA much longer title", output);
-                Assert.Equal("1", Ids(run.Home + "/small.mrk"));
                 Assert.Equal("2", Ids(run.Home + "/big.mrk"));
+                Assert.Equal("1", Ids(run.Home + "/small.mrk"));
+                Assert.Equal("1", Ids(run.Home + "/small2.mrk"));
+                Assert.Equal("2", Ids(run.Home + "/big2.mrk"));
             }
         }
 

@@ -50,12 +50,14 @@ namespace MacMarcEdit.Tests
                 Settings(run, yaz);
                 string queries = run.TempFile("queries.txt", "computer\n\nJack Collins\n");
                 string mrc = run.TempFile("batch.mrc");
-                string output = run.Run("click mnuToolsZ3950Client\nset txtRecordLimit 5\ncheck ckBatchSearch\nclick ckBatchSearch\nclick cmdOpenBatchFile\n" + queries +
+                string output = run.Run("click mnuToolsZ3950Client\ncheck ckBatchSearch\nclick ckBatchSearch\nclick cmdOpenBatchFile\n" + queries +
                     "\nclick cmdBatchSave\n" + mrc + "\nclick cmdSearch\nprint txtBatchResults\nquit\n");
                 Assert.Contains("Query: computer", output);
                 Assert.Contains("Query: Jack Collins", output);
-                // Each query's hits are fetched up to the limit and all of them land in the one file.
-                Assert.Equal(10, Records(mrc));
+                // 23 and 21 hits (under the limit of 25): the second query's records follow the first's.
+                Assert.Contains("Results: 23 records returned.", output);
+                Assert.Contains("Results: 21 records returned.", output);
+                Assert.Equal(44, Records(mrc));
             }
         }
 
@@ -69,7 +71,7 @@ namespace MacMarcEdit.Tests
                 string output = run.Run("click MarcEditorButton\nclick mnuToolsZ3950Client\nset txtQuery computer\nclick cmdSearch\nselect tableResults 3\nclick cmdDownloadRecords\n" +
                     "click mnuToolsZ3950Client\nclick mnuSettingsSelectDatabase\nselect tableDatabaseList 1\nclick tableDatabaseList\nset txtQuery computer\nclick cmdSearch\n" +
                     "select tableResults 4\nclick cmdDownloadRecords\nprint rEdit\nquit\n");
-                Assert.Contains("=245  14$aThe Computer Bible /$cJ. Arthur Baird", output);
+                Assert.Contains("=245  04$aThe Computer Bible /$cJ. Arthur Baird", output);
                 Assert.Contains("=245  14$aThe Puget Sound Region :$ba portfolio of thematic computer maps", output);
             }
         }

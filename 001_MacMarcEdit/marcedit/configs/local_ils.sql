@@ -1,0 +1,11 @@
+CREATE TABLE MARC_DB (id INTEGER PRIMARY KEY, title TEXT, marc TEXT);
+CREATE TABLE T0xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T1xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T2xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T3xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T4xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T5xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T6xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T7xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T8xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
+CREATE TABLE T9xx (cid INTEGER, fid INTEGER, field TEXT, ind1 TEXT, ind2 TEXT, subfield TEXT, field_data TEXT);
