@@ -29,19 +29,19 @@ namespace Mac_MarcEdit
 			cxmlini.GetSettings(help.XMLPath(), "oclcapi", "metadatakey", "", ref sTemp);
 			// Credentials are stored encrypted in the settings file and decrypted with the same
 			// key they were saved with.
-			sMetaKey = help.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+			sMetaKey = help.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 			// Get the secret key
 			cxmlini.GetSettings(help.XMLPath(), "oclcapi", "secretkey", "", ref sTemp);
-			sSecretKey = help.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+			sSecretKey = help.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 			// Get the PrincipalID
 			cxmlini.GetSettings(help.XMLPath(), "oclcapi", "principalID", "", ref sTemp);
-			sPrincipalID = help.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+			sPrincipalID = help.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 			// Get principal ns
 			cxmlini.GetSettings(help.XMLPath(), "oclcapi", "principalIDNS", "", ref sTemp);
-			sPrincipalNS = help.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+			sPrincipalNS = help.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 			// Get the institution code;
 			cxmlini.GetSettings(help.XMLPath(), "oclcapi", "instcode", "", ref sTemp);

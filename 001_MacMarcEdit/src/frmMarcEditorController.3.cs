@@ -259,16 +259,11 @@ namespace Mac_MarcEdit
 			}
 			input.Close();
 			writer.Close();
-			try
-			{ System.IO.File.Delete(MyTempFile);}
-			catch { }
 
 			// Undo is registered only when at least one leader was seen; otherwise the output file
-			// is left unused.
+			// is left unused. MyTempFile is the undo copy.
 			if (bMarked)
 			{
-				// MyTempFile was deleted just above, yet it is still passed as the first path to
-				// the undo helper.
 				clsHelpers.SetSpecialUndo(this, 1, MyTempFile, OutputFile);
 			}
 			clsHelpers.MessageBox(this, "Records have been marked.  Marked data has been created as comments and will not be present when compiling records back to MARC.", "Mark Records");

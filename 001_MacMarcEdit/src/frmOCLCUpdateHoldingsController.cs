@@ -83,19 +83,19 @@ namespace Mac_MarcEdit
 
 				// Get the metadata key
 				cxmlini.GetSettings(h_methods.XMLPath(), "oclcapi", "metadatakey", "", ref sTemp);
-				sMetaKey = h_methods.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+				sMetaKey = h_methods.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 				// Get the secret key
 				cxmlini.GetSettings(h_methods.XMLPath(), "oclcapi", "secretkey", "", ref sTemp);
-				sSecretKey = h_methods.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+				sSecretKey = h_methods.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 				// Get the PrincipalID
 				cxmlini.GetSettings(h_methods.XMLPath(), "oclcapi", "principalID", "", ref sTemp);
-				sPrincipalID = h_methods.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+				sPrincipalID = h_methods.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 				// Get principal ns
 				cxmlini.GetSettings(h_methods.XMLPath(), "oclcapi", "principalIDNS", "", ref sTemp);
-				sPrincipalNS = h_methods.Decrypt(sTemp, "DECRYPTION_KEY_PLACEHOLDER");
+				sPrincipalNS = h_methods.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
 				// Open the file to read the record numbers
 				System.IO.StreamReader oFileReader = new System.IO.StreamReader(sReturn_Value, System.Text.Encoding.GetEncoding(1252));

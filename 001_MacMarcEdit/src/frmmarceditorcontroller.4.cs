@@ -1232,15 +1232,12 @@ namespace Mac_MarcEdit
                 if ((lnRecord % Convert.ToInt32(lcPage)) != 0)
                     lnPage++;
 
-                if (lnPage != CurrentPage)
+                if (lnPage != CurrentPage + 1)
                 {
                     JumpToPage(lnPage);
-                    // The record becomes a zero-based index within the page, so 250 becomes 49.
-                    // This only happens when the page changes, so on the current page lnRecord
-                    // keeps its absolute value. A record that is an exact multiple of the page
-                    // size gives -1 here.
-                    lnRecord = (lnRecord % Convert.ToInt32(lcPage)) - 1;
                 }
+                // The record becomes a zero-based index within the page, so 250 becomes 49.
+                lnRecord = (lnRecord - 1) % Convert.ToInt32(lcPage);
 
 
                 //First Record
@@ -1259,7 +1256,7 @@ namespace Mac_MarcEdit
 
                         lnStart = lcStart + 1;
                         // The scroll range starts one character past the marker's "=".
-                        if (((lnRecord + 1) == lnIndex))
+                        if ((lnRecord == lnIndex))
                         {
                             //if we are here - then we should scroll to the term in question...
                             rEdit.ScrollRangeToVisible(new Foundation.NSRange(lnStart, 1));

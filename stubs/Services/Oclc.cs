@@ -227,8 +227,9 @@ namespace Services
             {
                 sOut += "<ddc><mostPopular holdings=\"1\" nsfa=\"" + SecurityElement.Escape(sDdc) + "\" sfa=\"" + SecurityElement.Escape(sDdc) + "\"/></ddc>";
             }
+            // A summary leaves out the FAST headings, as the full answer alone carries them.
             sOut += "<fast><headings>";
-            foreach (XmlNode n in w.SelectNodes("*[local-name()='datafield'][starts-with(@tag,'6')][*[@code='2']='fast']"))
+            foreach (XmlNode n in w.SelectNodes(bSummary ? "*[false()]" : "*[local-name()='datafield'][starts-with(@tag,'6')][*[@code='2']='fast']"))
             {
                 XmlNode objId = n.SelectSingleNode("*[@code='0']");
                 XmlNode objA = n.SelectSingleNode("*[@code='a']");
