@@ -61,7 +61,8 @@ namespace MacMarcEdit.Tests
 
                 string output = run.Run("click cmdPreferences\nprint txtMarcEditorRecordsPerPage\nprint rdKD\n" +
                     "set txtMarcEditorRecordsPerPage 1\nuncheck rdKD\ncheck rdCForm\nset cmbEditorFontName Courier\n" +
-                    "set cmb_file_encoding 1252\nuncheck ckMARC21\n" +
+                    "set cmb_file_encoding 1252\nuncheck ckMARC21\nset txtMARCXML " + run.UserData + "xslt/MARC21slim2Mnemonic.xsl\n" +
+                    "check ckILSEnable\nset cmbILSProfile local\nset txtILSHostName " + run.Home + "/catalogue.db\n" +
                     "click cmdLocationTaskFolderOpen\n" + shared + "\nprint txtLocationsTaskFolder\n" +
                     "click cmdCopyLocalFiles\nclick cmdOk\nclick MarcEditorButton\nclick mnuFileOpen\n" + mrk + "\nprint EditForm\nquit\n");
 
@@ -78,6 +79,10 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("<marc21_format>0<", config);
                 Assert.Contains("<defaultencoding>1252<", config);
                 Assert.Contains("<name>Courier</name>", config);
+                Assert.Contains("<marcxml>" + run.UserData + "xslt/MARC21slim2Mnemonic.xsl<", config);
+                Assert.Contains("<ils_enabled>1<", config);
+                Assert.Contains("<ils_name>local<", config);
+                Assert.Contains("<ils_hostname>" + run.Home + "/catalogue.db<", config);
                 Assert.Contains("<task_folder>" + shared + "/</task_folder>", config);
                 // The task list is made inside the chosen folder, and the local tasks go there.
                 Assert.Contains("Local task\t", File.ReadAllText(Path.Combine(shared, "_tasks.txt")));

@@ -290,9 +290,11 @@ namespace MacMarcEdit.Tests
                 string output = Edit(run,
                     "click mnuEditReplace\nset txtReplaceFind Cats\nset txtReplaceReplace Mice\nclick cmdReplaceAll\n" +
                     "click mnuToolsEditIndicators\nset txtEditIndicatorsField 650\nset txtEditIndicatorsReplaceIndicators 17\nclick cmdEditIndicatorsProcess\nprint rEdit\n" +
-                    "click mnuEditSpecialUndo\nprint rEdit\n");
+                    "click mnuEditSpecialUndo\nprint rEdit\n" +
+                    "click mnuEditShortcutsMarkRecords\nclick mnuEditSpecialUndo\nprint rEdit\n");
                 Assert.Contains("=650  17$aMice$vFiction.\n", output);
-                Assert.EndsWith(Records.Replace("Cats", "Mice") + "\n", output.Replace("\r", ""));
+                Assert.Contains(Records.Replace("Cats", "Mice") + "\nalert: Records have been marked.", output);
+                Assert.EndsWith(Records.Replace("Cats", "Mice") + "\n", output);
             }
         }
     }
