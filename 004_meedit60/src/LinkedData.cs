@@ -1,6 +1,6 @@
 // Linked data: the rules of which fields are linked to which vocabulary, and BuildLinks, which
-// adds the $0 URIs that melinked_data.resolve_element finds for each heading. Plain core: VIAF
-// and OCLC work identifiers (the VIAF and OCLCWORKID options) are not looked up here.
+// adds the $0 URIs that melinked_data.resolve_element finds for each heading (LC/FAST ids, VIAF).
+// Plain core: OCLC work identifiers (the OCLCWORKID option) are not looked up here.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -166,11 +166,13 @@ namespace meedit60
         }
 
         /// <summary>
-        /// Adds to each field that has a rule the $0 URI of its heading (id.loc.gov or FAST by the
-        /// rule's vocabulary), unless the field already has a $0. Options: RULESFILE (a profile
-        /// path), AUTOSUBJECT (subjects with a second indicator the rules do not name are tried
-        /// against LC), F3xx (3xx fields are left alone unless set). Raises UpdateStatus per
-        /// record. Writes sDest and returns it, "" on failure.
+        /// Adds to each field that has a rule the $0 URI of its heading, unless the field already
+        /// has a $0. Options: LCID (id.loc.gov or FAST by the rule's vocabulary), VIAF with
+        /// VIAFINDEX (the VIAF cluster of a name, from that source only when given), RULESFILE (a
+        /// profile path), AUTOSUBJECT (subjects with a second indicator the rules do not name are
+        /// tried against LC), F3xx (3xx fields are left alone unless set), LIMITCOLLECTION (only
+        /// the profile's collection of that label is asked). Raises UpdateStatus per record.
+        /// Writes sDest and returns it, "" on failure.
         /// </summary>
         public string BuildLinks(string sSource, string sDest, Hashtable htOptions)
         {
@@ -188,6 +190,11 @@ namespace meedit60
                 }
                 LoadRules(sRules, ref rules);
                 bool bAutoSubject = OptionOn(htOptions, "AUTOSUBJECT");
+                bool bLCID = OptionOn(htOptions, "LCID");
+                bool bVIAF = OptionOn(htOptions, "VIAF");
+                bool b3xx = OptionOn(htOptions, "F3xx");
+                string sLimit = htOptions["LIMITCOLLECTION"] == null ? "" : htOptions["LIMITCOLLECTION"].ToString();
+                string sViafIndex = htOptions["VIAFINDEX"] == null ? "" : htOptions["VIAFINDEX"].ToString();
 
                 melinked_data.resolve_element objResolve = new melinked_data.resolve_element();
                 objResolve.MARCEDIT_VERSION = pVersion;
@@ -201,7 +208,7 @@ namespace meedit60
                     {
                         string sLine = record[i];
                         string sTag = GetTag(sLine);
-                        if (!rules.ContainsKey(sTag) || sLine.IndexOf("$0") > -1)
+                        if (!rules.ContainsKey(sTag) || sLine.IndexOf("$0") > -1 || (sTag.StartsWith("3") && !b3xx))
                         {
                             continue;
                         }
@@ -229,24 +236,33 @@ namespace meedit60
                             continue;
                         }
                         string sKey = vocab.ToString() + "|" + sHeading;
-                        string sUri;
-                        if (cache.ContainsKey(sKey))
+                        string sUri = "";
+                        if (bLCID && cache.ContainsKey(sKey))
                         {
                             sUri = (string)cache[sKey];
                         }
-                        else
+                        else if (bLCID)
                         {
                             Hashtable ht = new Hashtable();
-                            sUri = objResolve.ResolveTerm(sHeading, vocab, "", ref ht, "", "");
+                            sUri = objResolve.ResolveTerm(sHeading, vocab, sLimit, ref ht, "", "");
                             if (string.IsNullOrEmpty(sUri) && ht["X-URI"] != null)
                             {
                                 sUri = ht["X-URI"].ToString();
                             }
                             cache[sKey] = sUri ?? "";
                         }
-                        if (!string.IsNullOrEmpty(sUri))
+                        string sViaf = "";
+                        if (bVIAF && (sTag.EndsWith("00") || sTag.EndsWith("10") || sTag.EndsWith("11")))
                         {
-                            string sNewLine = sLine + "$0" + sUri;
+                            if (!cache.ContainsKey("VIAF|" + sHeading))
+                            {
+                                cache["VIAF|" + sHeading] = objResolve.ResolveVIAF(sHeading, sViafIndex);
+                            }
+                            sViaf = (string)cache["VIAF|" + sHeading];
+                        }
+                        if (!string.IsNullOrEmpty(sUri) || sViaf.Length > 0)
+                        {
+                            string sNewLine = sLine + (string.IsNullOrEmpty(sUri) ? "" : "$0" + sUri) + (sViaf.Length > 0 ? "$0" + sViaf : "");
                             LogChange(r + 1, sLine, sNewLine, "Build Links");
                             record[i] = sNewLine;
                         }

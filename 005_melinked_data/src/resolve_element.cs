@@ -27,6 +27,7 @@ namespace melinked_data
         private const string DEFAULT_NAMES = "http://id.loc.gov/authorities/names/";
         private const string DEFAULT_SUBJECTS = "http://id.loc.gov/authorities/subjects/";
         private const string DEFAULT_FAST = "http://id.worldcat.org/fast/";
+        private const string DEFAULT_VIAF = "http://viaf.org/viaf/";
 
         public string MARCEDIT_VERSION { get; set; }
         public int Timeout { get; set; }
@@ -289,8 +290,14 @@ namespace melinked_data
                         {
                             continue;
                         }
-                        if (!string.IsNullOrEmpty(sIndex) && sLabel != sIndex.ToLower())
+                        if (!string.IsNullOrEmpty(sIndex))
                         {
+                            // A limit to one collection asks that collection whatever the service.
+                            if (sLabel == sIndex.ToLower())
+                            {
+                                objLC.Add(sUri);
+                                objFast.Add(sUri);
+                            }
                             continue;
                         }
                         if (sLabel.IndexOf("fast") > -1 || sName.IndexOf("fast") > -1)
@@ -307,6 +314,10 @@ namespace melinked_data
             catch
             {
             }
+            if (!string.IsNullOrEmpty(sIndex))
+            {
+                return objLC;
+            }
             if (objService == LinkResolverService.FAST)
             {
                 if (objFast.Count == 0)
@@ -321,6 +332,71 @@ namespace melinked_data
                 objLC.Add(DEFAULT_SUBJECTS);
             }
             return objLC;
+        }
+
+        /// <summary>
+        /// Looks a name up in VIAF (the profile's collection labelled or named VIAF, else the public
+        /// service): GET {uri}AutoSuggest?query={name}, and the first cluster whose heading it is
+        /// and, when sIndex (a VIAF source code, e.g. "LC") is given, that holds a record of that
+        /// source. Returns the cluster URI {uri}{viafid}, or "" when none.
+        /// </summary>
+        public string ResolveVIAF(string sTerm, string sIndex)
+        {
+            if (string.IsNullOrEmpty(sTerm) || sTerm.Trim().Length == 0)
+            {
+                return "";
+            }
+            string sBase = DEFAULT_VIAF;
+            string sProfile = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "marcedit"), "configs"), "linked_data_profile.xml");
+            try
+            {
+                XmlDocument objDoc = new XmlDocument();
+                objDoc.Load(sProfile);
+                foreach (XmlNode n in objDoc.SelectNodes("//collection"))
+                {
+                    if ((Text(n, "label") + " " + Text(n, "name")).ToLower().IndexOf("viaf") > -1 && Text(n, "uri").Length > 0)
+                    {
+                        sBase = Text(n, "uri");
+                        break;
+                    }
+                }
+            }
+            catch
+            {
+            }
+            if (!sBase.EndsWith("/"))
+            {
+                sBase += "/";
+            }
+            string sJson = "";
+            try
+            {
+                HttpWebRequest objRequest = NewRequest(sBase + "AutoSuggest?query=" + Uri.EscapeDataString(sTerm.Trim()));
+                using (HttpWebResponse objResponse = (HttpWebResponse)objRequest.GetResponse())
+                {
+                    using (StreamReader sr = new StreamReader(objResponse.GetResponseStream(), Encoding.UTF8))
+                    {
+                        sJson = sr.ReadToEnd();
+                    }
+                }
+            }
+            catch
+            {
+                return "";
+            }
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(sJson, "\\{[^{}]*\\}"))
+            {
+                if (!string.IsNullOrEmpty(sIndex) && m.Value.ToLower().IndexOf("\"" + sIndex.ToLower() + "\":") == -1)
+                {
+                    continue;
+                }
+                System.Text.RegularExpressions.Match id = System.Text.RegularExpressions.Regex.Match(m.Value, "\"viafid\"\\s*:\\s*\"([^\"]+)\"");
+                if (id.Success)
+                {
+                    return sBase + id.Groups[1].Value;
+                }
+            }
+            return "";
         }
 
         private string Text(XmlNode n, string sName)

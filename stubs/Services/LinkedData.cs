@@ -2,8 +2,9 @@
 // authority records of data/linked/<collection>/<id>.marcxml.xml: GET /authorities/names/,
 // /authorities/subjects/ and /fast/ list the collection; .../label/<heading> finds the record whose
 // 1xx heading (or a 4xx variant) is the heading and answers 302 with X-Uri and X-PrefLabel (404 when
-// none); .../<id>.marcxml.xml answers the record. GET /viaf/AutoSuggest?query=<heading> answers the
-// VIAF clusters of data/linked/viaf/ (7xx: a source's heading, $0 "(SOURCE)id") whose heading it is.
+// none); .../<id>.marcxml.xml answers the record. GET /viaf/AutoSuggest?query=<name> answers the
+// VIAF clusters of data/linked/viaf/ (7xx: a source's heading, $0 "(SOURCE)id") with a heading whose
+// words begin with the name's.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -150,7 +151,7 @@ namespace Services
         /// </summary>
         private static string AutoSuggest(string sFolder, string sQuery)
         {
-            string sWanted = Key(sQuery);
+            string sWanted = Loose(sQuery);
             StringBuilder sb = new StringBuilder("{\"query\":\"" + Json(sQuery) + "\",\"result\":[");
             bool bFirst = true;
             foreach (string sFile in Records(sFolder))
@@ -164,7 +165,7 @@ namespace Services
                 foreach (XmlNode field in objDoc.SelectNodes("//marc:datafield[starts-with(@tag,'7')]", ns))
                 {
                     string sLabel = Label(field, ns);
-                    if (sTerm == null && sWanted.Length > 0 && Key(sLabel).StartsWith(sWanted))
+                    if (sTerm == null && sWanted.Length > 0 && Loose(sLabel).StartsWith(sWanted))
                     {
                         sTerm = sLabel;
                     }
@@ -184,6 +185,12 @@ namespace Services
                 sb.Append("{\"term\":\"" + Json(sTerm.ToLowerInvariant()) + "\",\"displayForm\":\"" + Json(sTerm) + "\",\"recordID\":\"" + Id(sFile) + "\",\"viafid\":\"" + Id(sFile) + "\"" + sources + "}");
             }
             return sb.Append("]}").ToString();
+        }
+
+        /// <summary>AutoSuggest matches words, whatever the punctuation between them.</summary>
+        private static string Loose(string s)
+        {
+            return Regex.Replace(Regex.Replace(Key(s), @"[^\w\s]", " "), @"\s+", " ").Trim();
         }
 
         private static string Json(string s)

@@ -96,7 +96,11 @@ namespace MacMarcEdit.Tests
                 string mrk = run.TempFile("alma.mrk", "=LDR  00000nam  2200000 a 4500\n=100  1\\$aTwain, Mark.\n=245  10$aTom Sawyer /$cMark Twain.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=001  9910002\n=100  1\\$aCarson, Rachel.\n=245  10$aSilent spring, again /$cRachel Carson.\n\n" +
                     "=LDR  00000nx  a2200000zn 4500\n=852  0\\$bMAIN$cREFERENCE$hQH365 .O2\n=999  \\\\$aALMA_BIB_NUMBER$b9910001$c2210001\n\n");
-                Assert.Contains("alert: Records Processed: 3", run.Run("click mnuILSUpdate\nquit\n", mrk));
+                // The answers are collected on the clipboard.
+                string update = run.Run("click mnuILSUpdate\nprint GeneralPasteboard\nquit\n", mrk);
+                Assert.Contains("alert: Records Processed: 3", update);
+                Assert.Contains("<mms_id>990000000000001</mms_id>", update);
+                Assert.Contains("<holding_id>2210001</holding_id>", update);
                 Assert.Contains("<title>Silent spring, again /</title>", Get(svc.BaseUrl + "almaws/v1/bibs/9910002"));
                 // The new bib is found through Alma's SRU; it has no holdings, so it gets the template.
                 string output = run.Run("click MarcEditorButton\nclick mnuILSSearch\nset txtQuery origin\nclick cmdSearch\nselect tableResults 0\nclick cmdDownloadHoldings\n" +
