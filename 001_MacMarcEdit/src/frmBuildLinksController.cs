@@ -480,9 +480,8 @@ namespace Mac_MarcEdit
 			oOptions ["OCLCFIELD"] = txtOCLCNumb.StringValue;
 			oOptions ["F3xx"] = b3XX;
 			oOptions["LIMITCOLLECTION"] = limitCollection; 
-			// Keeps the path the output was requested at, before BuildLinks returns its own path;
-			// the undo step needs both.
-			string oldfile = testFile;
+			// Keeps the records as they were before BuildLinks; the undo step needs them.
+			string oldfile = source;
 
 			// If neither the chosen rules file nor the config profile exists, RULESFILE is left
 			// unset.

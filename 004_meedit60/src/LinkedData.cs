@@ -230,7 +230,7 @@ namespace meedit60
                         }
                         string sSubfields = sData.Length > 2 ? sData.Substring(2) : "";
                         bool bPersonal = sTag.EndsWith("00");
-                        string sHeading = objResolve.NormalizeNameEx(sSubfields, rule.subfield, bPersonal);
+                        string sHeading = sTag.StartsWith("6") ? objResolve.NormalizeSubjectEx(sSubfields, rule.subfield, false) : objResolve.NormalizeNameEx(sSubfields, rule.subfield, bPersonal);
                         if (string.IsNullOrEmpty(sHeading))
                         {
                             continue;

@@ -290,14 +290,8 @@ namespace melinked_data
                         {
                             continue;
                         }
-                        if (!string.IsNullOrEmpty(sIndex))
+                        if (!string.IsNullOrEmpty(sIndex) && sLabel != sIndex.ToLower())
                         {
-                            // A limit to one collection asks that collection whatever the service.
-                            if (sLabel == sIndex.ToLower())
-                            {
-                                objLC.Add(sUri);
-                                objFast.Add(sUri);
-                            }
                             continue;
                         }
                         if (sLabel.IndexOf("fast") > -1 || sName.IndexOf("fast") > -1)
@@ -316,7 +310,8 @@ namespace melinked_data
             }
             if (!string.IsNullOrEmpty(sIndex))
             {
-                return objLC;
+                // Limited to one collection: no other is asked.
+                return objService == LinkResolverService.FAST ? objFast : objLC;
             }
             if (objService == LinkResolverService.FAST)
             {

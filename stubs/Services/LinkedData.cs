@@ -1,6 +1,6 @@
 // A stand-in for the linked-data services id.loc.gov (LC names and subjects), FAST and VIAF over the
 // authority records of data/linked/<collection>/<id>.marcxml.xml: GET /authorities/names/,
-// /authorities/subjects/ and /fast/ list the collection; .../label/<heading> finds the record whose
+// /authorities/subjects/, /fast/ and /viaf/ list the collection; .../label/<heading> finds the record whose
 // 1xx heading (or a 4xx variant) is the heading and answers 302 with X-Uri and X-PrefLabel (404 when
 // none); .../<id>.marcxml.xml answers the record. GET /viaf/AutoSuggest?query=<name> answers the
 // VIAF clusters of data/linked/viaf/ (7xx: a source's heading, $0 "(SOURCE)id") with a heading whose
@@ -30,12 +30,8 @@ namespace Services
             string sFolder = Path.Combine(Path.Combine(dataPath, "linked"), sCollection);
             string sBase = "http://" + context.Request.Url.Authority + "/" + m.Groups[1].Value + "/";
             string sRest = Uri.UnescapeDataString(m.Groups[3].Value);
-            if (sCollection == "viaf")
+            if (sCollection == "viaf" && sRest == "AutoSuggest")
             {
-                if (sRest != "AutoSuggest")
-                {
-                    return false;
-                }
                 Program.Reply(context, 200, "application/json", AutoSuggest(sFolder, context.Request.QueryString["query"] ?? ""));
                 return true;
             }
@@ -45,12 +41,12 @@ namespace Services
                 foreach (string sFile in Records(sFolder))
                 {
                     string sId = Id(sFile);
-                    sb.Append("<li><a href=\"" + sBase + sId + "\">" + System.Security.SecurityElement.Escape(Headings(sFile)[0]) + "</a></li>\n");
+                    sb.Append("<li><a href=\"" + sBase + sId + "\">" + System.Security.SecurityElement.Escape(Headings(sFile, "147")[0]) + "</a></li>\n");
                 }
                 Program.Reply(context, 200, "text/html", sb.Append("</ul></body></html>\n").ToString());
                 return true;
             }
-            if (sRest.StartsWith("label/"))
+            if (sRest.StartsWith("label/") && sCollection != "viaf")
             {
                 string sWanted = Key(sRest.Substring("label/".Length));
                 foreach (string sFile in Records(sFolder))
@@ -99,17 +95,17 @@ namespace Services
             return sName.Substring(0, sName.Length - ".marcxml.xml".Length);
         }
 
-        /// <summary>The 1xx heading of the record first, then its 4xx variants, as labels.</summary>
-        private static List<string> Headings(string sFile)
+        /// <summary>The 1xx heading of the record first, then its 4xx variants (and 7xx, when asked), as labels.</summary>
+        private static List<string> Headings(string sFile, string sTags = "14")
         {
             List<string> objHeadings = new List<string>();
             XmlDocument objDoc = new XmlDocument();
             objDoc.Load(sFile);
             XmlNamespaceManager ns = new XmlNamespaceManager(objDoc.NameTable);
             ns.AddNamespace("marc", "http://www.loc.gov/MARC21/slim");
-            foreach (string sTags in new string[] { "1", "4" })
+            foreach (char cTag in sTags)
             {
-                foreach (XmlNode field in objDoc.SelectNodes("//marc:datafield[starts-with(@tag,'" + sTags + "')]", ns))
+                foreach (XmlNode field in objDoc.SelectNodes("//marc:datafield[starts-with(@tag,'" + cTag + "')]", ns))
                 {
                     objHeadings.Add(Label(field, ns));
                 }

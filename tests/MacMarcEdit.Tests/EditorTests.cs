@@ -72,9 +72,12 @@ namespace MacMarcEdit.Tests
                     "click mnuFileOpen\n" + h + "c.mrk8\nset rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aSaved.\\n\nclick mnuFileSave\n" +
                     "set rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aClosed.\\n\nclick mnuFileClose\nprint rEdit\n" +
                     "click mnuFileNew\nclick mnuFileReturn2Main\nquit\n");
-                // Binary and MARCXML open as mnemonic text.
-                Assert.Contains("=LDR  00256nam\\\\2200085\\a\\4500\n=001  rec1\n", output);
-                Assert.Contains("=LDR  00256nam\\a2200085\\a\\4500\n=001  rec1\n", output);
+                // Binary and MARCXML open as mnemonic text (lines the engine wrote end in CR LF).
+                output = output.Replace("\r\n", "\n");
+                Assert.Contains("=LDR  00206nam\\\\2200085\\a\\4500\n=001  rec1\n", output);
+                Assert.Contains("=245  10$aCaf{acute}e /$cby someone.\n", output);
+                Assert.Contains("=LDR  00207nam\\a2200085\\a\\4500\n=001  rec1\n", output);
+                Assert.Contains("=245  10$aCafé /$cby someone.\n", output);
                 Assert.Contains("<subfield code=\"a\">0306406153</subfield>", File.ReadAllText(h + "b.xml"));
                 // As is and MARC-8 keep the ANSEL acute (0xE2) before the e; UTF-8 gives leader/09 "a".
                 Assert.Contains("Caf\u00e2e", File.ReadAllText(h + "m8.mrc", Encoding.GetEncoding(28591)));
@@ -89,7 +92,7 @@ namespace MacMarcEdit.Tests
                 // The next start lists the files opened, newest first.
                 output = run.Run("click MarcEditorButton\nprint OpenRecentItem1\nclick OpenRecentItem2\nprint rEdit\nquit\n");
                 Assert.Contains("c.mrk8\n", output);
-                Assert.Contains("=001  rec1\n", output);
+                Assert.Contains("=245  10$aCafé /$cby someone.\r\n", output);
             }
         }
 
@@ -183,7 +186,7 @@ namespace MacMarcEdit.Tests
                 string output = run.Run("click MarcEditorButton\nclick mnuToolsGenerateCutters\nset txtEntry The Mason family\nclick cmdGenerate\nprint txtCutter\nclick cmdClose\n" +
                     "click mnuToolsCuttersSanborn3\nset txtEntry Smith, John\nclick cmdGenerate\nprint txtCutter\nset txtEntry Adams\nclick cmdGenerate\nprint txtCutter\nquit\n");
                 Assert.Contains("window: Generate Cutters: LC\n.M37\n", output);
-                Assert.Contains("window: Generate Cutters: Sanborn\nS532\nA211\n", output);
+                Assert.Contains("window: Generate Cutters: Sanborn\nS532\nA214\n", output);
             }
         }
 

@@ -135,12 +135,22 @@ namespace MacMarcEdit.Tests
         public void PluginsRunFromMenusAndManagerQueuesInstallAndRemoval()
         {
             using (var run = new ProgramRunner())
+            using (var svc = ServiceRunner.Services(Path.Combine(run.Home, "site")))
             {
+                // The plug-in list and downloads come from the stand-in, also for the update check at start.
+                run.Environment["http_proxy"] = svc.BaseUrl;
                 run.Run("quit\n");
                 string plugins = run.UserData + "plugins";
                 string outA = Path.Combine(run.Home, "a.txt");
                 string outB = Path.Combine(run.Home, "b.txt");
                 string outEd = Path.Combine(run.Home, "ed.txt");
+                string site = Path.Combine(run.Home, "site/updates/plugins");
+                string zipped = Path.Combine(run.Home, "zipped");
+                BuildPlugin(zipped, "PlugB", "Plug B", "        public void Startup() { File.WriteAllText(@\"" + outB + "\", \"B\"); }");
+                Directory.CreateDirectory(site);
+                new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(site, "PlugB.zip"), zipped, false, "");
+                File.WriteAllText(Path.Combine(site, "mac_plugins.txt"),
+                    "Plug B\thttp://marcedit.example/software/plugins/PlugB.zip\tSays B\t1.0.0\n");
 
                 // From the editor, a plug-in's Startup gets the editor as IHost.
                 string ed = BuildPlugin(plugins, "PlugEd", "Editor Plug", "        public void Startup(Interfaces.IHost host) { File.WriteAllText(@\"" + outEd + "\", host.GetText); }");
@@ -152,19 +162,8 @@ namespace MacMarcEdit.Tests
 
                 // From the main window: Startup().
                 BuildPlugin(plugins, "PlugA", "Plug A", "        public void Startup() { File.WriteAllText(@\"" + outA + "\", parent_window.GetType().Name); }");
-                string site = Path.Combine(run.Home, "site");
-                string zipped = Path.Combine(run.Home, "zipped");
-                BuildPlugin(zipped, "PlugB", "Plug B", "        public void Startup() { File.WriteAllText(@\"" + outB + "\", \"B\"); }");
-                Directory.CreateDirectory(Path.Combine(site, "updates/plugins"));
-                new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(site, "updates/plugins/PlugB.zip"), zipped, false, "");
-                File.WriteAllText(Path.Combine(site, "updates/plugins/mac_plugins.txt"),
-                    "Plug B\thttp://marcedit.example/software/plugins/PlugB.zip\tSays B\t1.0.0\n");
-                using (var svc = ServiceRunner.Services(site))
-                {
-                    run.Environment["http_proxy"] = svc.BaseUrl;
-                    output = run.Run("select mnuPlugins 0\nclick mnuPluginOpenPluginManager\nprint tbInstalledPlugins\nprint tbAvailablePlugins\n" +
-                        "select tbAvailablePlugins 0\nclick cmdDownload\nselect tbInstalledPlugins 0\nclick cmdRemove\nquit\n");
-                }
+                output = run.Run("select mnuPlugins 0\nclick mnuPluginOpenPluginManager\nprint tbInstalledPlugins\nprint tbAvailablePlugins\n" +
+                    "select tbAvailablePlugins 0\nclick cmdDownload\nselect tbInstalledPlugins 0\nclick cmdRemove\nquit\n");
                 Assert.Equal("MainWindowController", File.ReadAllText(outA));
                 Assert.Contains("Plug A\tPlugA\t1.0.0", output);
                 Assert.Contains("Plug B\thttp://marcedit.example/software/plugins/PlugB.zip\tSays B\t1.0.0", output);
