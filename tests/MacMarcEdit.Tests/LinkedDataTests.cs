@@ -48,7 +48,7 @@ namespace MacMarcEdit.Tests
                 string output = run.Run("click mnuToolsBuildLinks\nset txtSource " + records + "\nset txtSave " + run.Home + "/out.mrk\ncheck ckLCID\nclick cmdProcess\nquit\n");
                 Assert.Contains("alert: Finished Processing", output);
                 string names = svc.BaseUrl + "authorities/names/", subjects = svc.BaseUrl + "authorities/subjects/";
-                string result = File.ReadAllText(run.Home + "/out.mrk");
+                string result = File.ReadAllText(run.Home + "/out.mrk").Replace("\r", "");
                 // A variant name finds its authority; LC subjects by ind2 0, FAST by ind2 7.
                 Assert.Contains("=100  1\\$aClemens, Samuel Langhorne,$d1835-1910.$0" + names + "n79021164\n", result);
                 Assert.Contains("=650  \\0$aWhales.$0" + subjects + "sh85146352\n=650  \\7$aWhales.$2fast$0" + svc.BaseUrl + "fast/fst01170012\n", result);
@@ -77,7 +77,7 @@ namespace MacMarcEdit.Tests
                     "<field tag=\"650\" subfields=\"a\"><ind2 value=\"0\">lcsh</ind2></field></rules></marcedit_linked_data_profile>");
                 string options = run.TempFile("options.mrk", "=LDR  00000nam  2200000 a 4500\n=001  o1\n=100  1\\$aMelville, Herman,$d1819-1891.\n=370  \\\\$cUnited States.\n" +
                     "=650  \\4$aWhaling.\n=650  \\0$aWhales.\n\n");
-                run.Run("click mnuToolsConvert\nquit\n");
+                run.Run("", "-s", records, "-d", run.Home + "/in.mrc");
                 string open = "click mnuToolsBuildLinks\nset txtRules " + rules + "\nset txtSource " + options + "\n";
                 run.Run(open + "set txtSave " + run.Home + "/viaf.mrk\ncheck ckdVIAF\nclick cmdProcess\n" +
                     open + "set txtSave " + run.Home + "/lc.mrk\ncheck ckLCID\ncheck ckdVIAF\nset cmbViafID LC (NACO)\ncheck ckProcess3xx\ncheck ckAutoDetect\nclick cmdProcess\n" +
@@ -89,6 +89,12 @@ namespace MacMarcEdit.Tests
                 Assert.Equal("=LDR  00000nam  2200000 a 4500\n=001  o1\n=100  1\\$aMelville, Herman,$d1819-1891.$0" + svc.BaseUrl + "authorities/names/n79006936\n" +
                     "=370  \\\\$cUnited States.$0" + svc.BaseUrl + "authorities/names/n78095330\n=650  \\4$aWhaling.$0" + svc.BaseUrl + "authorities/subjects/sh85146375\n" +
                     "=650  \\0$aWhales.$0" + svc.BaseUrl + "authorities/subjects/sh85146352\n\n", File.ReadAllText(run.Home + "/lc.mrk"));
+                // MARC in and out, limited to LC subjects: no name, FAST or VIAF is asked.
+                run.Run("", "-s", run.Home + "/out.mrc", "-d", run.Home + "/out.mrk");
+                string result = File.ReadAllText(run.Home + "/out.mrk").Replace("\r", "");
+                Assert.Contains("=100  1\\$aClemens, Samuel Langhorne,$d1835-1910.\n", result);
+                Assert.Contains("=650  \\0$aWhales.$0" + svc.BaseUrl + "authorities/subjects/sh85146352\n=650  \\7$aWhales.$2fast\n", result);
+                Assert.Contains("=651  \\0$aUnited States$xHistory$yCivil War, 1861-1865.$0" + svc.BaseUrl + "authorities/subjects/sh85140201\n", result);
             }
         }
 
