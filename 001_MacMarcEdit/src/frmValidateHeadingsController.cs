@@ -1185,7 +1185,7 @@ namespace Mac_MarcEdit
                 string sXsltFile = "";
                 // The user-configured XSLT is preferred, and the bundled stylesheet is the
                 // fallback when the setting is empty or the file is missing.
-                cxmlini.GetSettings(helper.XSLTPath(), "xslt", "marcxml", "", ref sXsltFile);
+                cxmlini.GetSettings(helper.XMLPath(), "xslt", "marcxml", "", ref sXsltFile);
                 if (sXsltFile.Trim() == "" || !File.Exists(sXsltFile))
                 {
                     sXsltFile = helper.UserDataPath() + "xslt/MARC21slim2Mnemonic.xsl";

@@ -252,7 +252,7 @@ namespace meedit60
                             cache[sKey] = sUri ?? "";
                         }
                         string sViaf = "";
-                        if (bVIAF && (sTag.EndsWith("00") || sTag.EndsWith("10") || sTag.EndsWith("11")))
+                        if (bVIAF && (sLimit.Length == 0 || sLimit.ToLower().IndexOf("viaf") > -1) && (sTag.EndsWith("00") || sTag.EndsWith("10") || sTag.EndsWith("11")))
                         {
                             if (!cache.ContainsKey("VIAF|" + sHeading))
                             {

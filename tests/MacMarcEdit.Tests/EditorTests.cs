@@ -147,6 +147,40 @@ namespace MacMarcEdit.Tests
         }
 
         [Fact]
+        public void TemporaryCopiesLeaveTheDocumentTheUsersFile()
+        {
+            using (var run = new ProgramRunner())
+            {
+                Setting(run, "logging_editor", "true");
+                string sFile = run.TempFile("a.mrk", Records);
+                // The log manager works on a snapshot of the editor; Save still writes the file opened.
+                string output = run.Run("click mnuReportsAdvancedLogManagement\nclick cmdClose\n" +
+                    "set rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aAfter.\\n\nclick mnuFileSave\nprint lbStatus\nquit\n", sFile);
+                Assert.Contains("a.mrk saved in", output);
+                Assert.Equal("=LDR  00000nam  2200000 a 4500\n=245  10$aAfter.\n", File.ReadAllText(sFile));
+            }
+        }
+
+        [Fact]
+        public void ModsFileOpensAsMnemonic()
+        {
+            using (var run = new ProgramRunner())
+            {
+                string sXsl = run.TempFile("mods2marc.xsl",
+                    "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" xmlns:m=\"http://www.loc.gov/mods/v3\" xmlns=\"http://www.loc.gov/MARC21/slim\">" +
+                    "<xsl:template match=\"/\"><collection><xsl:for-each select=\"//m:mods\"><record><leader>00000nam a2200000 a 4500</leader>" +
+                    "<datafield tag=\"245\" ind1=\"0\" ind2=\"0\"><subfield code=\"a\"><xsl:value-of select=\"m:titleInfo/m:title\"/></subfield></datafield>" +
+                    "</record></xsl:for-each></collection></xsl:template></xsl:stylesheet>");
+                string sMods = run.TempFile("m.xml", "<?xml version=\"1.0\"?><modsCollection xmlns=\"http://www.loc.gov/mods/v3\"><mods><titleInfo><title>Mods title</title></titleInfo></mods></modsCollection>");
+                run.Run("quit\n");
+                string config = run.UserData + "configs/config.xml";
+                File.WriteAllText(config, File.ReadAllText(config).Replace("<xslt>", "<xslt><translations><mods><tomarc>" + sXsl + "</tomarc></mods></translations>"));
+                string output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + sMods + "\nprint rEdit\nquit\n");
+                Assert.Contains("=245  00$aMods title", output);
+            }
+        }
+
+        [Fact]
         public void ClipboardConvertsToMarc8AndBackToUtf8()
         {
             using (var run = new ProgramRunner())

@@ -89,7 +89,7 @@ namespace MacMarcEdit.Tests
                 Assert.Equal("=LDR  00000nam  2200000 a 4500\n=001  o1\n=100  1\\$aMelville, Herman,$d1819-1891.$0" + svc.BaseUrl + "authorities/names/n79006936\n" +
                     "=370  \\\\$cUnited States.$0" + svc.BaseUrl + "authorities/names/n78095330\n=650  \\4$aWhaling.$0" + svc.BaseUrl + "authorities/subjects/sh85146375\n" +
                     "=650  \\0$aWhales.$0" + svc.BaseUrl + "authorities/subjects/sh85146352\n\n", File.ReadAllText(run.Home + "/lc.mrk"));
-                // MARC in and out, limited to LC subjects: no name, FAST or VIAF is asked.
+                // MARC in and out, limited to LC subjects: neither LC names nor FAST is asked.
                 run.Run("", "-s", run.Home + "/out.mrc", "-d", run.Home + "/out.mrk");
                 string result = File.ReadAllText(run.Home + "/out.mrk").Replace("\r", "");
                 Assert.Contains("=100  1\\$aClemens, Samuel Langhorne,$d1835-1910.\n", result);
@@ -127,15 +127,16 @@ namespace MacMarcEdit.Tests
                 string source = run.TempFile("vh.mrk", "=LDR  00000nam a2200000 a 4500\n=001  v1\n=100  1\\$aBell, Currer,$d1816-1855.\n=245  10$aJane Eyre.\n=650  \\0$aWhales.\n" +
                     "=700  1\\$aMelville, Herman,$d1819-1891.\n\n" +
                     "=LDR  00000nam a2200000 a 4500\n=001  v2\n=100  1\\$aNobody, Jane.\n=245  10$aNo such book.\n=650  \\0$aDragons.\n\n");
-                string output = run.Run("click mnuToolsValidateHeadings\nset txtSource " + source + "\ncheck ckAuthorize1xx\ncheck ckAuthorize6xx\ncheck ckCorrectVariants\ncheck ckAddUris\n" +
-                    "check ckGenerateBriefAuthorities\nset txtAuthorities " + run.Home + "/auth.mrk\nclick cmdProcess\nprint txtResultsView\nclick cmdClose\nclick cmdExtract\nprint rEdit\nquit\n");
+                string output = run.Run("click mnuReportsValidateHeadings\ncheck ckAuthorize1xx\ncheck ckAuthorize6xx\ncheck ckCorrectVariants\ncheck ckAddUris\n" +
+                    "check ckGenerateBriefAuthorities\nset txtAuthorities " + run.Home + "/auth.mrk\nclick cmdProcess\nprint txtResultsView\nclick cmdClose\nprint rEdit\n" +
+                    "click cmdExtract\nprint rEdit\nquit\n", source);
                 string names = svc.BaseUrl + "authorities/names/";
                 Assert.Contains("Total Records: 2\nRecords with Invalid Headings: 1\n", output);
                 Assert.Contains("1xx Variants Found: 1\n", output);
                 Assert.Contains("Term in Record: Bell, Currer, 1816-1855\nLC Preferred Term: Brontë, Charlotte, 1816-1855\nURL: " + names + "n80126288\n", output);
                 Assert.Contains("Heading not found for: Nobody, Jane\nHeading automatically generate for: Nobody, Jane\nHeading not found for: Dragons\n", output);
-                // The source is rewritten: the variant corrected from the authority, URIs added.
-                string result = File.ReadAllText(source);
+                // The editor's records: the variant corrected from the authority, URIs added.
+                string result = output.Substring(output.IndexOf("closed: frmResults"));
                 Assert.Contains("=100  1\\$aBrontë, Charlotte,$d1816-1855$0" + names + "n80126288\n", result);
                 Assert.Contains("=650  \\0$aWhales.$0" + svc.BaseUrl + "authorities/subjects/sh85146352\n=700  1\\$aMelville, Herman,$d1819-1891.$0" + names + "n79006936\n", result);
                 Assert.Contains("=650  \\0$aDragons.\n", result);

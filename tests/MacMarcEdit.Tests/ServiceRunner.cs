@@ -73,17 +73,11 @@ namespace MacMarcEdit.Tests
 
         public void Dispose()
         {
-            try
+            if (!process.HasExited)
             {
-                process.StandardInput.WriteLine("quit");
-                if (!process.WaitForExit(3000))
-                {
-                    process.Kill();
-                }
+                process.Kill();
             }
-            catch (InvalidOperationException)
-            {
-            }
+            process.WaitForExit();
             process.Dispose();
         }
     }
