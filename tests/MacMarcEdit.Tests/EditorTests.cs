@@ -64,7 +64,7 @@ namespace MacMarcEdit.Tests
                 string sMrk = run.TempFile("a.mrk", Records);
                 string h = run.Home + "/";
                 string output = run.Run(
-                    "click MarcEditorButton\nclick mnuFileOpen\n" + sMrk + "\n" +
+                    "click MarcEditorButton\nclick mnuFileOpen\n" + sMrk + "\nclick mnuFileSaveAs\n" + h + "x.mrk\n" +
                     "click mnuFileSaveAs\n" + h + "b.mrc\nclick mnuFileSaveAs\n" + h + "b.xml\nclick mnuFileSaveAs\n" + h + "c.mrk8\n" +
                     "click mnuFileCompile\n" + h + "asis.mrc\nclick mnuFileCompileToMARC8\n" + h + "m8.mrc\nclick mnuFileCompileToUTF8\n" + h + "u8.mrc\n" +
                     "click mnuFileOpen\n" + h + "b.mrc\nprint rEdit\n" +
@@ -78,6 +78,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=245  10$aCaf{acute}e /$cby someone.\n", output);
                 Assert.Contains("=LDR  00207nam\\a2200085\\a\\4500\n=001  rec1\n", output);
                 Assert.Contains("=245  10$aCafé /$cby someone.\n", output);
+                Assert.Equal(Records, File.ReadAllText(h + "x.mrk"));
                 Assert.Contains("<subfield code=\"a\">0306406153</subfield>", File.ReadAllText(h + "b.xml"));
                 // As is and MARC-8 keep the ANSEL acute (0xE2) before the e; UTF-8 gives leader/09 "a".
                 Assert.Contains("Caf\u00e2e", File.ReadAllText(h + "m8.mrc", Encoding.GetEncoding(28591)));
@@ -107,7 +108,6 @@ namespace MacMarcEdit.Tests
                     "print txtLastPage\nclick cmdNext\nprint rEdit\nclick cmdLast\nprint rEdit\nclick cmdPrevious\nprint txtFirstPage\n" +
                     "click cmdFirst\nprint rEdit\nclick mnuEditJump2Page\nset txtInput 3\nclick cmdOK\nprint txtFirstPage\n" +
                     "click mnuEditJump2Record\nset txtInput 4\nclick cmdOK\nprint txtFirstPage\nquit\n", sFile);
-                string[] parts = output.Split(new string[] { "=LDR" }, StringSplitOptions.None);
                 Assert.Contains("\n3\n", output);
                 Assert.Contains("=001  r3\n=245  10$aTitle 3.\n\n=LDR  00000nam  2200000 a 4500\n=001  r4\n", output);
                 Assert.Contains("=001  r5\n=245  10$aTitle 5.\n\n\n2\n", output);
