@@ -19,6 +19,19 @@ namespace MacMarcEdit.Tests
         }
 
         [Fact]
+        public void MarcFileNamedOnTheCommandLineOpensInMarcTools()
+        {
+            using (var run = new ProgramRunner())
+            {
+                string sFile = run.TempFile("records.mrc", "");
+                string output = run.Run("print txtSource\nprint txtSave\nquit\n", sFile);
+                Assert.Contains("window: MarcTools", output);
+                Assert.Contains(sFile, output);
+                Assert.Contains(run.TempFile("records.mrk"), output);
+            }
+        }
+
+        [Fact]
         public void VersionStampDecidesWhetherSettingsAreExtractedAgain()
         {
             using (var run = new ProgramRunner())
