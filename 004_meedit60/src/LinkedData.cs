@@ -1,11 +1,12 @@
 // Linked data: the rules of which fields are linked to which vocabulary, and BuildLinks, which
 // adds the $0 URIs that melinked_data.resolve_element finds for each heading (LC/FAST ids, VIAF).
-// Plain core: OCLC work identifiers (the OCLCWORKID option) are not looked up here.
+// With OCLCWORKID, the OCLC work URI of each record's OCLC number, asked of OCLC Classify, is added as a 758.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace meedit60
@@ -171,7 +172,8 @@ namespace meedit60
         /// VIAFINDEX (the VIAF cluster of a name, from that source only when given), RULESFILE (a
         /// profile path), AUTOSUBJECT (subjects with a second indicator the rules do not name are
         /// tried against LC), F3xx (3xx fields are left alone unless set), LIMITCOLLECTION (only
-        /// the profile's collection of that label is asked). Raises UpdateStatus per record.
+        /// the profile's collection of that label is asked), OCLCWORKID with OCLCFIELD (the OCLC work
+        /// URI as a 758, see AddWorkId). Raises UpdateStatus per record.
         /// Writes sDest and returns it, "" on failure.
         /// </summary>
         public string BuildLinks(string sSource, string sDest, Hashtable htOptions)
@@ -195,6 +197,8 @@ namespace meedit60
                 bool b3xx = OptionOn(htOptions, "F3xx");
                 string sLimit = htOptions["LIMITCOLLECTION"] == null ? "" : htOptions["LIMITCOLLECTION"].ToString();
                 string sViafIndex = htOptions["VIAFINDEX"] == null ? "" : htOptions["VIAFINDEX"].ToString();
+                bool bWorkID = OptionOn(htOptions, "OCLCWORKID");
+                string sOclcField = htOptions["OCLCFIELD"] == null || htOptions["OCLCFIELD"].ToString().Trim().Length == 0 ? "001" : htOptions["OCLCFIELD"].ToString().Trim();
 
                 melinked_data.resolve_element objResolve = new melinked_data.resolve_element();
                 objResolve.MARCEDIT_VERSION = pVersion;
@@ -267,10 +271,102 @@ namespace meedit60
                             record[i] = sNewLine;
                         }
                     }
+                    if (bWorkID)
+                    {
+                        AddWorkId(record, r + 1, sOclcField, objResolve, cache);
+                    }
                     RaiseUpdateStatus();
                 }
                 WriteRecords(sDest, records);
                 return sDest;
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// Adds to the record a 758 with the OCLC work URI of its OCLC number, taken from sField (a
+        /// control field such as 001, or TAG$s such as 035$a where the value carries "(OCoLC)"),
+        /// unless the record has that URI already. A number Classify does not know adds nothing.
+        /// </summary>
+        private void AddWorkId(List<string> record, int iRecord, string sField, melinked_data.resolve_element objResolve, Hashtable cache)
+        {
+            string sTag = sField.Length > 3 ? sField.Substring(0, 3) : sField;
+            string sCode = sField.Length > 4 && sField[3] == '$' ? sField.Substring(4, 1) : "";
+            string sNumber = "";
+            foreach (string sLine in record)
+            {
+                if (GetTag(sLine) != sTag)
+                {
+                    continue;
+                }
+                string[] parts = sCode.Length == 0 ? new string[] { "", GetData(sLine) } : GetData(sLine).Split('$');
+                for (int p = 1; p < parts.Length && sNumber.Length == 0; p++)
+                {
+                    if (parts[p].StartsWith(sCode) && (sCode.Length == 0 || parts[p].IndexOf("(OCoLC)") > -1))
+                    {
+                        sNumber = Regex.Replace(parts[p].Substring(sCode.Length).Replace("(OCoLC)", "").Trim(), "^(ocm|ocn|on)", "").Trim();
+                    }
+                }
+                if (Regex.IsMatch(sNumber, "^[0-9]+$"))
+                {
+                    break;
+                }
+                sNumber = "";
+            }
+            if (sNumber.Length == 0)
+            {
+                return;
+            }
+            if (!cache.ContainsKey("OWI|" + sNumber))
+            {
+                cache["OWI|" + sNumber] = ClassifyWorkId(objResolve, sNumber);
+            }
+            string sOwi = (string)cache["OWI|" + sNumber];
+            if (sOwi.Length == 0)
+            {
+                return;
+            }
+            string sUri = "http://worldcat.org/entity/work/id/" + sOwi;
+            if (record.Exists(delegate (string s) { return Regex.IsMatch(s, Regex.Escape(sUri) + "(\\$|$)"); }))
+            {
+                return;
+            }
+            string sNewLine = "=758  \\\\$4http://rdaregistry.info/Elements/m/P30135$aHas work manifested$1" + sUri;
+            int iAt = record.FindIndex(delegate (string s) { string t = GetTag(s); return t != "LDR" && string.CompareOrdinal(t, "758") > 0; });
+            record.Insert(iAt < 0 ? record.Count : iAt, sNewLine);
+            LogChange(iRecord, "", sNewLine, "Build Links");
+        }
+
+        /// <summary>
+        /// The work id (owi) that OCLC Classify gives for an OCLC number, "" when it gives none. The
+        /// address is /appsettings/oclcapi/classify_host of config.xml, else the public one.
+        /// </summary>
+        private static string ClassifyWorkId(melinked_data.resolve_element objResolve, string sNumber)
+        {
+            string sHost = "http://classify.oclc.org";
+            try
+            {
+                string sConfig = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "marcedit"), "configs"), "config.xml");
+                XmlDocument objConfig = new XmlDocument();
+                objConfig.Load(sConfig);
+                XmlNode n = objConfig.SelectSingleNode("/appsettings/oclcapi/classify_host");
+                if (n != null && n.InnerText.Trim().Length > 0)
+                {
+                    sHost = n.InnerText.Trim();
+                }
+            }
+            catch
+            {
+            }
+            try
+            {
+                XmlDocument objDoc = new XmlDocument();
+                objDoc.LoadXml(objResolve.ReadUri(sHost.TrimEnd('/') + "/classify2/Classify?oclc=" + Uri.EscapeDataString(sNumber) + "&summary=true"));
+                XmlNode objOwi = objDoc.SelectSingleNode("//*[local-name()='work']/@owi");
+                return objOwi == null ? "" : objOwi.Value.Trim();
             }
             catch
             {

@@ -99,6 +99,26 @@ namespace MacMarcEdit.Tests
         }
 
         [Fact]
+        public void BuildLinksAddsTheOclcWorkIdOfAKnownNumber()
+        {
+            using (var svc = ServiceRunner.Services())
+            using (var run = new ProgramRunner())
+            {
+                run.Run("quit\n");
+                run.EditConfig("<IsValidate>0</IsValidate>", "<IsValidate>0</IsValidate><classify_host>" + svc.BaseUrl.TrimEnd('/') + "</classify_host>");
+                string work = "=758  \\\\$4http://rdaregistry.info/Elements/m/P30135$aHas work manifested$1http://worldcat.org/entity/work/id/";
+                string source = run.TempFile("w.mrk", "=LDR  00000nam  2200000 a 4500\n=001  w1\n=035  \\\\$a(OCoLC)ocm12345\n=245  10$aKnown.\n=830  \\0$aSeries.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=001  w2\n=035  \\\\$a(OCoLC)999\n=245  10$aUnknown.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=001  w3\n=035  \\\\$a(OCoLC)823520553\n" + work + "823520553\n\n");
+                run.Run("click mnuToolsBuildLinks\nset txtSource " + source + "\nset txtSave " + run.Home + "/w.out.mrk\ncheck ckOCLCWorkID\nset txtOCLCNumb 035$a\nclick cmdProcess\nquit\n");
+                // Known: the work URI before the 8xx; unknown: nothing; already there: not again.
+                Assert.Equal("=LDR  00000nam  2200000 a 4500\n=001  w1\n=035  \\\\$a(OCoLC)ocm12345\n=245  10$aKnown.\n" + work + "12345\n=830  \\0$aSeries.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=001  w2\n=035  \\\\$a(OCoLC)999\n=245  10$aUnknown.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=001  w3\n=035  \\\\$a(OCoLC)823520553\n" + work + "823520553\n\n", File.ReadAllText(run.Home + "/w.out.mrk").Replace("\r", ""));
+            }
+        }
+
+        [Fact]
         public void LinkedDataTaskStepIsBuiltInTheTaskEditorAndRun()
         {
             using (var svc = ServiceRunner.Services())
@@ -158,8 +178,7 @@ namespace MacMarcEdit.Tests
                 Local(run, svc);
                 string xsl = run.TempFile("mine.xsl", "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" xmlns:marc=\"http://www.loc.gov/MARC21/slim\">" +
                     "<xsl:output method=\"text\"/><xsl:template match=\"/\"><xsl:for-each select=\"//marc:datafield[@tag='110']\">=110  2\\$a<xsl:value-of select=\"marc:subfield\"/> (mine)&#10;</xsl:for-each></xsl:template></xsl:stylesheet>");
-                string config = run.UserData + "configs/config.xml";
-                File.WriteAllText(config, File.ReadAllText(config).Replace("{XSLT}/MARC21slimMnemonic.xsl", xsl));
+                run.EditConfig("{XSLT}/MARC21slimMnemonic.xsl", xsl);
                 string source = run.TempFile("vh.mrk", "=LDR  00000nam  2200000 a 4500\n=001  v1\n=110  2\\$aHarper and Brothers.\n=245  10$aA title.\n\n");
                 run.Run("click mnuToolsValidateHeadings\nset txtSource " + source + "\ncheck ckAuthorize1xx\ncheck ckCorrectVariants\nclick cmdProcess\nquit\n");
                 Assert.Contains("=110  2\\$aHarper & Brothers (mine)\n", File.ReadAllText(source));
