@@ -134,7 +134,7 @@ namespace Mac_MarcEdit
 				return;
 			}
 
-			string sTag = sPattern.Substring(1, 3);
+			string sTag = sPattern.Substring(1, 3).ToUpper();
 			string sTempFile = h.GenerateTempFile();
 			string sOutFile = h.GenerateTempFile();
 			MarcEditor_Window.SaveFile(sTempFile, false, false, false);
@@ -207,17 +207,17 @@ namespace Mac_MarcEdit
 			if (bMissing && ckAlwaysAdd.State == NSCellStateValue.Off)
 				return false;
 
-			bool bHasTag = record.Exists(f => FieldTag(f) == sTag.ToUpper());
+			bool bHasTag = record.Exists(f => FieldTag(f) == sTag);
 			if (bHasTag && ckAddIfNotPresent.State == NSCellStateValue.On)
 				return false;
 			if (ckReplaceData.State == NSCellStateValue.On)
-				record.RemoveAll(f => FieldTag(f) == sTag.ToUpper());
+				record.RemoveAll(f => FieldTag(f) == sTag);
 
 			int iPos = record.Count;
 			for (int f = 0; f < record.Count; f++)
 			{
 				string sFieldTag = FieldTag(record[f]);
-				if (sFieldTag != "LDR" && string.CompareOrdinal(sFieldTag, sTag.ToUpper()) > 0)
+				if (sFieldTag != "LDR" && string.CompareOrdinal(sFieldTag, sTag) > 0)
 				{
 					iPos = f;
 					break;

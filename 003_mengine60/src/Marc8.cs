@@ -312,53 +312,38 @@ namespace mengine60
         /// <summary>As FromMnemonics; with bAscii false the ASCII mnemonics ({dollar}, {lcub}...) stay as they are.</summary>
         internal static string FromMnemonics(string s, bool bAscii)
         {
-            if (s.IndexOf('{') < 0) return s;
-            StringBuilder sb = new StringBuilder(s.Length);
-            int i = 0;
-            while (i < s.Length)
+            return ResolveMnemonics(s, delegate (string name)
             {
-                if (s[i] == '{')
+                string ascii = AsciiMnemonic(name);
+                int b;
+                if (ascii != null && bAscii)
                 {
-                    int end = s.IndexOf('}', i + 1);
-                    if (end > i)
-                    {
-                        string name = s.Substring(i + 1, end - i - 1);
-                        string ascii = AsciiMnemonic(name);
-                        int b;
-                        if (ascii != null && bAscii)
-                        {
-                            sb.Append(ascii);
-                            i = end + 1;
-                            continue;
-                        }
-                        if (nameToByte.TryGetValue(name, out b))
-                        {
-                            sb.Append((char)b);
-                            i = end + 1;
-                            continue;
-                        }
-                        if (name.Length == 2 && int.TryParse(name, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b))
-                        {
-                            sb.Append((char)b);
-                            i = end + 1;
-                            continue;
-                        }
-                        if (name.StartsWith("U+") && int.TryParse(name.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b))
-                        {
-                            sb.Append("&#x" + b.ToString("X4") + ";");
-                            i = end + 1;
-                            continue;
-                        }
-                    }
+                    return ascii;
                 }
-                sb.Append(s[i]);
-                i++;
-            }
-            return sb.ToString();
+                if (nameToByte.TryGetValue(name, out b))
+                {
+                    return ((char)b).ToString();
+                }
+                if (name.Length == 2 && int.TryParse(name, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b))
+                {
+                    return ((char)b).ToString();
+                }
+                if (name.StartsWith("U+") && int.TryParse(name.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b))
+                {
+                    return "&#x" + b.ToString("X4") + ";";
+                }
+                return null;
+            });
         }
 
         /// <summary>Resolves only the ASCII mnemonics ({dollar}, {lcub}, ...).</summary>
         internal static string AsciiMnemonicsOnly(string s)
+        {
+            return ResolveMnemonics(s, AsciiMnemonic);
+        }
+
+        /// <summary>Each {name} that resolve gives text for is replaced by it; the rest stays as it is.</summary>
+        private static string ResolveMnemonics(string s, Func<string, string> resolve)
         {
             if (s.IndexOf('{') < 0) return s;
             StringBuilder sb = new StringBuilder(s.Length);
@@ -370,10 +355,10 @@ namespace mengine60
                     int end = s.IndexOf('}', i + 1);
                     if (end > i)
                     {
-                        string ascii = AsciiMnemonic(s.Substring(i + 1, end - i - 1));
-                        if (ascii != null)
+                        string piece = resolve(s.Substring(i + 1, end - i - 1));
+                        if (piece != null)
                         {
-                            sb.Append(ascii);
+                            sb.Append(piece);
                             i = end + 1;
                             continue;
                         }

@@ -239,19 +239,10 @@ namespace mengine60
         /// <summary>Records of a binary (bIsMARC) or mnemonic file, in Unicode.</summary>
         internal List<MarcRecord> LoadRecords(string sSource, bool bIsMARC)
         {
-            if (bIsMARC || IsBinaryMarc(File.ReadAllBytes(sSource)))
-                return ReadUnicodeRecords(File.ReadAllBytes(sSource));
-            bool bUnicode;
-            string text = ReadMnemonicText(sSource, out bUnicode);
-            List<MarcRecord> list = new List<MarcRecord>();
-            foreach (MarcRecord r in MarcRecord.ParseMnemonic(text))
-            {
-                if (bUnicode)
-                    list.Add(r.Convert(Marc8.MnemonicsToUnicode));
-                else
-                    list.Add(r.Convert(s => Marc8.Decode(Marc8.FromMnemonics(s))));
-            }
-            return list;
+            byte[] data = File.ReadAllBytes(sSource);
+            if (bIsMARC || IsBinaryMarc(data))
+                return ReadUnicodeRecords(data);
+            return ReadMnemonicAs(sSource, 0);
         }
 
         internal static string TrimPunctuation(string s)

@@ -306,13 +306,7 @@ namespace meedit60
                 output.Add(sNew);
                 bChanged = true;
             }
-            if (!bChanged)
-            {
-                return "";
-            }
-            string sUndo = UndoCopy(sFile);
-            WriteLinesAsRecords(sFile, output);
-            return sUndo;
+            return WriteBack(sFile, output, bChanged);
         }
 
         /// <summary>
@@ -321,15 +315,7 @@ namespace meedit60
         /// </summary>
         private string NormalizeDisplay(string sFile, char cDelimiter)
         {
-            List<string> lines = new List<string>();
-            using (StreamReader reader = new StreamReader(sFile, pEncoding, true))
-            {
-                string sLine;
-                while ((sLine = reader.ReadLine()) != null)
-                {
-                    lines.Add(sLine);
-                }
-            }
+            List<string> lines = ReadLines(sFile);
             Regex objTagLine = new Regex(@"^\s*(LDR|[0-9]{3})(?: |\t|$)(.*)$", RegexOptions.IgnoreCase);
             List<string> output = new List<string>();
             bool bChanged = false;
@@ -377,10 +363,6 @@ namespace meedit60
                         sInd = sInd.Trim();
                     }
                     sInd = sInd.PadRight(2).Substring(0, 2).Replace(' ', '\\').Replace('_', '\\').Replace('#', '\\');
-                    if (sInd.Length > 2)
-                    {
-                        sInd = sInd.Substring(0, 2);
-                    }
                     string sSubs = iSub > -1 ? sRest.Substring(iSub) : "";
                     // " |a Title : |b sub" -> "$aTitle :$bsub"
                     sSubs = Regex.Replace(sSubs, @"\s*[" + Regex.Escape(cDelimiter.ToString()) + @"$]([a-z0-9])\s?", "\u0003$1");
@@ -390,46 +372,22 @@ namespace meedit60
                 output.Add(sNew);
                 bChanged = true;
             }
+            return WriteBack(sFile, output, bChanged);
+        }
+
+        /// <summary>
+        /// When bChanged, writes the mnemonic lines over the file, one blank line between records
+        /// (a new leader also starts one), and returns the undo copy; "" when nothing changed.
+        /// </summary>
+        private string WriteBack(string sFile, List<string> lines, bool bChanged)
+        {
             if (!bChanged)
             {
                 return "";
             }
             string sUndo = UndoCopy(sFile);
-            WriteLinesAsRecords(sFile, output);
+            WriteRecords(sFile, SplitRecords(lines, true));
             return sUndo;
-        }
-
-        /// <summary>
-        /// Writes mnemonic lines with one blank line between records (a new leader also starts
-        /// one).
-        /// </summary>
-        private void WriteLinesAsRecords(string sFile, List<string> lines)
-        {
-            List<List<string>> records = new List<List<string>>();
-            List<string> current = new List<string>();
-            foreach (string sLine in lines)
-            {
-                if (sLine.Trim().Length == 0)
-                {
-                    if (current.Count > 0)
-                    {
-                        records.Add(current);
-                        current = new List<string>();
-                    }
-                    continue;
-                }
-                if (sLine.StartsWith("=LDR") && current.Count > 0)
-                {
-                    records.Add(current);
-                    current = new List<string>();
-                }
-                current.Add(sLine);
-            }
-            if (current.Count > 0)
-            {
-                records.Add(current);
-            }
-            WriteRecords(sFile, records);
         }
 
         /// <summary>

@@ -191,18 +191,7 @@ namespace meedit60
         public string DeleteFieldBatch(ref string sFile, ref string sField, ref string sListFile, int iCompare, ref int iCount)
         {
             iCount = 0;
-            List<string> values = new List<string>();
-            using (StreamReader reader = new StreamReader(sListFile, pEncoding, true))
-            {
-                string sLine;
-                while ((sLine = reader.ReadLine()) != null)
-                {
-                    if (sLine.Trim().Length > 0)
-                    {
-                        values.Add(sLine);
-                    }
-                }
-            }
+            List<string> values = ReadLines(sListFile).FindAll(delegate (string sLine) { return sLine.Trim().Length > 0; });
             List<List<string>> records = ReadRecords(sFile);
             if (values.Count == 0)
             {
@@ -443,9 +432,9 @@ namespace meedit60
         {
             iCount = 0;
             string sTag = sField[0];
-            string sMatch = sField.Length > 1 && sField[1] != null ? sField[1] : "";
-            string sFindData = sField.Length > 2 && sField[2] != null ? sField[2] : "";
-            string sNew = sField.Length > 3 && sField[3] != null ? sField[3] : "";
+            string sMatch = Item(sField, 1);
+            string sFindData = Item(sField, 2);
+            string sNew = Item(sField, 3);
             sNew = sNew.Replace(' ', '\\').PadRight(2, '*').Substring(0, 2);
             List<List<string>> records = ReadRecords(sFile);
             for (int r = 0; r < records.Count; r++)
@@ -533,7 +522,7 @@ namespace meedit60
             bool bMatchAll = sFieldOne.Length > 4 && sFieldOne[4] == "0";
 
             string sTagTwo = CleanTag(sFieldTwo[0]);
-            string sIndTwo = sFieldTwo.Length > 1 && sFieldTwo[1] != null ? sFieldTwo[1] : "";
+            string sIndTwo = Item(sFieldTwo, 1);
             string sCodesTwo = CodeList(sFieldTwo.Length > 2 ? sFieldTwo[2] : "");
             string sFindTwo = sFieldTwo.Length > 3 ? sFieldTwo[3] : "";
             bool bRegexTwo = sFieldTwo.Length > 4 && string.Equals(sFieldTwo[4], "true", StringComparison.OrdinalIgnoreCase);
@@ -697,9 +686,8 @@ namespace meedit60
 
         internal static void SortSubfields(List<KeyValuePair<char, string>> subfields)
         {
-            List<KeyValuePair<char, string>> sorted = new List<KeyValuePair<char, string>>(subfields);
             // Stable: subfields with the same code keep their order.
-            sorted = new List<KeyValuePair<char, string>>(System.Linq.Enumerable.OrderBy(sorted, delegate (KeyValuePair<char, string> kv) { return kv.Key; }));
+            List<KeyValuePair<char, string>> sorted = new List<KeyValuePair<char, string>>(System.Linq.Enumerable.OrderBy(subfields, delegate (KeyValuePair<char, string> kv) { return kv.Key; }));
             subfields.Clear();
             subfields.AddRange(sorted);
         }

@@ -21,15 +21,7 @@ namespace meedit60
         /// </summary>
         public void ProcessLog(ref string sLogFile, ref string sRecordFile, ref string sChangedRecordsFile, ref string sEnhanceFields)
         {
-            List<string> logLines = new List<string>();
-            using (StreamReader reader = new StreamReader(sLogFile, pEncoding, true))
-            {
-                string sLine;
-                while ((sLine = reader.ReadLine()) != null)
-                {
-                    logLines.Add(sLine);
-                }
-            }
+            List<string> logLines = ReadLines(sLogFile);
             List<List<string>> records = new List<List<string>>();
             if (!string.IsNullOrEmpty(sRecordFile) && File.Exists(sRecordFile))
             {

@@ -22,27 +22,23 @@ namespace meedit60
         /// </summary>
         internal List<List<string>> ReadRecords(string sFile)
         {
-            List<string> lines = new List<string>();
-            bool bLeaders = false;
-            using (StreamReader reader = new StreamReader(sFile, pEncoding, true))
-            {
-                string sLine;
-                while ((sLine = reader.ReadLine()) != null)
-                {
-                    if (sLine.StartsWith("=LDR"))
-                    {
-                        bLeaders = true;
-                    }
-                    lines.Add(sLine);
-                }
-            }
+            List<string> lines = ReadLines(sFile);
+            return SplitRecords(lines, !lines.Exists(delegate (string sLine) { return sLine.StartsWith("=LDR"); }));
+        }
+
+        /// <summary>
+        /// Lines made into records: a leader ("=LDR") starts one, and with bBlankEnds a blank
+        /// line ends one. Other blank lines are dropped.
+        /// </summary>
+        internal static List<List<string>> SplitRecords(List<string> lines, bool bBlankEnds)
+        {
             List<List<string>> records = new List<List<string>>();
             List<string> current = new List<string>();
             foreach (string sLine in lines)
             {
                 if (sLine.Trim().Length == 0)
                 {
-                    if (!bLeaders && current.Count > 0)
+                    if (bBlankEnds && current.Count > 0)
                     {
                         records.Add(current);
                         current = new List<string>();
@@ -61,6 +57,23 @@ namespace meedit60
                 records.Add(current);
             }
             return records;
+        }
+
+        /// <summary>
+        /// The lines of a text file in the file encoding (a byte order mark decides over it).
+        /// </summary>
+        internal List<string> ReadLines(string sFile)
+        {
+            List<string> lines = new List<string>();
+            using (StreamReader reader = new StreamReader(sFile, pEncoding, true))
+            {
+                string sLine;
+                while ((sLine = reader.ReadLine()) != null)
+                {
+                    lines.Add(sLine);
+                }
+            }
+            return lines;
         }
 
         internal void WriteRecords(string sFile, List<List<string>> records)
@@ -193,6 +206,18 @@ namespace meedit60
                 sTag = sTag.Substring(0, 3);
             }
             return sTag;
+        }
+
+        /// <summary>Item i of a field description, "" when it is missing.</summary>
+        internal static string Item(string[] sItems, int i)
+        {
+            return sItems.Length > i && sItems[i] != null ? sItems[i] : "";
+        }
+
+        /// <summary>Does the subfield code belong to the code list ("" or "*": any code)?</summary>
+        internal static bool CodeMatches(string sCodes, char cCode)
+        {
+            return sCodes.Length == 0 || sCodes == "*" || sCodes.IndexOf(cCode) > -1;
         }
 
         internal static bool TagMatches(string sPattern, string sTag)

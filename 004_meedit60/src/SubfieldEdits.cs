@@ -27,8 +27,8 @@ namespace meedit60
             iCount = 0;
             string sTag = sField[0];
             string sCodes = CodeList(sField[1]);
-            string sFind = sField.Length > 2 && sField[2] != null ? sField[2] : "";
-            string sReplace = sField.Length > 3 && sField[3] != null ? sField[3] : "";
+            string sFind = Item(sField, 2);
+            string sReplace = Item(sField, 3);
             int iMode = iType.Length > 0 ? iType[0] : 0;
             int iCompare = iType.Length > 1 ? iType[1] : 1;
 
@@ -65,7 +65,7 @@ namespace meedit60
                         for (int k = 0; k < objField.Subfields.Count; k++)
                         {
                             KeyValuePair<char, string> sf = objField.Subfields[k];
-                            if (sCodes.Length > 0 && sCodes != "*" && sCodes.IndexOf(sf.Key) == -1)
+                            if (!CodeMatches(sCodes, sf.Key))
                             {
                                 continue;
                             }
@@ -118,8 +118,8 @@ namespace meedit60
             {
                 return WriteResult(records);
             }
-            string sFind = sField.Length > 2 && sField[2] != null ? sField[2] : "";
-            string sReplace = sField.Length > 3 && sField[3] != null ? sField[3] : "";
+            string sFind = Item(sField, 2);
+            string sReplace = Item(sField, 3);
             for (int r = 0; r < records.Count; r++)
             {
                 List<string> record = records[r];
@@ -179,8 +179,8 @@ namespace meedit60
             iCount = 0;
             string sTag = CleanTag(sField[0]);
             string sFrom = sField[1] == null ? "" : sField[1];
-            string sFind = sField.Length > 2 && sField[2] != null ? sField[2] : "";
-            string sTo = sField.Length > 3 && sField[3] != null ? sField[3] : "";
+            string sFind = Item(sField, 2);
+            string sTo = Item(sField, 3);
             int iCompare = iType.Length > 1 ? iType[1] : 1;
             List<List<string>> records = ReadRecords(sFile);
 
@@ -323,7 +323,7 @@ namespace meedit60
             iCount = 0;
             string sTag = sField[0];
             string sCodes = CodeList(sField[1]);
-            string sData = sField.Length > 2 && sField[2] != null ? sField[2] : "";
+            string sData = Item(sField, 2);
             int iCompare = iType.Length > 1 ? iType[1] : 1;
             bool bDuplicates = iType.Length > 2 && iType[2] == 1;
             List<List<string>> records = ReadRecords(sFile);
@@ -343,7 +343,7 @@ namespace meedit60
                     int iRemoved = 0;
                     foreach (KeyValuePair<char, string> sf in objField.Subfields)
                     {
-                        bool bCode = sCodes.Length == 0 || sCodes == "*" || sCodes.IndexOf(sf.Key) > -1;
+                        bool bCode = CodeMatches(sCodes, sf.Key);
                         bool bRemove;
                         if (bDuplicates)
                         {
@@ -395,7 +395,7 @@ namespace meedit60
             iCount = 0;
             string sTag = sField[0];
             string sCodes = CodeList(sField[1]);
-            string sData = sField.Length > 2 && sField[2] != null ? sField[2] : "";
+            string sData = Item(sField, 2);
             int iCompare = iType.Length > 1 ? iType[1] : 1;
             List<List<string>> records = ReadRecords(sFile);
             if (sData.Length == 0)
@@ -418,7 +418,7 @@ namespace meedit60
                     for (int k = 0; k < objField.Subfields.Count; k++)
                     {
                         KeyValuePair<char, string> sf = objField.Subfields[k];
-                        if (sCodes.Length > 0 && sCodes != "*" && sCodes.IndexOf(sf.Key) == -1)
+                        if (!CodeMatches(sCodes, sf.Key))
                         {
                             continue;
                         }

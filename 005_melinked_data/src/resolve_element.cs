@@ -29,6 +29,12 @@ namespace melinked_data
         private const string DEFAULT_FAST = "http://id.worldcat.org/fast/";
         private const string DEFAULT_VIAF = "http://viaf.org/viaf/";
 
+        /// <summary>The linked-data profile: configs/linked_data_profile.xml of the settings folder.</summary>
+        private static string ProfilePath()
+        {
+            return Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "marcedit"), "configs"), "linked_data_profile.xml");
+        }
+
         public string MARCEDIT_VERSION { get; set; }
         public int Timeout { get; set; }
 
@@ -274,7 +280,7 @@ namespace melinked_data
         {
             List<string> objLC = new List<string>();
             List<string> objFast = new List<string>();
-            string sProfile = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "marcedit"), "configs"), "linked_data_profile.xml");
+            string sProfile = ProfilePath();
             try
             {
                 if (File.Exists(sProfile))
@@ -342,7 +348,7 @@ namespace melinked_data
                 return "";
             }
             string sBase = DEFAULT_VIAF;
-            string sProfile = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "marcedit"), "configs"), "linked_data_profile.xml");
+            string sProfile = ProfilePath();
             try
             {
                 XmlDocument objDoc = new XmlDocument();

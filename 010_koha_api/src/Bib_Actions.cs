@@ -18,7 +18,6 @@ namespace koha_api
         public string Host { get; set; }
         public bool Ignore_SSL_Errors { get; set; }
         public string Error_Message { get; set; }
-        private string Koha_Response = "";
 
         public Bib_Actions()
         {
@@ -166,23 +165,21 @@ namespace koha_api
         {
             string sResponse;
             int iStatus = Send("new_bib", sMARCXML, "text/xml", out sResponse);
-            Koha_Response = sResponse;
-            if (iStatus == 200 && Status(sResponse) == "ok")
-            {
-                return true;
-            }
-            if (iStatus == 200)
-            {
-                Error_Message = sResponse;
-            }
-            return false;
+            return Saved(iStatus, sResponse);
         }
 
         public bool UpdateRecord(string sMARCXML, string sId, bool bUpdateItems)
         {
             string sResponse;
             int iStatus = Send("bib/" + Uri.EscapeDataString(sId.Trim()) + (bUpdateItems ? "?items=1" : ""), sMARCXML, "text/xml", out sResponse);
-            Koha_Response = sResponse;
+            return Saved(iStatus, sResponse);
+        }
+
+        /// <summary>
+        /// Whether Koha stored the record; an answer other than "ok" is kept in Error_Message.
+        /// </summary>
+        private bool Saved(int iStatus, string sResponse)
+        {
             if (iStatus == 200 && Status(sResponse) == "ok")
             {
                 return true;

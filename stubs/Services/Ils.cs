@@ -273,17 +273,14 @@ namespace Services
                     {
                         sMMS = (lNextId++).ToString();
                     }
-                    SetField(r, "001", sMMS);
-                    almaBibs[sMMS] = r.OuterXml;
+                    StoreBib(r, sMMS);
                     Program.Reply(context, 200, "application/xml", Bib(sMMS));
                 }
                 else if (objPath.Length == 2 && (sMethod == "GET" || sMethod == "PUT"))
                 {
                     if (sMethod == "PUT")
                     {
-                        XmlElement r = Record(Program.Body(context));
-                        SetField(r, "001", sMMS);
-                        almaBibs[sMMS] = r.OuterXml;
+                        StoreBib(Record(Program.Body(context)), sMMS);
                     }
                     Program.Reply(context, 200, "application/xml", Bib(sMMS));
                 }
@@ -297,9 +294,7 @@ namespace Services
                 {
                     XmlElement r = Record(Program.Body(context));
                     string sHolding = "22" + (lNextId++).ToString().Substring(2);
-                    SetField(r, "001", sHolding);
-                    SetField(r, "004", sMMS);
-                    almaHoldings[sHolding] = new KeyValuePair<string, string>(sMMS, r.OuterXml);
+                    StoreHolding(r, sHolding, sMMS);
                     Program.Reply(context, 200, "application/xml", Holding(sHolding));
                 }
                 else if (objPath.Length == 4 && objPath[2] == "holdings" && (sMethod == "GET" || sMethod == "PUT"))
@@ -312,10 +307,7 @@ namespace Services
                     }
                     if (sMethod == "PUT")
                     {
-                        XmlElement r = Record(Program.Body(context));
-                        SetField(r, "001", sHolding);
-                        SetField(r, "004", sMMS);
-                        almaHoldings[sHolding] = new KeyValuePair<string, string>(sMMS, r.OuterXml);
+                        StoreHolding(Record(Program.Body(context)), sHolding, sMMS);
                     }
                     Program.Reply(context, 200, "application/xml", Holding(sHolding));
                 }
@@ -324,14 +316,25 @@ namespace Services
                     Program.Reply(context, 400, "application/xml", AlmaError("400", "Unsupported request " + sMethod + " " + string.Join("/", objPath)));
                 }
             }
-            catch (XmlException ex)
+            catch (Exception ex) when (ex is XmlException || ex is FormatException)
             {
                 Program.Reply(context, 400, "application/xml", AlmaError("400", "Invalid record: " + ex.Message));
             }
-            catch (FormatException ex)
-            {
-                Program.Reply(context, 400, "application/xml", AlmaError("400", "Invalid record: " + ex.Message));
-            }
+        }
+
+        /// <summary>Keeps a bib record under its mms id (its 001).</summary>
+        void StoreBib(XmlElement r, string sMMS)
+        {
+            SetField(r, "001", sMMS);
+            almaBibs[sMMS] = r.OuterXml;
+        }
+
+        /// <summary>Keeps a holding record under its id (its 001), with the bib it belongs to (its 004).</summary>
+        void StoreHolding(XmlElement r, string sHolding, string sMMS)
+        {
+            SetField(r, "001", sHolding);
+            SetField(r, "004", sMMS);
+            almaHoldings[sHolding] = new KeyValuePair<string, string>(sMMS, r.OuterXml);
         }
 
         string Bib(string sMMS)

@@ -95,14 +95,22 @@ namespace Services
             return sName.Substring(0, sName.Length - ".marcxml.xml".Length);
         }
 
+        /// <summary>An authority record, with ns naming MARC's namespace "marc".</summary>
+        private static XmlDocument Load(string sFile, out XmlNamespaceManager ns)
+        {
+            XmlDocument objDoc = new XmlDocument();
+            objDoc.Load(sFile);
+            ns = new XmlNamespaceManager(objDoc.NameTable);
+            ns.AddNamespace("marc", "http://www.loc.gov/MARC21/slim");
+            return objDoc;
+        }
+
         /// <summary>The 1xx heading of the record first, then its 4xx variants (and 7xx, when asked), as labels.</summary>
         private static List<string> Headings(string sFile, string sTags = "14")
         {
             List<string> objHeadings = new List<string>();
-            XmlDocument objDoc = new XmlDocument();
-            objDoc.Load(sFile);
-            XmlNamespaceManager ns = new XmlNamespaceManager(objDoc.NameTable);
-            ns.AddNamespace("marc", "http://www.loc.gov/MARC21/slim");
+            XmlNamespaceManager ns;
+            XmlDocument objDoc = Load(sFile, out ns);
             foreach (char cTag in sTags)
             {
                 foreach (XmlNode field in objDoc.SelectNodes("//marc:datafield[starts-with(@tag,'" + cTag + "')]", ns))
@@ -152,10 +160,8 @@ namespace Services
             bool bFirst = true;
             foreach (string sFile in Records(sFolder))
             {
-                XmlDocument objDoc = new XmlDocument();
-                objDoc.Load(sFile);
-                XmlNamespaceManager ns = new XmlNamespaceManager(objDoc.NameTable);
-                ns.AddNamespace("marc", "http://www.loc.gov/MARC21/slim");
+                XmlNamespaceManager ns;
+                XmlDocument objDoc = Load(sFile, out ns);
                 string sTerm = null;
                 StringBuilder sources = new StringBuilder();
                 foreach (XmlNode field in objDoc.SelectNodes("//marc:datafield[starts-with(@tag,'7')]", ns))

@@ -70,10 +70,16 @@ namespace Services
             return false;
         }
 
+        /// <summary>An OCLC number without its prefix (ocm, ocn, on).</summary>
+        static string Number(string sOclc)
+        {
+            return Regex.Replace(sOclc ?? "", "^(ocm|ocn|on)", "");
+        }
+
         static XmlElement Find(string sData, string sOclc)
         {
-            string sNumber = Regex.Replace(sOclc ?? "", "^(ocm|ocn|on)", "").TrimStart('0');
-            return Ils.Records(Path.Combine(sData, "records.xml")).FirstOrDefault(r => Regex.Replace(Ils.Control(r, "001"), "^(ocm|ocn|on)", "").TrimStart('0') == sNumber);
+            string sNumber = Number(sOclc).TrimStart('0');
+            return Ils.Records(Path.Combine(sData, "records.xml")).FirstOrDefault(r => Number(Ils.Control(r, "001")).TrimStart('0') == sNumber);
         }
 
         static string ErrorPage(int iStatus, string sMessage)
@@ -128,7 +134,7 @@ namespace Services
                     Program.Reply(context, r == null ? 404 : 400, "application/xml", ErrorPage(r == null ? 404 : 400, r == null ? "Record " + sOclc + " not found" : "inst is required"));
                     return;
                 }
-                string sNumber = Regex.Replace(Ils.Control(r, "001"), "^(ocm|ocn|on)", "");
+                string sNumber = Number(Ils.Control(r, "001"));
                 if (!objHoldings.ContainsKey(sInst))
                 {
                     objHoldings[sInst] = new HashSet<string>();
@@ -188,7 +194,7 @@ namespace Services
             string sNorm = Regex.Replace(sValue, "[^0-9Xx]", "").ToUpperInvariant();
             List<XmlElement> objHits = Ils.Records(Path.Combine(sData, "records.xml")).Where(r =>
             {
-                string s001 = Regex.Replace(Ils.Control(r, "001"), "^(ocm|ocn|on)", "").TrimStart('0');
+                string s001 = Number(Ils.Control(r, "001")).TrimStart('0');
                 Func<string, bool> objHas = t => r.SelectNodes("*[local-name()='datafield'][@tag='" + t + "']/*[@code='a']").Cast<XmlNode>()
                     .Any(n => Regex.Replace(n.InnerText.Split(' ')[0], "[^0-9Xx]", "").ToUpperInvariant() == sNorm);
                 switch (sType)
@@ -208,14 +214,14 @@ namespace Services
             }
             if (objHits.Count > 1)
             {
-                sOut += "<response code=\"4\"/><works>" + string.Concat(objHits.Select(r => "<work wi=\"" + Regex.Replace(Ils.Control(r, "001"), "^(ocm|ocn|on)", "") +
+                sOut += "<response code=\"4\"/><works>" + string.Concat(objHits.Select(r => "<work wi=\"" + Number(Ils.Control(r, "001")) +
                     "\" title=\"" + SecurityElement.Escape(Ils.Subfield(r, "245", "a")) + "\"/>")) + "</works></classify>";
                 Program.Reply(context, 200, "application/xml", sOut);
                 return;
             }
             XmlElement w = objHits[0];
             bool bSummary = (context.Request.QueryString["summary"] ?? "true") != "false";
-            sOut += "<response code=\"" + (bSummary ? "0" : "2") + "\"/><work owi=\"" + Regex.Replace(Ils.Control(w, "001"), "^(ocm|ocn|on)", "") + "\" title=\"" +
+            sOut += "<response code=\"" + (bSummary ? "0" : "2") + "\"/><work owi=\"" + Number(Ils.Control(w, "001")) + "\" title=\"" +
                 SecurityElement.Escape(Ils.Subfield(w, "245", "a")) + "\"/><recommendations>";
             string sLcc = Ils.Subfield(w, "050", "a");
             string sDdc = Ils.Subfield(w, "082", "a");

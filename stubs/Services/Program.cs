@@ -65,9 +65,14 @@ namespace Services
         /// <summary>Writes a whole answer and closes the response.</summary>
         public static void Reply(HttpListenerContext context, int status, string contentType, string body)
         {
-            byte[] data = Encoding.UTF8.GetBytes(body);
+            Reply(context, status, contentType + "; charset=utf-8", Encoding.UTF8.GetBytes(body));
+        }
+
+        /// <summary>Writes a whole answer of bytes (contentType as it is) and closes the response.</summary>
+        public static void Reply(HttpListenerContext context, int status, string contentType, byte[] data)
+        {
             context.Response.StatusCode = status;
-            context.Response.ContentType = contentType + "; charset=utf-8";
+            context.Response.ContentType = contentType;
             context.Response.ContentLength64 = data.Length;
             context.Response.OutputStream.Write(data, 0, data.Length);
             context.Response.OutputStream.Close();

@@ -22,12 +22,7 @@ namespace Services
             {
                 return false;
             }
-            byte[] data = File.ReadAllBytes(sFile);
-            context.Response.StatusCode = 200;
-            context.Response.ContentType = sFile.EndsWith(".txt") ? "text/plain; charset=utf-8" : "application/octet-stream";
-            context.Response.ContentLength64 = data.Length;
-            context.Response.OutputStream.Write(data, 0, data.Length);
-            context.Response.OutputStream.Close();
+            Program.Reply(context, 200, sFile.EndsWith(".txt") ? "text/plain; charset=utf-8" : "application/octet-stream", File.ReadAllBytes(sFile));
             return true;
         }
     }

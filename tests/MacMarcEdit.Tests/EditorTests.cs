@@ -39,12 +39,11 @@ namespace MacMarcEdit.Tests
 
         static void Setting(ProgramRunner run, string sKey, string sValue)
         {
-            string config = run.UserData + "configs/config.xml";
-            if (!File.Exists(config))
+            if (!File.Exists(run.Config))
             {
                 run.Run("quit\n");
             }
-            string sText = File.ReadAllText(config);
+            string sText = File.ReadAllText(run.Config);
             if (sText.Contains("<" + sKey + ">"))
             {
                 sText = System.Text.RegularExpressions.Regex.Replace(sText, "<" + sKey + ">[^<]*<", "<" + sKey + ">" + sValue + "<");
@@ -53,7 +52,7 @@ namespace MacMarcEdit.Tests
             {
                 sText = sText.Replace("<recordsperpage>", "<" + sKey + ">" + sValue + "</" + sKey + "><recordsperpage>");
             }
-            File.WriteAllText(config, sText);
+            File.WriteAllText(run.Config, sText);
         }
 
         [Fact]
@@ -173,8 +172,7 @@ namespace MacMarcEdit.Tests
                     "</record></xsl:for-each></collection></xsl:template></xsl:stylesheet>");
                 string sMods = run.TempFile("m.xml", "<?xml version=\"1.0\"?><modsCollection xmlns=\"http://www.loc.gov/mods/v3\"><mods><titleInfo><title>Mods title</title></titleInfo></mods></modsCollection>");
                 run.Run("quit\n");
-                string config = run.UserData + "configs/config.xml";
-                File.WriteAllText(config, File.ReadAllText(config).Replace("<xslt>", "<xslt><translations><mods><tomarc>" + sXsl + "</tomarc></mods></translations>"));
+                run.EditConfig("<xslt>", "<xslt><translations><mods><tomarc>" + sXsl + "</tomarc></mods></translations>");
                 string output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + sMods + "\nprint rEdit\nquit\n");
                 Assert.Contains("=245  00$aMods title", output);
             }

@@ -11,8 +11,7 @@ namespace MacMarcEdit.Tests
         static void Settings(ProgramRunner run, string settings)
         {
             run.Run("quit\n");
-            string config = run.UserData + "configs/config.xml";
-            File.WriteAllText(config, File.ReadAllText(config).Replace("<mac_version>", "<ils_enabled>1</ils_enabled>" + settings + "<mac_version>"));
+            run.EditConfig("<mac_version>", "<ils_enabled>1</ils_enabled>" + settings + "<mac_version>");
         }
 
         static string Get(string url, string cookie = null)
@@ -67,7 +66,7 @@ namespace MacMarcEdit.Tests
                     "=LDR  00000nam  2200000 a 4500\n=100  1\\$aAusten, Jane.\n=245  10$aPride and prejudice, revised /$cJane Austen.\n=999  \\\\$c1$d1\n\n");
                 string output = run.Run("click mnuILSUpdate\nquit\n", mrk);
                 Assert.Contains("alert: Records Processed: 2", output);
-                string config = File.ReadAllText(run.UserData + "configs/config.xml");
+                string config = File.ReadAllText(run.Config);
                 Assert.Contains("<ils_control_field>999</ils_control_field>", config);
                 Assert.Contains("<ils_control_field_subfield>d</ils_control_field_subfield>", config);
                 string cookie;
@@ -120,8 +119,7 @@ namespace MacMarcEdit.Tests
                 string mrk = run.TempFile("one.mrk", "=LDR  00000nam  2200000 a 4500\n=245  10$aTom Sawyer.\n\n");
                 Settings(run, "<ils_name>koha</ils_name><ils_hostname>" + svc.BaseUrl + "</ils_hostname><ils_username>cat</ils_username><ils_control_field>999</ils_control_field>");
                 Assert.Contains("alert: Unable to authorize the username/password pair.", run.Run("click mnuILSUpdate\nquit\n", mrk));
-                string config = run.UserData + "configs/config.xml";
-                File.WriteAllText(config, File.ReadAllText(config).Replace("<ils_name>koha<", "<ils_name>alma<"));
+                run.EditConfig("<ils_name>koha<", "<ils_name>alma<");
                 Assert.Contains("API-key not defined", run.Run("click mnuILSUpdate\nquit\n", mrk));
             }
         }

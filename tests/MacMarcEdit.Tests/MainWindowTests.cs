@@ -17,16 +17,6 @@ namespace MacMarcEdit.Tests
             "=LDR  00000nam a2200000 a 4500\n=001  rec1\n=245  10$aFirst title$cAuthor.\n\n" +
             "=LDR  00000nam a2200000 a 4500\n=001  rec2\n=245  10$aSecond title\n\n";
 
-        static string Config(ProgramRunner run)
-        {
-            return run.UserData + "configs/config.xml";
-        }
-
-        static void SetConfig(ProgramRunner run, string from, string to)
-        {
-            File.WriteAllText(Config(run), File.ReadAllText(Config(run)).Replace(from, to));
-        }
-
         // A plug-in as the program loads them: <name>.Connection with parent_window and Startup.
         static string BuildPlugin(string folder, string name, string title, string startup)
         {
@@ -52,7 +42,7 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 run.Run("quit\n");
-                SetConfig(run, "<recordsperpage>100<", "<recordsperpage>7<");
+                run.EditConfig("<recordsperpage>100<", "<recordsperpage>7<");
                 File.WriteAllText(run.UserData + "macros/_tasks.txt", "Local task\t" + run.UserData + "macros/tasksfile-1.txt\n");
                 File.WriteAllText(run.UserData + "macros/tasksfile-1.txt", "task");
                 string shared = Path.Combine(run.Home, "shared");
@@ -69,7 +59,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("window: frmPreferences\n7\nOn\n", output.Replace("\r", ""));
                 Assert.Contains(shared + "/\n", output);
                 Assert.Contains("alert: Files have been copied.", output);
-                string config = File.ReadAllText(Config(run));
+                string config = File.ReadAllText(run.Config);
                 Assert.Contains("<recordsperpage>1<", config);
                 // The editor takes the new page size at once (MainClass.LoadOptions): one record a page.
                 string page = output.Substring(output.IndexOf("panel: Open File"));
@@ -105,9 +95,9 @@ namespace MacMarcEdit.Tests
                     run.Environment["TMPDIR"] = Path.Combine(run.Home, "tmp");
                     run.Run("quit\n");
                 }
-                SetConfig(source, "<recordsperpage>100<", "<recordsperpage>42<");
-                SetConfig(source, "<marcxml>{XSLT}MARC21slimMnemonic.xsl<", "<marcxml>/old/machine/xslt/MARC21slimMnemonic.xsl<");
-                SetConfig(source, "<open></open>", "<open>/old/machine/records</open>");
+                source.EditConfig("<recordsperpage>100<", "<recordsperpage>42<");
+                source.EditConfig("<marcxml>{XSLT}MARC21slimMnemonic.xsl<", "<marcxml>/old/machine/xslt/MARC21slimMnemonic.xsl<");
+                source.EditConfig("<open></open>", "<open>/old/machine/records</open>");
                 File.WriteAllText(source.UserData + "macros/_macros.txt", "Macro\t/old/machine/macros/m1.txt\n");
                 File.WriteAllText(source.UserData + "macros/_tasks.txt", "Task\t/old/machine/macros/t1.txt\n");
                 Directory.CreateDirectory(source.UserData + "template");
@@ -121,7 +111,7 @@ namespace MacMarcEdit.Tests
 
                 output = target.Run("click mnuSharedMainImportSettings\n" + export + "\nquit\n");
                 Assert.Contains("alert: Your settings have been imported.", output);
-                string config = File.ReadAllText(Config(target));
+                string config = File.ReadAllText(target.Config);
                 Assert.Contains("<recordsperpage>42<", config);
                 Assert.Contains("<marcxml>" + target.UserData + "xslt/MARC21slimMnemonic.xsl<", config);
                 Assert.DoesNotContain("/old/machine/records", config);
@@ -215,7 +205,7 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 run.Run("quit\n");
-                SetConfig(run, "<autoupdate>0<", "<autoupdate>1<");
+                run.EditConfig("<autoupdate>0<", "<autoupdate>1<");
                 string site = Path.Combine(run.Home, "site");
                 Directory.CreateDirectory(Path.Combine(site, "updates"));
                 File.WriteAllText(Path.Combine(site, "updates/mac.txt"), "2.5.27.4\nJoins are faster.\n");
@@ -298,14 +288,14 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 run.Run("quit\n");
-                SetConfig(run, "<dependency_check>no<", "<dependency_check>yes<");
+                run.EditConfig("<dependency_check>no<", "<dependency_check>yes<");
 
                 string output = run.Run("click cmdZ3950\nclick cmdZ3950\nquit\n");
 
                 // The first click warns and stores "no"; the second opens the window without asking.
                 Assert.Single(output.Split(new[] { "alert: Potential Z39.50 Dependency Error" }, StringSplitOptions.None).Skip(1));
-                Assert.Equal(2, output.Split(new[] { "window: frmZ3950\n" }, StringSplitOptions.None).Length - 1);
-                Assert.Contains("<dependency_check>no<", File.ReadAllText(Config(run)));
+                Assert.Equal(2, ProgramRunner.Count(output, "window: frmZ3950\n"));
+                Assert.Contains("<dependency_check>no<", File.ReadAllText(run.Config));
             }
         }
     }

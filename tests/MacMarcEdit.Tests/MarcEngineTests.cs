@@ -86,21 +86,15 @@ namespace MacMarcEdit.Tests
             Assert.Contains("Caf\u00E9 /", utf8);
             Assert.Equal(Encoding.UTF8.GetByteCount(utf8).ToString("D5"), utf8.Substring(0, 5));
 
-            string dir = Path.Combine(Path.GetTempPath(), "me60" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
+            using (var run = new ProgramRunner())
             {
-                string src = Path.Combine(dir, "u.mrc");
-                string mrk = Path.Combine(dir, "m.mrk");
+                string src = run.TempFile("u.mrc");
+                string mrk = run.TempFile("m.mrk");
                 File.WriteAllBytes(src, Encoding.UTF8.GetBytes(utf8));
                 Assert.Equal(1, me.ReadMarc(ref src, ref mrk, out lError, 5));
                 string text = File.ReadAllText(mrk);
                 Assert.Contains("=LDR  " + utf8.Substring(0, 5) + "nam\\\\22", text);
                 Assert.Contains("$aCaf{acute}e /", text);
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
             }
         }
 
@@ -110,37 +104,31 @@ namespace MacMarcEdit.Tests
             mengine60.mengine60 me = Engine();
             int lError;
             string rec = me.ReadMnemonicString(Record, out lError, 3);
-            string dir = Path.Combine(Path.GetTempPath(), "me60" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
+            using (var run = new ProgramRunner())
             {
                 // A wrong record length: the record is still broken, and the loose reading is reported.
-                string bad = Path.Combine(dir, "bad.mrc");
-                string dest = Path.Combine(dir, "bad.mrk");
+                string bad = run.TempFile("bad.mrc");
+                string dest = run.TempFile("bad.mrk");
                 File.WriteAllBytes(bad, Encoding.GetEncoding(28591).GetBytes("00999" + rec.Substring(5) + rec));
                 Assert.Equal(2, me.ReadMarc(ref bad, ref dest, out lError));
                 Assert.Equal(0, lError);
                 Assert.True(me.UsedErrorHander);
                 string text = File.ReadAllText(dest);
-                Assert.Equal(2, text.Split(new[] { "=245  10$aCaf{acute}e /$cA. Writer {dollar}5." }, StringSplitOptions.None).Length - 1);
+                Assert.Equal(2, ProgramRunner.Count(text, "=245  10$aCaf{acute}e /$cA. Writer {dollar}5."));
 
                 // A good file clears the flag.
-                string good = Path.Combine(dir, "good.mrc");
+                string good = run.TempFile("good.mrc");
                 File.WriteAllBytes(good, Encoding.GetEncoding(28591).GetBytes(rec));
                 Assert.Equal(1, me.ReadMarc(ref good, ref dest, out lError));
                 Assert.False(me.UsedErrorHander);
 
                 // Text that holds no record gives the invalid format error; a missing file its own.
-                string junk = Path.Combine(dir, "junk.mrc");
+                string junk = run.TempFile("junk.mrc");
                 File.WriteAllText(junk, "not a record\u001D");
                 Assert.Equal(-11, me.ReadMarc(ref junk, ref dest, out lError));
                 Assert.Equal(-11, lError);
-                string missing = Path.Combine(dir, "none.mrc");
+                string missing = run.TempFile("none.mrc");
                 Assert.Equal(-4, me.ReadMarc(ref missing, ref dest, out lError));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
             }
         }
     }

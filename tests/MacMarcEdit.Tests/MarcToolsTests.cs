@@ -27,11 +27,6 @@ namespace MacMarcEdit.Tests
             return mrc;
         }
 
-        static int Count(string text, string part)
-        {
-            return text.Split(new[] { part }, System.StringSplitOptions.None).Length - 1;
-        }
-
         [Fact]
         public void MarcToolsRunsTheSixBuiltInConversions()
         {
@@ -48,7 +43,7 @@ namespace MacMarcEdit.Tests
                     "select cmbFunctionList 5\nset txtSource " + h + "out.json\nset txtSave " + h + "json.mrc\nclick cmdExecute\nprint txtResults\nquit\n");
 
                 Assert.Contains("alert: Source file cannot be left blank.", output);
-                Assert.Equal(5, Count(output, "\n2 processed in "));
+                Assert.Equal(5, ProgramRunner.Count(output, "\n2 processed in "));
                 Assert.Contains("\nRecords have been processed in ", output);
                 Assert.Contains("nam  22", Latin1.GetString(File.ReadAllBytes(h + "out.mrc")));
                 Assert.Contains("\u001E10\u001FaCaf\u00E2e /\u001FcA. Writer.\u001E", Latin1.GetString(File.ReadAllBytes(h + "out.mrc")));
@@ -78,7 +73,7 @@ namespace MacMarcEdit.Tests
                     "select cmbFunctionList MARC21 to Dublin Core (OAI-DC)\nset txtSource " + mrc + "\nset txtSave " + h + "dc.xml\nclick cmdExecute\nprint txtResults\n" +
                     "select cmbFunctionList Dublin Core (OAI-DC) to MARC21\nset txtSource " + h + "dc.xml\nset txtSave " + h + "dc.mrc\nclick cmdExecute\nprint txtResults\nquit\n");
 
-                Assert.Equal(2, Count(output, "\nRecords have been processed in "));
+                Assert.Equal(2, ProgramRunner.Count(output, "\nRecords have been processed in "));
                 string dc = File.ReadAllText(h + "dc.xml").Normalize();
                 Assert.Contains("<dc:title>Caf\u00E9</dc:title>", dc);
                 Assert.Contains("<dc:subject>Coffee</dc:subject>", dc);
@@ -154,7 +149,7 @@ namespace MacMarcEdit.Tests
                 run.Run("click MarcToolsButton\nclick mnuToolsBatch\nset txtBatchSourceDir " + run.Home + "/xml\nset txtBatchFileTypes .xml\nselect cmbBatchFunction 3\nclick cmdBatchProcess\nquit\n");
                 string back = Encoding.UTF8.GetString(File.ReadAllBytes(run.Home + "/xml/processed_files/a.mrc"));
                 Assert.Contains("\u001Eocm2\u001E", back);
-                Assert.Equal(2, Count(back, "\u001D"));
+                Assert.Equal(2, ProgramRunner.Count(back, "\u001D"));
             }
         }
 
@@ -201,8 +196,8 @@ namespace MacMarcEdit.Tests
                 byte[] joined = File.ReadAllBytes(h + "joined.mrc");
                 Assert.Equal(2 * File.ReadAllBytes(one).Length, joined.Length);
                 Assert.Contains("2 files have been generated.", output);
-                Assert.Equal(3, Count(Latin1.GetString(File.ReadAllBytes(h + "split/msplit00000000.mrc")), "\u001D"));
-                Assert.Equal(1, Count(Latin1.GetString(File.ReadAllBytes(h + "split/msplit00000001.mrc")), "\u001D"));
+                Assert.Equal(3, ProgramRunner.MarcRecords(h + "split/msplit00000000.mrc"));
+                Assert.Equal(1, ProgramRunner.MarcRecords(h + "split/msplit00000001.mrc"));
             }
         }
 
@@ -239,7 +234,7 @@ namespace MacMarcEdit.Tests
                     "set txtSource " + mrc + "\nset txtDest " + h + "uni.mrc\ncheck rdMARC21\nclick cmdProcess\n" +
                     "set txtSource " + h + "uni.mrc\nset txtDest " + h + "back.mrc\ncheck rdUnimarc\nclick cmdProcess\nquit\n");
 
-                Assert.Equal(2, Count(output, "alert: 2 records have been processed."));
+                Assert.Equal(2, ProgramRunner.Count(output, "alert: 2 records have been processed."));
                 string uni = Encoding.UTF8.GetString(File.ReadAllBytes(h + "uni.mrc")).Normalize();
                 Assert.Equal("450 ", uni.Substring(20, 4));
                 Assert.Contains("\u001E1 \u001FaCaf\u00E9\u001FfA. Writer\u001E", uni);

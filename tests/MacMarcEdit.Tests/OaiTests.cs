@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace MacMarcEdit.Tests
@@ -7,11 +6,6 @@ namespace MacMarcEdit.Tests
     /// <summary>The OAI-PMH harvester against the repository of stubs/Services (two records a page).</summary>
     public class OaiTests
     {
-        static int Count(string text, string part)
-        {
-            return Regex.Matches(text, Regex.Escape(part)).Count;
-        }
-
         [Fact]
         public void HarvestSetWithDublinCoreAndMarc21FollowingTokens()
         {
@@ -25,11 +19,11 @@ namespace MacMarcEdit.Tests
                 Assert.Equal(2, parts.Length);
                 // Dublin Core crosswalked to MARC: five records over three pages.
                 Assert.Contains("Total Records Processed: 5\nResumptionToken's Processed: 2\n", parts[0].Replace("\r", ""));
-                Assert.Equal(5, Count(parts[0], "=LDR  "));
+                Assert.Equal(5, ProgramRunner.Count(parts[0], "=LDR  "));
                 Assert.Contains("=245  10$aMoby Dick, or, The whale", parts[0]);
                 Assert.Contains("=653  \\\\$aAmerican poetry", parts[0]);
                 // MARC21XML through its own crosswalk: the repository's MARC records as they are.
-                Assert.Equal(5, Count(parts[1], "=LDR  "));
+                Assert.Equal(5, ProgramRunner.Count(parts[1], "=LDR  "));
                 Assert.Contains("=001  local5", parts[1]);
                 Assert.Contains("=650  \\0$aSolitude", parts[1]);
             }
@@ -47,14 +41,14 @@ namespace MacMarcEdit.Tests
                     harvest + "select cmbMetadataPrefix 0\nset txtStart 2021-02-01\nset txtEnd 2021-04-30\nclick cmdProcess\nprint rEdit\nquit\n");
                 string[] parts = output.Split(new[] { "window: frmOAIHarvester" }, System.StringSplitOptions.None);
                 Assert.Equal(4, parts.Length);
-                Assert.Equal(1, Count(parts[1], "=LDR  "));
+                Assert.Equal(1, ProgramRunner.Count(parts[1], "=LDR  "));
                 Assert.Contains("=245  10$aThe adventures of Tom Sawyer", parts[1]);
                 // From the token on: records 3 to 5, the last page reached through one more token.
                 Assert.Contains("Total Records Processed: 3\nResumptionToken's Processed: 1\n", parts[2].Replace("\r", ""));
-                Assert.Equal(3, Count(parts[2], "=LDR  "));
+                Assert.Equal(3, ProgramRunner.Count(parts[2], "=LDR  "));
                 Assert.Contains("$aLeaves of grass", parts[2]);
                 // February to April, any set: records 2 to 4.
-                Assert.Equal(3, Count(parts[3], "=LDR  "));
+                Assert.Equal(3, ProgramRunner.Count(parts[3], "=LDR  "));
                 Assert.Contains("$aPride and prejudice", parts[3]);
                 Assert.Contains("$aWalden, or, Life in the woods", parts[3]);
             }

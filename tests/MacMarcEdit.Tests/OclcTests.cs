@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using Xunit;
 
@@ -16,20 +15,14 @@ namespace MacMarcEdit.Tests
         static void Settings(ProgramRunner run, ServiceRunner svc, bool keys)
         {
             run.Run("quit\n");
-            string config = run.UserData + "configs/config.xml";
             string host = svc.BaseUrl.TrimEnd('/');
-            File.WriteAllText(config, File.ReadAllText(config).Replace("<IsValidate>0</IsValidate>", "<IsValidate>0</IsValidate><metadata_host>" + host +
+            run.EditConfig("<IsValidate>0</IsValidate>", "<IsValidate>0</IsValidate><metadata_host>" + host +
                 "</metadata_host><classify_host>" + host + "</classify_host><fast_host>" + host + "</fast_host><search_url>" + host +
-                "/webservices/catalog/search/worldcat/sru</search_url>"));
+                "/webservices/catalog/search/worldcat/sru</search_url>");
             if (keys)
             {
                 run.Run(Keys + "click cmdOk\nquit\n");
             }
-        }
-
-        static int Records(string path)
-        {
-            return File.ReadAllBytes(path).Count(b => b == 0x1d);
         }
 
         static bool IsHeld(ServiceRunner svc, string number)
@@ -56,7 +49,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("alert: Congratulations!  Your OCLC Metadata API Key was validated.", output);
                 Assert.Contains("alert: An error has occurred: \nThe remote server returned an error: (404) Not Found.", output.Replace("\r", ""));
                 Assert.Contains("Institution 999 not found", output);
-                string config = File.ReadAllText(run.UserData + "configs/config.xml");
+                string config = File.ReadAllText(run.Config);
                 Assert.Contains("<IsValidate>1</IsValidate>", config);
                 Assert.Contains("<holdingscode>MAIN</holdingscode>", config);
                 Assert.DoesNotContain("disabled", run.Run("click mnuOCLC\nquit\n"));
@@ -77,11 +70,11 @@ namespace MacMarcEdit.Tests
                 string output = run.Run("click mnuOCLCDownloader\nset txtSource " + list + "\nset txtSave " + mrc + "\nclick cmdDownload\n" +
                     "click mnuOCLCDownloader\nset txtSource " + missing + "\nset txtSave " + mrc2 + "\nclick cmdDownload\nquit\n");
                 Assert.Contains("alert: Process has completed.", output);
-                Assert.Equal(2, Records(mrc));
+                Assert.Equal(2, ProgramRunner.MarcRecords(mrc));
                 Assert.Contains("Building digital libraries /", File.ReadAllText(mrc));
                 Assert.Contains("American studies quarterly.", File.ReadAllText(mrc));
                 Assert.Contains("Record not found", output);
-                Assert.Equal(1, Records(mrc2));
+                Assert.Equal(1, ProgramRunner.MarcRecords(mrc2));
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace MacMarcEdit.Tests
 {
@@ -19,6 +21,15 @@ namespace MacMarcEdit.Tests
         }
 
         public string UserData => Path.Combine(Home, "marcedit") + Path.DirectorySeparatorChar;
+
+        /// <summary>The program's settings, ~/marcedit/configs/config.xml (there after a first run).</summary>
+        public string Config => UserData + "configs/config.xml";
+
+        /// <summary>Replaces text in config.xml.</summary>
+        public void EditConfig(string from, string to)
+        {
+            File.WriteAllText(Config, File.ReadAllText(Config).Replace(from, to));
+        }
 
         /// <summary>Extra environment variables for the program (e.g. http_proxy, PATH).</summary>
         public System.Collections.Generic.Dictionary<string, string> Environment { get; } = new System.Collections.Generic.Dictionary<string, string>();
@@ -62,6 +73,39 @@ namespace MacMarcEdit.Tests
                 }
                 return output.Result + err.Result;
             }
+        }
+
+        /// <summary>Binary MARC of records each given as tag, data pairs.</summary>
+        public static string Marc(params string[][] records)
+        {
+            StringBuilder file = new StringBuilder();
+            foreach (string[] fields in records)
+            {
+                StringBuilder dir = new StringBuilder();
+                StringBuilder data = new StringBuilder();
+                for (int i = 0; i < fields.Length; i += 2)
+                {
+                    string body = fields[i + 1] + "\u001E";
+                    dir.Append(fields[i]).Append(body.Length.ToString("D4")).Append(data.Length.ToString("D5"));
+                    data.Append(body);
+                }
+                int baseAddress = 24 + dir.Length + 1;
+                int length = baseAddress + data.Length + 1;
+                file.Append(length.ToString("D5") + "nam a22" + baseAddress.ToString("D5") + " a 4500" + dir + "\u001E" + data + "\u001D");
+            }
+            return file.ToString();
+        }
+
+        /// <summary>How many times part stands in text.</summary>
+        public static int Count(string text, string part)
+        {
+            return text.Split(new[] { part }, StringSplitOptions.None).Length - 1;
+        }
+
+        /// <summary>The number of records in a binary MARC file (its record terminators).</summary>
+        public static int MarcRecords(string path)
+        {
+            return File.ReadAllBytes(path).Count(b => b == 0x1d);
         }
 
         public void Dispose()

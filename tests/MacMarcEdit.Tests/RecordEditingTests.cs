@@ -43,8 +43,7 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 run.Run("quit\n");
-                string config = run.UserData + "configs/config.xml";
-                File.WriteAllText(config, File.ReadAllText(config).Replace("<recordsperpage>100<", "<recordsperpage>1<"));
+                run.EditConfig("<recordsperpage>100<", "<recordsperpage>1<");
                 string output = Edit(run,
                     "click mnuEditFind\nset txtFindFindText TITLE\nclick cmdFindAll\nprint lstJumpList\n" +
                     "select lstJumpList 1\nclick lstJumpList\nprint rEdit\n" +

@@ -46,8 +46,7 @@ namespace MacMarcEdit.Tests
                 Assert.Equal("101 102 103", Ids(run.Home + "/isbn.mrk"));
                 Assert.Equal("100", Ids(run.Home + "/dups.mrk"));
                 Assert.Equal("100 101 103", Ids(run.Home + "/fuzzy.mrk"));
-                string mrc = File.ReadAllText(run.Home + "/exact.mrc");
-                Assert.Equal(4, mrc.Split('\u001D').Length - 1);
+                Assert.Equal(4, ProgramRunner.MarcRecords(run.Home + "/exact.mrc"));
             }
         }
 
@@ -93,32 +92,6 @@ namespace MacMarcEdit.Tests
             }
         }
 
-        static string Field(string tag, string data)
-        {
-            return tag + data + "\u001E";
-        }
-
-        /// <summary>Binary MARC of records each given as (tag, data) pairs.</summary>
-        static byte[] Marc(params string[][] records)
-        {
-            StringBuilder file = new StringBuilder();
-            foreach (string[] fields in records)
-            {
-                StringBuilder dir = new StringBuilder();
-                StringBuilder data = new StringBuilder();
-                for (int i = 0; i < fields.Length; i += 2)
-                {
-                    string body = fields[i + 1] + "\u001E";
-                    dir.Append(fields[i]).Append(body.Length.ToString("D4")).Append(data.Length.ToString("D5"));
-                    data.Append(body);
-                }
-                int baseAddress = 24 + dir.Length + 1;
-                int length = baseAddress + data.Length + 1;
-                file.Append(length.ToString("D5") + "nam a22" + baseAddress.ToString("D5") + " a 4500" + dir + "\u001E" + data + "\u001D");
-            }
-            return Encoding.UTF8.GetBytes(file.ToString());
-        }
-
         [Fact]
         public void ExtractAndDeleteSelectedRecords()
         {
@@ -141,9 +114,9 @@ namespace MacMarcEdit.Tests
                 Assert.Equal("100 102", Ids(run.Home + "/remaining.mrk"));    // 50%: every 2nd row deleted
 
                 // A binary file: sizes from the leader.
-                File.WriteAllBytes(run.Home + "/in.mrc", Marc(
+                File.WriteAllBytes(run.Home + "/in.mrc", Encoding.UTF8.GetBytes(ProgramRunner.Marc(
                     new[] { "001", "1", "245", "10\u001FaShort." },
-                    new[] { "001", "2", "245", "10\u001FaA much longer title that makes this record the larger one." }));
+                    new[] { "001", "2", "245", "10\u001FaA much longer title that makes this record the larger one." })));
                 output = run.Run("click mnuToolsExtractDeleteSelected\nset txtSource " + run.Home + "/in.mrc\nclick cmdImport\nprint tableRecordList\n" +
                     "set txtSearch SIZE#:>80\nclick cmdSearch\nclick cmdExportSelected\n" + run.Home + "/big.mrk\n" + run.Home + "/small.mrk\n" +
                     "click cmdImport\nset txtSearch SIZE#:<80\nclick cmdSearch\nclick cmdExportSelected\n" + run.Home + "/small2.mrk\n" + run.Home + "/big2.mrk\nquit\n");
@@ -170,7 +143,7 @@ namespace MacMarcEdit.Tests
                     "click MarcEditorButton\nclick mnuReportsAdvancedLogManagement\nset txtLogFile " + log + "\nclick cmdBrowse\nprint tblRecords\n" +
                     "click mnuReportsAdvancedLogManagement\nset txtLogFile " + other + "\nclick cmdBrowse\nprint tblDatabases\nselect tblDatabases 0\nclick cmdOpen\nprint tblRecords\n" +
                     "click mnuReportsAdvancedLogManagement\nset txtLogFile " + other + "\nclick cmdDelete\nquit\n");
-                Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(output, "Log Management Process has completed").Count);
+                Assert.Equal(1, ProgramRunner.Count(output, "Log Management Process has completed"));
                 Assert.Equal("100 102", Ids(run.Home + "/changed.mrk"));
                 Assert.Contains("3\tAdd field\t\t=500  \\\\$aNote.\t001: 102\t245$a: A history of cats.", File.ReadAllText(run.Home + "/edits_enhanced.log"));
                 Assert.Contains("window: frmResults", output);

@@ -11,8 +11,8 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 string output = run.Run("click MarcToolsButton\nquit\n");
-                Assert.True(File.Exists(run.UserData + "configs/config.xml"), output);
-                Assert.Contains("<mac_version>2.5.26</mac_version>", File.ReadAllText(run.UserData + "configs/config.xml"));
+                Assert.True(File.Exists(run.Config), output);
+                Assert.Contains("<mac_version>2.5.26</mac_version>", File.ReadAllText(run.Config));
                 Assert.Contains("window: MainWindow", output);
                 Assert.Contains("window: MarcTools", output);
             }
@@ -37,18 +37,17 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 run.Run("quit\n");
-                string config = run.UserData + "configs/config.xml";
                 // An equal stamp keeps what the user changed.
-                File.WriteAllText(config, File.ReadAllText(config).Replace("<recordsperpage>100<", "<recordsperpage>7<"));
+                run.EditConfig("<recordsperpage>100<", "<recordsperpage>7<");
                 run.Run("quit\n");
-                Assert.Contains("<recordsperpage>7<", File.ReadAllText(config));
+                Assert.Contains("<recordsperpage>7<", File.ReadAllText(run.Config));
                 // An older stamp extracts the shipped files again and stamps the running version.
                 string linked = run.UserData + "configs/linked_data_profile.xml";
                 File.WriteAllText(linked, "changed");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("<mac_version>2.5.26<", "<mac_version>2.4.0<"));
+                run.EditConfig("<mac_version>2.5.26<", "<mac_version>2.4.0<");
                 run.Run("quit\n");
                 Assert.Contains("<collections>", File.ReadAllText(linked));
-                Assert.Contains("<mac_version>2.5.26<", File.ReadAllText(config));
+                Assert.Contains("<mac_version>2.5.26<", File.ReadAllText(run.Config));
             }
         }
     }

@@ -206,7 +206,7 @@ namespace MacMarcEdit.Tests
                 Assert.Equal(new[] { "a.mrk", "b.mrk" }, Directory.GetFiles(run.Home + "/in/processed_files").Select(Path.GetFileName).OrderBy(f => f).ToArray());
                 string a = File.ReadAllText(run.Home + "/in/processed_files/a.mrk");
                 Assert.Contains("=650  \\0$aFelines.", a);
-                Assert.Equal(2, a.Split(new[] { "=590  \\\\$aDone." }, System.StringSplitOptions.None).Length - 1);
+                Assert.Equal(2, ProgramRunner.Count(a, "=590  \\\\$aDone."));
                 Assert.Contains("=650  \\0$aBirds.", File.ReadAllText(run.Home + "/in/processed_files/b.mrk"));
                 Assert.Contains("=650  \\0$aFelines.", File.ReadAllText(run.Home + "/in2/processed_files/c.mrk"));
             }

@@ -14,27 +14,6 @@ namespace MacMarcEdit.Tests
             "=020  \\\\$a0306406152 (pbk.)\n=040  \\\\$aDLC$cDLC\n=245  10$aA book$h[electronic resource] /$cby X.\n" +
             "=260  \\\\$a[S.l.] :$b[s.n.],$c2020.\n=300  \\\\$a200 p. :$bill. ;$c24 cm.\n\n";
 
-        /// <summary>Binary MARC of records each given as tag, data pairs.</summary>
-        static string Marc(params string[][] records)
-        {
-            StringBuilder file = new StringBuilder();
-            foreach (string[] fields in records)
-            {
-                StringBuilder dir = new StringBuilder();
-                StringBuilder data = new StringBuilder();
-                for (int i = 0; i < fields.Length; i += 2)
-                {
-                    string body = fields[i + 1] + "\u001E";
-                    dir.Append(fields[i]).Append(body.Length.ToString("D4")).Append(data.Length.ToString("D5"));
-                    data.Append(body);
-                }
-                int baseAddress = 24 + dir.Length + 1;
-                int length = baseAddress + data.Length + 1;
-                file.Append(length.ToString("D5") + "nam a22" + baseAddress.ToString("D5") + " a 4500" + dir + "\u001E" + data + "\u001D");
-            }
-            return file.ToString();
-        }
-
         [Fact]
         public void ValidatorChecksRulesAndStructureAndRemovesInvalidRecords()
         {
@@ -45,8 +24,8 @@ namespace MacMarcEdit.Tests
                     "=LDR  00000nam  2200000 a 4500\n=001  2\n=245  13$aBad.$zx\n=245  10$aSecond.\n\n");
                 string valid = run.TempFile("valid.mrk", "=LDR  00000nam  2200000 a 4500\n=001  1\n=008  200101s2020\n=245  10$aGood.\n\n");
                 string broken = run.TempFile("broken.mrk", "=LDR  00000nam  2200000 a 4500\n=001  1\n=245  10$aGood.\n\n=LDR  00000nam\n=001  2\n=245  1$aBroken.\n\n");
-                string good = Marc(new[] { "001", "1", "245", "10\u001FaGood." });
-                string bad = Marc(new[] { "001", "2", "245", "10\u001FaBad." });
+                string good = ProgramRunner.Marc(new[] { "001", "1", "245", "10\u001FaGood." });
+                string bad = ProgramRunner.Marc(new[] { "001", "2", "245", "10\u001FaBad." });
                 bad = "00099" + bad.Substring(5);
                 File.WriteAllText(run.Home + "/in.mrc", good + bad + good, Encoding.ASCII);
                 string output = run.Run("click ValidatorButton\nprint txtRules\n" +
@@ -77,7 +56,7 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 string source = run.TempFile("in.mrk", Aacr2);
-                File.WriteAllText(run.Home + "/in.mrc", Marc(new[] { "001", "7", "245", "10\u001FaA film\u001Fh[videorecording] /\u001Fcby Y.", "260", "  \u001FaNew York :\u001FbFox,\u001Fc1999." }));
+                File.WriteAllText(run.Home + "/in.mrc", ProgramRunner.Marc(new[] { "001", "7", "245", "10\u001FaA film\u001Fh[videorecording] /\u001Fcby Y.", "260", "  \u001FaNew York :\u001FbFox,\u001Fc1999." }));
                 string output = run.Run("click RDAButton\nset txtSource " + source + "\nset txtSave " + run.Home + "/out.mrk\n" +
                     "check ck040\ncheck ckQualifyingData\ncheck ckDeleteGMD\ncheck ckAbbrev\ncheck ck260264\ncheck ck336\ncheck ck337338\nclick cmdProcess\n" +
                     "click RDAButton\nset txtSource " + run.Home + "/in.mrc\nset txtSave " + run.Home + "/out.mrc\ncheck ck260264\ncheck ck336\nclick cmdProcess\nquit\n");

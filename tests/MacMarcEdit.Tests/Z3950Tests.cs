@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Xml;
 using Xunit;
 
@@ -17,11 +16,6 @@ namespace MacMarcEdit.Tests
             return db;
         }
 
-        static int Records(string path)
-        {
-            return File.ReadAllBytes(path).Count(b => b == 0x1d);
-        }
-
         [Fact]
         public void Z3950SearchViewAndDownloadToFile()
         {
@@ -37,7 +31,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("0\tHow to program a computer\tLocal Z39.50 server (yaz-ztest)", output);
                 Assert.Contains("=100  10$aJack Collins", output);
                 Assert.Contains("exists...do you want to append", output);
-                Assert.Equal(3, Records(mrc));
+                Assert.Equal(3, ProgramRunner.MarcRecords(mrc));
             }
         }
 
@@ -57,7 +51,7 @@ namespace MacMarcEdit.Tests
                 // 23 and 21 hits (under the limit of 25): the second query's records follow the first's.
                 Assert.Contains("Results: 23 records returned.", output);
                 Assert.Contains("Results: 21 records returned.", output);
-                Assert.Equal(44, Records(mrc));
+                Assert.Equal(44, ProgramRunner.MarcRecords(mrc));
             }
         }
 
