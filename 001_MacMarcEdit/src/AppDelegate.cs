@@ -56,7 +56,7 @@ namespace Mac_MarcEdit {
 
         private void MnuSharedAddNewEndpoints_Activated(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://appsite.example/editing-marcedits-linked-data-rules-file");
+            helpers.ShellOpen("http://appsite.example/editing-marcedits-linked-data-rules-file");
         }
 
         private void MnuSharedEditLinkedDataRules_Activated(object sender, EventArgs e)
@@ -65,7 +65,7 @@ namespace Mac_MarcEdit {
             try
             {
                 // Opens the file in the program the system associates with XML.
-                System.Diagnostics.Process.Start(oHelper.ConfigPath() + "linked_data_profile.xml");
+                helpers.ShellOpen(oHelper.ConfigPath() + "linked_data_profile.xml");
             }
             catch
             {
@@ -122,28 +122,28 @@ namespace Mac_MarcEdit {
         void MnuSharedXSLTData_Activated(object sender, EventArgs e)
         {
             helpers oHelper = new helpers();
-            System.Diagnostics.Process.Start(oHelper.XSLTPath());
+            helpers.ShellOpen(oHelper.XSLTPath());
         }
 
         void MnuSharedHelpApplicationData_Activated(object sender, EventArgs e)
         {
             helpers oHelper = new helpers();
-            System.Diagnostics.Process.Start(oHelper.UserDataPath());
+            helpers.ShellOpen(oHelper.UserDataPath());
         }
 
         void MnuSharedHelpMarcEditHelp_Activated(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://appsite.example/help");
+            helpers.ShellOpen("http://appsite.example/help");
         }
 
         void MnuSharedHelpReportError_Activated(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://appsite.example/bug-report");
+            helpers.ShellOpen("http://appsite.example/bug-report");
         }
 
         void MnuSharedAboutTerry_Activated(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://appsite.example/about-the-author");
+            helpers.ShellOpen("http://appsite.example/about-the-author");
         }
 
         void MnuShareMainExport_Activated(object sender, EventArgs e)

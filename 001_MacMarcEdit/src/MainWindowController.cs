@@ -233,7 +233,7 @@ namespace Mac_MarcEdit
                                 }
                                 else
                                 { 
-                                    Process.Start(key);
+                                    helpers.ShellOpen(key);
                                 }
                             }
                             objH.MessageBox(this, "These plugins will be updated when MarcEdit restarts.");
@@ -293,7 +293,7 @@ namespace Mac_MarcEdit
         private void MnuViewAllLogFiles_Activated(object sender, EventArgs e)
         {
             var h = new helpers();
-            Process.Start(h.LogDataPath());
+            helpers.ShellOpen(h.LogDataPath());
         }
 
         private void MnuDeleteLogFiles_Activated(object sender, EventArgs e)
@@ -482,7 +482,7 @@ namespace Mac_MarcEdit
 
         void MnuHelpButton_Activated(object sender, EventArgs e)
         {
-            Process.Start("http://app-home.example/help");
+            helpers.ShellOpen("http://app-home.example/help");
         }
 
         void MnuToolsBuildLinks_Activated(object sender, EventArgs e)
@@ -541,7 +541,7 @@ namespace Mac_MarcEdit
 
         void GoHome_Activated(object sender, EventArgs e)
         {
-            Process.Start("http://app-home.example");
+            helpers.ShellOpen("http://app-home.example");
         }
 
         void RDAButton_Activated(object sender, EventArgs e)

@@ -753,7 +753,7 @@ namespace Mac_MarcEdit
 		private void MnuReportsLogsViewAll_Activated(object sender, EventArgs e)
 		{
 			helpers objHelper = new helpers();
-			System.Diagnostics.Process.Start(objHelper.LogDataPath());
+			helpers.ShellOpen(objHelper.LogDataPath());
 		}
 
 		private void MnuReportsDeleteLogs_Activated(object sender, EventArgs e)

@@ -66,7 +66,7 @@ namespace Mac_MarcEdit
 
         void CmdAboutOCLCService_Activated (object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://oclc.org/developer/services/classify");
+            helpers.ShellOpen("http://oclc.org/developer/services/classify");
         }
 
         void CmdClassify_Activated (object sender, EventArgs e)

@@ -273,7 +273,7 @@ namespace Mac_MarcEdit
                         if (Uri.TryCreate(sURL, UriKind.Absolute, out objUri) &&
                             (objUri.Scheme == Uri.UriSchemeHttp || objUri.Scheme == Uri.UriSchemeHttps))
                         {
-                            System.Diagnostics.Process.Start(objUri.AbsoluteUri);
+                            helpers.ShellOpen(objUri.AbsoluteUri);
                         }
                     }
                     else

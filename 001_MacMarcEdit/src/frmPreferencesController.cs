@@ -993,7 +993,7 @@ namespace Mac_MarcEdit
 
         private void CmbRequestKey_Activated(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.worldcat.org/config");
+            helpers.ShellOpen("https://www.worldcat.org/config");
         }
 
         private void CmdOCLCGetCodes_Activated(object sender, EventArgs e)

@@ -125,13 +125,13 @@ namespace Mac_MarcEdit
 				System.IO.File.Create(@strPath);
 			}
 
-			System.Diagnostics.Process.Start(@strPath);		
+			helpers.ShellOpen(@strPath);		
 		}
 
 		private void RdEditList_Activated(object sender, System.EventArgs e)
 		{
 			helpers h = new helpers();
-			System.Diagnostics.Process.Start(h.ConfigPath() + "rda_abbrev.txt");		
+			helpers.ShellOpen(h.ConfigPath() + "rda_abbrev.txt");		
 		}
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace Mac_MarcEdit
 
 		private void CmdProfileHelp_Activated(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://help.example/configuring-an-sru-server");
+			helpers.ShellOpen("http://help.example/configuring-an-sru-server");
 		}
 
 		private void CmbProfile_Activated(object sender, EventArgs e)

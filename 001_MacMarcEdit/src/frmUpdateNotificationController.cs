@@ -49,7 +49,7 @@ namespace Mac_MarcEdit
     {
       // Opens the download address through the shell, so the system default browser handles it
       // rather than this window.
-      Process.Start(clsGlobal.MacDownloadURI);
+      helpers.ShellOpen(clsGlobal.MacDownloadURI);
     }
 
     private void CmdClose_Activated(object sender, EventArgs e)

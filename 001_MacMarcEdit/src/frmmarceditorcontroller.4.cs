@@ -334,7 +334,7 @@ namespace Mac_MarcEdit
 
         private void MnuToolsCatalogingCalculator_Activated(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://calculate.alptown.com/");
+            helpers.ShellOpen("http://calculate.alptown.com/");
         }
 
         private void MnuToolsGenerateCutters_Activated(object sender, EventArgs e)

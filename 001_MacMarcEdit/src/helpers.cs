@@ -1320,9 +1320,25 @@ namespace Mac_MarcEdit
             return NSPasteboard.GeneralPasteboard.GetStringForType(pboardTypes[0]);
         }
 
+        /// <summary>
+        /// Hands a file, folder or address to the system to open. Mono on Linux cannot
+        /// shell-execute one (it never runs the desktop's opener), so there xdg-open is asked.
+        /// </summary>
+        internal static void ShellOpen(string sTarget)
+        {
+            try
+            {
+                Process.Start(sTarget);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + sTarget + "\"") { UseShellExecute = false });
+            }
+        }
+
         public void OpenHelp()
         {
-            Process.Start("http://marcedit.example");
+            helpers.ShellOpen("http://marcedit.example");
         }
 
         public void SizeLabels(NSWindow objW, NSControl custom_control = null)

@@ -273,7 +273,9 @@ namespace MacMarcEdit.Tests
             {
                 Setting(run, "logging_editor", "true");
                 string sFile = run.TempFile("a.mrk", Records);
-                string output = run.Run("click mnuReportsLogViewCurrent\nprint txtResultsView\nclick cmdClose\nclick mnuReportsDeleteLogs\nclick mnuFilePackage4Debugging\nquit\n", sFile);
+                string opened = run.RecordOpener();
+                string output = run.Run("click mnuReportsLogViewCurrent\nprint txtResultsView\nclick cmdClose\nclick mnuReportsLogsViewAll\nclick mnuReportsDeleteLogs\nclick mnuFilePackage4Debugging\nquit\n", sFile);
+                Assert.Equal(run.UserData + "configs/logs/", File.ReadAllText(opened).Trim());
                 Assert.Matches("window: Log File: [^\n]*\\.log\n", output);
                 Assert.Contains("alert: Log files not in use at: " + run.UserData + "configs/logs/ have been deleted.", output);
                 Assert.Contains("alert: Debug file created at: " + run.Home + "/Desktop/debugging.zip", output);

@@ -189,6 +189,18 @@ namespace MacMarcEdit.Tests
         }
 
         [Fact]
+        public void HelpAndFolderItemsHandTheirAddressToTheSystem()
+        {
+            using (var run = new ProgramRunner())
+            {
+                string opened = run.RecordOpener();
+                run.Run("click mnuSharedHelpMarcEditHelp\nclick mnuHelpButton\nclick mnuSharedHelpApplicationData\nclick mnuSharedXSLTData\nclick mnuViewAllLogFiles\nclick mnuSharedEditLinkedDataRules\nquit\n");
+                Assert.Equal(new[] { "http://appsite.example/help", "http://app-home.example/help", run.UserData, run.UserData + "xslt/",
+                    run.UserData + "configs/logs/", run.UserData + "configs/linked_data_profile.xml" }, File.ReadAllLines(opened));
+            }
+        }
+
+        [Fact]
         public void AboutShowsVersionFromInfoPlist()
         {
             using (var run = new ProgramRunner())
@@ -206,6 +218,7 @@ namespace MacMarcEdit.Tests
             {
                 run.Run("quit\n");
                 run.EditConfig("<autoupdate>0<", "<autoupdate>1<");
+                string opened = run.RecordOpener();
                 string site = Path.Combine(run.Home, "site");
                 Directory.CreateDirectory(Path.Combine(site, "updates"));
                 File.WriteAllText(Path.Combine(site, "updates/mac.txt"), "2.5.27.4\nJoins are faster.\n");
@@ -216,6 +229,8 @@ namespace MacMarcEdit.Tests
                     Assert.Contains("window: frmUpdateNotification", output);
                     Assert.Contains("Build #2.5.27.4", output);
                     Assert.Contains("Joins are faster.", output);
+                    run.Run("wait txtTextEditor\nclick cmdDownload\nquit\n");
+                    Assert.Equal("http://downloads.example/software/MarcEdit.dmg", File.ReadAllText(opened).Trim());
                 }
             }
         }

@@ -34,6 +34,21 @@ namespace MacMarcEdit.Tests
         /// <summary>Extra environment variables for the program (e.g. http_proxy, PATH).</summary>
         public System.Collections.Generic.Dictionary<string, string> Environment { get; } = new System.Collections.Generic.Dictionary<string, string>();
 
+        /// <summary>
+        /// Puts a desktop opener (xdg-open) first on the program's PATH that writes what it is handed,
+        /// one line each, to the file it returns.
+        /// </summary>
+        public string RecordOpener()
+        {
+            string sBin = Path.Combine(Home, "bin");
+            Directory.CreateDirectory(sBin);
+            string sLog = Path.Combine(Home, "opened.txt");
+            File.WriteAllText(Path.Combine(sBin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + sLog + "\"\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(sBin, "xdg-open") + "\"").WaitForExit();
+            Environment["PATH"] = sBin + ":" + System.Environment.GetEnvironmentVariable("PATH");
+            return sLog;
+        }
+
         public string TempFile(string name, string text = null)
         {
             string sPath = Path.Combine(Home, name);
