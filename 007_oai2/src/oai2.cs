@@ -10,8 +10,6 @@ namespace oai2
     public class ResumptionToken
     {
         public string resumptionToken { get; set; }
-        public string completeListSize { get; set; }
-        public string cursor { get; set; }
     }
 
     public class OAIError
@@ -23,8 +21,6 @@ namespace oai2
     public class Record
     {
         public string identifier { get; set; }
-        public string datestamp { get; set; }
-        public string setSpec { get; set; }
         public bool deleted { get; set; }
         public string metadata { get; set; }
     }
@@ -42,9 +38,6 @@ namespace oai2
 
     public class ListMetadataFormats
     {
-        public ArrayList metadataPrefix = new ArrayList();
-        public ArrayList schema = new ArrayList();
-        public ArrayList metadataNamespace = new ArrayList();
     }
 
     /// <summary>
@@ -64,34 +57,6 @@ namespace oai2
         {
             this.sBaseURL = sBaseURL == null ? "" : sBaseURL.Trim();
             Timeout = 100000;
-        }
-
-        public string Identify()
-        {
-            XmlDocument objDoc = Request("verb=Identify");
-            if (objDoc == null || error.errorName != null)
-            {
-                return null;
-            }
-            XmlNode n = objDoc.SelectSingleNode("//*[local-name()='repositoryName']");
-            return n == null ? "" : n.InnerText;
-        }
-
-        public ListMetadataFormats GetMetadataFormats()
-        {
-            XmlDocument objDoc = Request("verb=ListMetadataFormats");
-            if (objDoc == null || error.errorName != null)
-            {
-                return null;
-            }
-            ListMetadataFormats objFormats = new ListMetadataFormats();
-            foreach (XmlNode n in objDoc.SelectNodes("//*[local-name()='metadataFormat']"))
-            {
-                objFormats.metadataPrefix.Add(Child(n, "metadataPrefix"));
-                objFormats.schema.Add(Child(n, "schema"));
-                objFormats.metadataNamespace.Add(Child(n, "metadataNamespace"));
-            }
-            return objFormats;
         }
 
         public Record GetRecord(string sIdentifier, string sMetadataPrefix)
@@ -162,14 +127,6 @@ namespace oai2
                 else if (n.LocalName == "resumptionToken")
                 {
                     objList.token.resumptionToken = n.InnerText.Trim();
-                    if (n.Attributes["completeListSize"] != null)
-                    {
-                        objList.token.completeListSize = n.Attributes["completeListSize"].Value;
-                    }
-                    if (n.Attributes["cursor"] != null)
-                    {
-                        objList.token.cursor = n.Attributes["cursor"].Value;
-                    }
                 }
             }
             return objList;
@@ -183,8 +140,6 @@ namespace oai2
                 if (c.LocalName == "header")
                 {
                     objRecord.identifier = Child(c, "identifier");
-                    objRecord.datestamp = Child(c, "datestamp");
-                    objRecord.setSpec = Child(c, "setSpec");
                     objRecord.deleted = c.Attributes["status"] != null && c.Attributes["status"].Value == "deleted";
                 }
                 else if (c.LocalName == "metadata")

@@ -18,8 +18,6 @@ namespace sru
         public string Version { get; set; }
         public string addedHTMLParams { get; set; }
         public string RetrievedRecords { get; set; }
-        public string LastError { get; set; }
-        public int Timeout { get; set; }
 
         public sru()
         {
@@ -27,8 +25,6 @@ namespace sru
             Version = "1.1";
             addedHTMLParams = "";
             RetrievedRecords = "0";
-            LastError = "";
-            Timeout = 60000;
         }
 
         /// <summary>
@@ -41,7 +37,6 @@ namespace sru
             RecordSet.Clear();
             title.Clear();
             RetrievedRecords = "0";
-            LastError = "";
 
             string sVersion = string.IsNullOrEmpty(Version) ? "1.1" : Version.Trim();
             if (sVersion.Length == 0)
@@ -85,7 +80,6 @@ namespace sru
             try
             {
                 HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(sURL);
-                objRequest.Timeout = Timeout;
                 objRequest.UserAgent = "MarcEdit SRU client";
                 using (HttpWebResponse objResponse = (HttpWebResponse)objRequest.GetResponse())
                 {
@@ -95,9 +89,8 @@ namespace sru
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                LastError = ex.Message;
                 return false;
             }
 
@@ -106,9 +99,8 @@ namespace sru
             {
                 objDoc.LoadXml(sResponse);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                LastError = ex.Message;
                 return false;
             }
 
@@ -174,10 +166,6 @@ namespace sru
             foreach (XmlNode objNode in ChildrenNamed(objDoc.DocumentElement, "diagnostics"))
             {
                 bDiagnostics = true;
-                foreach (XmlNode n in objNode.SelectNodes(".//*[local-name()='message']"))
-                {
-                    LastError += n.InnerText + " ";
-                }
             }
 
             if (RecordSet.Count == 0 && bDiagnostics)

@@ -1,5 +1,5 @@
 // A stand-in for an OAI-PMH 2.0 repository: GET /oai answers GetRecord, ListRecords (set, from, until,
-// resumption tokens, two records a page) and ListMetadataFormats over the items in data/oai/*.xml
+// resumption tokens, two records a page) over the items in data/oai/*.xml
 // (each an <item> with its OAI header and one <metadata> per format: oai_dc and marc21), with the
 // protocol's errors (badVerb, badArgument, badResumptionToken, cannotDisseminateFormat,
 // idDoesNotExist, noRecordsMatch).
@@ -41,9 +41,6 @@ namespace Services
                 case "ListRecords":
                     sBody = ListRecords(args, dataPath);
                     break;
-                case "ListMetadataFormats":
-                    sBody = ListMetadataFormats(args);
-                    break;
                 default:
                     sBody = Error("badVerb", "Illegal or missing verb");
                     break;
@@ -68,21 +65,6 @@ namespace Services
         private bool OnlyArgs(System.Collections.Specialized.NameValueCollection args, params string[] allowed)
         {
             return args.AllKeys.All(k => k == "verb" || allowed.Contains(k)) && args.AllKeys.All(k => k != null && args.GetValues(k).Length == 1);
-        }
-
-        private string ListMetadataFormats(System.Collections.Specialized.NameValueCollection args)
-        {
-            if (!OnlyArgs(args, "identifier"))
-            {
-                return Error("badArgument", "ListMetadataFormats takes only identifier");
-            }
-            StringBuilder sb = new StringBuilder("<ListMetadataFormats>");
-            foreach (KeyValuePair<string, string[]> kv in objFormats)
-            {
-                sb.Append("<metadataFormat><metadataPrefix>" + kv.Key + "</metadataPrefix><schema>" + kv.Value[1] +
-                          "</schema><metadataNamespace>" + kv.Value[0] + "</metadataNamespace></metadataFormat>");
-            }
-            return sb.Append("</ListMetadataFormats>").ToString();
         }
 
         private string GetRecord(System.Collections.Specialized.NameValueCollection args, string dataPath)

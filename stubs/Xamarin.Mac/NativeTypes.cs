@@ -11,9 +11,6 @@ namespace System
         public nint(int value) { v = value; }
         public nint(long value) { v = value; }
 
-        public static readonly nint MaxValue = new nint(long.MaxValue);
-        public static readonly nint MinValue = new nint(long.MinValue);
-
         public static implicit operator nint(int value) { return new nint(value); }
         public static explicit operator nint(long value) { return new nint(value); }
         public static explicit operator nint(uint value) { return new nint((long)value); }
