@@ -107,7 +107,7 @@ namespace Mac_MarcEdit
 
 		private static void PrintUsage()
 		{
-			Console.WriteLine("MarcEdit console mode");
+			Console.WriteLine("MARC record editor console mode");
 			Console.WriteLine("Usage: MacMarcEdit.exe -s SOURCE -d DEST");
 			Console.WriteLine("  The conversion is taken from the two file extensions:");
 			Console.WriteLine("  .mrc to .mrk or .mrk8        MarcBreaker");
