@@ -80,7 +80,7 @@ namespace oclc_api
                 HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(sUrl);
                 objRequest.Method = sMethod;
                 objRequest.Timeout = 60000;
-                objRequest.UserAgent = "MarcEdit OCLC client";
+                objRequest.UserAgent = "MARC record editor OCLC client";
                 if (objProxy != null)
                 {
                     objRequest.Proxy = objProxy;

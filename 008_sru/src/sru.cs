@@ -80,7 +80,7 @@ namespace sru
             try
             {
                 HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(sURL);
-                objRequest.UserAgent = "MarcEdit SRU client";
+                objRequest.UserAgent = "MARC record editor SRU client";
                 using (HttpWebResponse objResponse = (HttpWebResponse)objRequest.GetResponse())
                 {
                     using (StreamReader sr = new StreamReader(objResponse.GetResponseStream(), Encoding.UTF8))

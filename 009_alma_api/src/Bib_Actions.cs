@@ -53,7 +53,7 @@ namespace alma_api
                 objRequest.Method = sMethod;
                 objRequest.Timeout = 60000;
                 objRequest.Accept = "application/xml";
-                objRequest.UserAgent = "MarcEdit Alma client";
+                objRequest.UserAgent = "MARC record editor Alma client";
                 objRequest.Headers["Authorization"] = "apikey " + sApiKey;
                 if (Ignore_SSL_Errors)
                 {

@@ -43,7 +43,7 @@ namespace koha_api
                 HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(Base() + sPath);
                 objRequest.Method = "POST";
                 objRequest.Timeout = 60000;
-                objRequest.UserAgent = "MarcEdit Koha client";
+                objRequest.UserAgent = "MARC record editor Koha client";
                 objRequest.CookieContainer = objCookies;
                 if (Ignore_SSL_Errors)
                 {
