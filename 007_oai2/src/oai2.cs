@@ -171,8 +171,9 @@ namespace oai2
 
         /// <summary>
         /// GETs base?args, keeps the text in RawXML and the OAI error in error. An HTTP error whose
-        /// body is an OAI answer is read like any answer; any other HTTP failure is thrown
-        /// (WebException, or TimeoutException when the request timed out).
+        /// body is an OAI answer is read like any answer; a timeout (TimeoutException) and a 503 with
+        /// Retry-After (WebException) are thrown; any other failure, an address that is not a URL
+        /// among them, leaves RawXML null and returns null.
         /// </summary>
         private XmlDocument Request(string sArgs)
         {
@@ -198,15 +199,27 @@ namespace oai2
                     throw new TimeoutException(ex.Message, ex);
                 }
                 HttpWebResponse objResponse = ex.Response as HttpWebResponse;
-                if (objResponse == null || objResponse.StatusCode == HttpStatusCode.ServiceUnavailable)
+                if (objResponse != null && objResponse.StatusCode == HttpStatusCode.ServiceUnavailable && objResponse.Headers["Retry-After"] != null)
                 {
                     throw;
+                }
+                if (objResponse == null)
+                {
+                    return null;
                 }
                 sResponse = ReadBody(objResponse);
                 if (sResponse.IndexOf("OAI-PMH") == -1)
                 {
-                    throw;
+                    return null;
                 }
+            }
+            catch (UriFormatException)
+            {
+                return null;
+            }
+            catch (NotSupportedException)
+            {
+                return null;
             }
 
             RawXML = sResponse;
