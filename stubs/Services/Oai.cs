@@ -1,6 +1,6 @@
 // A stand-in for an OAI-PMH 2.0 repository: GET /oai answers GetRecord, ListRecords (set, from, until,
 // resumption tokens, two records a page) over the items in data/oai/*.xml
-// (each an <item> with its OAI header and one <metadata> per format: oai_dc and marc21), with the
+// (each an <item> with its OAI header and one <metadata> per format: oai_dc, marc21, oai_marc and mods), with the
 // protocol's errors (badVerb, badArgument, badResumptionToken, cannotDisseminateFormat,
 // idDoesNotExist, noRecordsMatch).
 using System;
@@ -22,6 +22,8 @@ namespace Services
         {
             { "oai_dc", new string[] { "http://www.openarchives.org/OAI/2.0/oai_dc/", "http://www.openarchives.org/OAI/2.0/oai_dc.xsd" } },
             { "marc21", new string[] { "http://www.loc.gov/MARC21/slim", "http://www.loc.gov/standards/marcxml/schema/MARC21slim.xsd" } },
+            { "oai_marc", new string[] { "http://www.openarchives.org/OAI/1.1/oai_marc", "http://www.openarchives.org/OAI/1.1/oai_marc.xsd" } },
+            { "mods", new string[] { "http://www.loc.gov/mods/v3", "http://www.loc.gov/standards/mods/v3/mods-3-7.xsd" } },
         };
 
         public bool Handle(HttpListenerContext context, string dataPath)

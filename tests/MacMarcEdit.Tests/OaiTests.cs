@@ -14,9 +14,11 @@ namespace MacMarcEdit.Tests
             {
                 string output = run.Run("click mnuToolsHarvestOAI\nset cmdServer " + svc.BaseUrl + "oai\nset txtSetName books\nselect cmbMetadataPrefix 0\nclick cmdProcess\n" +
                     "print txtResultsView\nprint rEdit\nclick cmdClose\n" +
-                    "click mnuToolsHarvestOAI\nset cmdServer " + svc.BaseUrl + "oai\nset txtSetName books\nselect cmbMetadataPrefix 3\nprint txtCrossWalkPath\nclick cmdProcess\nprint rEdit\nquit\n");
-                string[] parts = output.Split(new[] { "OAIMARC21XML.xsl" }, System.StringSplitOptions.None);
-                Assert.Equal(2, parts.Length);
+                    "click mnuToolsHarvestOAI\nset cmdServer " + svc.BaseUrl + "oai\nset txtSetName books\nselect cmbMetadataPrefix 3\nprint txtCrossWalkPath\nclick cmdProcess\nprint rEdit\nclick cmdClose\n" +
+                    "click mnuToolsHarvestOAI\nset cmdServer " + svc.BaseUrl + "oai\nset txtSetName books\nselect cmbMetadataPrefix 1\nprint txtCrossWalkPath\nclick cmdProcess\nprint rEdit\nclick cmdClose\n" +
+                    "click mnuToolsHarvestOAI\nset cmdServer " + svc.BaseUrl + "oai\nselect cmbMetadataPrefix 2\nprint txtCrossWalkPath\nclick cmdProcess\nprint rEdit\nquit\n");
+                string[] parts = output.Split(new[] { "OAIMARC21XML.xsl", "OAIMARC2MARC21slim.xsl", "OAIMODS2MARC21slim.xsl" }, System.StringSplitOptions.None);
+                Assert.Equal(4, parts.Length);
                 // Dublin Core crosswalked to MARC: five records over three pages.
                 Assert.Contains("Total Records Processed: 5\nResumptionToken's Processed: 2\n", parts[0].Replace("\r", ""));
                 Assert.Equal(5, ProgramRunner.Count(parts[0], "=LDR  "));
@@ -26,6 +28,22 @@ namespace MacMarcEdit.Tests
                 Assert.Equal(5, ProgramRunner.Count(parts[1], "=LDR  "));
                 Assert.Contains("=001  local5", parts[1]);
                 Assert.Contains("=650  \\0$aSolitude", parts[1]);
+                // OAI MARC: the same records, from the items' fixfields and varfields.
+                Assert.Equal(5, ProgramRunner.Count(parts[2], "=LDR  "));
+                Assert.Contains("cam\\a22", parts[2]);
+                Assert.Contains("=001  local5", parts[2]);
+                Assert.Contains("=008  210101s1855", parts[2]);
+                Assert.Contains("=650  \\0$aSolitude", parts[2]);
+                // MODS, every set: the items' titles, names, origin info, subjects, identifiers and URLs.
+                Assert.Equal(7, ProgramRunner.Count(parts[3], "=LDR  "));
+                Assert.Contains("nem\\a22", parts[3]);
+                Assert.Contains("=008  000000s1876", parts[3]);
+                Assert.Contains("=024  8\\$alocal3", parts[3]);
+                Assert.Contains("=110  2\\$aSampson, Davenport & Co.", parts[3]);
+                Assert.Contains("=245  14$aThe adventures of Tom Sawyer", parts[3]);
+                Assert.Contains("=260  \\\\$bAmerican Publishing Company$c1876", parts[3]);
+                Assert.Contains("=651  \\0$aPuget Sound (Wash.)$vMaps", parts[3]);
+                Assert.Contains("=856  40$uhttp://127.0.0.1/items/7", parts[3]);
             }
         }
 
