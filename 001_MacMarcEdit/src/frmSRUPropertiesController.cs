@@ -145,6 +145,9 @@ namespace Mac_MarcEdit
 
 			cxmlini.BatchSaveSettings(Path, "service[@id='" + this.pid.ToString() + "']", "search_syntax", sValue);
 
+			if (this.pManageHost != null)
+				this.pManageHost.Reload();
+
 			this.Close();
 		}
 
