@@ -469,10 +469,9 @@ namespace Mac_MarcEdit
       }
       else if (ckReplaceUseRegularExpressions.State == NSCellStateValue.On)
       {
-        // Appends the "/m" multiline marker only when it is not already there. StartsWith tests
-        // the front of the text, so a pattern already ending in "/m" would get a second one.
+        // Appends the "/m" multiline marker only when the text does not already end with it.
         if (this.ckReplaceMultiline.Enabled && this.ckReplaceMultiline.State == NSCellStateValue.On 
-          && !sMainText.StartsWith("/m"))
+          && !sMainText.EndsWith("/m"))
           sMainText += "/m";
 
         iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
