@@ -105,6 +105,7 @@ namespace Mac_MarcEdit
             if (TaskTable.SelectedRow > -1)
             {
                 tableController.DeleteItem((int)TaskTable.SelectedRow);
+                IsChanged = true;
             }
         }
 
@@ -115,10 +116,10 @@ namespace Mac_MarcEdit
         {
 			if (cmbSelectTaskList.SelectedIndex > -1)
 			{
-				// Passing the selected row makes SetTask overwrite that row; with no selection the
-				// index is -1 and the step is appended instead.
+				// Index -1: SetTask inserts the step below the selected row, or appends it with no
+				// selection.
 				SetTask("TASK_LIST\t" + cmbSelectTaskList.SelectedValue,
-						(int)TaskTable.SelectedRow);
+						-1);
 
 				cmbSelectTaskList.Hidden = true;
 				cmdSelectTask.Hidden = true;
@@ -250,6 +251,7 @@ namespace Mac_MarcEdit
                     //sets the real row to the old above row
                     tableController.SetItem(obj, iRow);
                     obj = null;
+                    IsChanged = true;
                 }
                 else
                 {
@@ -275,6 +277,7 @@ namespace Mac_MarcEdit
                     tableController.SetItem(tableController.GetRow(iRow), iRow - 1);
                     tableController.SetItem(obj, iRow);
                     obj = null;
+                    IsChanged = true;
                 }
                 else
                 {
@@ -284,8 +287,7 @@ namespace Mac_MarcEdit
         }
 
         /// <summary>
-        /// The save prompt appears only when SetTask has set IsChanged; deletes and moves do not
-        /// set it, so closing after them alone does not prompt.
+        /// The save prompt appears only when a step was set, deleted or moved (IsChanged).
         /// </summary>
         void CmdClose_Activated(object sender, EventArgs e)
         {

@@ -101,15 +101,17 @@ namespace MacMarcEdit.Tests
                     string.Format(add, 6) + "set txtCopySource 001\nset txtCopyDestination 035\nclick cmdCopyProcess\n" +
                     string.Format(add, 7) + "set txtEditSubfieldField 245\nset txtEditSubfieldSubfield c\nclick cmdEditSubfieldsRemoveText\n" +
                     string.Format(add, 8) + "set txtEditSubfieldField 650\nset txtEditSubfieldSubfield a\nset txtEditSubfieldFieldData Felines\nset txtEditSubfieldReplaceWith Cats\nclick cmdEditSubfieldsReplaceText\n" +
-                    string.Format(add, 9) + "select cmbSelectTaskList 0\nclick cmdSelectTask\n" +
+                    // nested with a row selected: inserted below it
+                    "select TaskTable 8\n" + string.Format(add, 9) + "select cmbSelectTaskList 0\nclick cmdSelectTask\nselect TaskTable\n" +
                     string.Format(add, 12) + "set txtPattern =099  \\\\$a{001}\nclick cmdProcess\n" +
                     string.Format(add, 13) + caseStep + string.Format(add, 14) + caseStep + string.Format(add, 15) + caseStep +
                     string.Format(add, 16) + caseStep + string.Format(add, 17) + caseStep +
                     string.Format(add, 18) + string.Format(add, 19) + "click cmdOK\n" +
                     string.Format(add, 20) + "set txtInput a comment\nclick cmdOK\n" + string.Format(add, 21) +
-                    // edit the first step, move the second up, delete the last
-                    "select TaskTable 0\nclick cmdEdit\nset txtReplaceReplace Kittens\nclick cmdReplaceAll\n" +
-                    "select TaskTable 1\nclick cmdMoveUP\nselect TaskTable 19\nclick cmdDelete\nclick cmdSave\n" +
+                    // edit the first step and save; move the second up, then delete the last, each time Close asks to save
+                    "select TaskTable 0\nclick cmdEdit\nset txtReplaceReplace Kittens\nclick cmdReplaceAll\nclick cmdSave\n" +
+                    "select TaskListTableView 1\nclick rdEditSelectedTask\nselect TaskTable 1\nclick cmdMoveUP\nclick cmdClose\n" +
+                    "select TaskListTableView 1\nclick rdEditSelectedTask\nselect TaskTable 19\nclick cmdDelete\nclick cmdClose\n" +
                     "select TaskListTableView 1\nclick rdEditSelectedTask\nprint txtDescription\nprint TaskTable\nquit\n", records);
 
                 string[] expected = {
@@ -130,6 +132,7 @@ namespace MacMarcEdit.Tests
                     "#a comment" };
                 string[] saved = File.ReadAllLines(run.UserData + "macros/task2.txt");
                 Assert.Equal(new[] { "#DESCRIPTION#All kinds" }.Concat(expected).ToArray(), saved);
+                Assert.Equal(2, ProgramRunner.Count(output, "alert: Task has changed...would you like to save?"));
                 // Opened again, the editor shows the same steps (a nested task with its full path).
                 string shown = output.Substring(output.LastIndexOf("window: frmTaskEditor"));
                 Assert.Contains("All kinds\n" + string.Join("\n", expected).Replace("\ttask0.txt", "\t" + run.UserData + "macros/task0.txt"), shown);
