@@ -320,16 +320,16 @@ namespace Mac_MarcEdit
 		/// <summary>
 		/// Rebuilds the delimited field table from a saved settings file. The "#NORMAL:#" line sets
 		/// the normalize checkbox. Lines containing "#MARC:#" and blank lines are skipped. Each
-		/// other line becomes one field row. The table is cleared before the dialog, so cancelling
-		/// the dialog still leaves it empty.
+		/// other line becomes one field row. The table is cleared once a file is chosen, so
+		/// cancelling the dialog leaves it as it was.
 		/// </summary>
 		void LoadExportSettings()
 		{
 			helpers h = new helpers();
-			this.tableController.ClearItems();
 			string path = h.OpenDialog(this, "Load Export Settings", "", new string[]{"txt"}, true);
 			if (!String.IsNullOrEmpty(path))
 			{
+				this.tableController.ClearItems();
 				StreamReader sr = new StreamReader(path,System.Text.Encoding.UTF8);
 				string strBuffer = "";
 				while (sr.Peek() > -1)
@@ -537,8 +537,8 @@ namespace Mac_MarcEdit
 						// the folder. Subfolders are not searched.
 						if (item.EndsWith(this.txtExportExtension.StringValue))
 						{
-							// danger is never reset inside the loop. Once one file passes IsMARC,
-							// every later file in the folder is also passed true.
+							// danger is set afresh for each file: true only when it passes IsMARC.
+							danger = false;
 							if (h.IsMARC(item))
 							{
 								danger = true;
@@ -854,8 +854,7 @@ namespace Mac_MarcEdit
 					objMARC.ReadMarc(ref strSource,ref t1,out ret,2);
 				}
 				// From here on strSource names the mnemonic temp file, and t1 is replaced with a
-				// fresh temp path for later steps. The result message therefore shows the temp
-				// path, not the file the user chose.
+				// fresh temp path for later steps.
 				strSource = t1;
 				t1 = h.GenerateTempFile();
 			}
@@ -916,7 +915,7 @@ namespace Mac_MarcEdit
 				}
 				catch{}
 
-				this.txtCharConversionResultsText.Value = strSource + " has been converted from " + origEncoding + " to " + destEncoding + " and output to file " + strDest;
+				this.txtCharConversionResultsText.Value = this.txtCharConversionSource.StringValue + " has been converted from " + origEncoding + " to " + destEncoding + " and output to file " + strDest;
 				this.txtCharConversionResultsContainer.Hidden = false;
 			}
 			else
@@ -1223,10 +1222,8 @@ namespace Mac_MarcEdit
 		private void BuildList()
 		{
 		    helpers objHelps = new helpers();			
-			// arrData is reused across lines and never cleared. A short line keeps the trailing
-			// values from the line before it. The null defaults apply only until the first line
-			// with those columns fills them in. A line with more than seven columns makes CopyTo
-			// throw.
+			// arrData is made afresh for each line, so a short line gets the null defaults below.
+			// A line with more than seven columns makes CopyTo throw.
 			string[] arrData = new string[7];
 			string sPath = objHelps.ConfigPath() + "function_list.dat";
 			string valCollection = string.Empty;
@@ -1253,6 +1250,7 @@ namespace Mac_MarcEdit
 
 					if (valCollection.Trim().Length > 0)
 						{
+							arrData = new string[7];
 							valCollection.Split(('\x0009')).CopyTo(arrData, 0);					
 							buffer.sname = arrData[0];	
 							buffer.spath = arrData[1].Replace("{XSLT}", objHelps.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
@@ -1708,10 +1706,8 @@ namespace Mac_MarcEdit
 				}
 				else
 				{
-					// The recursive walk returns its failed-file text, but the value is discarded
-					// here. Subfolder failures therefore never appear in the results, and only
-					// glret reflects them.
-					BatchProcessTaskDirectory(sSourceDir,arrExtensions);
+					// The recursive walk returns its failed-file text.
+					errorFiles = BatchProcessTaskDirectory(sSourceDir,arrExtensions);
 				}
 
 				if (errorFiles.Trim().Length > 0)

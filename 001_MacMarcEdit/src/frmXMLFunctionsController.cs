@@ -143,8 +143,8 @@ namespace Mac_MarcEdit
 		internal void BuildList()
 		{
 			helpers objHelper = new helpers();
-			// Seven slots, one per field. Missing trailing fields stay null, or keep a value from
-			// an earlier line, because the array is reused.
+			// Seven slots, one per field, made afresh for each line; missing trailing fields stay
+			// null.
 			String[] sarr = new String[7];
 			String sPath = objHelper.ConfigPath() + "function_list.dat";
 			String sline = String.Empty;
@@ -163,6 +163,7 @@ namespace Mac_MarcEdit
 					sline = objFile.ReadLine();
 					// Blank lines are skipped so they never become entries or shift row indexes.
 					if (sline.Trim().Length > 0){
+						sarr = new String[7];
 						((String[])sline.Split('\t')).CopyTo(sarr, 0);
 						objFunct.sname = sarr[0];
 						// Expands the {XSLT} placeholder to the stylesheet folder without a

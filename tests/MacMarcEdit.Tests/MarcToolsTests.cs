@@ -106,6 +106,9 @@ namespace MacMarcEdit.Tests
         {
             using (var run = new ProgramRunner())
             {
+                // a short line after a full one: its missing columns take the defaults
+                run.Run("quit\n");
+                File.AppendAllText(run.UserData + "configs/function_list.dat", "Long\t/x/long.xsl\t2\t0\tyes\tyes\t1\nShort\t/x/short.xsl\t2\t0\n");
                 string output = run.Run("click MarcToolsButton\nclick mnuToolsEditXMLFunctions\nprint lstTable\n" +
                     "click cmdADd\nset txtAlias Mine\nset txtXSLT /x/mine.xsl\nselect rdOrigin 1\nselect rdFinal 2\nselect rdEngine 1\nclick cmdSave\n" +
                     "select lstTable 0\nclick cmdModify\nprint txtAlias\nset txtAlias First renamed\nclick cmdSave\n" +
@@ -115,11 +118,12 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("window: frmEditXMLFunctions\nMARC21 to MARCXML (engine)\n", output);
                 Assert.DoesNotContain("error", output);
                 string[] lines = File.ReadAllLines(run.UserData + "configs/function_list.dat");
-                Assert.Equal(5, lines.Length);
+                Assert.Equal(7, lines.Length);
                 Assert.StartsWith("First renamed\t", lines[0]);
                 Assert.DoesNotContain(lines, l => l.StartsWith("MARCXML to MARC21 (engine)"));
-                Assert.Equal("Mine\t/x/mine.xsl\t1\t2\tno\tno\t1", lines[4]);
-                Assert.EndsWith("MARCXML to Dublin Core (OAI-DC)\nMine\nclosed: frmXMLFunctions\n", output.Replace("\r", ""));
+                Assert.Equal("Short\t/x/short.xsl\t2\t0\t\t\t0", lines[5]);
+                Assert.Equal("Mine\t/x/mine.xsl\t1\t2\tno\tno\t1", lines[6]);
+                Assert.EndsWith("MARCXML to Dublin Core (OAI-DC)\nLong\nShort\nMine\nclosed: frmXMLFunctions\n", output.Replace("\r", ""));
             }
         }
 
@@ -150,6 +154,13 @@ namespace MacMarcEdit.Tests
                 string back = Encoding.UTF8.GetString(File.ReadAllBytes(run.Home + "/xml/processed_files/a.mrc"));
                 Assert.Contains("\u001Eocm2\u001E", back);
                 Assert.Equal(2, ProgramRunner.Count(back, "\u001D"));
+
+                // A function list entry of four columns after one marked MARC-8: it writes UTF-8.
+                File.AppendAllText(run.UserData + "configs/function_list.dat", "Long\t{XSLT}/OAIDCtoMARCXML.xsl\t2\t0\tyes\tno\t0\nShort\t{XSLT}/OAIDCtoMARCXML.xsl\t2\t0\n");
+                Directory.CreateDirectory(run.Home + "/dc");
+                run.TempFile("dc/a.xml", "<oai_dc:dc xmlns:oai_dc=\"http://www.openarchives.org/OAI/2.0/oai_dc/\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:title>Caf\u00E9</dc:title></oai_dc:dc>");
+                run.Run("click MarcToolsButton\nclick mnuToolsBatch\nset txtBatchSourceDir " + run.Home + "/dc\nset txtBatchFileTypes .xml\nselect cmbBatchFunction Short\nclick cmdBatchProcess\nquit\n");
+                Assert.Equal((byte)'a', File.ReadAllBytes(run.Home + "/dc/processed_files/a.mrc")[9]);
             }
         }
 
@@ -167,7 +178,7 @@ namespace MacMarcEdit.Tests
                     "select cmbCharConversionOrigEncoding 0\nselect cmbCharConversionFinalEncoding 1252 (Windows Latin 1)\n" +
                     "set txtCharConversionSource " + mrc + "\nset txtCharConversionSave " + h + "cp1252.mrc\nclick cmdCharConversionProcess\nprint txtCharConversionResultsText\nquit\n");
 
-                Assert.Contains("has been converted from MARC8 to UTF8 and output to file " + h + "utf8.mrc", output);
+                Assert.Contains(mrc + " has been converted from MARC8 to UTF8 and output to file " + h + "utf8.mrc", output);
                 Assert.Contains("has been converted from MARC8 to 1252 and output to file " + h + "cp1252.mrc", output);
                 string utf8 = Encoding.UTF8.GetString(File.ReadAllBytes(h + "utf8.mrc"));
                 Assert.Equal('a', utf8[9]);
@@ -210,16 +221,22 @@ namespace MacMarcEdit.Tests
                 string dir = Path.Combine(run.Home, "folder");
                 Directory.CreateDirectory(dir);
                 File.Copy(mrc, dir + "/x.mrc");
+                File.Copy(run.Home + "/records.mrk", dir + "/a.mrk");
+                File.Copy(run.Home + "/records.mrk", dir + "/z.mrk");
                 string output = run.Run("click MarcToolsButton\nclick mnuToolsMARCJoin\nselect tbMARCUtilities 4\n" +
                     "set txtDelimitedSource " + mrc + "\nset txtDelimitedSave " + run.Home + "/export.txt\n" +
                     "set txtFieldDelimited 001\nclick cmdAddFieldDelimited\nset txtFieldDelimited 245\nset txtSubfieldDelimited a\nclick cmdAddFieldDelimited\n" +
-                    "set txtFieldDelimited LDR/06\nclick cmdAddFieldDelimited\nset cmbDelimitedDelimiter tab\nclick cmdDelimitedProcess\n" +
-                    "check ckExportBatch\nset txtDelimitedSource " + dir + "\nset txtDelimitedSave " + dir + "\nset txtExportExtension .mrc\nclick cmdDelimitedProcess\nquit\n");
+                    "set txtFieldDelimited LDR/06\nclick cmdAddFieldDelimited\nset cmbDelimitedDelimiter tab\nselect cmdExportSettings Load Settings\n\nclick cmdDelimitedProcess\n" +
+                    "check ckExportBatch\nset txtDelimitedSource " + dir + "\nset txtDelimitedSave " + dir + "\nset txtExportExtension .mrc\nclick cmdDelimitedProcess\n" +
+                    // a blank extension takes every file, each read as what it is
+                    "set txtExportExtension\nclick cmdDelimitedProcess\nquit\n");
 
                 Assert.Contains("alert: Items have been exported to " + run.Home + "/export.txt", output);
                 string expected = "001\t245$a\t000/06\r\nocm1\tCaf\u00E9 /\ta\r\nocm2\tPrice $5.\ta\r\n";
                 Assert.Equal(expected, File.ReadAllText(run.Home + "/export.txt").Normalize());
                 Assert.Equal(expected, File.ReadAllText(dir + "/x_export.txt").Normalize());
+                Assert.Equal(expected, File.ReadAllText(dir + "/a_export.txt").Normalize());
+                Assert.Equal(expected, File.ReadAllText(dir + "/z_export.txt").Normalize());
             }
         }
 

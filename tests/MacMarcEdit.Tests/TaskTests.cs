@@ -204,10 +204,11 @@ namespace MacMarcEdit.Tests
                 File.WriteAllText(run.Home + "/in/skip.txt", "not a record");
                 Directory.CreateDirectory(run.Home + "/in2/sub");
                 File.WriteAllText(run.Home + "/in2/sub/c.mrk", Records);
+                System.Diagnostics.Process.Start("ln", "-s " + run.Home + "/nowhere.mrk " + run.Home + "/in2/sub/d.mrk").WaitForExit();
                 string output = run.Run("click mnuToolsBatchProcess\nset txtBatchSourceDir " + run.Home + "/in\nset txtBatchFileTypes .mrk\n" +
                     "check ckLoadTasks\nselect cmbBatchFunction Main\nclick cmdBatchProcess\nprint txtBatchResults\n" +
                     // files of subfolders go to the top processed_files too
-                    "set txtBatchSourceDir " + run.Home + "/in2\ncheck ckBatchProcessIncludeSubfolders\nclick cmdBatchProcess\nquit\n");
+                    "set txtBatchSourceDir " + run.Home + "/in2\ncheck ckBatchProcessIncludeSubfolders\nclick cmdBatchProcess\nprint txtBatchResults\nquit\n");
                 Assert.Contains("2 files were successfully processed.", output);
                 Assert.Equal(new[] { "a.mrk", "b.mrk" }, Directory.GetFiles(run.Home + "/in/processed_files").Select(Path.GetFileName).OrderBy(f => f).ToArray());
                 string a = File.ReadAllText(run.Home + "/in/processed_files/a.mrk");
@@ -215,6 +216,8 @@ namespace MacMarcEdit.Tests
                 Assert.Equal(2, ProgramRunner.Count(a, "=590  \\\\$aDone."));
                 Assert.Contains("=650  \\0$aBirds.", File.ReadAllText(run.Home + "/in/processed_files/b.mrk"));
                 Assert.Contains("=650  \\0$aFelines.", File.ReadAllText(run.Home + "/in2/processed_files/c.mrk"));
+                // a file of a subfolder that cannot be read is reported
+                Assert.Contains("Error Processing Files:\n" + run.Home + "/in2/sub/d.mrk\n", output);
             }
         }
 
