@@ -177,14 +177,12 @@ namespace Mac_MarcEdit
                     if (tableDatabaseList.IsRowSelected(index))
                     {
                         String ID = tableController.GetItem(index, 0);
-                        // Deleting reloads the table inside the loop, so rows after the first
-                        // deleted one are read from the refreshed table, not from the original
-                        // selection.
+                        // The table is reloaded once, after every selected row is deleted.
                         cxmlini.BatchDeleteSettings(pPath, "service[@id='" + ID + "']", null);
-                        Reload();
                     }
 
                 }
+                Reload();
             }
         }
 

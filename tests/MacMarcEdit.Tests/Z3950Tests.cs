@@ -105,13 +105,14 @@ namespace MacMarcEdit.Tests
                     "click mnuZ3950\nset txtDatabaseName Another Z\nset txtDatabaseHost 127.0.0.1\nset txtDatabasePort 210\nset txtDatabase Default\nset list_syntax usmarc\nclick cmdSave\n" +
                     "click mnuSRU\nset txtName Another SRU\nset txtURL http://127.0.0.1:210/Default\nselect cmbSchema 0\nselect cmbProfile 2\nclick cmdSave\nprint tableDatabaseList\n" +
                     "click cmdClose\nclick mnuSettingsModifyDatabase\nselect tableDatabaseList 2\nclick cmdModify\nset txtDatabaseName Another Z changed\nclick cmdSave\n" +
-                    "select tableDatabaseList 0\nclick cmdDelete\nprint tableDatabaseList\nclick cmdClose\n" +
-                    "click mnuSettingsSelectDatabase\nselect tableDatabaseList 2\nclick tableDatabaseList\nprint lbSelectedDatabase\nclick cmdClose\n" +
+                    "select tableDatabaseList 0,1\nclick cmdDelete\nprint tableDatabaseList\nclick cmdClose\n" +
+                    "click mnuSettingsSelectDatabase\nselect tableDatabaseList 1\nclick tableDatabaseList\nprint lbSelectedDatabase\nclick cmdClose\n" +
                     "click cmdPreferences\nclick cmdILSNewProfile\nset txtDatabaseName ILS server\nset txtDatabaseHost 127.0.0.1\nclick cmdSave\nprint cmbISLSelectZ3950Profile\nquit\n");
-                // The open list shows the new SRU server as soon as it is saved; the deleted server only there.
+                // The open list shows the new SRU server as soon as it is saved; the deleted servers only there.
                 Assert.Contains("1\tLocal Z39.50 server (yaz-ztest)\tz39.50\n2\tLocal SRU server (yaz-ztest)\tsru\n3\tAnother Z\tz39.50\n4\tAnother SRU\tsru\n", output.Replace("\r", ""));
-                Assert.Contains("2\tLocal SRU server (yaz-ztest)\tsru\n3\tAnother Z changed\tz39.50\n4\tAnother SRU\tsru\n", output.Replace("\r", ""));
+                Assert.Contains("\n3\tAnother Z changed\tz39.50\n4\tAnother SRU\tsru\n", output.Replace("\r", ""));
                 Assert.Equal(1, ProgramRunner.Count(output, "\tLocal Z39.50 server (yaz-ztest)\tz39.50"));
+                Assert.Equal(1, ProgramRunner.Count(output, "\tLocal SRU server (yaz-ztest)\tsru"));
                 XmlDocument doc = new XmlDocument();
                 doc.Load(run.UserData + "configs/mebatch_db.xml");
                 Assert.Equal("5", doc.SelectSingleNode("/mebatch_db/config/id").InnerText);
