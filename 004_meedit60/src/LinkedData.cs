@@ -220,9 +220,11 @@ namespace meedit60
                         string sData = GetData(sLine);
                         string sInd2 = sData.Length > 1 ? sData.Substring(1, 1) : "\\";
                         melinked_data.resolve_element.LinkResolverService vocab = melinked_data.resolve_element.LinkResolverService.DEFAULT;
+                        string sVocab = "";
                         if (rule.ind2.ContainsKey(sInd2))
                         {
-                            vocab = GetVocabService(rule.ind2[sInd2].ToString());
+                            sVocab = rule.ind2[sInd2].ToString();
+                            vocab = GetVocabService(sVocab);
                         }
                         else if (sTag.StartsWith("6") && !bAutoSubject)
                         {
@@ -239,7 +241,7 @@ namespace meedit60
                         {
                             continue;
                         }
-                        string sKey = vocab.ToString() + "|" + sHeading;
+                        string sKey = vocab.ToString() + "|" + sVocab + "|" + sHeading;
                         string sUri = "";
                         if (bLCID && cache.ContainsKey(sKey))
                         {
@@ -248,7 +250,7 @@ namespace meedit60
                         else if (bLCID)
                         {
                             Hashtable ht = new Hashtable();
-                            sUri = objResolve.ResolveTerm(sHeading, vocab, sLimit, ref ht, "", "");
+                            sUri = objResolve.ResolveTerm(sHeading, vocab, sLimit, ref ht, "", sVocab);
                             if (string.IsNullOrEmpty(sUri) && ht["X-URI"] != null)
                             {
                                 sUri = ht["X-URI"].ToString();

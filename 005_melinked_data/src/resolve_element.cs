@@ -148,7 +148,8 @@ namespace melinked_data
         }
 
         /// <summary>
-        /// Looks the heading up in the vocabulary's collections. Returns the URI ("" when not
+        /// Looks the heading up in the vocabulary's collections, first the one labelled sExtra (a
+        /// rule's vocabulary, "lcsh" or "lcnaf") when given. Returns the URI ("" when not
         /// found) and fills X-URI and X-PrefLabel of objResults (both "" on a miss).
         /// </summary>
         public string ResolveTerm(string sTerm, LinkResolverService objService, string sIndex, ref Hashtable objResults, string sUser, string sExtra)
@@ -163,7 +164,7 @@ namespace melinked_data
             {
                 return "";
             }
-            foreach (string sCollection in Collections(objService, sIndex))
+            foreach (string sCollection in Collections(objService, sIndex, sExtra))
             {
                 string sUrl = sCollection + (sCollection.EndsWith("/") ? "" : "/") + "label/" + Uri.EscapeDataString(sTerm.Trim());
                 try
@@ -274,9 +275,10 @@ namespace melinked_data
         /// <summary>
         /// The collection base URIs for a service, from the profile (id.loc.gov ones for LC and
         /// DEFAULT, FAST ones for FAST), or the public services when the profile has none.
-        /// sIndex, when given, keeps only the collection of that label.
+        /// sIndex, when given, keeps only the collection of that label; sVocab, when given, puts
+        /// the LC collection of that label first.
         /// </summary>
-        private List<string> Collections(LinkResolverService objService, string sIndex)
+        private List<string> Collections(LinkResolverService objService, string sIndex, string sVocab)
         {
             List<string> objLC = new List<string>();
             List<string> objFast = new List<string>();
@@ -306,7 +308,7 @@ namespace melinked_data
                         }
                         else if (sUri.IndexOf("/authorities/") > -1 || sLabel.StartsWith("lc") || sLabel == "naf" || sName.IndexOf("lc ") > -1 || sName.StartsWith("lc"))
                         {
-                            objLC.Add(sUri);
+                            objLC.Insert(!string.IsNullOrEmpty(sVocab) && sLabel == sVocab.ToLower() ? 0 : objLC.Count, sUri);
                         }
                     }
                 }

@@ -14,7 +14,7 @@ namespace MacMarcEdit.Tests
             "=LDR  00000nam  2200000 a 4500\n=001  rec1\n=100  1\\$aClemens, Samuel Langhorne,$d1835-1910.\n=245  14$aThe innocents abroad /$cMark Twain.\n" +
             "=650  \\0$aWhales.\n=650  \\7$aWhales.$2fast\n=700  1\\$aMelville, Herman,$d1819-1891.\n\n" +
             "=LDR  00000nam  2200000 a 4500\n=001  rec2\n=110  2\\$aHarper & Brothers.\n=245  10$aNobody /$cNobody.\n" +
-            "=651  \\0$aUnited States$xHistory$yCivil War, 1861-1865.\n=650  \\0$aDragons.\n\n";
+            "=651  \\0$aUnited States$xHistory$yCivil War, 1861-1865.\n=650  \\0$aDragons.\n=651  \\0$aNantucket Island (Mass.)\n=710  1\\$aNantucket Island (Mass.)\n\n";
 
         // The settings of a first start, then a profile whose collections are the stand-in's (and a
         // collection nobody answers). It is padded to the length of the shipped one, as Build Links
@@ -56,6 +56,8 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=110  2\\$aHarper & Brothers.$0" + names + "n79081556\n", result);
                 Assert.Contains("=651  \\0$aUnited States$xHistory$yCivil War, 1861-1865.$0" + subjects + "sh85140201\n", result);
                 Assert.Contains("=650  \\0$aDragons.\n", result);
+                // A heading that is both a name and a subject: a subject's URI for the 651, a name's for the 710.
+                Assert.Contains("=651  \\0$aNantucket Island (Mass.)$0" + subjects + "sh85089994\n=710  1\\$aNantucket Island (Mass.)$0" + names + "n79038447\n", result);
 
                 output = run.Run("click mnuToolsBuildLinks\nprint txtSource\ncheck ckLCID\nclick cmdProcess\nprint rEdit\nclick mnuEditSpecialUndo\nprint rEdit\nquit\n", records);
                 string[] parts = output.Split(new[] { "closed: frmBuildLinks" }, System.StringSplitOptions.None);
