@@ -123,16 +123,23 @@ namespace Mac_MarcEdit
 
 			FormatHandler.OpenRefine objF = new FormatHandler.OpenRefine();
 			Exception objError = null;
-			if (rdImport.State == NSCellStateValue.On)
+			try
 			{
-				objF.ImportData(sSource, sDest, ref objError);
+				if (rdImport.State == NSCellStateValue.On)
+				{
+					objF.ImportData(sSource, sDest, ref objError);
+				}
+				else
+				{
+					FormatHandler.OpenRefine.ExportFormats type = FormatHandler.OpenRefine.ExportFormats.JSON;
+					if (sDest.ToLower().EndsWith(".tsv"))
+						type = FormatHandler.OpenRefine.ExportFormats.TSV;
+					objF.ExportData(sSource, sDest, ref objError, type);
+				}
 			}
-			else
+			catch
 			{
-				FormatHandler.OpenRefine.ExportFormats type = FormatHandler.OpenRefine.ExportFormats.JSON;
-				if (sDest.ToLower().EndsWith(".tsv"))
-					type = FormatHandler.OpenRefine.ExportFormats.TSV;
-				objF.ExportData(sSource, sDest, ref objError, type);
+				// ImportData and ExportData set objError before they throw; it is shown below.
 			}
 
 			if (objError != null)

@@ -279,10 +279,12 @@ namespace MacMarcEdit.Tests
                 string mrk = run.TempFile("records.mrk", Records);
                 string tsv = run.TempFile("records.tsv");
                 string back = run.TempFile("back.mrk");
+                string empty = run.TempFile("empty.tsv", "");
 
                 string output = run.Run("click mnuToolsOpenRefineExport\nprint rdExport\nclick cmdProcess\n" +
                     "click cmdSource\n" + mrk + "\nclick cmdDestination\n" + tsv + "\nclick cmdProcess\n" +
-                    "click mnuToolsOpenRefineImport\nprint rdImport\nclick cmdSource\n" + tsv + "\nclick cmdDestination\n" + back + "\nclick cmdProcess\nquit\n");
+                    "click mnuToolsOpenRefineImport\nprint rdImport\nclick cmdSource\n" + tsv + "\nclick cmdDestination\n" + back + "\nclick cmdProcess\n" +
+                    "click cmdSource\n" + empty + "\nclick cmdProcess\nquit\n");
 
                 Assert.Contains("alert: Please select a source file.", output);
                 Assert.Contains("window: frmOpenRefine\nOn\n", output);
@@ -294,6 +296,9 @@ namespace MacMarcEdit.Tests
                 string records = File.ReadAllText(back);
                 Assert.Contains("=245  10$aFirst title$cAuthor.", records);
                 Assert.Contains("=001  rec2", records);
+                // A TSV without a header row is reported by the window.
+                Assert.Contains("alert: The process did not complete: The file has no header row.", output);
+                Assert.DoesNotContain("error: ", output);
             }
         }
 
