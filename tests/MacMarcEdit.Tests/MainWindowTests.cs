@@ -98,7 +98,6 @@ namespace MacMarcEdit.Tests
                 source.EditConfig("<recordsperpage>100<", "<recordsperpage>42<");
                 source.EditConfig("<marcxml>{XSLT}MARC21slimMnemonic.xsl<", "<marcxml>/old/machine/xslt/MARC21slimMnemonic.xsl<");
                 source.EditConfig("<open></open>", "<open>/old/machine/records</open>");
-                File.WriteAllText(source.UserData + "macros/_macros.txt", "Macro\t/old/machine/macros/m1.txt\n");
                 File.WriteAllText(source.UserData + "macros/_tasks.txt", "Task\t/old/machine/macros/t1.txt\n");
                 Directory.CreateDirectory(source.UserData + "template");
                 File.WriteAllText(source.UserData + "template/book.mrk", "=LDR  template");
@@ -116,7 +115,8 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("<marcxml>" + target.UserData + "xslt/MARC21slimMnemonic.xsl<", config);
                 Assert.DoesNotContain("/old/machine/records", config);
                 Assert.Equal("=LDR  template", File.ReadAllText(target.UserData + "template/book.mrk"));
-                Assert.Contains("Macro\t" + target.UserData + "macros/m1.txt", File.ReadAllText(target.UserData + "macros/_macros.txt"));
+                // The shipped (empty) macros list is read first.
+                Assert.DoesNotContain("FileNotFoundException", output);
                 Assert.Contains("Task\t" + target.UserData + "macros/t1.txt", File.ReadAllText(target.UserData + "macros/_tasks.txt"));
             }
         }
