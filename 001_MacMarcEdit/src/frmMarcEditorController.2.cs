@@ -711,7 +711,7 @@ namespace Mac_MarcEdit
 									string sHost = "";
 									cxmlini.GetSettings(objHelper.XMLPath(), "settings", "ils_hostname", "", ref sHost);
 									objAction.Database_Host = sHost;
-									if (System.IO.File.Exists(sHost) == false)
+									if (System.IO.File.Exists(sHost) == false || new System.IO.FileInfo(sHost).Length == 0)
 										objAction.CreateDatabase(sHost, System.IO.File.ReadAllText(objHelper.ConfigPath() + "local_ils.sql"));
 									objAction.UpdateRecord(sTemp, sHoldingsFieldsString);
 									lbStatus.StringValue = "Updating record #: " + count.ToString();
