@@ -12,7 +12,7 @@ namespace MacMarcEdit.Tests
         const string Aacr2 =
             "=LDR  00000nam  2200000 a 4500\n=001  1\n=008  200101s2020\\\\\\\\xxu\\\\\\\\\\\\\\\\\\\\\\\\000\\0\\eng\\d\n" +
             "=020  \\\\$a0306406152 (pbk.)\n=040  \\\\$aDLC$cDLC\n=245  10$aA book$h[electronic resource] /$cby X.\n" +
-            "=260  \\\\$a[S.l.] :$b[s.n.],$c2020.\n=300  \\\\$a200 p. :$bill. ;$c24 cm.\n\n";
+            "=260  \\\\$a[S.l.] :$b[s.n.],$c2020.\n=300  \\\\$a200 p. :$bill. ;$c24 cm.\n=500  \\\\$aIssued in parts; v. p.\n\n";
 
         [Fact]
         public void ValidatorChecksRulesAndStructureAndRemovesInvalidRecords()
@@ -68,6 +68,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=245  10$aA book /$cby X.", rda);
                 Assert.Contains("=264  \\1$a[Place of publication not identified] :$b[publisher not identified],$c2020.", rda);
                 Assert.Contains("=300  \\\\$a200 pages :$billustrations ;$c24 cm", rda);
+                Assert.Contains("=500  \\\\$aIssued in parts; various pagings\n", rda.Replace("\r", ""));
                 Assert.Contains("=336  \\\\$atext$btxt$2rdacontent", rda);
                 Assert.Contains("=337  \\\\$acomputer$bc$2rdamedia", rda);
                 Assert.DoesNotContain("=260", rda);
