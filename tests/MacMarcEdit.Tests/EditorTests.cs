@@ -275,7 +275,7 @@ namespace MacMarcEdit.Tests
                 string sFile = run.TempFile("a.mrk", Records);
                 string opened = run.RecordOpener();
                 string output = run.Run("click mnuReportsLogViewCurrent\nprint txtResultsView\nclick cmdClose\nclick mnuReportsLogsViewAll\nclick mnuReportsDeleteLogs\nclick mnuFilePackage4Debugging\nquit\n", sFile);
-                Assert.Equal(run.UserData + "configs/logs/", File.ReadAllText(opened).Trim());
+                Assert.Equal(run.UserData + "configs/logs/", ProgramRunner.OpenedLines(opened, 1)[0]);
                 Assert.Matches("window: Log File: [^\n]*\\.log\n", output);
                 Assert.Contains("alert: Log files not in use at: " + run.UserData + "configs/logs/ have been deleted.", output);
                 Assert.Contains("alert: Debug file created at: " + run.Home + "/Desktop/debugging.zip", output);

@@ -195,8 +195,9 @@ namespace MacMarcEdit.Tests
             {
                 string opened = run.RecordOpener();
                 run.Run("click mnuSharedHelpMarcEditHelp\nclick mnuHelpButton\nclick mnuSharedHelpApplicationData\nclick mnuSharedXSLTData\nclick mnuViewAllLogFiles\nclick mnuSharedEditLinkedDataRules\nquit\n");
-                Assert.Equal(new[] { "http://appsite.example/help", "http://app-home.example/help", run.UserData, run.UserData + "xslt/",
-                    run.UserData + "configs/logs/", run.UserData + "configs/linked_data_profile.xml" }, File.ReadAllLines(opened));
+                string[] expected = { "http://appsite.example/help", "http://app-home.example/help", run.UserData, run.UserData + "xslt/",
+                    run.UserData + "configs/logs/", run.UserData + "configs/linked_data_profile.xml" };
+                Assert.Equal(expected.OrderBy(s => s), ProgramRunner.OpenedLines(opened, 6).OrderBy(s => s));
             }
         }
 
@@ -230,7 +231,7 @@ namespace MacMarcEdit.Tests
                     Assert.Contains("Build #2.5.27.4", output);
                     Assert.Contains("Joins are faster.", output);
                     run.Run("wait txtTextEditor\nclick cmdDownload\nquit\n");
-                    Assert.Equal("http://downloads.example/software/MarcEdit.dmg", File.ReadAllText(opened).Trim());
+                    Assert.Equal("http://downloads.example/software/MarcEdit.dmg", ProgramRunner.OpenedLines(opened, 1)[0]);
                 }
             }
         }

@@ -49,6 +49,19 @@ namespace MacMarcEdit.Tests
             return sLog;
         }
 
+        /// <summary>
+        /// The lines the recording opener wrote, once there are count of them (at most 10 s): the
+        /// openers run on their own and may end after the program, in any order.
+        /// </summary>
+        public static string[] OpenedLines(string log, int count)
+        {
+            for (int i = 0; i < 50 && (!File.Exists(log) || File.ReadAllLines(log).Length < count); i++)
+            {
+                System.Threading.Thread.Sleep(200);
+            }
+            return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
+        }
+
         public string TempFile(string name, string text = null)
         {
             string sPath = Path.Combine(Home, name);
