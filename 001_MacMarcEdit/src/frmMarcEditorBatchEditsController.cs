@@ -258,7 +258,7 @@ namespace Mac_MarcEdit
             // The editor's current text is saved to a temp file and the swap works on that file.
             // The undo entry below is created only when at least one change was counted and a
             // result was returned.
-            this.MarcEditor_Window.SaveFile(sTempFile);
+            this.MarcEditor_Window.SaveFile(sTempFile, true, false);
 			sResults = ME60.Swap_Fields(ref sTempFile,ref field_one, ref field_two, ref options, ref lChangeHistory);
 
 			if (lChangeHistory > 0 && sResults.Length > 0){
@@ -393,7 +393,7 @@ namespace Mac_MarcEdit
             }
 
 			sTempFile = h.GenerateTempFile();
-			this.MarcEditor_Window.SaveFile(sTempFile);
+			this.MarcEditor_Window.SaveFile(sTempFile, true, false);
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.MarcEditor_Window.EditorEncoding;
 
@@ -476,7 +476,7 @@ namespace Mac_MarcEdit
 					string sTempFileldr = h.GenerateTempFile();
 					var fieldldr = new string[4];
 					
-					this.MarcEditor_Window.SaveFile(sTempFileldr);
+					this.MarcEditor_Window.SaveFile(sTempFileldr, true, false);
 					
 					fieldldr[0] = "=" + this.txtEditSubfieldField.StringValue;
 					fieldldr[1] = this.txtEditSubfieldSubfield.StringValue;
@@ -546,7 +546,7 @@ namespace Mac_MarcEdit
 				var sTempFilenl = "";
 				
 				sTempFilenl = h.GenerateTempFile();
-				this.MarcEditor_Window.SaveFile(sTempFilenl);
+				this.MarcEditor_Window.SaveFile(sTempFilenl, true, false);
 				// Move subfield data overrides whatever TY[0] was chosen above and sends the edit
 				// to Advanced_Edit.
 				if (this.ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On){
@@ -602,7 +602,7 @@ namespace Mac_MarcEdit
 			var sTempFile = "";
 			
 			sTempFile = h.GenerateTempFile();
-			this.MarcEditor_Window.SaveFile(sTempFile);
+			this.MarcEditor_Window.SaveFile(sTempFile, true, false);
 			if (this.ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On){
 				TY[0] = 103;
 				sMessage = ME60.Advanced_Edit(ref sTempFile, ref field, ref TY, ref i);
@@ -684,7 +684,7 @@ namespace Mac_MarcEdit
             }
 
 			sTempFile = h.GenerateTempFile();
-			this.MarcEditor_Window.SaveFile(sTempFile);
+			this.MarcEditor_Window.SaveFile(sTempFile, true, false);
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.MarcEditor_Window.EditorEncoding;
 			sMsg = ME60.Change_Indicators(ref sTempFile, ref field1, ref i);
@@ -777,7 +777,7 @@ namespace Mac_MarcEdit
 			string sReplace =  this.txtEditFieldReplace.StringValue;
 			
 			sTempFile = h.GenerateTempFile();
-			this.pCaller.SaveFile(sTempFile);
+			this.pCaller.SaveFile(sTempFile, true, false);
 			ME60.FileEncoding = this.pCaller.pEncoding;
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			
@@ -890,7 +890,7 @@ namespace Mac_MarcEdit
 			
 			sTempFile =  h.GenerateTempFile();
 
-			this.MarcEditor_Window.SaveFile(sTempFile);
+			this.MarcEditor_Window.SaveFile(sTempFile, true, false);
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.MarcEditor_Window.EditorEncoding;
 			sMsg = ME60.Copy_Fields(ref sTempFile, ref Copy_Fields, ref sFindWhat, ref i);
@@ -1066,7 +1066,7 @@ namespace Mac_MarcEdit
             }
 
 			sTempFile = h.GenerateTempFile();
-			this.MarcEditor_Window.SaveFile(sTempFile);
+			this.MarcEditor_Window.SaveFile(sTempFile, true, false);
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.pCaller.pEncoding;
 			// If the if-present box has any non-blank text, the overload that takes extra text is
@@ -1151,7 +1151,7 @@ namespace Mac_MarcEdit
             }
 			
 			sTempFile = h.GenerateTempFile();
-			this.MarcEditor_Window.SaveFile(sTempFile);
+			this.MarcEditor_Window.SaveFile(sTempFile, true, false);
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.pCaller.pEncoding;
 			

@@ -101,14 +101,14 @@ namespace MacMarcEdit.Tests
                     "uncheck ckEditSubfieldsAddSubfieldIfNotPresent\ncheck ckEditSubfieldMoveSubfieldData\nset txtEditSubfieldField 650\nset txtEditSubfieldSubfield x\nset txtEditSubfieldReplaceWith y\nclick cmdEditSubfieldsReplaceText\n" +
                     "uncheck ckEditSubfieldMoveSubfieldData\ncheck ckEditSubfieldsDeleteSubfield\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield c\nclick cmdEditSubfieldsRemoveText\n" +
                     "click mnuToolsSwapFields\nset txtSwapFieldsOrigField 650\nset txtSwapFieldsOrigSubfields v\nset txtSwapFieldsModField 655\nset txtSwapFieldsModIndicators \\7\nset txtSwapFieldsModSubfields a\nclick cmdSwapFieldsProcess\n" +
-                    "print rEdit\n");
+                    "print rEdit\nclick mnuFileSave\n");
                 Assert.Contains("alert: 1 fields were added.", output);
                 Assert.Contains("alert: 1 fields were deleted.", output);
                 Assert.Contains("alert: 1 fields were copied.", output);
                 Assert.Contains("alert: 1 modifications where made.", output);
                 Assert.Contains("alert: 2 modifications were made.", output);
                 Assert.Equal(7, output.Split(new[] { "modifications were made." }, StringSplitOptions.None).Length);
-                Assert.Contains("=LDR  00000nam  2200000   4500\n=001  rec1\n" +
+                string edited = "=LDR  00000nam  2200000   4500\n=001  rec1\n" +
                     @"=008  200101s2020\\\\nyu\\\\\\\\\\\\000\0eng\d" + "\n" +
                     @"=100  1\$aSmith, John." + "\n" +
                     "=245  10$aThe first title /$h[text]\n" +
@@ -119,7 +119,11 @@ namespace MacMarcEdit.Tests
                     @"=700  1\$aSmith, John." + "\n\n" +
                     "=LDR  00000cem  2200000   4500\n=001  rec2\n" +
                     @"=008  200101s2020\\\\nyu\\\\\\\\\\\\000\0ger\d" + "\n" +
-                    "=245  10$aSecond book :$bsubtitle.$h[text]\n\n", output);
+                    "=245  10$aSecond book :$bsubtitle.$h[text]\n\n";
+                Assert.Contains(edited, output);
+                // Save writes the edits to the user's file, with no save panel.
+                Assert.DoesNotContain("panel:", output);
+                Assert.Contains(edited, File.ReadAllText(run.TempFile("records.mrk")));
             }
         }
 
