@@ -572,7 +572,7 @@ namespace Mac_MarcEdit
 			}
 			
 			// This path serves non-numeric tags other than "ldr". The selection logic repeats the
-			// numeric branch, except that fixRegEx is not applied to the replacement here.
+			// numeric branch.
 			if (this.txtEditSubfieldFieldData.StringValue.Length > 0){
 				if (this.ckEditSubfieldsNewSubfieldOnly.State == NSCellStateValue.On && !this.txtEditSubfieldFieldData.StringValue.ToLower().StartsWith("^c")){
 					TY[0] = 102;
@@ -597,6 +597,9 @@ namespace Mac_MarcEdit
 			field[1] = this.txtEditSubfieldSubfield.StringValue;
 			field[2] = this.txtEditSubfieldFieldData.StringValue;
 			field[3] = this.txtEditSubfieldReplaceWith.StringValue;
+			if (this.ckEditSubfieldsUseRegularExpressions.State == NSCellStateValue.On){
+				field[3] = ME60.fixRegEx(field[3]);
+			}
 			
 			var sMessage = "";
 			var sTempFile = "";

@@ -98,6 +98,8 @@ namespace MacMarcEdit.Tests
                     "click mnuToolsEditIndicators\nset txtEditIndicatorsField 245\nset txtEditIndicatorsIndicator 00\nset txtEditIndicatorsReplaceIndicators 10\nclick cmdEditIndicatorsProcess\n" +
                     "click mnuToolsEditSubfields\nset txtEditSubfieldField 650\nset txtEditSubfieldSubfield v\nset txtEditSubfieldFieldData Fiction\nset txtEditSubfieldReplaceWith Juvenile fiction\nclick cmdEditSubfieldsReplaceText\n" +
                     "check ckEditSubfieldsAddSubfieldIfNotPresent\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield h\nset txtEditSubfieldFieldData \nset txtEditSubfieldReplaceWith [text]\nclick cmdEditSubfieldsReplaceText\n" +
+                    // a tag pattern turns \n of a regex replacement into a new line, as a plain tag does
+                    "check ckEditSubfieldsUseRegularExpressions\nset txtEditSubfieldField 6xx\nset txtEditSubfieldSubfield 2\nset txtEditSubfieldFieldData Dogs\nset txtEditSubfieldReplaceWith local\\n=690  \\\\$aPets.\nclick cmdEditSubfieldsReplaceText\nuncheck ckEditSubfieldsUseRegularExpressions\nset txtEditSubfieldFieldData \n" +
                     "uncheck ckEditSubfieldsAddSubfieldIfNotPresent\ncheck ckEditSubfieldMoveSubfieldData\nset txtEditSubfieldField 650\nset txtEditSubfieldSubfield x\nset txtEditSubfieldReplaceWith y\nclick cmdEditSubfieldsReplaceText\n" +
                     "uncheck ckEditSubfieldMoveSubfieldData\ncheck ckEditSubfieldsDeleteSubfield\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield c\nclick cmdEditSubfieldsRemoveText\n" +
                     "click mnuToolsSwapFields\nset txtSwapFieldsOrigField 650\nset txtSwapFieldsOrigSubfields v\nset txtSwapFieldsModField 655\nset txtSwapFieldsModIndicators \\7\nset txtSwapFieldsModSubfields a\nclick cmdSwapFieldsProcess\n" +
@@ -107,15 +109,16 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("alert: 1 fields were copied.", output);
                 Assert.Contains("alert: 1 modifications where made.", output);
                 Assert.Contains("alert: 2 modifications were made.", output);
-                Assert.Equal(7, output.Split(new[] { "modifications were made." }, StringSplitOptions.None).Length);
+                Assert.Equal(8, output.Split(new[] { "modifications were made." }, StringSplitOptions.None).Length);
                 string edited = "=LDR  00000nam  2200000   4500\n=001  rec1\n" +
                     @"=008  200101s2020\\\\nyu\\\\\\\\\\\\000\0eng\d" + "\n" +
                     @"=100  1\$aSmith, John." + "\n" +
                     "=245  10$aThe first title /$h[text]\n" +
                     @"=590  \\$aLocal." + "\n" +
                     @"=650  \0$aCats" + "\n" +
-                    @"=650  \0$aDogs$yHistory." + "\n" +
+                    @"=650  \0$aDogs$yHistory.$2local" + "\n" +
                     @"=655  \7$aJuvenile fiction." + "\n" +
+                    @"=690  \\$aPets." + "\n" +
                     @"=700  1\$aSmith, John." + "\n\n" +
                     "=LDR  00000cem  2200000   4500\n=001  rec2\n" +
                     @"=008  200101s2020\\\\nyu\\\\\\\\\\\\000\0ger\d" + "\n" +
