@@ -1246,11 +1246,12 @@ namespace Mac_MarcEdit
                         ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                         ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         // For option 106, bDup carries the if-present text rather than a flag. A
-                        // value wrapped in slashes turns regex back on, mirroring the wrapping
-                        // done in the add handler.
-                        if (bDup.StartsWith("/") && bDup.EndsWith("/"))
+                        // value wrapped in slashes turns regex back on and is unwrapped, since the
+                        // add handler wraps it again.
+                        if (bDup.Length > 1 && bDup.StartsWith("/") && bDup.EndsWith("/"))
                         {
                             ckAddDeleteUseRegularExpressions.State = NSCellStateValue.On;
+                            bDup = bDup.Substring(1, bDup.Length - 2);
                         }
                         txtAddDeleteIfPresent.StringValue = bDup;
                     }
