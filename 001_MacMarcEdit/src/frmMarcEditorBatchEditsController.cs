@@ -1144,10 +1144,9 @@ namespace Mac_MarcEdit
 			}
 
             if (this.IsTask){
-                // The last value in the DELETE task line is always "false". The batch-delete state
-                // is not written.
+                // The last value in the DELETE task line is the batch-delete state, "true" or "false".
                 string task = "DELETE\t" + this.cmdAddDeleteField.StringValue + "\t" + sMsg + "\t" + CompareType.ToString() + "\t" +
-                    sDup + "\t" + sRemove + "\t" + "false";
+                    sDup + "\t" + sRemove + "\t" + (this.ckbatchdelete.State == NSCellStateValue.On ? "true" : "false");
                 this.TaskEditor_Window.SetTask(task, this.TaskIndex);
                 this.Close();
                 return;
@@ -1322,6 +1321,12 @@ namespace Mac_MarcEdit
                     if (bRemove.ToLower() == "true")
                     {
                         this.ckAddDeleteRemoveIfDataDoesNotMatch.State = NSCellStateValue.On;
+                    }
+
+                    if (bBatch.ToLower() == "true")
+                    {
+                        this.ckbatchdelete.State = NSCellStateValue.On;
+                        this.cmdOpenbatch.Hidden = false;
                     }
 
                     if (brun == true)

@@ -145,6 +145,7 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 string records = run.TempFile("in.mrk", Records);
+                string list = run.TempFile("delete.txt", "Dogs\n");
                 string[] lines = {
                     "#DESCRIPTION#options",
                     "EDITFIELD\t245\tFIRST\t0\tLast\t",            // 0 = match case
@@ -152,7 +153,8 @@ namespace MacMarcEdit.Tests
                     "SWAP\t245\t\tbc\t\t100\t\t\t0\t0\t0\t\t0\t0\t0", // last 0 = every listed subfield
                     "ADD\t500\t\\\\$aNew note.\t0\t",              // 0 = nothing ticked
                     "REPLACE\tCa(ts)/m\tFelines\t2\t\t1",         // 2 = regex; "/m" = multiline
-                    "ADD\t590\t\\\\$aTwo.\t106\t/^=001  rec2/" };   // if present, a regular expression
+                    "ADD\t590\t\\\\$aTwo.\t106\t/^=001  rec2/",     // if present, a regular expression
+                    "DELETE\t650\t" + list + "\t1\tfalse\tfalse\ttrue" }; // last true = batch delete from a list
                 SetUpTasks(run, "Options", string.Join("\n", lines) + "\n");
                 run.Run("click mnuToolsManageTasks\nselect TaskListTableView 0\nclick rdEditSelectedTask\n" +
                     "select TaskTable 0\nclick cmdEdit\nclick cmdEditFieldProcess\n" +
@@ -160,14 +162,15 @@ namespace MacMarcEdit.Tests
                     "select TaskTable 2\nclick cmdEdit\nclick cmdSwapFieldsProcess\n" +
                     "select TaskTable 3\nclick cmdEdit\nclick cmdAddDelete_AddField\n" +
                     "select TaskTable 4\nclick cmdEdit\ncheck ckReplaceUseRegularExpressions\ncheck ckReplaceMultiline\nclick cmdReplaceAll\n" +
-                    "select TaskTable 5\nclick cmdEdit\nclick cmdAddDelete_AddField\nclick cmdSave\nquit\n", records);
+                    "select TaskTable 5\nclick cmdEdit\nclick cmdAddDelete_AddField\n" +
+                    "select TaskTable 6\nclick cmdEdit\nclick cmdAddDelete_DeleteField\nclick cmdSave\nquit\n", records);
                 Assert.Equal(lines, File.ReadAllLines(run.UserData + "macros/task0.txt"));
 
                 // Run, each step does what its saved option says.
                 string output = run.Run("select mnuTaskMenu 0\nprint rEdit\nquit\n", records);
                 Assert.Contains("=245  10$aFirst title /$cSmith.\n", output);
                 Assert.Contains("=245  10$aOther title /$cJones.\n", output);
-                Assert.Contains("=500  \\\\$aOld note.\n=500  \\\\$aNew note.\n=590  \\\\$aTwo.\n", output);
+                Assert.Contains("=500  \\\\$aOld note.\n=500  \\\\$aNew note.\n=590  \\\\$aTwo.\n\n", output);
                 Assert.Contains("=650  \\0$aFelines.\n", output);
             }
         }
