@@ -196,13 +196,12 @@ namespace Mac_MarcEdit
             string tmp = "";
             sClass = "";
 
-            while (sr.Peek() > -1) {
-                tmp = sr.ReadLine();
+            while (sr.Peek() > -1 || tmp.Trim().Length > 0) {
+                tmp = sr.ReadLine() ?? "";
                 
-                // A record ends at a blank line or at the last line of the file. When the last
-                // line is not blank it is tested here before it is appended below, so that line is
-                // left out of the record.
-                if (tmp.Trim().Length == 0 || sr.Peek() == -1) {
+                // A record ends at a blank line. After a last line that is not blank the loop runs
+                // once more with an empty line, so the last record is closed with all its lines.
+                if (tmp.Trim().Length == 0) {
                     if (sINSERT.Trim().Length > 0) {
 
                         string[] recLines = sINSERT.Split("\n".ToCharArray());
@@ -380,8 +379,8 @@ namespace Mac_MarcEdit
 
         /// <summary>
         /// Merges the tab-separated FAST headings into the record lines, placing each heading ahead
-        /// of the first line with a higher tag, so headings stay in tag order. A heading whose tag
-        /// is higher than every line's tag is never added.
+        /// of the first line with a higher tag, so headings stay in tag order. Headings whose tag
+        /// is higher than every line's tag go before the blank line that ends the record.
         /// </summary>
         string[] AddFASTSubjects(string[] lines, string fast_subjects) {
             helpers obj = new helpers();
@@ -416,7 +415,9 @@ namespace Mac_MarcEdit
                     }
                 } else {
                     // Blank lines are kept as empty entries so the line count and separation of
-                    // the record stay the same.
+                    // the record stay the same; headings still left are added ahead of them.
+                    returnValue.AddRange(subColl);
+                    subColl.Clear();
                     returnValue.Add("");
                 }
 
@@ -533,9 +534,9 @@ namespace Mac_MarcEdit
                     sIssn = sIssn + GetNumber(f, "a") + ";";
                     zIssn = zIssn + GetNumber(f, "z") + ";";
                 } else if (f.StartsWith("=010")) {
-                    // LCCN and UPC values are joined without a separator, so a second 010 or 024
+                    // UPC values and 010 $z are joined without a separator, so a second 010 or 024
                     // runs straight on from the first.
-                    sLccn = sLccn + GetNumber(f, "a");
+                    sLccn = sLccn + GetNumber(f, "a") + ";";
                     sOCLCz = sOCLCz + GetNumber(f, "z");
                 } else if (f.StartsWith("=024")) {
                     sUpc = sUpc + GetNumber(f, "a");
@@ -628,9 +629,9 @@ namespace Mac_MarcEdit
             zIssn = zIssn.Trim("; ".ToCharArray());
             sOCLCz = sOCLCz.Trim("; ".ToCharArray());
             s776w = s776w.Trim("; ".ToCharArray());
-            // The standard number list joins the OCLC, ISBN and ISSN values with no separator
-            // between the groups, so the last value of one group runs into the first of the next.
-            sStandard = sStandard + sOclc + sIsbn + sIssn;
+            // The standard number list joins the OCLC, ISBN and ISSN values; empty groups leave
+            // empty entries, which the search below skips.
+            sStandard = sStandard + sOclc + ";" + sIsbn + ";" + sIssn;
             sStandard = sStandard.Trim("; ".ToCharArray());
       
             string[] fastRecords = null;
