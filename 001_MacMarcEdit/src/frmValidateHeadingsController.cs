@@ -309,14 +309,13 @@ namespace Mac_MarcEdit
             int nLine = -1;
             string sTemp = "";
 
-            while (srFile.Peek() > -1)
+            while (srFile.Peek() > -1 || sResult.Trim().Length > 0)
             {
-                sResult = srFile.ReadLine();
-                // A record ends at a blank line or when the file is exhausted. On the last line of
-                // the file this branch runs instead of the else branch, so that final line is
-                // never parsed or copied into sCData; the last record's closing field is lost to
-                // both checks and corrections.
-                if (sResult.Trim().Length == 0 || srFile.Peek() == -1)
+                sResult = srFile.ReadLine() ?? "";
+                // A record ends at a blank line. After a last line that is not blank the loop runs
+                // once more with an empty line, so that line is parsed and copied into sCData
+                // before the record is closed.
+                if (sResult.Trim().Length == 0)
                 {
                     //Okay...write data!
                     if (sData.Trim().Length > 0 || sNotFound.Length > 0)

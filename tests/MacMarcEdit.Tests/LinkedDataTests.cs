@@ -148,7 +148,7 @@ namespace MacMarcEdit.Tests
                 Local(run, svc);
                 string source = run.TempFile("vh.mrk", "=LDR  00000nam a2200000 a 4500\n=001  v1\n=100  1\\$aBell, Currer,$d1816-1855.\n=245  10$aJane Eyre.\n=650  \\0$aWhales.\n" +
                     "=700  1\\$aMelville, Herman,$d1819-1891.\n\n" +
-                    "=LDR  00000nam a2200000 a 4500\n=001  v2\n=100  1\\$aNobody, Jane.\n=245  10$aNo such book.\n=650  \\0$aDragons.\n\n");
+                    "=LDR  00000nam a2200000 a 4500\n=001  v2\n=100  1\\$aNobody, Jane.\n=245  10$aNo such book.\n=650  \\0$aDragons.");
                 string output = run.Run("click mnuReportsValidateHeadings\ncheck ckAuthorize1xx\ncheck ckAuthorize6xx\ncheck ckCorrectVariants\ncheck ckAddUris\n" +
                     "check ckGenerateBriefAuthorities\nset txtAuthorities " + run.Home + "/auth.mrk\nclick cmdProcess\nprint txtResultsView\nclick cmdClose\nprint rEdit\n" +
                     "click cmdExtract\nprint rEdit\nquit\n", source);
