@@ -109,7 +109,7 @@ namespace Mac_MarcEdit
 			string dest_file = "";
 			string source_file = txtSource.StringValue;
 			string outFile;
-			string temp;
+			string temp = "";
 			string outData = "";
 			int recordCount = 0;
 
@@ -149,13 +149,13 @@ namespace Mac_MarcEdit
 
 			recordCount = -1;
 
-			while (strmSource.Peek() > -1)
+			while (strmSource.Peek() > -1 || temp.Trim().Length > 0)
 			{
-				temp = strmSource.ReadLine();
+				temp = strmSource.ReadLine() ?? "";
 				if (temp.Trim().Length == 0)
 				{
-					// A record is written or dropped only when a blank line follows it; a record
-					// not followed by a blank line before end of file is never written.
+					// A record is written or dropped when a blank line follows it; after a last
+					// line that is not blank the loop runs once more with an empty line.
 					// recordCount starts at -1 so the first "=LDR" line makes it 0, matching the
 					// first table row's index value.
 					if ((outData.Length != 0) & ((int)tableController.GetRowCount(this.tableRecordList) > recordCount))
@@ -329,10 +329,10 @@ namespace Mac_MarcEdit
 			int fileIndex = -1;
 			bool recordSelected = false;
 			
-			while (strmSource.Peek() > -1)
+			while (strmSource.Peek() > -1 || temp.Trim().Length > 0)
 			{
 				
-				temp = strmSource.ReadLine();
+				temp = strmSource.ReadLine() ?? "";
 				if (temp.Trim().Length == 0)
 				{
 					if (objData.Length != 0)
@@ -941,13 +941,14 @@ namespace Mac_MarcEdit
 				fs = new FileStream(sourceFile, System.IO.FileMode.Open, FileAccess.Read);
 				tr = new StreamReader(fs, System.Text.Encoding.UTF8);
 
-				while (tr.Peek() > -1)
+				while (tr.Peek() > -1 || data.Trim().Length > 0)
 				{
-					data = tr.ReadLine();
-					// A record also ends on its last line when the file has no trailing blank
-					// line. The end offset is the stream position, which includes the reader's
-					// buffered read-ahead rather than the exact end of the line.
-					if (data.Trim().Length == 0 || tr.Peek() == -1)
+					data = tr.ReadLine() ?? "";
+					// After a last line that is not blank the loop runs once more with an empty
+					// line, which ends the last record. The end offset is the stream position,
+					// which includes the reader's buffered read-ahead rather than the exact end
+					// of the line.
+					if (data.Trim().Length == 0)
 					{
 						offsets.eOffset = fs.Position - offsets.sOffset;
 						this.myRecords.Add(offsets);

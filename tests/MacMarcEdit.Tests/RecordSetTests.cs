@@ -97,7 +97,7 @@ namespace MacMarcEdit.Tests
         {
             using (var run = new ProgramRunner())
             {
-                string source = run.TempFile("in.mrk", Records);
+                string source = run.TempFile("in.mrk", Records.TrimEnd('\n'));    // no blank line after the last record
                 string terms = run.TempFile("terms.txt", "again\nbats\n");
                 string output = run.Run("click mnuToolsExtractDeleteSelected\nset txtSource " + source + "\nclick cmdImport\nprint tableRecordList\n" +
                     "set txtSearch history\nclick cmdSearch\n" +
@@ -105,13 +105,16 @@ namespace MacMarcEdit.Tests
                     "set txtSearch FILE#:" + terms + "\nclick cmdSearch\n" +
                     "set txtSearch R#:1-2\nclick cmdSearch\nclick rdInvertSelections\n" +
                     "click cmdExportSelected\n" + run.Home + "/selected.mrk\n" + run.Home + "/rest.mrk\n" +
-                    "click cmdImport\nclick cmdExportRandom\nset txtInput 50\nclick cmdOK\nclick cmdDelete\n" + run.Home + "/remaining.mrk\nquit\n");
+                    "click cmdImport\nclick cmdExportRandom\nset txtInput 50\nclick cmdOK\nclick cmdDelete\n" + run.Home + "/remaining.mrk\n" +
+                    "click cmdImport\nset txtSearch R#:1\nclick cmdSearch\nclick cmdDelete\n" + run.Home + "/remaining2.mrk\nquit\n");
                 Assert.Contains("0\tFirst book.\n1\tFirst book again.\n2\tA history of cats.\n3\tA history of bats.", output);
                 Assert.Contains("alert: 2 records have been selected.", output);   // text, FILE#:, R#:
                 Assert.Contains("alert: 1 records have been selected.", output);   // regular expression
                 Assert.Equal("100 103", Ids(run.Home + "/selected.mrk"));
                 Assert.Equal("101 102", Ids(run.Home + "/rest.mrk"));
                 Assert.Equal("100 102", Ids(run.Home + "/remaining.mrk"));    // 50%: every 2nd row deleted
+                Assert.Equal("100 102 103", Ids(run.Home + "/remaining2.mrk"));    // R#:1 deleted, the last record kept
+                Assert.EndsWith("=245  10$aA history of bats.\n\n", File.ReadAllText(run.Home + "/selected.mrk"));
 
                 // A binary file: sizes from the leader.
                 File.WriteAllBytes(run.Home + "/in.mrc", Encoding.UTF8.GetBytes(ProgramRunner.Marc(
