@@ -247,7 +247,7 @@ namespace melinked_data
         {
             HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(sUrl);
             objRequest.Timeout = Timeout;
-            objRequest.UserAgent = "MarcEdit " + MARCEDIT_VERSION;
+            objRequest.UserAgent = "MARC record editor " + MARCEDIT_VERSION;
             return objRequest;
         }
 

@@ -186,7 +186,7 @@ namespace oai2
                 HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(sURL);
                 objRequest.Timeout = Timeout;
                 objRequest.ReadWriteTimeout = Timeout;
-                objRequest.UserAgent = "MarcEdit OAI Harvester";
+                objRequest.UserAgent = "MARC record editor OAI harvester";
                 using (HttpWebResponse objResponse = (HttpWebResponse)objRequest.GetResponse())
                 {
                     sResponse = ReadBody(objResponse);
