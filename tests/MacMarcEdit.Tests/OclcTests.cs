@@ -71,7 +71,7 @@ namespace MacMarcEdit.Tests
                     "click mnuOCLCDownloader\nset txtSource " + missing + "\nset txtSave " + mrc2 + "\nclick cmdDownload\nquit\n");
                 Assert.Contains("alert: Process has completed.", output);
                 Assert.Equal(2, ProgramRunner.MarcRecords(mrc));
-                Assert.Contains("Building digital libraries /", File.ReadAllText(mrc));
+                Assert.Contains("Keeping digital collections /", File.ReadAllText(mrc));
                 Assert.Contains("American studies quarterly.", File.ReadAllText(mrc));
                 Assert.Contains("Record not found", output);
                 Assert.Equal(1, ProgramRunner.MarcRecords(mrc2));
@@ -113,7 +113,7 @@ namespace MacMarcEdit.Tests
                 // Found by OCLC number, by ISBN (two works: the first is taken), ISSN, UPC, LCCN (with a 776's
                 // after it) and standard number (after an unknown OCLC number); no blank line ends the last.
                 string mrk = run.TempFile("c.mrk",
-                    "=LDR  00000nam  2200000 a 4500\n=001  ocm12345\n=008  050412s2005    nyu           001 0 eng  \n=100  1\\$aReese, Terry.\n=245  10$aBuilding digital libraries.\n=700  1\\$aSomeone.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=001  ocm12345\n=008  050412s2005    nyu           001 0 eng  \n=100  1\\$aMarlowe, Edith.\n=245  10$aKeeping digital collections.\n=700  1\\$aSomeone.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=008  050412s1999    nyu           001 0 eng  \n=020  \\\\$a9780000000002\n=245  10$aSongs of the sea.\n\n" +
                     "=LDR  00000cas  2200000 a 4500\n=022  \\\\$a1234-5679\n=245  00$aAmerican studies quarterly.\n=650  \\0$aHistory.\n\n" +
                     "=LDR  00000njm  2200000 a 4500\n=024  1\\$a012345678905\n=245  00$aSea songs.\n\n" +
@@ -125,14 +125,14 @@ namespace MacMarcEdit.Tests
                     "click mnuToolsGenerateCallNumbers\nset txtCallNumberField 82\nset txtCallNumberIndicators 04\nset txtCallNumberSubfield a\ncheck rdDewey\ncheck ckFastWhenNoSubject\n" +
                     "click cmdClassify\nprint rEdit\nquit\n", mrk).Replace("\r", "");
                 Assert.Contains("alert: Call numbers found and inserted: 6", output);
-                Assert.Contains("=050  00$aZA4080$b.R44 2005\n=100  1\\$aReese, Terry.\n=245  10$aBuilding digital libraries.\n=650  \\7$aDigital libraries$0(OCoLC)893542$2fast\n", output);
+                Assert.Contains("=050  00$aZA4080$b.M37 2005\n=100  1\\$aMarlowe, Edith.\n=245  10$aKeeping digital collections.\n=650  \\7$aDigital libraries$0(OCoLC)893542$2fast\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.S66 1999\n", output);
                 Assert.Contains("=050  00$aE169.1$b.A44\n=245  00$aAmerican studies quarterly.\n=650  \\0$aHistory.\n=651  \\7$aUnited States$0(OCoLC)1204155$2fast\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.S43\n", output);
                 Assert.Contains("=050  00$aZA4080$b.B9\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.T86\n=245  00$aTunes.\n=500  \\\\$aLast line.\n", output);
                 // Special Undo brings back the text as it was; Dewey, FAST only where no subject is present.
-                Assert.Contains("=245  10$aBuilding digital libraries.\n=700  1\\$aSomeone.\n", output);
+                Assert.Contains("=245  10$aKeeping digital collections.\n=700  1\\$aSomeone.\n", output);
                 Assert.Contains("alert: Call numbers found and inserted: 6", output.Substring(output.LastIndexOf("window: frmOCLCClassify")));
                 Assert.Contains("=082  04$a025.00285\n", output);
                 Assert.Contains("=082  04$a973.05\n", output);
