@@ -125,17 +125,17 @@ namespace Mac_MarcEdit
 			Exception objError = null;
 			try
 			{
-				if (rdImport.State == NSCellStateValue.On)
-				{
-					objF.ImportData(sSource, sDest, ref objError);
-				}
-				else
-				{
-					FormatHandler.OpenRefine.ExportFormats type = FormatHandler.OpenRefine.ExportFormats.JSON;
-					if (sDest.ToLower().EndsWith(".tsv"))
-						type = FormatHandler.OpenRefine.ExportFormats.TSV;
-					objF.ExportData(sSource, sDest, ref objError, type);
-				}
+			if (rdImport.State == NSCellStateValue.On)
+			{
+				objF.ImportData(sSource, sDest, ref objError);
+			}
+			else
+			{
+				FormatHandler.OpenRefine.ExportFormats type = FormatHandler.OpenRefine.ExportFormats.JSON;
+				if (sDest.ToLower().EndsWith(".tsv"))
+					type = FormatHandler.OpenRefine.ExportFormats.TSV;
+				objF.ExportData(sSource, sDest, ref objError, type);
+			}
 			}
 			catch
 			{
