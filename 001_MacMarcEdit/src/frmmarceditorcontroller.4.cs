@@ -583,7 +583,7 @@ namespace Mac_MarcEdit
             string lcTarget = loHelpers.GenerateTempFile();
 
 
-            SaveFile(lcSource, true, true, false);
+            SaveFile(lcSource, true, false, false);
 
             StreamReader lsrSource = new StreamReader(lcSource, this.pEncoding, false);
             StreamWriter lswTarget = new StreamWriter(lcTarget, false, this.pEncoding);
@@ -594,13 +594,13 @@ namespace Mac_MarcEdit
             int lnFieldCount = 0;
             int lnDeleted = 0;
 
-            while (lsrSource.Peek() > -1)
+            while (lcLine != null)
             {
                 lcLine = lsrSource.ReadLine();
 
                 // A blank line or end of file flushes the buffered record and resets the
-                // per-record count. The last line is not appended to the output.
-                if (lcLine.Length == 0 || lsrSource.Peek() == -1)
+                // per-record count.
+                if (lcLine == null || lcLine.Length == 0)
                 {
                     if (lcOut.Length > 0)
                     {

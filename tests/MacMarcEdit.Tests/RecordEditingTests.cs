@@ -229,7 +229,7 @@ namespace MacMarcEdit.Tests
                 string output = Edit(run,
                     "click mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\n" +
                     "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=1\nclick cmdOK\n" +
-                    "click mnuEditShortcutsMarkRecords\nprint rEdit\n",
+                    "click mnuEditShortcutsMarkRecords\nprint rEdit\nclick mnuFileSave\n",
                     Records.Replace("=100", @"=034  1\$aa$dW0453000$eW0443000$fN0453000$gN0443000" + "\n=100"));
                 Assert.Contains("alert: 1 records have been processed.", output);
                 Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   4500\n=001  rec1\n", output);
@@ -237,6 +237,11 @@ namespace MacMarcEdit.Tests
                 Assert.Contains(@"=034  1\$aa$d-045.5000$e-044.5000$f+045.5000$g+044.5000" + "\n", output);
                 Assert.Contains(@"=650  \0$aCats$vFiction." + "\n\n", output);
                 Assert.DoesNotContain("Dogs", output);
+                // Save writes the file opened; Limit keeps the last line of a text that does not
+                // end in a blank line.
+                Assert.Contains(@"=650  \0$aCats$vFiction." + "\n\n", File.ReadAllText(run.Home + "/records.mrk"));
+                output = Edit(run, "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=1\nclick cmdOK\nprint rEdit\n", Records.TrimEnd('\n'));
+                Assert.Contains(@"=500  \\$aA note." + "\n", output);
             }
         }
 
