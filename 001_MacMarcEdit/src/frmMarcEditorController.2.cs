@@ -255,13 +255,13 @@ namespace Mac_MarcEdit
             string sData = "";
             int iCount = 0;
             string sTemp = "";
-            while (sr.Peek() > -1)
+            while (sData != null)
             {
                 sData = sr.ReadLine();
 
-                // A blank line ends a record and the buffered lines are written; the last line of
-                // the file only triggers the flush and is never added itself.
-                if (sData.Length == 0 || sr.Peek() == -1)
+                // A blank line or the end of the file ends a record and the buffered lines are
+                // written.
+                if (sData == null || sData.Length == 0)
                 {
                     if (sTemp.Length != 0)
                     {
@@ -699,12 +699,11 @@ namespace Mac_MarcEdit
 						string sTemp = "";
 						string sHoldingsFieldsString = "";
 						int count = 0;
-						while (sr.Peek() > -1)
+						while (sData != null)
 						{
 							sData = sr.ReadLine();
-							// A record is sent only when a blank line follows it, so a last record
-							// with no blank line after it is never uploaded.
-							if (sData.Trim().Length == 0)
+							// A record is sent when a blank line or the end of the file follows it.
+							if (sData == null || sData.Trim().Length == 0)
 							{
 								if (sTemp.Trim().Length > 0)
 								{

@@ -423,13 +423,12 @@ namespace Mac_MarcEdit
 
             ArrayList Offset_List = new ArrayList();
 
-            while (lsrSource.Peek() > -1)
+            while (lcLine != null)
             {
                 lcLine = lsrSource.ReadLine();
 
-                // A blank line or the last line closes the current record. Note that the last line
-                // itself is never examined for field matches, because the loop continues past it.
-                if (lcLine.Length == 0 || lsrSource.Peek() == -1)
+                // A blank line or the end of the file closes the current record.
+                if (lcLine == null || lcLine.Length == 0)
                 {
                     if (lcPrevIDLine.Length > 0)
                     {

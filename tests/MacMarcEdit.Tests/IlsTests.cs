@@ -34,8 +34,9 @@ namespace MacMarcEdit.Tests
             {
                 string db = run.TempFile("catalogue.db");
                 Settings(run, "<ils_name>local</ils_name><ils_hostname>" + db + "</ils_hostname>");
+                // The last record has no blank line after it and is uploaded all the same.
                 string mrk = run.TempFile("new.mrk", "=LDR  00000nam  2200000 a 4500\n=100  1\\$aSmith, John.\n=245  10$aA history of cats /$cJohn Smith.\n=020  \\\\$a9780000000001\n\n" +
-                    "=LDR  00000nam  2200000 a 4500\n=100  1\\$aJones, Mary.\n=245  10$aDogs and more /$cMary Jones.\n\n");
+                    "=LDR  00000nam  2200000 a 4500\n=100  1\\$aJones, Mary.\n=245  10$aDogs and more /$cMary Jones.\n");
                 // A search before the first upload leaves an empty database file; the upload makes its tables all the same.
                 run.Run("click MarcEditorButton\nclick mnuILSSearch\nset txtIndex author\nset txtSearch Jones\nclick cmdSearch\nquit\n");
                 Assert.Equal(0, new FileInfo(db).Length);

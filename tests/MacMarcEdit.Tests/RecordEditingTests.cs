@@ -230,15 +230,16 @@ namespace MacMarcEdit.Tests
                     "click mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\n" +
                     "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=1\nclick cmdOK\n" +
                     "click mnuEditShortcutsMarkRecords\nprint rEdit\nclick mnuFileSave\n",
-                    Records.Replace("=100", @"=034  1\$aa$dW0453000$eW0443000$fN0453000$gN0443000" + "\n=100"));
+                    Records.Replace("=100", @"=034  1\$aa$dW0453000$eW0443000$fN0453000$gN0443000" + "\n=100").TrimEnd('\n'));
                 Assert.Contains("alert: 1 records have been processed.", output);
                 Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   4500\n=001  rec1\n", output);
                 Assert.Contains("# Record Number: 2\n\n=LDR  00000cem", output);
                 Assert.Contains(@"=034  1\$aa$d-045.5000$e-044.5000$f+045.5000$g+044.5000" + "\n", output);
                 Assert.Contains(@"=650  \0$aCats$vFiction." + "\n\n", output);
                 Assert.DoesNotContain("Dogs", output);
-                // Save writes the file opened; Limit keeps the last line of a text that does not
-                // end in a blank line.
+                // The text does not end in a blank line: its last line is kept (by Convert here, by
+                // Limit alone below), and Save writes the file opened.
+                Assert.Contains(@"=500  \\$aA note." + "\n", output);
                 Assert.Contains(@"=650  \0$aCats$vFiction." + "\n\n", File.ReadAllText(run.Home + "/records.mrk"));
                 output = Edit(run, "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=1\nclick cmdOK\nprint rEdit\n", Records.TrimEnd('\n'));
                 Assert.Contains(@"=500  \\$aA note." + "\n", output);
@@ -252,11 +253,13 @@ namespace MacMarcEdit.Tests
             {
                 string output = Edit(run,
                     "click mnuEditFieldEditsFindRecords\nset txtInput 100\nclick cmdOK\nprint lstJumpList\nclick cmdClose\n" +
+                    "click mnuEditFieldEditsFindRecords\nset txtInput 500\nclick cmdOK\nprint lstJumpList\nclick cmdClose\n" +
                     "click mnuEditEditShortcutsFindDuplicateTags\nset txtInput 650\nclick cmdOK\nprint lstJumpList\nclick cmdClose\n" +
                     "click mnuReportsMaterialTypesMaps\nprint lstJumpList\nclick cmdClose\n" +
-                    "click mnuReportsMaterialTypesScores\n");
+                    "click mnuReportsMaterialTypesScores\n", Records.TrimEnd('\n'));
                 Assert.Contains("window: frmJumpList\n2\t=245  00$aSecond book :$bsubtitle.\nclosed: frmJumpList\n", output);
-                Assert.Contains("window: frmJumpList\n1\t=245  10$aThe first title /$cJohn Smith.\nclosed: frmJumpList\n", output);
+                // 500 is missing from record 1 only (record 2's last line, with no blank line after it).
+                Assert.Equal(2, ProgramRunner.Count(output, "window: frmJumpList\n1\t=245  10$aThe first title /$cJohn Smith.\nclosed: frmJumpList\n"));
                 Assert.Contains("window: frmJumpList\n2\t=LDR  00000cem  2200000   4500\nclosed: frmJumpList\n", output);
                 Assert.Contains("alert: No items found.", output);
             }
