@@ -331,37 +331,26 @@ namespace Mac_MarcEdit
             string sFirst = p.Substring(0, p.Length - sLast.Length);
 
             decimal pRetVal = 0;
-            decimal pRetVal2 = 0;
-            // Minutes become a fraction of a degree, so "30" gives 0.5; seconds divide by 3600, so
-            // "00" gives 0.
-            pRetVal = Convert.ToDecimal(sLast.Substring(0, 2)) / 60;
-            pRetVal2 = Convert.ToDecimal(sLast.Substring(2)) / 3600;
+            // Minutes and seconds become one fraction of a degree, (MM * 60 + SS) / 3600, so
+            // "3000" gives 0.5 and "0036" gives 0.01.
+            pRetVal = (Convert.ToDecimal(sLast.Substring(0, 2)) * 60 + Convert.ToDecimal(sLast.Substring(2))) / 3600;
             sFirst = Convert.ToDecimal(sFirst).ToString();
 
             string sSwap = pRetVal.ToString();
-            string sSwap2 = pRetVal2.ToString();
 
-            // Digits after "0." are kept and then cut or padded to exactly two, so each part adds
-            // two decimal places; values of 1 or more, such as 60 minutes, lose their integer part
-            // here.
+            // Digits after "0." are kept and then cut or padded to exactly four; a value of 1 or
+            // more, such as 60 minutes, loses its integer part here.
             if (sSwap.Length > 2)
                 sSwap = sSwap.Substring(2);
-            if (sSwap2.Length > 2)
-                sSwap2 = sSwap2.Substring(2);
-            if (sSwap.Length > 2)
-                sSwap = sSwap.Substring(0, 2);
+            if (sSwap.Length > 4)
+                sSwap = sSwap.Substring(0, 4);
             else
-                sSwap = sSwap.PadRight(2, '0');
+                sSwap = sSwap.PadRight(4, '0');
 
-            if (sSwap2.Length > 2)
-                sSwap2 = sSwap2.Substring(0, 2);
-            else
-                sSwap2 = sSwap2.PadRight(2, '0');
-
-            // Output is sign + three-digit degrees + "." + two digits from each of the minute and
-            // second fractions, e.g. "+045.0525" for 45°30'00"; the first two characters of the
-            // fraction string are skipped, which assumes a "0." prefix.
-            return sPrefix + sFirst.PadLeft(3, '0') + "." + sSwap + sSwap2;
+            // Output is sign + three-digit degrees + "." + four digits of the fraction, e.g.
+            // "+045.5000" for 45°30'00"; the first two characters of the fraction string are
+            // skipped, which assumes a "0." prefix.
+            return sPrefix + sFirst.PadLeft(3, '0') + "." + sSwap;
         }
 
         #endregion

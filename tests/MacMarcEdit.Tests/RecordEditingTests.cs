@@ -230,11 +230,11 @@ namespace MacMarcEdit.Tests
                     "click mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\n" +
                     "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=1\nclick cmdOK\n" +
                     "click mnuEditShortcutsMarkRecords\nprint rEdit\nclick mnuFileSave\n",
-                    Records.Replace("=100", @"=034  1\$aa$dW0453000$eW0443000$fN0453000$gN0443000" + "\n=100").TrimEnd('\n'));
+                    Records.Replace("=100", @"=034  1\$aa$dW0453000$eW0443000$fN0394530$gS0050036" + "\n=100").TrimEnd('\n'));
                 Assert.Contains("alert: 1 records have been processed.", output);
                 Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   4500\n=001  rec1\n", output);
                 Assert.Contains("# Record Number: 2\n\n=LDR  00000cem", output);
-                Assert.Contains(@"=034  1\$aa$d-045.5000$e-044.5000$f+045.5000$g+044.5000" + "\n", output);
+                Assert.Contains(@"=034  1\$aa$d-045.5000$e-044.5000$f+039.7583$g-005.0100" + "\n", output);
                 Assert.Contains(@"=650  \0$aCats$vFiction." + "\n\n", output);
                 Assert.DoesNotContain("Dogs", output);
                 // The text does not end in a blank line: its last line is kept (by Convert here, by
