@@ -305,9 +305,11 @@ namespace Mac_MarcEdit
 				switch (nextVal)
 				{
 					case 0:
-						// Clearing always follows the save call, whether or not the save
-						// completed.
+						// Clearing follows only a save that completed; a cancelled Save As
+						// leaves the text unsaved, and it is kept.
 						MnuFileSave_Activated(this, new EventArgs());
+						if (this.txt_change)
+							return;
 						this.EditForm.Value = "";
 						this.txt_change = false;
 						this.MaxPage = 0;

@@ -953,6 +953,7 @@ namespace Mac_MarcEdit
 						elapsed_time = stop_time.Subtract(start_time);
 						
 						lbStatus.StringValue = cnt.ToString() + " records processed in " + elapsed_time.TotalSeconds.ToString("0.000000") + " seconds.";
+						txt_change = false;
 					} else {
 						SaveAsLogic(null);
 					}
@@ -1032,7 +1033,6 @@ namespace Mac_MarcEdit
 			} else if ((Loaded_File != "")) {
 				SaveAsLogic(Loaded_File);
 			}
-			txt_change = false;
 			DeleteAutoBackup();
 			StartTimer();
 		}
