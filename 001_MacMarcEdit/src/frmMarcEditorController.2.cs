@@ -569,6 +569,8 @@ namespace Mac_MarcEdit
             Exception objResult;
 
             sEditTempFile = objHelper.GenerateTempFile();
+            string sUndoFile = objHelper.GenerateTempFile();
+            SaveFile(sUndoFile, false, false, false);
 
             export_count = 0;
             string sCurrentValue = lbStatus.StringValue;
@@ -587,10 +589,10 @@ namespace Mac_MarcEdit
 
                 objHelper.MessageBox(this, "Records have been Imported.", "OpenRefine Import Has Completed", false, false);
 
-                // The imported file is loaded first, then undo is recorded with the source path
-                // and the imported file.
+                // The imported file is loaded first, then undo is recorded with a copy of the
+                // editor text from before the import and the imported file.
                 LoadFile(sEditTempFile, false, false, true);
-                objHelper.SetSpecialUndo(this, 1, sPath, sEditTempFile);
+                objHelper.SetSpecialUndo(this, 1, sUndoFile, sEditTempFile);
             }
             catch
             {

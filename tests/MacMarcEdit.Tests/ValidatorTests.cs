@@ -100,9 +100,13 @@ namespace MacMarcEdit.Tests
                 Assert.StartsWith("LDR\t001\t008\t020\t020$a\t", tsv[0]);
                 File.WriteAllText(run.Home + "/edited.tsv", tsv[0] + "\n" + tsv[1].Replace("\tA book\t", "\tA changed book\t") + "\n");
 
-                output = run.Run("click MarcEditorButton\nclick mnuFileImportOpenRefine\n" + run.Home + "/edited.tsv\nprint rEdit\nquit\n");
+                output = run.Run("click MarcEditorButton\nclick mnuFileImportOpenRefine\n" + run.Home + "/edited.tsv\nprint rEdit\n" +
+                    "click mnuEditSpecialUndo\nclick mnuFileSave\n" + run.Home + "/undone.mrk\nquit\n");
                 Assert.Contains("alert: Records have been Imported.", output);
                 Assert.Contains(Aacr2.Replace("$aA book$h", "$aA changed book$h"), output);
+                // Undo gives back the editor's text before the import; the TSV is left alone.
+                Assert.Equal("", File.ReadAllText(run.Home + "/undone.mrk"));
+                Assert.True(File.Exists(run.Home + "/edited.tsv"));
             }
         }
     }
