@@ -404,7 +404,7 @@ namespace meedit60
                 using (Stream stream = response.GetResponseStream())
                 {
                     Encoding objEncoding = Encoding.UTF8;
-                    if (!string.IsNullOrEmpty(response.CharacterSet))
+                    if (response.ContentType != null && response.ContentType.ToLower().Contains("charset="))
                     {
                         try
                         {

@@ -270,7 +270,7 @@ namespace MacMarcEdit.Tests
         {
             string page = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><collection xmlns=\"http://www.loc.gov/MARC21/slim\"><record>" +
                 "<leader>00000nam  2200000   4500</leader><controlfield tag=\"001\">web1</controlfield>" +
-                "<datafield tag=\"245\" ind1=\"1\" ind2=\"0\"><subfield code=\"a\">A page title /</subfield><subfield code=\"c\">Web author.</subfield></datafield>" +
+                "<datafield tag=\"245\" ind1=\"1\" ind2=\"0\"><subfield code=\"a\">A page t\u00edtle /</subfield><subfield code=\"c\">Web author.</subfield></datafield>" +
                 "</record></collection>";
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -285,14 +285,15 @@ namespace MacMarcEdit.Tests
                 {
                     HttpListenerContext context = listener.GetContext();
                     byte[] body = Encoding.UTF8.GetBytes(page);
-                    context.Response.ContentType = "application/xml; charset=utf-8";
+                    // No charset named: the page is read as UTF-8.
+                    context.Response.ContentType = "application/xml";
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }) { IsBackground = true }.Start();
                 string output = Edit(run, "click mnuToolsGenerateMARCfromURL\nset txtInput http://127.0.0.1:" + port + "/record.xml\nclick cmdOK\nprint rEdit\n");
                 Assert.Contains("alert: Record has been generated.", output);
                 Assert.Contains(@"=500  \\$aA note." + "\n\n", output);
-                Assert.Contains("=001  web1\n=245  10$aA page title /$cWeb author.\n", output);
+                Assert.Contains("=001  web1\n=245  10$aA page t\u00edtle /$cWeb author.\n", output);
             }
         }
 
