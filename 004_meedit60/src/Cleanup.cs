@@ -398,7 +398,7 @@ namespace meedit60
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(sURL);
-                request.UserAgent = "MarcEdit " + pVersion;
+                request.UserAgent = "MARC record editor " + pVersion;
                 request.Timeout = 60000;
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (Stream stream = response.GetResponseStream())
