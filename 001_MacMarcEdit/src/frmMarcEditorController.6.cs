@@ -935,9 +935,10 @@ namespace Mac_MarcEdit
 						}
 						
 						// A nonzero p reports an engine error. The method returns here, leaving
-						// the temp file and leaving the timer stopped.
-						if ((p > 0)) {
+						// the temp file, with the timer started again.
+						if ((p != 0)) {
 							clsH.MessageBox(this, "Error Number: " + p.ToString(), "", false, false);
+							StartTimer();
 							return;
 						}
 						//'Kill temp file

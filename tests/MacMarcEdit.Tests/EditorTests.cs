@@ -96,6 +96,11 @@ namespace MacMarcEdit.Tests
                 output = run.Run("click MarcEditorButton\nprint OpenRecentItem1\nclick OpenRecentItem2\nprint rEdit\nquit\n");
                 Assert.Contains("c.mrk8\n", output);
                 Assert.Contains("=245  10$aCafé /$cby someone.\r\n", output);
+
+                // A previewed .mrc whose record is too long to compile: Save reports the engine's error.
+                output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + h + "b.mrc\nset rEdit =LDR  00000nam  2200000 a 4500\\n=500  \\\\$a" +
+                    new string('x', 100000) + "\\n\nclick mnuFileSave\nquit\n");
+                Assert.Contains("alert: Error Number: -7", output);
             }
         }
 
