@@ -340,7 +340,7 @@ namespace mengine60
             int count = 0;
             try
             {
-                using (FileStream fs = new FileStream(sDest, FileMode.Create, FileAccess.Write))
+                using (MemoryStream fs = new MemoryStream())
                 {
                     foreach (MarcRecord r in recs)
                     {
@@ -353,6 +353,7 @@ namespace mengine60
                         fs.Write(b, 0, b.Length);
                         count++;
                     }
+                    File.WriteAllBytes(sDest, fs.ToArray());
                 }
             }
             catch (Exception)

@@ -97,10 +97,12 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("c.mrk8\n", output);
                 Assert.Contains("=245  10$aCafé /$cby someone.\r\n", output);
 
-                // A previewed .mrc whose record is too long to compile: Save reports the engine's error.
+                // A previewed .mrc whose record is too long to compile: Save reports the engine's error and leaves the file as it was.
+                byte[] bMrc = File.ReadAllBytes(h + "b.mrc");
                 output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + h + "b.mrc\nset rEdit =LDR  00000nam  2200000 a 4500\\n=500  \\\\$a" +
                     new string('x', 100000) + "\\n\nclick mnuFileSave\nquit\n");
                 Assert.Contains("alert: Error Number: -7", output);
+                Assert.Equal(bMrc, File.ReadAllBytes(h + "b.mrc"));
             }
         }
 
