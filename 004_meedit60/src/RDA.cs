@@ -336,6 +336,9 @@ namespace meedit60
                     {
                         string sValue = f.Subfields[k].Value;
                         string sNew = sValue;
+                        // After the number 1 alone, the singular: "1 v." is "1 volume", "1 p." is "1 page".
+                        sNew = Regex.Replace(sNew, @"(?<!\S)1 v\.", "1 volume");
+                        sNew = Regex.Replace(sNew, @"(?<!\S)1 p\.", "1 page");
                         foreach (KeyValuePair<string, string> kv in abbrevs)
                         {
                             // A word abbreviation only where a word starts: "p." but not the end

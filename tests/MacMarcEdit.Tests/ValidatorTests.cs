@@ -57,7 +57,8 @@ namespace MacMarcEdit.Tests
             {
                 string source = run.TempFile("in.mrk", Aacr2);
                 File.WriteAllText(run.Home + "/in.mrc", ProgramRunner.Marc(new[] { "001", "7", "245", "10\u001FaA film\u001Fh[videorecording] /\u001Fcby Y.", "260", "  \u001FaNew York :\u001FbFox,\u001Fc1999." }));
-                string output = run.Run("click RDAButton\nset txtSource " + source + "\nset txtSave " + run.Home + "/out.mrk\n" +
+                string two = run.TempFile("two.mrk", Aacr2 + "=LDR  00000nam  2200000 a 4500\n=001  2\n=300  \\\\$a1 v. (v. p.), 1 p., 11 v., 21 p.\n\n");
+                string output = run.Run("click RDAButton\nset txtSource " + two + "\nset txtSave " + run.Home + "/out.mrk\n" +
                     "check ck040\ncheck ckQualifyingData\ncheck ckDeleteGMD\ncheck ckAbbrev\ncheck ck260264\ncheck ck336\ncheck ck337338\nclick cmdProcess\n" +
                     "click RDAButton\nset txtSource " + run.Home + "/in.mrc\nset txtSave " + run.Home + "/out.mrc\ncheck ck260264\ncheck ck336\nclick cmdProcess\nquit\n");
                 Assert.Contains("alert: Process has completed.", output);
@@ -69,6 +70,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=264  \\1$a[Place of publication not identified] :$b[publisher not identified],$c2020.", rda);
                 Assert.Contains("=300  \\\\$a200 pages :$billustrations ;$c24 cm", rda);
                 Assert.Contains("=500  \\\\$aIssued in parts; various pagings\n", rda.Replace("\r", ""));
+                Assert.Contains("=300  \\\\$a1 volume (various pagings), 1 page, 11 volumes, 21 pages\n", rda.Replace("\r", ""));
                 Assert.Contains("=336  \\\\$atext$btxt$2rdacontent", rda);
                 Assert.Contains("=337  \\\\$acomputer$bc$2rdamedia", rda);
                 Assert.DoesNotContain("=260", rda);
