@@ -44,6 +44,14 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=260  \\\\$bAmerican Publishing Company$c1876", parts[3]);
                 Assert.Contains("=651  \\0$aPuget Sound (Wash.)$vMaps", parts[3]);
                 Assert.Contains("=856  40$uhttp://127.0.0.1/items/7", parts[3]);
+                // Name dates $d, a corporate name's later parts $b, title parts $n/$p, alternative titles 246, LCCN 010, URI 856, another authority's subjects _7 with $2.
+                Assert.Contains("=100  1\\$aMelville, Herman$d1819-1891", parts[3]);
+                Assert.Contains("=710  2\\$aGeological Survey (U.S.)$bTopographic Branch", parts[3]);
+                Assert.Contains("=245  10$aLeaves of grass$nPart 1$pInscriptions", parts[3]);
+                Assert.Contains("=246  3\\$aWhale", parts[3]);
+                Assert.Contains("=010  \\\\$a12345678", parts[3]);
+                Assert.Contains("=856  40$uhttp://127.0.0.1/mods/2", parts[3]);
+                Assert.Contains("=650  \\7$aPoetry$2fast", parts[3]);
             }
         }
 
