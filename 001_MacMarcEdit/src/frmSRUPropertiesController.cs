@@ -145,7 +145,9 @@ namespace Mac_MarcEdit
 
 			cxmlini.BatchSaveSettings(Path, "service[@id='" + this.pid.ToString() + "']", "search_syntax", sValue);
 
-			if (this.pManageHost != null)
+			if (this.pHostController != null)
+				this.pHostController.LoadDefault("current_id", "");
+			else if (this.pManageHost != null)
 				this.pManageHost.Reload();
 
 			this.Close();

@@ -77,12 +77,14 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 string db = Settings(run, yaz);
-                File.WriteAllText(db, File.ReadAllText(db).Replace("<current_id>1<", "<current_id>2<"));
+                // A wrong SRU address, mended through Edit current database: the search window takes the saved name and address.
+                File.WriteAllText(db, File.ReadAllText(db).Replace("<current_id>1<", "<current_id>2<").Replace(":" + yaz.Port + "/", ":1/"));
                 string xml = run.TempFile("sru.xml");
-                string output = run.Run("click mnuToolsZ3950Client\nprint lbSelectedDatabase\nset txtQuery computer\nclick cmdSearch\nprint lbSearchStatus\nprint tableResults\n" +
+                string output = run.Run("click mnuToolsZ3950Client\nclick mnuSettingsEditCurrentDatabase\nset txtName Edited SRU\nset txtURL http://127.0.0.1:" + yaz.Port +
+                    "/Default\nclick cmdSave\nprint lbSelectedDatabase\nset txtQuery computer\nclick cmdSearch\nprint lbSearchStatus\nprint tableResults\n" +
                     "select tableResults 3\nclick cmdViewRecords\nprint txtResultsView\nclick cmdClose\n" +
                     "select tableResults 0,1\nclick cmdDownloadRecords\n" + xml + "\nselect tableResults 3\nclick cmdDownloadRecords\nquit\n");
-                Assert.Contains("Local SRU server (yaz-ztest)", output);
+                Assert.Contains("Edited SRU", output);
                 Assert.Contains("records of 18 have been downloaded.", output);
                 Assert.Contains("3\tThe Computer Bible /", output);
                 Assert.Contains("<subfield code=\"a\">The Computer Bible /</subfield>", output);
