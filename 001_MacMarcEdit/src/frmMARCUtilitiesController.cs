@@ -1589,10 +1589,9 @@ namespace Mac_MarcEdit
 								if (errorFiles.Trim().Length > 0)
 								{
 									this.txtBatchResults.Value = errorFiles;
+									// Returns early, so the generic completion message does not hide the failed files.
+									return;
 								}
-								// Returns early, so the generic completion message is not shown.
-								// When no file failed, the progress text is left as it was.
-								return;
 							}
 						}
 						break;

@@ -159,8 +159,9 @@ namespace MacMarcEdit.Tests
                 File.AppendAllText(run.UserData + "configs/function_list.dat", "Long\t{XSLT}/OAIDCtoMARCXML.xsl\t2\t0\tyes\tno\t0\nShort\t{XSLT}/OAIDCtoMARCXML.xsl\t2\t0\n");
                 Directory.CreateDirectory(run.Home + "/dc");
                 run.TempFile("dc/a.xml", "<oai_dc:dc xmlns:oai_dc=\"http://www.openarchives.org/OAI/2.0/oai_dc/\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:title>Caf\u00E9</dc:title></oai_dc:dc>");
-                run.Run("click MarcToolsButton\nclick mnuToolsBatch\nset txtBatchSourceDir " + run.Home + "/dc\nset txtBatchFileTypes .xml\nselect cmbBatchFunction Short\nclick cmdBatchProcess\nquit\n");
+                output = run.Run("click MarcToolsButton\nclick mnuToolsBatch\nset txtBatchSourceDir " + run.Home + "/dc\nset txtBatchFileTypes .xml\nselect cmbBatchFunction Short\nclick cmdBatchProcess\nprint txtBatchResults\nquit\n");
                 Assert.Equal((byte)'a', File.ReadAllBytes(run.Home + "/dc/processed_files/a.mrc")[9]);
+                Assert.Contains("Process has completed.", output);
             }
         }
 
