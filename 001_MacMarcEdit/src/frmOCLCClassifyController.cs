@@ -534,12 +534,10 @@ namespace Mac_MarcEdit
                     sIssn = sIssn + GetNumber(f, "a") + ";";
                     zIssn = zIssn + GetNumber(f, "z") + ";";
                 } else if (f.StartsWith("=010")) {
-                    // UPC values and 010 $z are joined without a separator, so a second 010 or 024
-                    // runs straight on from the first.
                     sLccn = sLccn + GetNumber(f, "a") + ";";
-                    sOCLCz = sOCLCz + GetNumber(f, "z");
+                    sOCLCz = sOCLCz + GetNumber(f, "z") + ";";
                 } else if (f.StartsWith("=024")) {
-                    sUpc = sUpc + GetNumber(f, "a");
+                    sUpc = sUpc + GetNumber(f, "a") + ";";
                 } else if (f.StartsWith("=100")) {
                     // A 1XX main entry always sets the cutter source, while 245, 240 and 243 are
                     // used only while no source has been found yet.
@@ -643,7 +641,14 @@ namespace Mac_MarcEdit
                     }
                 }
             }
-            if (retval == "" && sUpc != "") retval = objClassify.DoSearch(CONST_URL.Replace("{type}", "stdnbr").Replace("{number}", sUpc), ctype, bSummary, ref fastRecords);
+            if (retval == "" && sUpc != "") {
+                foreach (string u in sUpc.Split(";".ToCharArray())) {
+                    if (u.Trim().Length > 0) {
+                        retval = objClassify.DoSearch(CONST_URL.Replace("{type}", "stdnbr").Replace("{number}", u), ctype, bSummary, ref fastRecords);
+                        if (retval.Trim().Length > 0) break;
+                    }
+                }
+            }
             if (retval == "" && sLccn != "") {
                 foreach (string l in sLccn.Split(";".ToCharArray())) {
                     if (l.Trim().Length > 0) {

@@ -110,26 +110,29 @@ namespace MacMarcEdit.Tests
             using (var run = new ProgramRunner())
             {
                 Settings(run, svc, false);
-                // Found by OCLC number, by ISBN (two works: the first is taken), ISSN, UPC, LCCN (with a 776's
-                // after it) and standard number (after an unknown OCLC number); no blank line ends the last.
+                // Found by OCLC number, by ISBN (two works: the first is taken), ISSN, the second of two UPCs, LCCN (with a
+                // 776's after it), the second of two 010 $z (subfield z matching) and standard number (after an unknown OCLC
+                // number); no blank line ends the last.
                 string mrk = run.TempFile("c.mrk",
                     "=LDR  00000nam  2200000 a 4500\n=001  ocm12345\n=008  050412s2005    nyu           001 0 eng  \n=100  1\\$aMarlowe, Edith.\n=245  10$aKeeping digital collections.\n=700  1\\$aSomeone.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=008  050412s1999    nyu           001 0 eng  \n=020  \\\\$a9780000000002\n=245  10$aSongs of the sea.\n\n" +
                     "=LDR  00000cas  2200000 a 4500\n=022  \\\\$a1234-5679\n=245  00$aAmerican studies quarterly.\n=650  \\0$aHistory.\n\n" +
-                    "=LDR  00000njm  2200000 a 4500\n=024  1\\$a012345678905\n=245  00$aSea songs.\n\n" +
+                    "=LDR  00000njm  2200000 a 4500\n=024  1\\$a011111111110\n=024  1\\$a012345678905\n=245  00$aSea songs.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=010  \\\\$a2005012345\n=245  00$aBy LCCN.\n=776  08$w(DLC)99999999\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=020  \\\\$a9999999999\n=245  00$aUnknown.\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=010  \\\\$z99999\n=010  \\\\$z12345\n=245  00$aCancelled numbers.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=001  ocm99999\n=020  \\\\$a012345678905\n=245  00$aTunes.\n=500  \\\\$aLast line.");
                 string output = run.Run("click mnuToolsGenerateCallNumbers\nset txtCallNumberField 50\nset txtCallNumberIndicators 00\nset txtCallNumberSubfield a\n" +
-                    "check ckCalcCutters\ncheck ckAlwaysFast\nclick cmdClassify\nprint rEdit\nclick mnuEditSpecialUndo\nprint rEdit\n" +
+                    "check ckCalcCutters\ncheck ckAlwaysFast\ncheck ckUseSubfieldZforMatching\nclick cmdClassify\nprint rEdit\nclick mnuEditSpecialUndo\nprint rEdit\n" +
                     "click mnuToolsGenerateCallNumbers\nset txtCallNumberField 82\nset txtCallNumberIndicators 04\nset txtCallNumberSubfield a\ncheck rdDewey\ncheck ckFastWhenNoSubject\n" +
                     "click cmdClassify\nprint rEdit\nquit\n", mrk).Replace("\r", "");
-                Assert.Contains("alert: Call numbers found and inserted: 6", output);
+                Assert.Contains("alert: Call numbers found and inserted: 7", output);
                 Assert.Contains("=050  00$aZA4080$b.M37 2005\n=100  1\\$aMarlowe, Edith.\n=245  10$aKeeping digital collections.\n=650  \\7$aDigital libraries$0(OCoLC)893542$2fast\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.S66 1999\n", output);
                 Assert.Contains("=050  00$aE169.1$b.A44\n=245  00$aAmerican studies quarterly.\n=650  \\0$aHistory.\n=651  \\7$aUnited States$0(OCoLC)1204155$2fast\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.S43\n", output);
                 Assert.Contains("=050  00$aZA4080$b.B9\n", output);
+                Assert.Contains("=050  00$aZA4080$b.C36\n=245  00$aCancelled numbers.\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.T86\n=245  00$aTunes.\n=500  \\\\$aLast line.\n", output);
                 // Special Undo brings back the text as it was; Dewey, FAST only where no subject is present.
                 Assert.Contains("=245  10$aKeeping digital collections.\n=700  1\\$aSomeone.\n", output);
