@@ -242,6 +242,15 @@ namespace meedit60
             return ApplyCaseFunctions(sText);
         }
 
+        /// <summary>
+        /// A replacement written into a record as it is, with no groups to fill in: its case
+        /// functions applied.
+        /// </summary>
+        internal string ExpandText(string sReplace)
+        {
+            return ApplyCaseFunctions(fixRegEx(sReplace));
+        }
+
         internal static string ApplyCaseFunctions(string sText)
         {
             int iEnd = sText.IndexOf(FN_END);

@@ -365,6 +365,10 @@ namespace meedit60
             }
             if (string.IsNullOrEmpty(sFind))
             {
+                if (iCompare == 2)
+                {
+                    sReplace = ExpandText(sReplace);
+                }
                 if (sText != sReplace)
                 {
                     iHits++;

@@ -57,7 +57,7 @@ namespace meedit60
                         {
                             continue;
                         }
-                        objField.Subfields.Add(new KeyValuePair<char, string>(cCode, sReplace));
+                        objField.Subfields.Add(new KeyValuePair<char, string>(cCode, iCompare == 2 ? ExpandText(sReplace) : sReplace));
                         bChanged = true;
                     }
                     else
@@ -154,7 +154,7 @@ namespace meedit60
                     {
                         continue;
                     }
-                    string sNewData = sData.Substring(0, iStart) + sReplace + sData.Substring(iStart + iLength);
+                    string sNewData = sData.Substring(0, iStart) + ApplyCaseFunctions(sReplace) + sData.Substring(iStart + iLength);
                     if (sNewData != GetData(sLine))
                     {
                         string sNewLine = MakeLine(sLineTag, sNewData);

@@ -99,8 +99,11 @@ namespace MacMarcEdit.Tests
                     "click mnuToolsEditSubfields\nset txtEditSubfieldField 650\nset txtEditSubfieldSubfield v\nset txtEditSubfieldFieldData Fiction\nset txtEditSubfieldReplaceWith Juvenile fiction\nclick cmdEditSubfieldsReplaceText\n" +
                     "check ckEditSubfieldsAddSubfieldIfNotPresent\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield h\nset txtEditSubfieldFieldData \nset txtEditSubfieldReplaceWith [text]\nclick cmdEditSubfieldsReplaceText\n" +
                     // a tag pattern turns \n of a regex replacement into a new line, as a plain tag does
-                    "check ckEditSubfieldsUseRegularExpressions\nset txtEditSubfieldField 6xx\nset txtEditSubfieldSubfield 2\nset txtEditSubfieldFieldData Dogs\nset txtEditSubfieldReplaceWith local\\n=690  \\\\$aPets.\nclick cmdEditSubfieldsReplaceText\nuncheck ckEditSubfieldsUseRegularExpressions\nset txtEditSubfieldFieldData \n" +
-                    "uncheck ckEditSubfieldsAddSubfieldIfNotPresent\ncheck ckEditSubfieldMoveSubfieldData\nset txtEditSubfieldField 650\nset txtEditSubfieldSubfield x\nset txtEditSubfieldReplaceWith y\nclick cmdEditSubfieldsReplaceText\n" +
+                    "check ckEditSubfieldsUseRegularExpressions\nset txtEditSubfieldField 6xx\nset txtEditSubfieldSubfield 2\nset txtEditSubfieldFieldData Dogs\nset txtEditSubfieldReplaceWith ucase(local)\\n=690  \\\\$aPets.\nclick cmdEditSubfieldsReplaceText\nset txtEditSubfieldFieldData \n" +
+                    // with regex on, case functions also apply to an empty find and to the leader
+                    "uncheck ckEditSubfieldsAddSubfieldIfNotPresent\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield h\nset txtEditSubfieldReplaceWith hucase([text])\nclick cmdEditSubfieldsReplaceText\n" +
+                    "set txtEditSubfieldField ldr\nset txtEditSubfieldSubfield 6\nset txtEditSubfieldFieldData e\nset txtEditSubfieldReplaceWith lcase(A)\nclick cmdEditSubfieldsReplaceText\nuncheck ckEditSubfieldsUseRegularExpressions\n" +
+                    "set txtEditSubfieldFieldData \ncheck ckEditSubfieldMoveSubfieldData\nset txtEditSubfieldField 650\nset txtEditSubfieldSubfield x\nset txtEditSubfieldReplaceWith y\nclick cmdEditSubfieldsReplaceText\n" +
                     "uncheck ckEditSubfieldMoveSubfieldData\ncheck ckEditSubfieldsDeleteSubfield\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield c\nclick cmdEditSubfieldsRemoveText\n" +
                     "click mnuToolsSwapFields\nset txtSwapFieldsOrigField 650\nset txtSwapFieldsOrigSubfields v\nset txtSwapFieldsModField 655\nset txtSwapFieldsModIndicators \\7\nset txtSwapFieldsModSubfields a\nclick cmdSwapFieldsProcess\n" +
                     "print rEdit\nclick mnuFileSave\n");
@@ -109,20 +112,20 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("alert: 1 fields were copied.", output);
                 Assert.Contains("alert: 1 modifications where made.", output);
                 Assert.Contains("alert: 2 modifications were made.", output);
-                Assert.Equal(8, output.Split(new[] { "modifications were made." }, StringSplitOptions.None).Length);
+                Assert.Equal(10, output.Split(new[] { "modifications were made." }, StringSplitOptions.None).Length);
                 string edited = "=LDR  00000nam  2200000   4500\n=001  rec1\n" +
                     @"=008  200101s2020\\\\nyu\\\\\\\\\\\\000\0eng\d" + "\n" +
                     @"=100  1\$aSmith, John." + "\n" +
-                    "=245  10$aThe first title /$h[text]\n" +
+                    "=245  10$aThe first title /$h[TEXT]\n" +
                     @"=590  \\$aLocal." + "\n" +
                     @"=650  \0$aCats" + "\n" +
-                    @"=650  \0$aDogs$yHistory.$2local" + "\n" +
+                    @"=650  \0$aDogs$yHistory.$2LOCAL" + "\n" +
                     @"=655  \7$aJuvenile fiction." + "\n" +
                     @"=690  \\$aPets." + "\n" +
                     @"=700  1\$aSmith, John." + "\n\n" +
-                    "=LDR  00000cem  2200000   4500\n=001  rec2\n" +
+                    "=LDR  00000cam  2200000   4500\n=001  rec2\n" +
                     @"=008  200101s2020\\\\nyu\\\\\\\\\\\\000\0ger\d" + "\n" +
-                    "=245  10$aSecond book :$bsubtitle.$h[text]\n\n";
+                    "=245  10$aSecond book :$bsubtitle.$h[TEXT]\n\n";
                 Assert.Contains(edited, output);
                 // Save writes the edits to the user's file, with no save panel.
                 Assert.DoesNotContain("panel:", output);
