@@ -476,8 +476,9 @@ namespace Mac_MarcEdit
 
         iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
         // Regex replacement text is passed through fixRegEx only when typed; with file lists each
-        // line read from the file gets this treatment in the loop.
-        if (this.ckFile.State == NSCellStateValue.Off)
+        // line read from the file gets this treatment in the loop. A task step keeps the text as
+        // typed, so its line stays one line; it is prepared when the task runs.
+        if (this.ckFile.State == NSCellStateValue.Off && !bTask)
         {
           sReplaceText = Edit.fixRegEx(sReplaceText);
         }
@@ -497,7 +498,7 @@ namespace Mac_MarcEdit
         if (sTemp == "regex")
         {
           CompareOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
-          if (this.ckFile.State == NSCellStateValue.Off)
+          if (this.ckFile.State == NSCellStateValue.Off && !bTask)
           {
             sConditionalText = Edit.fixRegEx(sConditionalText);
           }

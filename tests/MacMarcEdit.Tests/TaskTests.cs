@@ -154,7 +154,8 @@ namespace MacMarcEdit.Tests
                     "ADD\t500\t\\\\$aNew note.\t0\t",              // 0 = nothing ticked
                     "REPLACE\tCa(ts)/m\tFelines\t2\t\t1",         // 2 = regex; "/m" = multiline
                     "ADD\t590\t\\\\$aTwo.\t106\t/^=001  rec2/",     // if present, a regular expression
-                    "DELETE\t650\t" + list + "\t1\tfalse\tfalse\ttrue" }; // last true = batch delete from a list
+                    "DELETE\t650\t" + list + "\t1\tfalse\tfalse\ttrue", // last true = batch delete from a list
+                    "REPLACE\t^(=245  .*)\\n(=500  )/m\t$1\\n=246  3\\$aucase(v)ariant\\tone.\\n$2\t2\t\t1" }; // "\n", "\t" kept as typed
                 SetUpTasks(run, "Options", string.Join("\n", lines) + "\n");
                 run.Run("click mnuToolsManageTasks\nselect TaskListTableView 0\nclick rdEditSelectedTask\n" +
                     "select TaskTable 0\nclick cmdEdit\nclick cmdEditFieldProcess\n" +
@@ -163,7 +164,8 @@ namespace MacMarcEdit.Tests
                     "select TaskTable 3\nclick cmdEdit\nclick cmdAddDelete_AddField\n" +
                     "select TaskTable 4\nclick cmdEdit\ncheck ckReplaceUseRegularExpressions\ncheck ckReplaceMultiline\nclick cmdReplaceAll\n" +
                     "select TaskTable 5\nclick cmdEdit\nclick cmdAddDelete_AddField\n" +
-                    "select TaskTable 6\nclick cmdEdit\nclick cmdAddDelete_DeleteField\nclick cmdSave\nquit\n", records);
+                    "select TaskTable 6\nclick cmdEdit\nclick cmdAddDelete_DeleteField\n" +
+                    "select TaskTable 7\nclick cmdEdit\ncheck ckReplaceUseRegularExpressions\ncheck ckReplaceMultiline\nclick cmdReplaceAll\nclick cmdSave\nquit\n", records);
                 Assert.Equal(lines, File.ReadAllLines(run.UserData + "macros/task0.txt"));
 
                 // Run, each step does what its saved option says.
@@ -172,6 +174,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=245  10$aOther title /$cJones.\n", output);
                 Assert.Contains("=500  \\\\$aOld note.\n=500  \\\\$aNew note.\n=590  \\\\$aTwo.\n\n", output);
                 Assert.Contains("=650  \\0$aFelines.\n", output);
+                Assert.Contains("=245  10$aOther title /$cJones.\n=246  3\\$aVariant\tone.\n=500  ", output);
             }
         }
 
