@@ -235,9 +235,9 @@ namespace Mac_MarcEdit
 			string Rec = "";
 			string TestLine = "";
 			bool bMarked = false;
-			while (input.Peek() > -1)
+			while (input.Peek() > -1 || TestLine.Trim().Length > 0)
 			{
-				TestLine = input.ReadLine();
+				TestLine = input.ReadLine() ?? "";
 
 				if (TestLine.Trim().Length > 0)
 				{
