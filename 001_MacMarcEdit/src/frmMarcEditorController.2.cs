@@ -413,11 +413,11 @@ namespace Mac_MarcEdit
             bool found = false;
             bool pushRecordNumber = false;
             ArrayList enums = new ArrayList();
-            while (sr.Peek() > -1)
+            while (sr.Peek() > -1 || sData.Length > 0)
             {
-                sData = sr.ReadLine();
+                sData = sr.ReadLine() ?? "";
 
-                if (sData.Length == 0 || sr.Peek() == -1)
+                if (sData.Length == 0)
                 {
                     if (sLDR.Length > 0)
                     {

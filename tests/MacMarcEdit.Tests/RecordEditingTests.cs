@@ -269,6 +269,10 @@ namespace MacMarcEdit.Tests
                 Assert.Equal(2, ProgramRunner.Count(output, "window: frmJumpList\n1\t=245  10$aThe first title /$cJohn Smith.\nclosed: frmJumpList\n"));
                 Assert.Contains("window: frmJumpList\n2\t=LDR  00000cem  2200000   4500\nclosed: frmJumpList\n", output);
                 Assert.Contains("alert: No items found.", output);
+                // Record 2's repeated 650 is its last line, with no blank line after it.
+                output = Edit(run, "click mnuEditEditShortcutsFindDuplicateTags\nset txtInput 650\nclick cmdOK\nprint lstJumpList\n",
+                    Records.Replace(@"=500  \\$aA note.", @"=650  \0$aBirds." + "\n" + @"=650  \0$aFish.").TrimEnd('\n'));
+                Assert.Contains("window: frmJumpList\n1\t=245  10$aThe first title /$cJohn Smith.\n2\t=245  00$aSecond book :$bsubtitle.\n", output);
             }
         }
 
