@@ -148,11 +148,11 @@ namespace Mac_MarcEdit
                 string readLine = "";
                 string sData = "";
 
-                while (streamreader.Peek() > -1)
+                while (streamreader.Peek() > -1 || readLine.Trim().Length > 0)
                 {
-                    readLine = streamreader.ReadLine();
+                    readLine = streamreader.ReadLine() ?? "";
                     //Split records
-                    if (readLine.Trim().Length == 0 || streamreader.Peek() == -1)
+                    if (readLine.Trim().Length == 0)
                     {
                         //write data
                         if (sData.Length > 0)

@@ -148,7 +148,7 @@ namespace MacMarcEdit.Tests
                 Local(run, svc);
                 string source = run.TempFile("vh.mrk", "=LDR  00000nam a2200000 a 4500\n=001  v1\n=100  1\\$aBell, Currer,$d1816-1855.\n=245  10$aJane Eyre.\n=650  \\0$aWhales.\n" +
                     "=700  1\\$aMelville, Herman,$d1819-1891.\n\n" +
-                    "=LDR  00000nam a2200000 a 4500\n=001  v2\n=100  1\\$aNobody, Jane.\n=245  10$aNo such book.\n=650  \\0$aDragons.");
+                    "=LDR  00000nam a2200000 a 4500\n=001  v2\n=100  1\\$aNobody, Jane.\n=245  10$aNo such book.\n=650  \\0$aDragons.\n=500  \\\\$aA note.");
                 string output = run.Run("click mnuReportsValidateHeadings\ncheck ckAuthorize1xx\ncheck ckAuthorize6xx\ncheck ckCorrectVariants\ncheck ckAddUris\n" +
                     "check ckGenerateBriefAuthorities\nset txtAuthorities " + run.Home + "/auth.mrk\nclick cmdProcess\nprint txtResultsView\nclick cmdClose\nprint rEdit\n" +
                     "click cmdExtract\nprint rEdit\nquit\n", source);
@@ -168,6 +168,10 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=001  v2\n", extracted);
                 Assert.DoesNotContain("=001  v1", extracted);
                 Assert.Contains("alert: Files have been extracted", extracted);
+                // From the main window, on the file as given (no corrections, so not rewritten): the last
+                // record's last line, with no blank line after it, is extracted too.
+                output = run.Run("click mnuToolsValidateHeadings\nset txtSource " + source + "\ncheck ckAuthorize6xx\nclick cmdProcess\nclick cmdExtract\nprint rEdit\nquit\n");
+                Assert.Contains("=650  \\0$aDragons.\n=500  \\\\$aA note.\n", output.Substring(output.LastIndexOf("window: MarcEditor")));
             }
         }
 
