@@ -178,6 +178,7 @@ namespace Mac_MarcEdit
             // Cleared even when TypeOfObject is not "local", so a Download after that writes no
             // lines.
             this.found_recs.Clear();
+            this.tbResults.ClearItems();
             // A null TypeOfObject throws here, outside the try below.
             if (this.TypeOfObject.ToLower() == "local")
             {
@@ -225,8 +226,8 @@ namespace Mac_MarcEdit
                     has_loaded = true;
                     string error_message = b.Error_Message;
                     string ApiKey = b.API_KEY;
-                    // An error message from the search stops here; found_recs is left empty and
-                    // the table keeps its previous rows.
+                    // An error message from the search stops here; found_recs and the table are
+                    // left empty.
                     if (error_message.Length > 0)
                     {
                         h.MessageBox(this, ApiKey + "\nError Message: \n" + error_message);
