@@ -37,6 +37,8 @@ namespace Mac_MarcEdit
 				switch (rslt) {
 				case 0:
 					this.pEditor.MnuFileSave_Activated (this, new EventArgs());
+					if (this.pEditor.txt_change)
+						return false;
 					// Cleanup runs only after saving, so the backup survives until the save call
 					// returns.
 					this.pEditor.StopTimer();

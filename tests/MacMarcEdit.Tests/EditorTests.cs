@@ -70,7 +70,7 @@ namespace MacMarcEdit.Tests
                     "click mnuFileOpen\n" + h + "b.xml\nprint rEdit\n" +
                     "click mnuFileOpen\n" + h + "c.mrk8\nset rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aSaved.\\n\nclick mnuFileSave\n" +
                     "set rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aClosed.\\n\nclick mnuFileClose\nprint rEdit\n" +
-                    "click mnuFileNew\nset rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aKept.\\n\nclick mnuFileClose\n\nprint rEdit\n" +
+                    "click mnuFileNew\nset rEdit =LDR  00000nam  2200000 a 4500\\n=245  10$aKept.\\n\nclick mnuFileClose\n\nprint rEdit\nclick mnuFileExit\n\nprint rEdit\n" +
                     "click mnuFileReturn2Main\nquit\n");
                 // Binary and MARCXML open as mnemonic text (lines the engine wrote end in CR LF).
                 output = output.Replace("\r\n", "\n");
@@ -88,8 +88,9 @@ namespace MacMarcEdit.Tests
                 // Save wrote the open file; Close asked first and saved (the alert's first button).
                 Assert.Contains("alert: There is unsaved content in the MarcEditor. [Save|Cancel|Close]", output);
                 Assert.Equal("=LDR  00000nam  2200000 a 4500\n=245  10$aClosed.\n", File.ReadAllText(h + "c.mrk8"));
-                // In a new editor, Close > Save with the Save As panel cancelled keeps the text.
+                // In a new editor, Close > Save with the Save As panel cancelled keeps the text; closing the window so keeps it open.
                 Assert.Contains("window: frmMarcEditor\nalert: There is unsaved content in the MarcEditor. [Save|Cancel|Close]\npanel: Save File\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=245  10$aKept.\n\nalert: There is unsaved content in the MarcEditor. [Save|Cancel|Close]\npanel: Save File\n" +
                     "=LDR  00000nam  2200000 a 4500\n=245  10$aKept.\n\nwindow: MainWindow\nclosed: frmMarcEditor", output);
 
                 // The next start lists the files opened, newest first.
