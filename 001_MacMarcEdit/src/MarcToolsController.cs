@@ -277,9 +277,8 @@ namespace Mac_MarcEdit
 			m_encoding = cmb_file_encoding.StringValue.ToLower();
 
 			// A named encoding from the list is cut to the text before " (", so "1252 (Windows
-			// Latin)" becomes "1252"; a name with no "(" makes IndexOf return -1 and Substring
-			// throw.
-			if (m_encoding != "marc8" && m_encoding != "utf8" && !h.IsNumeric(m_encoding, ""))
+			// Latin)" becomes "1252"; a name with no "(" is left as entered.
+			if (m_encoding != "marc8" && m_encoding != "utf8" && !h.IsNumeric(m_encoding, "") && m_encoding.IndexOf("(") > 0)
 				m_encoding = m_encoding.Substring(0, m_encoding.IndexOf("(") - 1).Trim();
 
 			//figure out what to do...
