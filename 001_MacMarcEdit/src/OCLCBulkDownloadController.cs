@@ -62,6 +62,12 @@ namespace Mac_MarcEdit
 			string sXlstFile = "";
 			cxmlini.GetSettings(help.XMLPath(), "xslt", "marcxml", "", ref sXlstFile);
 
+			if (string.IsNullOrEmpty(txtSource.StringValue) || string.IsNullOrEmpty(txtSave.StringValue))
+			{
+				help.MessageBox(this, "Please select a source file and a save file.");
+				return;
+			}
+
 			System.IO.StreamReader sr = new System.IO.StreamReader(txtSource.StringValue);
 			// UTF8Encoding(false) writes no byte-order mark, so the MARC output starts directly
 			// with record data.
