@@ -153,8 +153,8 @@ namespace Mac_MarcEdit
 							sr.BaseStream.Seek(page_positions.start_position, SeekOrigin.Begin);
 							sr.BaseStream.Position = page_positions.start_position;
 							var bytes = new byte[(page_positions.end_position - page_positions.start_position)];
-							sr.BaseStream.Read(bytes, 0, bytes.Length);
-							var tmpData = sr.CurrentEncoding.GetString(bytes);
+							int bytesRead = sr.BaseStream.Read(bytes, 0, bytes.Length);
+							var tmpData = sr.CurrentEncoding.GetString(bytes, 0, bytesRead);
 
 							if (sr.CurrentEncoding == Encoding.UTF8)
 							{
@@ -170,6 +170,7 @@ namespace Mac_MarcEdit
 					{
 						int i = 0;
 						File_Positions = new ArrayList();
+						Decoder block_decoder = Encoding.GetEncoding(codePage).GetDecoder();
 						while (chkfs.Position != chkfs.Length)
 						{
 							byte[] cBuffer01 = new byte[buffer];
@@ -177,9 +178,11 @@ namespace Mac_MarcEdit
 							int bytesRead = chkfs.Read(cBuffer01, 0, buffer);
 							if (bytesRead > 0)
 							{
-								// Each 1 MiB block is decoded on its own. A multibyte character
-								// that spans two blocks is decoded in two parts.
-								conData = Encoding.GetEncoding(codePage).GetString(cBuffer01, 0, bytesRead);
+								// Each 1 MiB block is passed through one decoder, so a multibyte
+								// character that spans two blocks is decoded whole.
+								char[] cChars = new char[block_decoder.GetCharCount(cBuffer01, 0, bytesRead)];
+								int charCount = block_decoder.GetChars(cBuffer01, 0, bytesRead, cChars, 0);
+								conData = new string(cChars, 0, charCount);
 								objRich.Value += conData;
 
 								if (i >= 4)
@@ -196,10 +199,11 @@ namespace Mac_MarcEdit
 				}
 				catch (Exception)
 				{
-					// If loading fails, the file is read again from the stream's current position
-					// using pEncoding.
+					// If loading fails, the file is read again from the start using the load code
+					// page.
 					StreamReader sr;
-					sr = new StreamReader(chkfs, pEncoding);
+					chkfs.Seek(0, SeekOrigin.Begin);
+					sr = new StreamReader(chkfs, Encoding.GetEncoding(codePage));
 					objRich.Value = sr.ReadToEnd();
 					sr.Close();
 				}
@@ -443,10 +447,9 @@ namespace Mac_MarcEdit
 							buffer = lines[i];
 
 							currentOffset = offset;
-							// Byte offsets are rebuilt from the decoded line length in pEncoding,
-							// so they only match the file when pEncoding encodes the text the same
-							// way read_encoding decoded it.
-							offset = offset + pEncoding.GetByteCount(buffer);
+							// Byte offsets are rebuilt from the decoded line length in
+							// read_encoding, the encoding the lines were decoded with.
+							offset = offset + read_encoding.GetByteCount(buffer);
 
 							// The two bytes after the line are read raw to see which line ending
 							// really follows, because ReadAllLines and ReadLine drop the ending.
@@ -556,7 +559,7 @@ namespace Mac_MarcEdit
 							currentOffset = offset;
 							buffer = TR.ReadLine();
 
-							offset += pEncoding.GetByteCount(buffer);
+							offset += read_encoding.GetByteCount(buffer);
 
 							//End of File test, if not, calculate linefeed
 							if (offset != TR.BaseStream.Length)
@@ -1134,9 +1137,12 @@ namespace Mac_MarcEdit
 			while (srExtract.Peek() > -1) {
 				extra_data = srExtract.ReadLine();
 				
-				// A blank line, or the final line, ends an extracted record. That final line is
-				// not appended to the record.
+				// A blank line, or the final line, ends an extracted record. A final line that is
+				// not blank is appended to the record first.
 				if (extra_data.Trim().Length == 0 || srExtract.Peek() == -1) {
+					if (extra_data.Trim().Length > 0) {
+						source_data += extra_data + Environment.NewLine;
+					}
 					if (source_data != "") 
 					{
 						// When the position is listed, the record is replaced by the next record
@@ -1149,6 +1155,9 @@ namespace Mac_MarcEdit
 							while (srSource.Peek() > -1) {
 								strData = srSource.ReadLine();
 								if (strData.Trim().Length == 0 || srSource.Peek() == -1) {
+									if (strData.Trim().Length > 0) {
+										sRecord += strData + Environment.NewLine;
+									}
 									if (sRecord != "") {
 										source_data = sRecord + Environment.NewLine;
 										break; 
