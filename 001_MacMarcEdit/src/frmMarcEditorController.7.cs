@@ -273,8 +273,7 @@ namespace Mac_MarcEdit
 				string xsl_string = "";
 				int status = 0;
 				mengine60.mengine60 objMarcEngine = objResourceManager.CreateMARCEngine();
-				// dStart is reset in each XML branch. An unknown XML type leaves it at
-				// default(DateTime), and the reported time then counts from that value.
+				// dStart is reset in each XML branch.
 				DateTime dStart = default(DateTime);
 				DateTime dEnd;
 				System.TimeSpan olength;
@@ -330,11 +329,11 @@ namespace Mac_MarcEdit
 						return;
 					}
 				}
-				else if (g_enumXML == helpers.XMLTYPES.notdefined)
+				else
 				{
 					dStart = System.DateTime.Now;
 					
-					WriteRichTextStream(rEdit, temp1);
+					WriteRichTextStream(rEdit, sfilename);
 				
 				}
 				// Temp files are removed here only on success; an early return on an error status

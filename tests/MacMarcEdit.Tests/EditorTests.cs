@@ -182,10 +182,14 @@ namespace MacMarcEdit.Tests
                     "<datafield tag=\"245\" ind1=\"0\" ind2=\"0\"><subfield code=\"a\"><xsl:value-of select=\"m:titleInfo/m:title\"/></subfield></datafield>" +
                     "</record></xsl:for-each></collection></xsl:template></xsl:stylesheet>");
                 string sMods = run.TempFile("m.xml", "<?xml version=\"1.0\"?><modsCollection xmlns=\"http://www.loc.gov/mods/v3\"><mods><titleInfo><title>Mods title</title></titleInfo></mods></modsCollection>");
+                string sNotes = run.TempFile("n.xml", "<notes><n>one</n></notes>");
                 run.Run("quit\n");
                 run.EditConfig("<xslt>", "<xslt><translations><mods><tomarc>" + sXsl + "</tomarc></mods></translations>");
-                string output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + sMods + "\nprint rEdit\nquit\n");
+                string output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + sMods + "\nprint rEdit\n" +
+                    "click mnuFileOpen\n" + sNotes + "\nset rEdit <notes><n>two</n></notes>\nclick mnuFileSave\nquit\n");
                 Assert.Contains("=245  00$aMods title", output);
+                // Other XML opens as its text, and Save writes the edited text back.
+                Assert.Equal("<notes><n>two</n></notes>", File.ReadAllText(sNotes));
             }
         }
 
