@@ -97,6 +97,11 @@ namespace Mac_MarcEdit
 				cxmlini.GetSettings(h_methods.XMLPath(), "oclcapi", "principalIDNS", "", ref sTemp);
 				sPrincipalNS = h_methods.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
 
+				if (sReturn_Value.Trim().Length == 0) {
+					h_methods.MessageBox(this, "No record numbers were found to process.");
+					return;
+				}
+
 				// Open the file to read the record numbers
 				System.IO.StreamReader oFileReader = new System.IO.StreamReader(sReturn_Value, System.Text.Encoding.GetEncoding(1252));
 

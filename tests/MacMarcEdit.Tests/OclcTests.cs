@@ -88,6 +88,7 @@ namespace MacMarcEdit.Tests
                 string mrc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "testdata", "oclc", "holdings.mrc");
                 string mrk = run.TempFile("again.mrk", "=LDR  00000nam  2200000 a 4500\n=001  ocm12345\n=245  10$aBuilding.\n\n");
                 string list = run.TempFile("list.txt", "ocm12345\nocn54321\n");
+                string none = run.TempFile("none.mrk", "=LDR  00000nam  2200000 a 4500\n=245  10$aNo number.\n\n");
                 const string open = "click mnuOCLCRecordsHoldings\nset txtInst 128807\nset cmbSchema Library of Congress\n";
                 string output = run.Run(open + "check rdHoldings\nset txtSource " + mrc + "\nclick cmdProcess\nquit\n");
                 Assert.Contains("alert: Holdings data has been processed.", output);
@@ -97,8 +98,9 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("window: frmResults", output);
                 Assert.Contains("409", output);
                 Assert.Contains("Trying to set hold while holding already exists", output);
-                output = run.Run(open + "check rdDeleteHoldings\nset txtSource " + list + "\nclick cmdProcess\nquit\n");
+                output = run.Run(open + "check rdDeleteHoldings\nset txtSource " + list + "\nclick cmdProcess\n" + open + "set txtSource " + none + "\nclick cmdProcess\nquit\n");
                 Assert.Contains("alert: Holdings data has been processed.", output);
+                Assert.Contains("alert: No record numbers were found to process.", output);
                 Assert.False(IsHeld(svc, "12345") || IsHeld(svc, "54321"));
             }
         }
