@@ -230,7 +230,7 @@ namespace Mac_MarcEdit
             StreamWriter objRemove = new
                             StreamWriter(objHelper.UserDataPath() + "plugins" +
                             Path.DirectorySeparatorChar.ToString() +
-                            "_remove.txt", false, new System.Text.UTF8Encoding(false));
+                            "_remove.txt", true, new System.Text.UTF8Encoding(false));
 
              ArrayList objAL = new ArrayList();
 

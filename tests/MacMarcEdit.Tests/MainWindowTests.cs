@@ -151,19 +151,22 @@ namespace MacMarcEdit.Tests
                 File.Delete(ed);
 
                 // From the main window: Startup().
-                BuildPlugin(plugins, "PlugA", "Plug A", "        public void Startup() { File.WriteAllText(@\"" + outA + "\", parent_window.GetType().Name); }");
+                foreach (string name in new[] { "A", "C" })
+                    BuildPlugin(plugins, "Plug" + name, "Plug " + name, "        public void Startup() { File.WriteAllText(@\"" + outA + "\", parent_window.GetType().Name); }");
                 output = run.Run("select mnuPlugins 0\nclick mnuPluginOpenPluginManager\nprint tbInstalledPlugins\nprint tbAvailablePlugins\n" +
-                    "select tbAvailablePlugins 0\nclick cmdDownload\nselect tbInstalledPlugins 0\nclick cmdRemove\nquit\n");
+                    "select tbAvailablePlugins 0\nclick cmdDownload\nselect tbInstalledPlugins 0\nclick cmdRemove\nselect tbInstalledPlugins 0\nclick cmdRemove\nquit\n");
                 Assert.Equal("MainWindowController", File.ReadAllText(outA));
                 Assert.Contains("Plug A\tPlugA\t1.0.0", output);
                 Assert.Contains("Plug B\thttp://marcedit.example/software/plugins/PlugB.zip\tSays B\t1.0.0", output);
                 Assert.Contains("alert: This plugin will be installed when MarcEdit restarts.", output);
                 Assert.True(File.Exists(plugins + "/tmp/PlugB.zip"));
+                // Each removal is added to the queue.
                 Assert.Contains("PlugA\t" + plugins + "/PlugA.dll", File.ReadAllText(plugins + "/_remove.txt"));
+                Assert.Contains("PlugC\t" + plugins + "/PlugC.dll", File.ReadAllText(plugins + "/_remove.txt"));
 
                 // The next start removes PlugA and installs PlugB, whose menu item then runs it.
                 output = run.Run("select mnuPlugins 0\nquit\n");
-                Assert.False(File.Exists(plugins + "/PlugA.dll"));
+                Assert.False(File.Exists(plugins + "/PlugA.dll") || File.Exists(plugins + "/PlugC.dll"));
                 Assert.True(File.Exists(plugins + "/PlugB.dll"));
                 Assert.Equal("B", File.ReadAllText(outB));
             }
