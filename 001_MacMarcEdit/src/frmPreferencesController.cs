@@ -783,7 +783,10 @@ namespace Mac_MarcEdit
                     // (Western)" has "(" at index 13, so Substring(0, 12) gives "Windows-1252".
                     // Numeric code pages are saved as typed, and marc8/utf8 are saved in lower
                     // case.
-                    filesave = filesave.Substring(0, filesave.IndexOf("(") - 1).Trim();
+                    if (filesave.IndexOf("(") > 0)
+                    {
+                        filesave = filesave.Substring(0, filesave.IndexOf("(") - 1).Trim();
+                    }
                     cxmlini.SaveSettings(h.XMLPath(), "settings", "defaultencoding", filesave);
                 }
             }
@@ -914,7 +917,10 @@ namespace Mac_MarcEdit
                     {
                         // Saves the profile id from pzids at the selected index, not the displayed
                         // name. LoadPreferences maps the id back to a row with SelectILSProfile.
-                        cxmlini.SaveSettings(h.XMLPath(), "settings", "ils_z3950_id", (string)pzids[(int)cmbISLSelectZ3950Profile.SelectedIndex]);
+                        if (cmbISLSelectZ3950Profile.SelectedIndex >= 0)
+                        {
+                            cxmlini.SaveSettings(h.XMLPath(), "settings", "ils_z3950_id", (string)pzids[(int)cmbISLSelectZ3950Profile.SelectedIndex]);
+                        }
                         cxmlini.SaveSettings(h.XMLPath(), "settings", "ils_z3950", "1");
                     } else
                     {
