@@ -98,9 +98,14 @@ namespace Mac_MarcEdit
                 h.MessageBox(this, "You must define a valid SPARQL Query. Quitting.", "", false, false);
                 return;
             }
-            // Throws on a malformed endpoint before any request is sent, so the text must be an
+            // A malformed endpoint is reported before any request is sent, so the text must be an
             // absolute URI.
-            Uri tt = new Uri(txtEndpoint.StringValue);
+            Uri tt;
+            if (!Uri.TryCreate(txtEndpoint.StringValue, UriKind.Absolute, out tt))
+            {
+                h.MessageBox(this, "You must define a valid SPARQL Endpoint.  Quitting.", "", false, false);
+                return;
+            }
             string GetValue = this.txtQuery.Value;
             this.txtResults.Value = "";
             // The query is escaped and appended directly, so the endpoint text has to end with its
@@ -122,9 +127,8 @@ namespace Mac_MarcEdit
             }
             string tempfile = h.GenerateTempFile();
             string output = cmbOutput.StringValue.ToLower();
-            // Only "xml" writes the temp file; for other output choices the file is not written,
-            // and the results box stays empty unless the file already exists.
-            if (output == "xml")
+            // The returned data is written to the temp file for every output choice.
+            if (Temp.Length > 0)
             {
                 StreamWriter f = new StreamWriter(tempfile, false, new UTF8Encoding(false));
                 f.Write(Temp);
@@ -221,8 +225,8 @@ namespace Mac_MarcEdit
                 // A 30 second timeout; a timeout ends in the catch and returns "".
                 GetData.Timeout = 30000;
                 System.Net.WebResponse Response = GetData.GetResponse();
-                // The reply is read as code page 1252 whatever the server declares.
-                StreamReader data = new StreamReader(Response.GetResponseStream(), Encoding.GetEncoding(1252));
+                // The reply is read as UTF-8 whatever the server declares.
+                StreamReader data = new StreamReader(Response.GetResponseStream(), Encoding.UTF8);
                 string content = data.ReadToEnd().Trim();
                 data.Close();
                 Response.Close();
