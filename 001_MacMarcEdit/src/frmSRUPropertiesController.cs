@@ -122,7 +122,8 @@ namespace Mac_MarcEdit
 			cxmlini.BatchSaveSettings(Path, "service[@id='" + this.pid.ToString() + "']", "syntax", sValue);
 
 			// Index 3 is the custom profile, so SetCustom must already have filled
-			// txtCustomProfile; an unknown index falls back to "dublin core".
+			// txtCustomProfile; an unknown index is saved as the custom profile when the text
+			// reads Custom, and otherwise falls back to "dublin core".
 			switch(cmbProfile.SelectedIndex)
 			{
 				case 0:
@@ -139,7 +140,13 @@ namespace Mac_MarcEdit
 					break;
 
 				default:
-					sValue = "dublin core";
+					if (cmbProfile.StringValue.ToLower() == "custom")
+					{
+						sValue = txtCustomProfile.StringValue;
+					}
+					else {
+						sValue = "dublin core";
+					}
 					break;
 			}
 
