@@ -136,12 +136,12 @@ namespace Mac_MarcEdit
                 }
                 try
                 {
-                    while (xtr.Read())
+                    while (!xtr.EOF)
                     {
                         if (xtr.NodeType == XmlNodeType.Element && xtr.LocalName == "record")
                         {
-                            // ReadOuterXml moves the reader past the record, so the next Read
-                            // continues with the next sibling.
+                            // ReadOuterXml moves the reader past the record onto the next node,
+                            // so the loop makes no further Read after it.
                             string record = xtr.ReadOuterXml();
                             // Each record is wrapped in its own collection with the namespace
                             // declared once, so the XSLT sees a standalone document. Any namespace
@@ -184,6 +184,10 @@ namespace Mac_MarcEdit
                             this.lbStatus.StringValue = "Processing Record #" + reccount.ToString();
                             // Lets the UI repaint the counter during the loop.
                             h.DoEvents();
+                        }
+                        else
+                        {
+                            xtr.Read();
                         }
                     }
                     // On an exception the writer is not closed here, and output already written
