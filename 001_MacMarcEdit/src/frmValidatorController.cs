@@ -303,7 +303,7 @@ namespace Mac_MarcEdit
                     sReport = this.ReadFile(false, rEdit);
                     this.cmdClose.Enabled = true;
                     h.DoEvents();
-                    if (sReport.Length > 0)
+                    if (sReport.Length > 0 || rEdit.Window.IsVisible)
                     {
                         lbStatus.StringValue = "";
                         h.DoEvents();

@@ -31,13 +31,15 @@ namespace MacMarcEdit.Tests
                 string output = run.Run("click ValidatorButton\nprint txtRules\n" +
                     "set txtSource " + rules + "\ncheck rdValidate\nclick cmdProcess\nprint txtResultsView\n" +
                     "set txtSource " + valid + "\nclick cmdProcess\nprint txtResultsView\nuncheck rdValidate\n" +
-                    "set txtSource " + broken + "\ncheck rdIdentifyInvalid\nclick cmdProcess\nprint txtResultsView\nuncheck rdIdentifyInvalid\n" +
+                    "set txtSource " + broken + "\ncheck rdIdentifyInvalid\nclick cmdProcess\nprint txtResultsView\n" +
+                    "set txtSource " + run.Home + "/in.mrc\nclick cmdProcess\nuncheck rdIdentifyInvalid\n" +
                     "set txtSource " + run.Home + "/in.mrc\ncheck rdRemoveInvalidate\nclick cmdProcess\nprint txtResultsView\nquit\n");
                 Assert.Contains("\n" + run.UserData + "configs/marcrules.txt\n", output);
                 Assert.Contains("Record #2 (001: 2)\n\t008: Required field is missing\n\t245: Invalid subfield $z\n\t245: Field is not repeatable (2 found)", output);
                 Assert.DoesNotContain("Record #1", output.Substring(0, output.IndexOf("All Records Validated")));
                 Assert.Contains("All Records Validated According to the Rules File.", output);
                 Assert.Contains("Record #2\n\tLeader is 8 characters long, not 24\n\t245: Field must have two indicators followed by a subfield ($)", output);
+                Assert.DoesNotContain("alert: No invalid records found.", output);    // the results of in.mrc are shown
                 Assert.Contains("Invalid records have been removed and saved to: " + run.Home + "/in.mrc_errors_rev.mrc", output);
                 Assert.Contains("Record Number: 2\nError: Record length in the leader (99) doesn't match the record (" + bad.Length + ")", output);
                 Assert.Equal(good + good, File.ReadAllText(run.Home + "/in.mrc_clean_rev.mrc"));
