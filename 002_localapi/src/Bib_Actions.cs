@@ -183,6 +183,7 @@ namespace local_api
 			SqliteConnection sqlConnection1 = new Mono.Data.Sqlite.SqliteConnection("uri=file:" + host);
 			SqliteCommand cmd = sqlConnection1.CreateCommand();
 			cmd.CommandText = sSQL;
+			sqlConnection1.Open();
 			SqliteDataReader reader = cmd.ExecuteReader();
 			if (reader.HasRows == true)
 			{
@@ -198,6 +199,7 @@ namespace local_api
 				}
 			}
 			reader.Close();
+			sqlConnection1.Close();
 			return h;
 		}
 		public bool UpdateSQL(string host, string sSQL, Hashtable parameters)
@@ -207,7 +209,14 @@ namespace local_api
 			SqliteConnection sqlConnection1 = new Mono.Data.Sqlite.SqliteConnection("uri=file:" + host);
 			SqliteCommand cmd = sqlConnection1.CreateCommand();
 			cmd.CommandText = sSQL;
+			if (parameters != null)
+			{
+				foreach (DictionaryEntry entry in parameters)
+					cmd.Parameters.AddWithValue(entry.Key.ToString(), entry.Value);
+			}
+			sqlConnection1.Open();
 			cmd.ExecuteNonQuery();
+			sqlConnection1.Close();
 			return true;
 		}
 		public bool Authorize(string host, string apikey)
@@ -424,6 +433,8 @@ namespace local_api
 				throw;
 			}
 			SqliteTransaction sqlTransaction1 = gconn.BeginTransaction();
+			try
+			{
 			SqliteCommand cmd0xx = gconn.CreateCommand();
 			SqliteCommand cmdv0 = gconn.CreateCommand();
 			cmdv0.CommandText = "INSERT INTO T0xx ( cid, fid, field, ind1, ind2, subfield, field_data ) VALUES (@cid, @fid, @field,@ind1, @ind2, @subfield, @field_data )";
@@ -686,7 +697,21 @@ namespace local_api
 					sfinalRec = string.Empty;
 				}
 			}
+			if (sfinalRec.Trim().Length > 0)
+			{
+				cmdmarcu = updateControlCommand(cmdmarcu, "MARC_DB", rid, title, sfinalRec);
+				cmdmarcu.ExecuteNonQuery();
+			}
 			sqlTransaction1.Commit();
+			}
+			catch
+			{
+				sqlTransaction1.Rollback();
+				gconn.Close();
+				gconn.Dispose();
+				gconn = null;
+				throw;
+			}
 			gconn.Close();
 			gconn.Dispose();
 			gconn = null;
