@@ -828,11 +828,11 @@ namespace Mac_MarcEdit
 			string sMARC = System.String.Empty;
 			string sCharacterSet = this.list_CharacterSet.StringValue;
 			// Entries other than "marc8" and "utf8" are either a bare code page number or a label
-			// like "28591 (Latin 1)". For the label form, the text before " (" is kept, so a
-			// non-numeric entry must contain "(".
+			// like "28591 (Latin 1)". For the label form, the text before " (" is kept; a name
+			// with no "(" is left as entered.
 			if (sCharacterSet != "" && sCharacterSet.ToLower() != "marc8" && sCharacterSet.ToLower() != "utf8")
 			{
-				if (objHelp.IsNumeric(sCharacterSet,"") == false)
+				if (objHelp.IsNumeric(sCharacterSet,"") == false && sCharacterSet.IndexOf("(") > 0)
 				{
 					sCharacterSet = sCharacterSet.Substring(0,sCharacterSet.IndexOf("(") - 1).Trim();
 				}
