@@ -963,7 +963,7 @@ namespace Mac_MarcEdit
 						string sTemp = objHelper.GenerateTempFile();
 						string sTemp2 = objHelper.GenerateTempFile();
 						StreamReader sr = new StreamReader(sTempPath, System.Text.Encoding.GetEncoding(1252));
-						StringBuilder builderA = new StringBuilder((int)4000);
+						StringBuilder builderA = new StringBuilder(4000);
 
 						char[] FileOutput = new char[CHUNK_SIZE];
 						string sData = "";

@@ -296,7 +296,7 @@ namespace Mac_MarcEdit
 
 				// NSAlert returns 1000 for the first added button, so subtracting 1000 maps Save,
 				// Cancel and Close to 0, 1 and 2.
-				long intVal = (long)nsNew.RunSheetModal(this.Window);
+				long intVal = nsNew.RunSheetModal(this.Window);
 				long nextVal = intVal - 1000;
 
 				// Any result beyond the three known buttons is treated as a cancel.
