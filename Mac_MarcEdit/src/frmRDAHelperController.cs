@@ -231,7 +231,7 @@ namespace Mac_MarcEdit
 					// path.
 					if (this.txtSource.StringValue.StartsWith("\"") == true && this.txtSource.StringValue.EndsWith("\"") == true)
 					{
-						this.txtSource.StringValue = this.txtSource.StringValue.Trim(System.Convert.ToChar("\""));
+						this.txtSource.StringValue = this.txtSource.StringValue.Trim('"');
 						}
 					if (System.IO.File.Exists(this.txtSource.StringValue) == false)
 					{
@@ -241,7 +241,7 @@ namespace Mac_MarcEdit
 					}
 					if (this.txtSave.StringValue.StartsWith("\"") == true && this.txtSave.StringValue.EndsWith("\"") == true)
 					{
-						this.txtSave.StringValue = this.txtSave.StringValue.Trim(System.Convert.ToChar("\""));
+						this.txtSave.StringValue = this.txtSave.StringValue.Trim('"');
 					}
 					if (this.txtSave.StringValue.Trim().Length <= 0)
 					{
@@ -362,7 +362,7 @@ namespace Mac_MarcEdit
 			{
 				if (str.IndexOf("|") > -1)
 				{
-					string[] itms = str.Split(System.Convert.ToChar("|"));
+					string[] itms = str.Split('|');
 					for (int i = 0; i < itms.Length; i++)
 					{
 						// Each item must parse as an integer, and any non-zero value counts as
