@@ -625,7 +625,7 @@ namespace Mac_MarcEdit
 	            int start = 1;
 	            try
 	            {
-	                start = Convert.ToInt32("1");
+	                start = 1;
 	            }
 	            catch
 	            {
