@@ -1840,10 +1840,8 @@ namespace Mac_MarcEdit
                     sBuffer = sData.ReadToEnd();
                     sData.Close();
 
-                    string sOutput = sBuffer;
-
                     StreamWriter sWrite = new StreamWriter(sfilename, bOverwrite, System.Text.Encoding.GetEncoding(1252));
-                    sWrite.Write(sOutput);
+                    sWrite.Write(sBuffer);
                     sWrite.Close();
                     return true;
                 }
