@@ -417,12 +417,12 @@ namespace Mac_MarcEdit
 	
 	                if (string.IsNullOrEmpty(this.master_output_path) == false)
 	                {
-	                    bool Overwrite = false;
+	                    bool bAppend = false;
 	                    if (File.Exists(master_output_path))
 	                    {
 	                        // A "Yes" answer means append. The value is passed as the StreamWriter
 	                        // append flag, so "No" truncates the file.
-	                        Overwrite = h.MessageBox(this,
+	                        bAppend = h.MessageBox(this,
 	                            master_output_path +
 	                            " exists...do you want to append to the existing file (selecting No will overwrite the file)",
 	                            "Existing File Warning", true,true);
@@ -430,7 +430,7 @@ namespace Mac_MarcEdit
 	
 	                    // Writing with 1252 turns each held char back into its original byte, so
 	                    // the raw server bytes reach the .mrc file unchanged.
-	                    StreamWriter sw = new StreamWriter(this.master_output_path, Overwrite,System.Text.Encoding.GetEncoding(1252));
+	                    StreamWriter sw = new StreamWriter(this.master_output_path, bAppend,System.Text.Encoding.GetEncoding(1252));
 	                        for (int i = 0; i < tableController.GetRowCount(tableResults); i++)
 	                        {
 	                            if (tableResults.IsRowSelected(i))
@@ -1812,16 +1812,16 @@ namespace Mac_MarcEdit
                 xo =
                     "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n<marc:collection xmlns:marc=\"http://www.loc.gov/MARC21/slim\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"http://www.loc.gov/MARC21/slim http://www.loc.gov/standards/marcxml/schema/MARC21slim.xsd\">";
                 xc = "</marc:collection>";
-                bool bOverwrite = false;
+                bool bAppend = false;
 
-                // bOverwrite is used as the StreamWriter append flag for the MARC output.
+                // bAppend is used as the StreamWriter append flag for the MARC output.
                 if (Overwrite) 
                 {
-                   bOverwrite = false;
+                   bAppend = false;
                 }
                 else
                 {
-                    bOverwrite = true;
+                    bAppend = true;
                 }
 
                 string sTempRecord = System.IO.Path.GetTempFileName();
@@ -1840,7 +1840,7 @@ namespace Mac_MarcEdit
                     sBuffer = sData.ReadToEnd();
                     sData.Close();
 
-                    StreamWriter sWrite = new StreamWriter(sfilename, bOverwrite, System.Text.Encoding.GetEncoding(1252));
+                    StreamWriter sWrite = new StreamWriter(sfilename, bAppend, System.Text.Encoding.GetEncoding(1252));
                     sWrite.Write(sBuffer);
                     sWrite.Close();
                     return true;
