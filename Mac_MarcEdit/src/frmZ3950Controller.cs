@@ -1422,10 +1422,10 @@ namespace Mac_MarcEdit
 		/// Maps the query-type label to its prefix-query use attribute. "none" marks an unknown
 		/// label, and callers reject it. Raw queries get an empty prefix.
 		/// </summary>
-		private string GetAttribute1(string s)
+		private string GetAttribute1(string sQueryType)
 		{
 
-			switch (s.ToLower())
+			switch (sQueryType.ToLower())
 			{
 				case "title":
 					return "@attr 1=4";
@@ -1671,7 +1671,7 @@ namespace Mac_MarcEdit
 		/// conversion goes from XML to MARC and then from MARC to mnemonic, through two temp files.
 		/// It returns "" if either step fails, and both temp files are removed either way.
 		/// </summary>
-		private string ProcessSRUText(string v)
+		private string ProcessSRUText(string sRecordXml)
 		{
 			helpers objHelp = new helpers();
 			string x = objHelp.GenerateTempFile();
@@ -1683,7 +1683,7 @@ namespace Mac_MarcEdit
 			string xc = "</marc:collection>";
 			string res = "";
 			StreamWriter sw = new StreamWriter(x,false,new System.Text.UTF8Encoding(false));
-			sw.Write(xo + v + xc);
+			sw.Write(xo + sRecordXml + xc);
 			sw.Flush();
 			sw.Close();
 			mengine60.mengine60 objMARC = objHelp.CreateMARCEngine();
