@@ -1140,19 +1140,19 @@ namespace Mac_MarcEdit
 
         #region Utility Functions
         /// <summary>
-        /// ar is a full mnemonic bib field line, "=TAG  II" + data. Only its data is used. The
+        /// field is a full mnemonic bib field line, "=TAG  II" + data. Only its data is used. The
         /// result is always tagged 100 with indicators 10, even when the source was 110 or 710.
         /// encoding fills leader position 9.
         /// </summary>
-        private string BuildAuthority(string ar, string record_Title, string encoding)
+        private string BuildAuthority(string field, string record_Title, string encoding)
         {
             string sAuth = "=LDR  00000nz " + encoding + "2200000o 4500" + System.Environment.NewLine;
             sAuth = sAuth + "=008  151016n|\\acannaabn\\\\\\\\\\\\\\\\\\\\|n\\a|d\\\\\\\\||" + System.Environment.NewLine;
-            sAuth = sAuth + "=100  10" + ar.Substring(8) + System.Environment.NewLine;
+            sAuth = sAuth + "=100  10" + field.Substring(8) + System.Environment.NewLine;
             // The 670 cites the record title. Subfield codes are stripped from the heading and
             // trailing periods and spaces are trimmed before ". " is appended, so there is exactly
             // one period.
-            sAuth = sAuth + "=670  \\\\$a" + NormalizeMARC(ar.Substring(8)).TrimEnd(". ".ToCharArray()) + ". $b" + record_Title + System.Environment.NewLine;
+            sAuth = sAuth + "=670  \\\\$a" + NormalizeMARC(field.Substring(8)).TrimEnd(". ".ToCharArray()) + ". $b" + record_Title + System.Environment.NewLine;
             return sAuth;
         }
 
@@ -1162,11 +1162,11 @@ namespace Mac_MarcEdit
         /// Removes "$" plus a lowercase letter or digit, i.e. subfield delimiters, leaving bare
         /// text. Uppercase codes are left in place.
         /// </summary>
-        private string NormalizeMARC(string record_Title)
+        private string NormalizeMARC(string text)
         {
-            Regex test = new Regex("\\$[a-z0-9]", RegexOptions.Singleline);
-            record_Title = test.Replace(record_Title, "");
-            return record_Title;
+            Regex subfieldCode = new Regex("\\$[a-z0-9]", RegexOptions.Singleline);
+            text = subfieldCode.Replace(text, "");
+            return text;
         }
 
         /// <summary>
