@@ -298,8 +298,8 @@ namespace Mac_MarcEdit
 
                 tWrite = new StreamWriter(sUndoFile, false, new UTF8Encoding(false));
             }
-            melinked_data.resolve_element nLabel = new melinked_data.resolve_element();
-            nLabel.MARCEDIT_VERSION = clsGlobal.VERSION_NUMBER;
+            melinked_data.resolve_element oResolver = new melinked_data.resolve_element();
+            oResolver.MARCEDIT_VERSION = clsGlobal.VERSION_NUMBER;
             h.CreateMARCEngine();
             // Input is read as UTF-8 text in mnemonic format. Binary MARC is not converted here,
             // unlike in Extract.
@@ -452,11 +452,11 @@ namespace Mac_MarcEdit
                                             || sResult.Substring(0,3) == "=60"
                                             || sResult.Substring(0,3) == "=70")
                                         {
-                                            sHeading = nLabel.NormalizeNameEx(sResult.Substring(8), rule.subfield, true);
+                                            sHeading = oResolver.NormalizeNameEx(sResult.Substring(8), rule.subfield, true);
                                         }
                                         else
                                         {
-                                             sHeading = nLabel.NormalizeNameEx(sResult.Substring(8), rule.subfield, false);
+                                             sHeading = oResolver.NormalizeNameEx(sResult.Substring(8), rule.subfield, false);
                                         }
                                         // A brace indicates MARC-8 mnemonic diacritics, which are
                                         // converted to UTF-8 before lookup so the text can be
@@ -488,7 +488,7 @@ namespace Mac_MarcEdit
                                             if (!LCCache.ContainsKey(vocab))
                                             {
                                                 LCCache.Add(vocab, new Hashtable());
-                                                sTemp = nLabel.ResolveTerm(sHeading, vocab, string.Empty, ref ht, "", "");
+                                                sTemp = oResolver.ResolveTerm(sHeading, vocab, string.Empty, ref ht, "", "");
                                                 Hashtable subHT = new Hashtable();
                                                 subHT.Add(sHeading, ht);
                                                 LCCache[vocab] = subHT;
@@ -509,7 +509,7 @@ namespace Mac_MarcEdit
                                             else
                                             {
                                                 //Look it up
-                                                sTemp = nLabel.ResolveTerm(sHeading, vocab, string.Empty, ref ht, "", "");
+                                                sTemp = oResolver.ResolveTerm(sHeading, vocab, string.Empty, ref ht, "", "");
                                                 Hashtable nht = (Hashtable)LCCache[vocab];
                                                 nht.Add(sHeading, ht);
                                                 LCCache[vocab] = nht;
@@ -530,7 +530,7 @@ namespace Mac_MarcEdit
                                             if (!LCCache.ContainsKey(vocab))
                                             {
                                                 LCCache.Add(vocab, new Hashtable());
-                                                sTemp = nLabel.ResolveTerm(sHeading,
+                                                sTemp = oResolver.ResolveTerm(sHeading,
                                                                            vocab, string.Empty, ref ht, "","");
 
                                                 Hashtable subHT = new Hashtable();
@@ -550,7 +550,7 @@ namespace Mac_MarcEdit
                                             else
                                             {
                                                 //Look it up
-                                                sTemp = nLabel.ResolveTerm(sHeading,
+                                                sTemp = oResolver.ResolveTerm(sHeading,
                                                                            vocab, string.Empty, ref ht, "","");
                                                 Hashtable nht = (Hashtable)LCCache[vocab];
                                                 nht.Add(sHeading, ht);
@@ -567,7 +567,7 @@ namespace Mac_MarcEdit
                                             if (!LCCache.ContainsKey(vocab))
                                             {
                                                 LCCache.Add(vocab, new Hashtable());
-                                                sTemp = nLabel.ResolveTerm(sHeading, 
+                                                sTemp = oResolver.ResolveTerm(sHeading, 
                                                                           vocab, "", ref ht, "","");
 
                                                 Hashtable subHT = new Hashtable();
@@ -587,7 +587,7 @@ namespace Mac_MarcEdit
                                             else
                                             {
                                                 //Look it up
-                                                sTemp = nLabel.ResolveTerm(sHeading, 
+                                                sTemp = oResolver.ResolveTerm(sHeading, 
                                                                           vocab,  string.Empty, ref ht, "","");
                                                 Hashtable nht = (Hashtable)LCCache[vocab];
                                                 nht.Add(sHeading, ht);
@@ -645,7 +645,7 @@ namespace Mac_MarcEdit
                                                         // as code page 1252 and then decoding those bytes as
                                                         // UTF-8. This assumes ReadUri returned UTF-8 bytes
                                                         // that were read as 1252.
-                                                        string nText = Encoding.UTF8.GetString(Encoding.GetEncoding(1252).GetBytes(nLabel.ReadUri(sTemp + ".marcxml.xml")));
+                                                        string nText = Encoding.UTF8.GetString(Encoding.GetEncoding(1252).GetBytes(oResolver.ReadUri(sTemp + ".marcxml.xml")));
 
                                                         string sReplace = ReadXML(nText,sResult.Substring(1,3), nFlag);
                                                       
@@ -713,7 +713,7 @@ namespace Mac_MarcEdit
                                                         int nFlag = 1;
                                                         if (isMARC8)
                                                             nFlag = 3;
-                                                        string nText = Encoding.UTF8.GetString(Encoding.GetEncoding(1252).GetBytes(nLabel.ReadUri(sTemp + ".marcxml.xml")));
+                                                        string nText = Encoding.UTF8.GetString(Encoding.GetEncoding(1252).GetBytes(oResolver.ReadUri(sTemp + ".marcxml.xml")));
                                                         // An authority record stores the heading in 1xx, so
                                                         // a 7xx tag is mapped to its 1xx equivalent (e.g.
                                                         // 700 -> 100) before searching.
@@ -892,11 +892,11 @@ namespace Mac_MarcEdit
                                         {
                                             // With "only $a" checked, subject lookup uses subfield
                                             // a alone and ignores the rule's subfield list.
-                                            sHeading = nLabel.NormalizeSubjectEx(sResult.Substring(8), "a",true);
+                                            sHeading = oResolver.NormalizeSubjectEx(sResult.Substring(8), "a",true);
                                         }
                                         else
                                         {
-                                            sHeading = nLabel.NormalizeSubjectEx(sResult.Substring(8), rule.subfield, false);
+                                            sHeading = oResolver.NormalizeSubjectEx(sResult.Substring(8), rule.subfield, false);
                                         }
 
                                         if (sHeading.IndexOf("{") > -1) sHeading = ConvertToUTF8(sHeading);
@@ -934,7 +934,7 @@ namespace Mac_MarcEdit
                                                 if (!LCCache.ContainsKey(vocab))
                                                 {
                                                     LCCache.Add(vocab, new Hashtable());
-                                                    sTemp = nLabel.ResolveTerm(sHeading,
+                                                    sTemp = oResolver.ResolveTerm(sHeading,
                                                                                vocab, string.Empty,
                                                                                ref ht, "", "");
                                                     Hashtable subHT = new Hashtable();
@@ -955,7 +955,7 @@ namespace Mac_MarcEdit
                                                 else
                                                 {
                                                     //Look it up
-                                                    sTemp = nLabel.ResolveTerm(sHeading,
+                                                    sTemp = oResolver.ResolveTerm(sHeading,
                                                                                vocab, 
                                                                                 string.Empty,
                                                                                ref ht,
@@ -973,7 +973,7 @@ namespace Mac_MarcEdit
                                                 if (!LCCache.ContainsKey(vocab))
                                                 {
                                                     LCCache.Add(vocab, new Hashtable());
-                                                    sTemp = nLabel.ResolveTerm(sHeading, 
+                                                    sTemp = oResolver.ResolveTerm(sHeading, 
                                                                                 vocab,
                                                                                 string.Empty, 
                                                                                 ref ht,
@@ -995,7 +995,7 @@ namespace Mac_MarcEdit
                                                 else
                                                 {
                                                     //Look it up
-                                                    sTemp = nLabel.ResolveTerm(sHeading,
+                                                    sTemp = oResolver.ResolveTerm(sHeading,
                                                                                 vocab, string.Empty, ref ht, "","");
                                                     Hashtable nht = (Hashtable)LCCache[vocab];
                                                     nht.Add(sHeading, ht);
