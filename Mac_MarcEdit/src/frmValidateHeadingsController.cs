@@ -121,27 +121,27 @@ namespace Mac_MarcEdit
             if (RecordIndex.Count > 0)
             {
                 RecordIndex.Sort();
-                string File = txtSource.StringValue;
+                string sSourceFile = txtSource.StringValue;
                 // The editor's contents are saved to a temp file first, because only a file can be
                 // streamed.
-                if (File.ToLower() == "[marceditor]")
+                if (sSourceFile.ToLower() == "[marceditor]")
                 {
                     sTempFile = h.GenerateTempFile();
                     MarcEditor_Window.SaveFile(sTempFile,false,false,false);
-                    File = sTempFile;
+                    sSourceFile = sTempFile;
                 }
-                else if (h.IsMARC(File))
+                else if (h.IsMARC(sSourceFile))
                 {
                     string sTemp = h.GenerateTempFile();
                     int nFlag = 0;
-                    xEngine.ReadMarc(ref File, ref sTemp, out nFlag);
-                    File = sTemp;
+                    xEngine.ReadMarc(ref sSourceFile, ref sTemp, out nFlag);
+                    sSourceFile = sTemp;
                 }
 
 
                 string tempFile = h.GenerateTempFile() + ".mrk";
 
-                System.IO.StreamReader streamreader = new System.IO.StreamReader(File, Encoding.GetEncoding(1252), false);
+                System.IO.StreamReader streamreader = new System.IO.StreamReader(sSourceFile, Encoding.GetEncoding(1252), false);
                 System.IO.StreamWriter streamwriter = new System.IO.StreamWriter(tempFile, false, Encoding.GetEncoding(1252));
 
                 int nRecordCount = 0;
