@@ -742,7 +742,7 @@ namespace Mac_MarcEdit
 			FindMaterial("Continuing");
 		}
 		
-		private void FindMaterial(string p)
+		private void FindMaterial(string sMaterialType)
 		{
 			helpers clsH = new helpers();
 			string MyTempFile = clsH.GenerateTempFile();
@@ -780,7 +780,7 @@ namespace Mac_MarcEdit
 								{
 									// The requested type is compared in lower case, so callers may
 									// pass any casing.
-									if (p.ToLower() == "books")
+									if (sMaterialType.ToLower() == "books")
 									{
 										meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 										fe.found_line = TestLine;
@@ -790,7 +790,7 @@ namespace Mac_MarcEdit
 								}
 								else
 								{
-									if (p.ToLower() == "continuing")
+									if (sMaterialType.ToLower() == "continuing")
 									{
 										meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 										fe.found_line = TestLine;
@@ -803,7 +803,7 @@ namespace Mac_MarcEdit
 							case "k":
 							case "o":
 							case "r":
-								if (p.ToLower() == "visual")
+								if (sMaterialType.ToLower() == "visual")
 								{
 									meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 									fe.found_line = TestLine;
@@ -812,7 +812,7 @@ namespace Mac_MarcEdit
 								}
 								break;
 							case "p":
-								if (p.ToLower() == "mixed")
+								if (sMaterialType.ToLower() == "mixed")
 								{
 									meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 									fe.found_line = TestLine;
@@ -822,7 +822,7 @@ namespace Mac_MarcEdit
 								break;
 							case "e":
 							case "f":
-								if (p.ToLower() == "maps")
+								if (sMaterialType.ToLower() == "maps")
 								{
 									meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 									fe.found_line = TestLine;
@@ -832,7 +832,7 @@ namespace Mac_MarcEdit
 								break;
 							case "c":
 							case "d":
-								if (p.ToLower() == "scores")
+								if (sMaterialType.ToLower() == "scores")
 								{
 									meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 									fe.found_line = TestLine;
@@ -842,7 +842,7 @@ namespace Mac_MarcEdit
 								break;
 							case "i":
 							case "j":
-								if (p.ToLower() == "sound")
+								if (sMaterialType.ToLower() == "sound")
 								{
 									meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 									fe.found_line = TestLine;
@@ -851,7 +851,7 @@ namespace Mac_MarcEdit
 								}
 								break;
 							case "m":
-								if (p.ToLower() == "computers")
+								if (sMaterialType.ToLower() == "computers")
 								{
 									meedit60.meedit60.Find_Enum fe = new meedit60.meedit60.Find_Enum();
 									fe.found_line = TestLine;
