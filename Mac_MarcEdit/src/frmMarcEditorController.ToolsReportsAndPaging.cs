@@ -753,7 +753,7 @@ namespace Mac_MarcEdit
 
 			string TestLine = "";
 			int intRecordLn = 0;
-			string strMatType = "";
+			string strBibLevel = "";
 
 			frmJumpListController frmNew = new frmJumpListController();
 			System.Collections.ArrayList sLines = new System.Collections.ArrayList();
@@ -768,7 +768,7 @@ namespace Mac_MarcEdit
 						// Leader positions 6 and 7 (type of record and bibliographic level) sit at
 						// offsets 12 and 13 once the six-character "=LDR  " prefix is counted.
 						string MatType = TestLine.Substring(12, 1);
-						strMatType = TestLine.Substring(13, 1);
+						strBibLevel = TestLine.Substring(13, 1);
 						switch (MatType.ToLower())
 						{
 							case "a":
@@ -776,7 +776,7 @@ namespace Mac_MarcEdit
 								// Levels a, c, d and m count as books; any other level for types a
 								// or t is listed as a continuing resource.
 								Regex r = new Regex("[acdm]");
-								if (r.IsMatch(strMatType))
+								if (r.IsMatch(strBibLevel))
 								{
 									// The requested type is compared in lower case, so callers may
 									// pass any casing.
@@ -910,7 +910,7 @@ namespace Mac_MarcEdit
 			string MyTempFile = "";
 			string TestLine = "";
 			string MatType = "";
-			string strMatType = "";
+			string strBibLevel = "";
 			bool bFound = false;
 
 			MyTempFile = clsH.GenerateTempFile();
@@ -926,7 +926,7 @@ namespace Mac_MarcEdit
 					if (TestLine.Substring(0, 4).ToLower() == "=ldr" || TestLine.Substring(0, 4).ToLower() == "=000")
 					{
 						MatType = TestLine.Substring(12, 1);
-						strMatType = TestLine.Substring(13, 1);
+						strBibLevel = TestLine.Substring(13, 1);
 						// bFound resets per record so the title field is only used when the 008
 						// gave no form.
 						bFound = false;
@@ -936,7 +936,7 @@ namespace Mac_MarcEdit
 							case "a":
 							case "t":
 								Regex r = new Regex("[acdm]");
-								if (r.IsMatch(strMatType))
+								if (r.IsMatch(strBibLevel))
 								{
 									htCounts["Books"] = (int)htCounts["Books"] + 1;
 									MatType = "Books";
