@@ -31,8 +31,8 @@ namespace Mac_MarcEdit
 			NSArray arr = txtEdit.SelectedRanges;
 			NSString str = (NSString)txtEdit.Value;
 			string Test = str.ToString();
-			NSRange argparam;
-			argparam = new NSRange(0, 0);
+			NSRange lineRange;
+			lineRange = new NSRange(0, 0);
 			string buffer = "";
 
 			if (arr.Count > 0)
@@ -41,10 +41,10 @@ namespace Mac_MarcEdit
 				selectedRange = arr.GetItem<NSValue>(0).RangeValue;
 				// The line range is taken at the end of the selection, so the caret's line becomes
 				// sLine even when a multi-line block is selected.
-				argparam = str.LineRangeForRange(new NSRange(selectedRange.Location + selectedRange.Length, 0));
-				buffer = str.ToString().Substring((int)argparam.Location, (int)argparam.Length);
+				lineRange = str.LineRangeForRange(new NSRange(selectedRange.Location + selectedRange.Length, 0));
+				buffer = str.ToString().Substring((int)lineRange.Location, (int)lineRange.Length);
 				sLine = buffer;
-				var CurRange = argparam;
+				var CurRange = lineRange;
 				// Walks backwards one line at a time until a leader line is found; stops before
 				// offset 0, so a leader on the very first line of the text is never matched and
 				// sLDR stays empty.
@@ -53,7 +53,7 @@ namespace Mac_MarcEdit
 					CurRange = str.LineRangeForRange(new NSRange(CurRange.Location - 1, 0));
 					// The substring length is the caret line's length, not the current line's, so
 					// a shorter earlier line near the end of the text can make Substring throw.
-					string sLineTest = str.ToString().Substring((int)CurRange.Location, (int)argparam.Length);
+					string sLineTest = str.ToString().Substring((int)CurRange.Location, (int)lineRange.Length);
 					if (sLineTest.StartsWith("=LDR") || sLineTest.StartsWith("=000"))
 					{
 						// Drops the six-character "=LDR  " or "=000  " prefix so only the leader
