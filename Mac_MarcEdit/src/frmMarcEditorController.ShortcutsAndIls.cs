@@ -314,21 +314,21 @@ namespace Mac_MarcEdit
         /// "W0453000"; fewer than four digits after the letter throw, which the caller's catch
         /// swallows for the whole field.
         /// </summary>
-        private string Convert2Decimals(string p)
+        private string Convert2Decimals(string sCoordinate)
         {
             string sPrefix = "+";
             // West and south become negative; any other leading letter, including E and N, is
             // stripped and gives a "+" sign.
-            if (p.ToLower().StartsWith("w") || p.ToLower().StartsWith("s"))
+            if (sCoordinate.ToLower().StartsWith("w") || sCoordinate.ToLower().StartsWith("s"))
             {
-                p = p.Substring(1);
+                sCoordinate = sCoordinate.Substring(1);
                 sPrefix = "-";
             }
             else
-                p = p.Substring(1);
+                sCoordinate = sCoordinate.Substring(1);
 
-            string sLast = p.Substring(p.Length - 4);
-            string sFirst = p.Substring(0, p.Length - sLast.Length);
+            string sLast = sCoordinate.Substring(sCoordinate.Length - 4);
+            string sFirst = sCoordinate.Substring(0, sCoordinate.Length - sLast.Length);
 
             decimal pRetVal = 0;
             // Minutes and seconds become one fraction of a degree, (MM * 60 + SS) / 3600, so
