@@ -383,18 +383,18 @@ namespace Mac_MarcEdit
 
 			cxmlini.GetSettings(objHelper.XMLPath(), "settings", "title_tag", "245$a", ref sTemp);
 
-            string sTempField = sTemp;
+            string sTitleTag = sTemp;
             // Only the tag part of a title setting such as "245$a" is matched; a setting with
             // fewer than three characters before "$" falls back to 245.
-            if (sTempField.IndexOf("$") > -1)
+            if (sTitleTag.IndexOf("$") > -1)
             {
                 try
                 {
-                    sTempField = sTempField.Substring(0, 3);
+                    sTitleTag = sTitleTag.Substring(0, 3);
                 }
                 catch
                 {
-                    sTempField = "245";
+                    sTitleTag = "245";
                 }
             }
 
@@ -406,7 +406,7 @@ namespace Mac_MarcEdit
             StreamWriter saveFile = new StreamWriter(sTempPath, false, pEncoding);
 
             string sData = "";
-            string sHoldingsFieldsString = "";
+            string sTitleLine = "";
             string sLDR = "";
             int countRecord = 0;
             bool tagFound = false;
@@ -427,10 +427,10 @@ namespace Mac_MarcEdit
                         {
                             // When the record has no title field, the leader line labels the entry
                             // in the jump list.
-                            if (sHoldingsFieldsString.Length == 0)
-                                sHoldingsFieldsString = sLDR;
+                            if (sTitleLine.Length == 0)
+                                sTitleLine = sLDR;
 							meedit60.meedit60.Find_Enum enumTemp = new meedit60.meedit60.Find_Enum();
-                            enumTemp.found_line = sHoldingsFieldsString;
+                            enumTemp.found_line = sTitleLine;
                             enumTemp.record_number = countRecord;
                             enums.Add(enumTemp);
                             found = true;
@@ -438,7 +438,7 @@ namespace Mac_MarcEdit
                         pushRecordNumber = false;
                         sLDR = "";
                         tagFound = false;
-                        sHoldingsFieldsString = "";
+                        sTitleLine = "";
                     }
                 }
                 else
@@ -451,8 +451,8 @@ namespace Mac_MarcEdit
                         countRecord++;
                     }
 
-                    if (sData.StartsWith("=" + sTempField))
-                        sHoldingsFieldsString = sData;
+                    if (sData.StartsWith("=" + sTitleTag))
+                        sTitleLine = sData;
 
                     if (sData.StartsWith("=" + sField))
                     {
