@@ -688,7 +688,7 @@ namespace Mac_MarcEdit
 
 						string sData = "";
 						string sTemp = "";
-						string sHoldingsFieldsString = "";
+						string sRecordId = "";
 						int count = 0;
 						while (sData != null)
 						{
@@ -703,19 +703,19 @@ namespace Mac_MarcEdit
 									objAction.Database_Host = sHost;
 									if (System.IO.File.Exists(sHost) == false || new System.IO.FileInfo(sHost).Length == 0)
 										objAction.CreateDatabase(sHost, System.IO.File.ReadAllText(objHelper.ConfigPath() + "local_ils.sql"));
-									objAction.UpdateRecord(sTemp, sHoldingsFieldsString);
+									objAction.UpdateRecord(sTemp, sRecordId);
 									lbStatus.StringValue = "Updating record #: " + count.ToString();
 									count++;
 									objHelper.DoEvents();
 									sTemp = "";
-									sHoldingsFieldsString = "";
+									sRecordId = "";
 								}
 							}
 							else if (sData.StartsWith("=901"))
 							{
 								// Takes the text of the first subfield after dropping its code and
 								// two more characters; a 901 line with no "$" throws here.
-								sHoldingsFieldsString = sData.Split("$".ToCharArray())[1].Substring(3);
+								sRecordId = sData.Split("$".ToCharArray())[1].Substring(3);
 							}
 							else
 								sTemp += (sData + "\n");
