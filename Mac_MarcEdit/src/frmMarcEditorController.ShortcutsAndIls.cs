@@ -1180,20 +1180,20 @@ namespace Mac_MarcEdit
 				{
 					frmFixedElementsController cnt = new frmFixedElementsController();
 					cnt.MarcEditor_Window = this;
-					string sTemp = "", sTemp2 = "";
-					GetTextFromEditor(ref sTemp, ref sTemp2, rEdit);
+					string sLine = "", sLDR = "";
+					GetTextFromEditor(ref sLine, ref sLDR, rEdit);
 					string sField = "";
 					// Takes the three-digit tag after the leading "=" of the current line; a line
 					// shorter than four characters throws and is reported by the catch.
-					if (string.IsNullOrEmpty(sTemp) == false)
-						sField = sTemp.Substring(1, 3);
+					if (string.IsNullOrEmpty(sLine) == false)
+						sField = sLine.Substring(1, 3);
 
 					if (objHelpers.IsNumeric(sField, ""))
 					{
 						cnt.gfield = sField;
 						cnt.Window.Center();
 						cnt.ShowWindow(this);
-						cnt.LoadData(sTemp, frmFixedElementsController.ActionItems.Edit, sTemp2);
+						cnt.LoadData(sLine, frmFixedElementsController.ActionItems.Edit, sLDR);
 					}
 					else
 						objHelpers.MessageBox(this, "Field doesn't appear to be an 006/008 field.", "Fixed Field Edit Error", false, false);
