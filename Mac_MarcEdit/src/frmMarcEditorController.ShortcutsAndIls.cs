@@ -226,17 +226,17 @@ namespace Mac_MarcEdit
             //Process strings...
             helpers objHelpers = new helpers();
             String sTag = "";
-            String[] sArray = new String[4];
-            String[] kArray = sValue.Split(":".ToCharArray());
+            String[] sCodes = new String[4];
+            String[] sParts = sValue.Split(":".ToCharArray());
             // Needs the tag plus four subfield codes, e.g. "034:d:e:f:g"; anything past the fifth
             // part is ignored.
-            if (kArray.Length > 4)
+            if (sParts.Length > 4)
             {
-                sTag = kArray[0];
-                sArray[0] = kArray[1];
-                sArray[1] = kArray[2];
-                sArray[2] = kArray[3];
-                sArray[3] = kArray[4];
+                sTag = sParts[0];
+                sCodes[0] = sParts[1];
+                sCodes[1] = sParts[2];
+                sCodes[2] = sParts[3];
+                sCodes[3] = sParts[4];
             }
             else
             {
@@ -283,7 +283,7 @@ namespace Mac_MarcEdit
                                 // Only subfields whose code is one of the four given letters are
                                 // converted; an empty piece from a leading "$" throws on Substring
                                 // and skips the rest of that field.
-                                if (Array.IndexOf(sArray, sFields[x].Substring(0, 1)) > -1)
+                                if (Array.IndexOf(sCodes, sFields[x].Substring(0, 1)) > -1)
                                     sFields[x] = sFields[x].Substring(0, 1) + Convert2Decimals(sFields[x].Substring(1));
                             }
                             
