@@ -90,19 +90,19 @@ namespace Mac_MarcEdit
         {
             // Inverted: the authority path controls are hidden when brief-authority generation is
             // off.
-            bool bFlag = false;
+            bool bHidden = false;
             //Hide the field2
             if (ckGenerateBriefAuthorities.State == NSCellStateValue.On)
             {
-                bFlag = false;
+                bHidden = false;
             }
             else
             {
-                bFlag = true;
+                bHidden = true;
             }
-            lbAuthorities.Hidden = bFlag;
-            txtAuthorities.Hidden = bFlag;
-            cmdAuthoritiesSave.Hidden = bFlag;
+            lbAuthorities.Hidden = bHidden;
+            txtAuthorities.Hidden = bHidden;
+            cmdAuthoritiesSave.Hidden = bHidden;
         }
 
         private void CmdSaveDelimited_Activated(object sender, EventArgs e)
