@@ -142,8 +142,7 @@ namespace local_api
 
 		public SqliteConnection MakeConnection(string host)
 		{
-			SqliteConnection sqlConnection1 = new Mono.Data.Sqlite.SqliteConnection("uri=file:" + host);
-			return sqlConnection1;
+			return new Mono.Data.Sqlite.SqliteConnection("uri=file:" + host);
 		}
 		public bool CreateDatabase(string host, string sql = "")
 		{
