@@ -344,14 +344,14 @@ namespace local_api
 					{
 						if (String.IsNullOrEmpty((string)results[0]) == false)
 						{
-							string[] sClassLinks = ((string)results[0]).Split("\n".ToCharArray());
-							string sclassLink = string.Empty;
-							foreach (string s in sClassLinks)
+							string[] sLines = ((string)results[0]).Split("\n".ToCharArray());
+							string sRecordId = string.Empty;
+							foreach (string s in sLines)
 							{
 								if (s.StartsWith("=901") && s.IndexOf("$ame") > -1)
 								{
-									sclassLink = s.Split("$".ToCharArray())[1].Substring(3);
-									return UpdateRecord(rec, sclassLink);
+									sRecordId = s.Split("$".ToCharArray())[1].Substring(3);
+									return UpdateRecord(rec, sRecordId);
 								}
 							}
 							return UpdateRecord(rec, string.Empty);
