@@ -602,17 +602,17 @@ namespace local_api
 							stag = srec.Substring(1, 3);
 							
 						string table=string.Empty;
-						string ct2 = string.Empty;
-						string ct3 = string.Empty;
+						string ind1 = string.Empty;
+						string ind2 = string.Empty;
 						if (IsNumeric(stag) && Convert.ToInt32(stag) < 10)
 						{
-							ct2 = string.Empty;
-							ct3 = string.Empty;
+							ind1 = string.Empty;
+							ind2 = string.Empty;
 						}
 						else if (srec.Length > 8)
 						{
-							ct2 = srec.Substring(6, 1);
-							ct3 = srec.Substring(7, 1);
+							ind1 = srec.Substring(6, 1);
+							ind2 = srec.Substring(7, 1);
 						}
 						SqliteCommand cmdv = gconn.CreateCommand();
 												
@@ -669,7 +669,7 @@ namespace local_api
 								{
 									sunSplit[j] = "$$";
 								}
-								cmdv = createFieldCommand(cmdv, table, rid, findex, stag, ct2, ct3, sunSplit[j].Substring(0,1) , sunSplit[j].Substring(1));
+								cmdv = createFieldCommand(cmdv, table, rid, findex, stag, ind1, ind2, sunSplit[j].Substring(0,1) , sunSplit[j].Substring(1));
 								cmdv.ExecuteNonQuery();
 							}
 						}
@@ -679,7 +679,7 @@ namespace local_api
 							{
 								srec = "=EEE  Data Error";
 							}
-							cmdv = createFieldCommand(cmdv, table, rid, findex, stag, ct2, ct3, string.Empty, srec.Substring(6));
+							cmdv = createFieldCommand(cmdv, table, rid, findex, stag, ind1, ind2, string.Empty, srec.Substring(6));
 							cmdv.ExecuteNonQuery();
 						}
 					}
