@@ -417,7 +417,7 @@ namespace local_api
 			int rid = 0;
 			int findex = 0;
 			string srec = string.Empty;
-			string[] sunSplit;
+			string[] sSubfields;
 			string sfinalRec = string.Empty;
 			string title = string.Empty;
 			string field = Title_Field;
@@ -662,14 +662,14 @@ namespace local_api
 						
 						if (srec.IndexOf("$") > -1)
 						{
-							sunSplit = srec.Split("$".ToCharArray());
-							for (int j = 1; j < sunSplit.Length; j++)
+							sSubfields = srec.Split("$".ToCharArray());
+							for (int j = 1; j < sSubfields.Length; j++)
 							{
-								if (sunSplit[j].Length < 1)
+								if (sSubfields[j].Length < 1)
 								{
-									sunSplit[j] = "$$";
+									sSubfields[j] = "$$";
 								}
-								cmdv = createFieldCommand(cmdv, table, rid, findex, stag, ind1, ind2, sunSplit[j].Substring(0,1) , sunSplit[j].Substring(1));
+								cmdv = createFieldCommand(cmdv, table, rid, findex, stag, ind1, ind2, sSubfields[j].Substring(0,1) , sSubfields[j].Substring(1));
 								cmdv.ExecuteNonQuery();
 							}
 						}
