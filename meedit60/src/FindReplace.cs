@@ -238,8 +238,7 @@ namespace meedit60
         /// </summary>
         internal static string ExpandReplacement(Match m, string sPrepared)
         {
-            string sText = m.Result(sPrepared);
-            return ApplyCaseFunctions(sText);
+            return ApplyCaseFunctions(m.Result(sPrepared));
         }
 
         /// <summary>

@@ -100,8 +100,7 @@ namespace meedit60
         /// </summary>
         internal string NewWorkFile()
         {
-            string sPath = Path.Combine(Path.GetTempPath(), "meedit_" + Guid.NewGuid().ToString("N") + ".mrk");
-            return sPath;
+            return Path.Combine(Path.GetTempPath(), "meedit_" + Guid.NewGuid().ToString("N") + ".mrk");
         }
 
         /// <summary>
