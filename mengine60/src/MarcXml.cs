@@ -376,8 +376,7 @@ namespace mengine60
             XslCompiledTransform xsl;
             if (!bRemote && xsltCache.TryGetValue(sXSLT, out xsl)) return xsl;
             xsl = new XslCompiledTransform();
-            XmlUrlResolver resolver = new XmlUrlResolver();
-            xsl.Load(sXSLT, new XsltSettings(true, false), resolver);
+            xsl.Load(sXSLT, new XsltSettings(true, false), new XmlUrlResolver());
             xsltCache[sXSLT] = xsl;
             return xsl;
         }

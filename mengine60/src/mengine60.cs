@@ -376,8 +376,7 @@ namespace mengine60
                 {
                     try
                     {
-                        Encoding cp = Encoding.GetEncoding(1252, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback);
-                        return cp.GetBytes(s);
+                        return Encoding.GetEncoding(1252, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetBytes(s);
                     }
                     catch
                     {
@@ -410,8 +409,7 @@ namespace mengine60
             {
                 MarcRecord raw = MarcRecord.FromBinary(b, RawText);
                 if (raw == null) continue;
-                string text = BreakRecord(raw, mode);
-                byte[] tb = Latin1.GetBytes(text);
+                byte[] tb = Latin1.GetBytes(BreakRecord(raw, mode));
                 if (mode == 4 || !bByteView)
                     sb.Append(Encoding.UTF8.GetString(tb));
                 else
