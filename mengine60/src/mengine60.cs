@@ -340,7 +340,7 @@ namespace mengine60
             int count = 0;
             try
             {
-                using (MemoryStream fs = new MemoryStream())
+                using (MemoryStream ms = new MemoryStream())
                 {
                     foreach (MarcRecord r in recs)
                     {
@@ -350,10 +350,10 @@ namespace mengine60
                             lError = ERR_TOO_LARGE;
                             return lError;
                         }
-                        fs.Write(b, 0, b.Length);
+                        ms.Write(b, 0, b.Length);
                         count++;
                     }
-                    File.WriteAllBytes(sDest, fs.ToArray());
+                    File.WriteAllBytes(sDest, ms.ToArray());
                 }
             }
             catch (Exception)
