@@ -360,7 +360,7 @@ namespace marcvalidator
         /// </summary>
         public string[] CheckFile(string sSource, bool bSplit)
         {
-            Encoding oBytes = Encoding.GetEncoding(28591);
+            Encoding objLatin1 = Encoding.GetEncoding(28591);
             string sReport = Path.GetTempFileName();
             string sInvalid = sSource + "_errors_rev.mrc";
             string sClean = sSource + "_clean_rev.mrc";
@@ -369,8 +369,8 @@ namespace marcvalidator
             StreamWriter swClean = null;
             if (bSplit)
             {
-                swInvalid = new StreamWriter(sInvalid, false, oBytes);
-                swClean = new StreamWriter(sClean, false, oBytes);
+                swInvalid = new StreamWriter(sInvalid, false, objLatin1);
+                swClean = new StreamWriter(sClean, false, objLatin1);
             }
             int iRecord = 0;
             foreach (string sRaw in MarcReader.RawRecords(sSource))
