@@ -151,7 +151,7 @@ namespace mengine60
             {
                 bool bUnicode;
                 string text = ReadMnemonicText(sSource, out bUnicode);
-                Encoding enc = bUnicode ? (Encoding)UTF8NoBom : Latin1;
+                Encoding enc = bUnicode ? UTF8NoBom : Latin1;
                 foreach (string rec in text.Replace("\r\n", "\n").Split(new string[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     if (rec.Trim().Length == 0) continue;
