@@ -100,7 +100,7 @@ namespace Mac_MarcEdit
 
 			// The whole file is loaded when preview is off, when LoadOverride is set, or when the
 			// file is no larger than the preview size. Otherwise only the first block is shown.
-			if ((IsPreview ? (true) : false) == false || LoadOverride || lLength <= Convert.ToInt32(usePreviewSize))
+			if (!IsPreview || LoadOverride || lLength <= Convert.ToInt32(usePreviewSize))
 			{
 				IsPreview = false;
 
@@ -266,7 +266,7 @@ namespace Mac_MarcEdit
 
 			// Outside preview mode the editor text is the whole file, so it is written over the
 			// target.
-			if ((IsPreview ? (true) : false) == false || LoadOverride)
+			if (!IsPreview || LoadOverride)
 			{
 				FileStream fs = new FileStream(sfilename, FileMode.Create, FileAccess.Write, FileShare.Write);
 				try
@@ -418,7 +418,7 @@ namespace Mac_MarcEdit
 				string buffer = source;
 
 				long records = 0;
-				if ((isFileName ? (true) : false))
+				if (isFileName)
 				{
 					string enhanced_loading;
 					enhanced_loading = "";
