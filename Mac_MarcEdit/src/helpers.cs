@@ -579,7 +579,7 @@ namespace Mac_MarcEdit
                 if (breturn == true)
                     window.AddButton("No");
             }
-            return (window.RunSheetModal(sender as NSWindow) == 1000) ? true : false;
+            return window.RunSheetModal(sender as NSWindow) == 1000;
         }
 
    
