@@ -1391,7 +1391,7 @@ namespace Mac_MarcEdit
                     {
                         if (n.IsKindOfClass(new Class("NSControl")))
                         {
-                            NSControl u = (NSControl)(object)(n);
+                            NSControl u = (NSControl)n;
 
                             var comp = u.GetType().ToString();
 
@@ -1412,13 +1412,13 @@ namespace Mac_MarcEdit
                         }
                         else if (n.IsKindOfClass(new Class("NSTabView")))
                         {
-                            foreach (NSTabViewItem tb in ((NSTabView)((object)n)).Items)
+                            foreach (NSTabViewItem tb in ((NSTabView)n).Items)
                             {
                                 foreach (NSView v in tb.View.Subviews)
                                 {
                                     if (v.IsKindOfClass(new Class("NSControl")))
                                     {
-                                        SizeLabels(objW, (NSControl)((object)(v)));
+                                        SizeLabels(objW, (NSControl)v);
                                     }
                                 }
                             }
