@@ -31,7 +31,7 @@ namespace Mac_MarcEdit
           newEditor.Window.Center();
           newEditor.AwakeFromNib();
           newEditor.MnuFileOpen_Activated(sender, new EventArgs());
-          newEditor.ShowWindow((NSObject)clsGlobal.global_main_window_object);
+          newEditor.ShowWindow(clsGlobal.global_main_window_object);
           // Cleared after the nested open so the new window starts out unmodified.
           newEditor.txt_change = false;
           return;
@@ -242,7 +242,7 @@ namespace Mac_MarcEdit
               {
                 try
                 {
-                  lfield = (string)largs[4];
+                  lfield = largs[4];
                   lrange = Convert.ToInt32(largs[5]);
                 }
                 catch { }
@@ -268,20 +268,20 @@ namespace Mac_MarcEdit
               lboolMulti_add_del = "";
               range = -1;
 
-              lfield_add_del = (string)largs[1];
-              lsubfield_add_del = (string)largs[2];
+              lfield_add_del = largs[1];
+              lsubfield_add_del = largs[2];
               // Column 3 is a required integer range; text, multi flag and indicator columns
               // follow only if present.
               range = Convert.ToInt32(largs[3]);
 
               if (largs.Length >= 5)
-                ltext_add_del = (string)largs[4];
+                ltext_add_del = largs[4];
 
               if (largs.Length >= 6)
-                lboolMulti_add_del = (string)largs[5];
+                lboolMulti_add_del = largs[5];
 
               if (largs.Length >= 7)
-                lind1_add_del = (string)largs[6];
+                lind1_add_del = largs[6];
 
               tmpGBE.PopulateAddDelete(lfield_add_del, lsubfield_add_del, range, firstarg, ltext_add_del, lboolMulti_add_del, lind1_add_del, true);
               break;
@@ -299,14 +299,14 @@ namespace Mac_MarcEdit
               lind1_edit = "";
               range_edit = 0;
 
-              lfield_edit = (string)largs[1];
+              lfield_edit = largs[1];
               lfind_edit = largs[2];
               range_edit = Convert.ToInt32(largs[3]);
               // Replacement and indicator are used only when both columns 4 and 5 exist; with just
               // column 4 both stay empty.
               if (largs.Length > 5)
               {
-                lreplace_edit = (string)largs[4];
+                lreplace_edit = largs[4];
                 lind1_edit = largs[5];
               }
 
@@ -488,57 +488,57 @@ namespace Mac_MarcEdit
               TMP_BNFIELD.SuppressMessages = true;
 
               Hashtable BNFIELD_DATA = new Hashtable();
-              BNFIELD_DATA["PATTERN"] = (string)largs[1];
-              BNFIELD_DATA["ESCAPEDATA"] = (string)largs[2];
-              BNFIELD_DATA["REPLACEDATA"] = (string)largs[3];
+              BNFIELD_DATA["PATTERN"] = largs[1];
+              BNFIELD_DATA["ESCAPEDATA"] = largs[2];
+              BNFIELD_DATA["REPLACEDATA"] = largs[3];
               if (largs.Length > 4)
-                BNFIELD_DATA["ADDIFNOTPRESENT"] = (string)largs[4];
+                BNFIELD_DATA["ADDIFNOTPRESENT"] = largs[4];
 
               if (largs.Length > 5)
-                BNFIELD_DATA["ALWAYSADD"] = (string)largs[5];
+                BNFIELD_DATA["ALWAYSADD"] = largs[5];
 
               TMP_BNFIELD.PopulateBuildNewFieldTask(BNFIELD_DATA, true);
               break;
             case "lowercase":
               // Case commands report through pTaskMessage rather than a dialog, so a list keeps
               // running after a failure.
-              if (this.ProcessLowerCase((string)largs[1], true, true))
+              if (this.ProcessLowerCase(largs[1], true, true))
                 pTaskMessage += "Lower Case Successfully Processed\n";
               else
                 pTaskMessage += "Lower Case Could Not Be Completed\n";
               break;
             case "uppercase":
-              if (this.ProcessUpperCase((string)largs[1], true, true))
+              if (this.ProcessUpperCase(largs[1], true, true))
                 pTaskMessage += "Upper Case Successfully Processed\n";
               else
                 pTaskMessage += "Upper Case Could Not Be Completed\n";
               break;
             case "initialcase":
-              if (this.ProcessInitialCase((string)largs[1], true, true))
+              if (this.ProcessInitialCase(largs[1], true, true))
                 pTaskMessage += "Initial Case Successfully Processed\n";
               else
                 pTaskMessage += "Initial Case Could Not Be Completed\n";
               break;
             case "titlecase":
-              if (this.ProcessTitleCase((string)largs[1], true, true))
+              if (this.ProcessTitleCase(largs[1], true, true))
                 pTaskMessage += "Title Case Successfully Processed\n";
               else
                 pTaskMessage += "Title Case Could Not Be Completed\n";
               break;
             case "initialcharactercase":
-              if (this.ProcessCapitalInitialCase((string)largs[1], true, true))
+              if (this.ProcessCapitalInitialCase(largs[1], true, true))
                 pTaskMessage += "Capital Initial Character Case Successfully Processed\n";
               else
                 pTaskMessage += "Capital Initial Character Case Could Not Be Completed\n";
               break;
             case "converttodecimal":
-              if (this.ProcessConvertToDecimalDegrees((string)largs[1], true, true))
+              if (this.ProcessConvertToDecimalDegrees(largs[1], true, true))
                 pTaskMessage += "Convert Degrees To Decimals Successfully Processed\n";
               else
                 pTaskMessage += "Convert Degrees To Decimals Could Not Be Completed\n";
               break;
             case "cleansmartcharacters":
-              if (this.ProcessCleanSmartCharacters((string)largs[1], true, true))
+              if (this.ProcessCleanSmartCharacters(largs[1], true, true))
                 pTaskMessage += "Clean Smart Characters Successfully Processed\n";
               else
                 pTaskMessage += "Clean Smart Characters Could Not Be Completed\n";
