@@ -813,7 +813,7 @@ namespace Mac_MarcEdit
         int err_code, errorLine;
         string tempfile;
         tempfile = h.GenerateTempFile();
-        mengine60.mengine60 i = h.CreateMARCEngine();
+        mengine60.mengine60 me = h.CreateMARCEngine();
         DateTime start_time = DateTime.Now;
 
         if (File.Exists(sfilename) == true)
@@ -825,9 +825,9 @@ namespace Mac_MarcEdit
           // The diacritics setting "0" passes mode 2 to ReadMarc; any other value uses its default
           // mode.
           if (detectMARC8 == "0")
-            err_code = i.ReadMarc(ref sfilename, ref tempfile, out errorLine, 2);
+            err_code = me.ReadMarc(ref sfilename, ref tempfile, out errorLine, 2);
           else
-            err_code = i.ReadMarc(ref sfilename, ref tempfile, out errorLine);
+            err_code = me.ReadMarc(ref sfilename, ref tempfile, out errorLine);
 
           // A result of zero or less is a failed conversion; the editor has already been cleared,
           // so it stays empty.
@@ -856,7 +856,7 @@ namespace Mac_MarcEdit
       else if (sfilename.EndsWith(".xml") == true)
       {
         //This means we've got a possible MARCXML file
-        mengine60.mengine60 i = h.CreateMARCEngine();
+        mengine60.mengine60 me = h.CreateMARCEngine();
         string tempfile, tempfile1, tempfile2;
         tempfile = "";
         tempfile1 = "";
@@ -879,7 +879,7 @@ namespace Mac_MarcEdit
         if (g_enumXML == helpers.XMLTYPES.marc21xml)
         {
           tempfile = h.GenerateTempFile();
-          i.ReadMARCXMLtoMARC(ref sfilename, ref tempfile, ref xslt_header, out errline);
+          me.ReadMARCXMLtoMARC(ref sfilename, ref tempfile, ref xslt_header, out errline);
           if (errline != 0)
           {
             status_msg = "Error Number: " + errline.ToString();
@@ -889,7 +889,7 @@ namespace Mac_MarcEdit
 
           tempfile2 = h.GenerateTempFile();
           errline = 0;
-          i.ReadMarc(ref tempfile, ref tempfile2, out errline);
+          me.ReadMarc(ref tempfile, ref tempfile2, out errline);
 
           if (errline != 0)
           {
@@ -932,7 +932,7 @@ namespace Mac_MarcEdit
           cxmlini.GetSettings(h.XMLPath(), "xslt", "translations/mods/tomarc", "", ref mods_xslt);
           tempfile = h.GenerateTempFile();
           tempfile2 = h.GenerateTempFile();
-          i.ReadXMLtoXML(ref sfilename, ref tempfile, ref mods_xslt, out errline, null);
+          me.ReadXMLtoXML(ref sfilename, ref tempfile, ref mods_xslt, out errline, null);
           if (errline != 0)
           {
             status_msg = "Error Number: " + errline.ToString();
@@ -940,7 +940,7 @@ namespace Mac_MarcEdit
             return;
           }
 
-          i.ReadMARCXMLtoMARC(ref tempfile, ref tempfile2, ref xslt_header, out errline);
+          me.ReadMARCXMLtoMARC(ref tempfile, ref tempfile2, ref xslt_header, out errline);
           if (errline != 0)
           {
             status_msg = "Error Number: " + errline.ToString();
@@ -950,7 +950,7 @@ namespace Mac_MarcEdit
 
           tempfile1 = h.GenerateTempFile();
           errline = 0;
-          i.ReadMarc(ref tempfile2, ref tempfile1, out errline);
+          me.ReadMarc(ref tempfile2, ref tempfile1, out errline);
           if (errline != 0)
           {
             status_msg = "Error Number: " + errline.ToString();
