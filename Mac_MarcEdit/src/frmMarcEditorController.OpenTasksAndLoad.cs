@@ -762,8 +762,7 @@ namespace Mac_MarcEdit
 
       rEdit.Value = sr.ReadToEnd();
 
-      string lrecsperpage = clsGlobal.RECORDS_PER_PAGE;
-      SetMaxPage(Convert.ToInt32(lrecsperpage), this.TotalRecords);
+      SetMaxPage(Convert.ToInt32(clsGlobal.RECORDS_PER_PAGE), this.TotalRecords);
 
       sr.Close();
       fr.Close();
