@@ -183,8 +183,7 @@ namespace Mac_MarcEdit
 				default : FileTypes = new string[] {"mrc","mrk","mrk8","txt","xml"}; break;
 			}
 			
-			string sOut = h.SaveDialog(Window, "Save File", "", FileTypes);
-			txtSave.StringValue = sOut;
+			txtSave.StringValue = h.SaveDialog(Window, "Save File", "", FileTypes);
 		}
 		
 		void CmdOpen_Activated (object sender, EventArgs e)
@@ -552,8 +551,7 @@ namespace Mac_MarcEdit
 			if (sEncoding != "marc8" && sEncoding != "utf8")
 					me.UserDefined_Encoding = System.Text.Encoding.GetEncoding(Convert.ToInt32(sEncoding));
 	
-			int iResult = me.ReadMARCXML(ref sSource, ref sDest, true, out lError);
-			return iResult;
+			return me.ReadMARCXML(ref sSource, ref sDest, true, out lError);
 		}
 
 		int ProcessXMLMARC(String sSource, String sDest, out int lError)

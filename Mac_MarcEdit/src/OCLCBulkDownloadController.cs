@@ -172,8 +172,7 @@ namespace Mac_MarcEdit
 			helpers help = new helpers();
 
 			// Save Dialog
-			string saveFileName = help.SaveDialog(this.Window, "Save File", "", new string[] { "mrc" });
-			txtSave.StringValue = saveFileName;
+			txtSave.StringValue = help.SaveDialog(this.Window, "Save File", "", new string[] { "mrc" });
 		}
 
 		private void CmdOpen_Activated (object sender, EventArgs e)
@@ -181,8 +180,7 @@ namespace Mac_MarcEdit
 			helpers help = new helpers();
 
 			// Opendialog
-			string sOpen = help.OpenDialog(sender, "Open File", "", new string[] { "txt" }, true);
-			txtSource.StringValue = sOpen;
+			txtSource.StringValue = help.OpenDialog(sender, "Open File", "", new string[] { "txt" }, true);
 		}
 		#endregion
 		#region Constructors

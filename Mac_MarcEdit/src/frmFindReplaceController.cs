@@ -173,9 +173,7 @@ namespace Mac_MarcEdit
       sFE[0] = "Text File";
       sFE[1] = "txt";
       sFE[2] = "*.*";
-      string sFile = h.OpenDialog(this, "Open File", sPath, sFE, true);
-
-      txtConditionalText.StringValue = sFile;
+      txtConditionalText.StringValue = h.OpenDialog(this, "Open File", sPath, sFE, true);
     }
 
     /// <summary>
@@ -198,9 +196,7 @@ namespace Mac_MarcEdit
       sFE[0] = "Text File";
       sFE[1] = "txt";
       sFE[2] = "*.*";
-      string sFile = h.OpenDialog(this, "Open File", sPath, sFE, true);
-
-      txtReplaceReplace.StringValue = sFile;
+      txtReplaceReplace.StringValue = h.OpenDialog(this, "Open File", sPath, sFE, true);
     }
 
     /// <summary>
@@ -223,9 +219,7 @@ namespace Mac_MarcEdit
       sFE[0] = "Text File";
       sFE[1] = "txt";
       sFE[2] = "*.*";
-      string sFile = h.OpenDialog(this, "Open File", sPath, sFE, true);
-
-      txtReplaceFind.StringValue = sFile;
+      txtReplaceFind.StringValue = h.OpenDialog(this, "Open File", sPath, sFE, true);
     }
 
     /// <summary>

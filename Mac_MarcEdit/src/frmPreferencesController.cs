@@ -1147,8 +1147,7 @@ namespace Mac_MarcEdit
             // Uses a non-greedy match so each tag is removed on its own. For example, "<b>Bad</b>
             // key" becomes "Bad key".
             string pattern = "<.*?>";
-            string result = Regex.Replace(inputString, pattern, string.Empty);
-            return result;
+            return Regex.Replace(inputString, pattern, string.Empty);
         }
 
         [Outlet]
