@@ -119,7 +119,7 @@ namespace Mac_MarcEdit
             {
                 // The comparison ignores case. Only the "local" profile shows the browse button,
                 // and that button fills the host name field with a file path.
-                if (this.cmbILSProfile.StringValue.ToString().ToLower() == "local")
+                if (this.cmbILSProfile.StringValue.ToLower() == "local")
                 {
                     this.cmdILSOpen.Hidden = false;
                 } else
