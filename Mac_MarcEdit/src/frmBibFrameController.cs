@@ -183,9 +183,9 @@ namespace Mac_MarcEdit
 		/// Each non-blank line is "name&lt;TAB&gt;rules file" in code page 1252. The first entry
 		/// for a name wins in filehash, but duplicates are still added to the combo list.
 		/// </summary>
-		private void LoadFileTypes(string p)
+		private void LoadFileTypes(string sPath)
 		{
-			StreamReader oRead = new StreamReader(p, Encoding.GetEncoding(1252), false);
+			StreamReader oRead = new StreamReader(sPath, Encoding.GetEncoding(1252), false);
 			string s = "";
 			while (oRead.Peek() > -1)
 			{

@@ -271,9 +271,9 @@ namespace Mac_MarcEdit
 				StreamWriter objs = new StreamWriter(sPath, false, System.Text.Encoding.GetEncoding(1252));
 				// For example, two lines "a\nb\n" split into ["a","b",""]; the empty element is
 				// written as a blank line, which BuildList skips.
-				String[] array1 = sRtn.Split('\n');
-				array1[mod_int] = sline;
-				foreach (string s in array1){
+				String[] sLines = sRtn.Split('\n');
+				sLines[mod_int] = sline;
+				foreach (string s in sLines){
 					objs.WriteLine(s);	
 				}
 				objs.Close();

@@ -504,14 +504,14 @@ namespace Mac_MarcEdit
       {
         //REPLACE <tab> findtext <tab> replacetext <tab> option <tab> [optional
         // conditional text] <tab> [optional conditional text option]
-        string sTemp2 = "REPLACE" + '\t' +
+        string sTask = "REPLACE" + '\t' +
           sMainText + '\t' +
           sReplaceText + '\t' +
           iOption.ToString() + '\t' +
           sConditionalText + '\t' +
           CompareOption.ToString();
 
-        this.TaskEditor_Window.SetTask(sTemp2, this.TaskIndex);
+        this.TaskEditor_Window.SetTask(sTask, this.TaskIndex);
         this.Close();
         return;
       }

@@ -58,10 +58,10 @@ namespace Mac_MarcEdit
 
 		private void CmbSchema_Activated(object sender, EventArgs e)
 		{
-			string istr = cmbSchema.StringValue.ToLower();
+			string sSchema = cmbSchema.StringValue.ToLower();
 			// The checkbox is only offered for MARCXML-style schemas; any other schema clears it
 			// so "show" is saved as "no".
-			if (istr == "marcxml" || istr == "marc21xml" || istr == "unimarcxml" || istr == "unimarc21xml")
+			if (sSchema == "marcxml" || sSchema == "marc21xml" || sSchema == "unimarcxml" || sSchema == "unimarc21xml")
 			{
 				ckShow.Hidden = false;
 			}
