@@ -59,8 +59,8 @@ namespace Mac_MarcEdit
 
 			oclc_api_metadata oclc = new oclc_api_metadata(sMetaKey, sSecretKey, sPrincipalID, sPrincipalNS);
 			mengine60.mengine60 me = help.CreateMARCEngine();
-			string sXlstFile = "";
-			cxmlini.GetSettings(help.XMLPath(), "xslt", "marcxml", "", ref sXlstFile);
+			string sXsltFile = "";
+			cxmlini.GetSettings(help.XMLPath(), "xslt", "marcxml", "", ref sXsltFile);
 
 			if (string.IsNullOrEmpty(txtSource.StringValue) || string.IsNullOrEmpty(txtSave.StringValue))
 			{
@@ -103,7 +103,7 @@ namespace Mac_MarcEdit
 					// The extracted fragment carries no XML declaration, so one is added before
 					// the MARCXML conversion.
 					sResult = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" + sResult;
-					string sConversion = me.ReadMARCXMLStreamtoMARC(sResult, sXlstFile, false, out iRecEngRecordCount, 2);
+					string sConversion = me.ReadMARCXMLStreamtoMARC(sResult, sXsltFile, false, out iRecEngRecordCount, 2);
 					iRecordCount++;
 					sw.Write(sConversion);
 					lbStatus.StringValue = "Downloading Record #" + iRecordCount.ToString();

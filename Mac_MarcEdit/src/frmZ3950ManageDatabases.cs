@@ -224,11 +224,11 @@ namespace Mac_MarcEdit
             int i = Convert.ToInt32(sTemp) + 1;
             cxmlini.BatchSaveSettings(pPath, "config", "id", i.ToString());
 
-            var frmZtest = new frmZ3950DatabasePropertiesController();
-            frmZtest.Window.Center();
-            frmZtest.pManageHost = this;
-            frmZtest.LoadDatabaseProperites(pPath, i);
-            frmZtest.ShowWindow(this);
+            var frmZ = new frmZ3950DatabasePropertiesController();
+            frmZ.Window.Center();
+            frmZ.pManageHost = this;
+            frmZ.LoadDatabaseProperites(pPath, i);
+            frmZ.ShowWindow(this);
         }
 
         /// <summary>
