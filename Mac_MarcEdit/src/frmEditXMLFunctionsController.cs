@@ -291,9 +291,7 @@ namespace Mac_MarcEdit
 		private void CmdOpen_Activated(object sender, EventArgs e)
 		{
 			helpers objHelper = new helpers();
-			String[] sFilter = null;
-			sFilter = new string[] { "xsl", "*.*"};
-			this.txtXSLT.StringValue = objHelper.OpenDialog(sender, "Open File", "", sFilter, true);
+			this.txtXSLT.StringValue = objHelper.OpenDialog(sender, "Open File", "", new string[] { "xsl", "*.*"}, true);
 		}
 		#endregion
 

@@ -35,8 +35,7 @@ namespace Mac_MarcEdit {
 			this.txtResultsView.Value = "Loading Results...";
 
 			//event handler
-			NSControl xcmdClose = cmdClose;
-			xcmdClose.Activated += new EventHandler(CmdClose_Activated);
+			cmdClose.Activated += new EventHandler(CmdClose_Activated);
 
 			helpers xoHelper = new helpers ();
 			xoHelper.SizeLabels (this.Window);
