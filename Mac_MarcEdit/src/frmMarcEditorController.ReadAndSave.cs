@@ -400,7 +400,7 @@ namespace Mac_MarcEdit
 
 		#region Record Counting
 		//array of byte places the delimitor on the file
-		private long RecordCount(string source, bool isFileName, long lpages, Encoding read_encoding)
+		private long RecordCount(string source, bool isFileName, long lrecsperpage, Encoding read_encoding)
 		{
 			helpers clsH = new helpers();
 			if (source != null)
@@ -487,11 +487,11 @@ namespace Mac_MarcEdit
 							}
 
 							// A blank line closes a page only when a page is open and the record
-							// count is a whole multiple of lpages. With 100 records per page, the
+							// count is a whole multiple of lrecsperpage. With 100 records per page, the
 							// blank line after record 100 ends page 0.
 							if (buffer.Trim().Length == 0 && Page.start_position > -1)
 							{
-								if ((records % lpages) == 0)
+								if ((records % lrecsperpage) == 0)
 								{
 									Page.end_position = offset;
 									File_Positions.Add(Page);
@@ -602,7 +602,7 @@ namespace Mac_MarcEdit
 
 							if (buffer.Trim().Length == 0 && Page.start_position > -1)
 							{
-								if ((records % lpages) == 0)
+								if ((records % lrecsperpage) == 0)
 								{
 									Page.end_position = offset;
 									File_Positions.Add(Page);
