@@ -314,8 +314,7 @@ namespace Mac_MarcEdit
             string preferencesDir = "";
             cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), ref preferencesDir);
 
-            string filename = h.OpenDialog(this, "Open File", preferencesDir, new string[] { "mrk", "mrc", "*.*" }, true);
-            txtILSHostName.StringValue = filename;
+            txtILSHostName.StringValue = h.OpenDialog(this, "Open File", preferencesDir, new string[] { "mrk", "mrc", "*.*" }, true);
         }
 
         private void CmdILSNewProfile_Activated(object sender, EventArgs e)
