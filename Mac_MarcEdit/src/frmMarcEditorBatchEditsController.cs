@@ -355,7 +355,7 @@ namespace Mac_MarcEdit
 			field[2] = txtEditSubfieldFieldData.StringValue;
 
 			if (ckEditSubfieldsDeleteSubfield.State == NSCellStateValue.On){
-				TY[0] = Convert.ToInt32(107);//Delete subfield
+				TY[0] = 107;//Delete subfield
 			}else{TY[0] = 0;}
 
 
@@ -366,7 +366,7 @@ namespace Mac_MarcEdit
 
 			if (ckDeleteDuplicateSubfields.State == NSCellStateValue.On){
 				TY[2] = 1;
-				TY[0] = Convert.ToInt32(107);
+				TY[0] = 107;
 				option_y = 9;
 			}else{
 				TY[2] = 0;
@@ -397,7 +397,7 @@ namespace Mac_MarcEdit
             ME60.LogFileHandle = this.pCaller.logfilehandler;
 			ME60.FileEncoding = this.MarcEditor_Window.EditorEncoding;
 
-			if (TY[0] == Convert.ToInt32(107)){
+			if (TY[0] == 107){
 				sMessage = ME60.Remove_Subfield(ref sTempFile, ref field, ref TY, ref i);
 			}else{
 				sMessage = ME60.Remove_Subfield_Text(ref sTempFile, ref field, ref TY, ref i);
@@ -441,11 +441,11 @@ namespace Mac_MarcEdit
             if (this.IsTask){
                 int li_option1 = 0;
                 if (this.ckEditSubfieldsNewSubfieldOnly.State == NSCellStateValue.On){
-                    li_option1 = System.Convert.ToInt32(102);
+                    li_option1 = 102;
                 }else if (ckEditSubfieldsAddSubfieldIfNotPresent.State == NSCellStateValue.On){
-                    li_option1 = System.Convert.ToInt32(101);
+                    li_option1 = 101;
                 }else if (ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On){
-                    li_option1 = System.Convert.ToInt32(103);
+                    li_option1 = 103;
                 }
 
                 string task = "SUBFIELD_EDIT\t" + txtEditSubfieldField.StringValue + "\t" + txtEditSubfieldSubfield.StringValue + "\t" + 
@@ -1216,28 +1216,28 @@ namespace Mac_MarcEdit
                     cmdAddDeleteField.StringValue = sField;
                     txtAddDeleteFieldData.StringValue = sField_Data;
 
-                    if (Convert.ToInt32(100) == lOption)
+                    if (100 == lOption)
                     {
                         ckAddDeleteInsertBefore.State = NSCellStateValue.On;
                         ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(101) == lOption)
+                    else if (101 == lOption)
                     {
                         ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         ckAddDeleteAddIfNotPresent.State = NSCellStateValue.On;
                         ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(105) == lOption)
+                    else if (105 == lOption)
                     {
                         ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         ckAddDeleteInsertLast.State = NSCellStateValue.On;
                     }
-                    else if (Convert.ToInt32(106) == lOption)
+                    else if (106 == lOption)
                     {
                         ckAddFieldIfPresent.State = NSCellStateValue.On;
                         ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
@@ -1254,7 +1254,7 @@ namespace Mac_MarcEdit
                         }
                         txtAddDeleteIfPresent.StringValue = bDup;
                     }
-                    else if (Convert.ToInt32(108) == lOption)
+                    else if (108 == lOption)
                     {
                         ckAddFieldIfPresent.State = NSCellStateValue.Off;
                         ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
@@ -1404,7 +1404,7 @@ namespace Mac_MarcEdit
 			
 			// Only 107 and 9 change the delete checkboxes. Any other code keeps whatever state the
 			// XIB or an earlier fill left.
-			if (Convert.ToInt32(107) == iSpecial){
+			if (107 == iSpecial){
 				this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
 				this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
@@ -1466,17 +1466,17 @@ namespace Mac_MarcEdit
 			
 			// Codes 102, 101 and 103 map to the three mutually exclusive replace modes. Any other
 			// code leaves the checkboxes as they are.
-			if (Convert.ToInt32(102) == iSpecial){
+			if (102 == iSpecial){
 				this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.On;
 				this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
 				this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsDeleteSubfield.State = NSCellStateValue.Off;
-			}else if (Convert.ToInt32(101) == iSpecial){
+			}else if (101 == iSpecial){
 				this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.On;
 				this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsDeleteSubfield.State = NSCellStateValue.Off;
-			}else if (Convert.ToInt32(103) == iSpecial){
+			}else if (103 == iSpecial){
 				this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
 				this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.On;
