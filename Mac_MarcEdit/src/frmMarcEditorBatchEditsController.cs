@@ -375,11 +375,11 @@ namespace Mac_MarcEdit
 			// Match case takes priority over regex if both are ticked. Replace (below) checks
 			// regex first instead.
 			if (ckEditSubfieldsMatchCase.State == NSCellStateValue.On){
-				TY[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.vbBinaryCompare);
+				TY[1] = (int)meedit60.meedit60.TextCompare.vbBinaryCompare;
 			}else if (ckEditSubfieldsUseRegularExpressions.State == NSCellStateValue.On){
-				TY[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.vbRegExCompare);
+				TY[1] = (int)meedit60.meedit60.TextCompare.vbRegExCompare;
 			}else{
-				TY[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.vbTextCompare);
+				TY[1] = (int)meedit60.meedit60.TextCompare.vbTextCompare;
 			}
 
             if (this.IsTask){
@@ -429,11 +429,11 @@ namespace Mac_MarcEdit
 			
 			if (ckEditSubfieldsUseRegularExpressions.State == NSCellStateValue.On){
 				ME60.fixRegEx(this.txtEditSubfieldReplaceWith.StringValue);
-				TY[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.vbRegExCompare);
+				TY[1] = (int)meedit60.meedit60.TextCompare.vbRegExCompare;
 			}else if (ckEditSubfieldsMatchCase.State == NSCellStateValue.On){
-				TY[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.vbBinaryCompare); 
+				TY[1] = (int)meedit60.meedit60.TextCompare.vbBinaryCompare; 
 			}else{
-				TY[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.vbTextCompare);}
+				TY[1] = (int)meedit60.meedit60.TextCompare.vbTextCompare;}
 
             // The task line is built before the empty-field checks below, so a task can be saved
             // with a blank field or subfield. li_option1 uses the same codes as TY[0]: 102 new
@@ -1123,11 +1123,11 @@ namespace Mac_MarcEdit
 			}
 			
 			if (this.ckAddDeleteMatchCase.State == NSCellStateValue.On){
-				CompareType = Convert.ToInt32(meedit60.meedit60.TextCompare.vbBinaryCompare);
+				CompareType = (int)meedit60.meedit60.TextCompare.vbBinaryCompare;
 			}else if (this.ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On){
-				CompareType = Convert.ToInt32(meedit60.meedit60.TextCompare.vbRegExCompare);
+				CompareType = (int)meedit60.meedit60.TextCompare.vbRegExCompare;
 			}else{
-				CompareType = Convert.ToInt32(meedit60.meedit60.TextCompare.vbTextCompare);
+				CompareType = (int)meedit60.meedit60.TextCompare.vbTextCompare;
 			}
 			
 			sMsg = this.txtAddDeleteFieldData.StringValue;
@@ -1274,7 +1274,7 @@ namespace Mac_MarcEdit
                     if (brun == true)
                     {
                         this.Window.IsVisible = false;
-                        tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.add_delete)));
+                        tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.add_delete);
                         CmdAddDelete_AddField_Activated(this, new EventArgs());
                         this.Close();
                     }
@@ -1284,8 +1284,8 @@ namespace Mac_MarcEdit
                         // save a task line instead of editing records. The button for the other
                         // action is disabled because it would save a different task type.
                         this.IsTask = true;
-                        this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.add_delete)));
-                        RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.add_delete));
+                        this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.add_delete);
+                        RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.add_delete);
                         this.cmdAddDelete_DeleteField.Enabled = false;
                         this.Window.Title = "Task Edit: Add Field Task";
                         this.Window.Center();
@@ -1297,12 +1297,12 @@ namespace Mac_MarcEdit
                     this.cmdAddDeleteField.StringValue = sField;
                     this.txtAddDeleteFieldData.StringValue = sField_Data;
 
-                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.vbBinaryCompare) == Convert.ToInt32(lOption))
+                    if ((int)meedit60.meedit60.TextCompare.vbBinaryCompare == lOption)
                     {
                         this.ckAddDeleteMatchCase.State = NSCellStateValue.On;
                         this.ckAddDeleteUseRegularExpressions.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.vbRegExCompare) == Convert.ToInt32(lOption))
+                    else if ((int)meedit60.meedit60.TextCompare.vbRegExCompare == lOption)
                     {
                         this.ckAddDeleteMatchCase.State = NSCellStateValue.Off;
                         this.ckAddDeleteUseRegularExpressions.State = NSCellStateValue.On;
@@ -1332,15 +1332,15 @@ namespace Mac_MarcEdit
                     if (brun == true)
                     {
                         this.Window.IsVisible = false;
-                        tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.add_delete)));
+                        tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.add_delete);
                         CmdAddDelete_DeleteField_Activated(this, new EventArgs());
                         this.Close();
                     }
                     else
                     {
                         this.IsTask = true;
-                        this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.add_delete)));
-                        RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.add_delete));
+                        this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.add_delete);
+                        RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.add_delete);
                         this.cmdAddDelete_AddField.Enabled = false;
                         this.Window.Title = "Task Edit: Delete Field Task";
                         this.Window.Center();
@@ -1386,8 +1386,8 @@ namespace Mac_MarcEdit
 				Close();
 			}else{
                 this.IsTask = true;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_field)));
-				RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_field));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_field);
+				RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.edit_field);
 				
 				this.Window.Title = "Task Edit: Edit Field Task";
 				this.Window.Center();
@@ -1418,10 +1418,10 @@ namespace Mac_MarcEdit
 				this.ckDeleteDuplicateSubfields.State = NSCellStateValue.On;
 			}
 			
-			if (Convert.ToInt32(meedit60.meedit60.TextCompare.vbRegExCompare) == lOption){
+			if ((int)meedit60.meedit60.TextCompare.vbRegExCompare == lOption){
 				this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
-			}else if (Convert.ToInt32(meedit60.meedit60.TextCompare.vbBinaryCompare) == lOption){
+			}else if ((int)meedit60.meedit60.TextCompare.vbBinaryCompare == lOption){
 				this.ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
 				this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
 			}else{
@@ -1431,14 +1431,14 @@ namespace Mac_MarcEdit
 			
 			if (brun == true){
                 this.Window.IsVisible = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_subfields)));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_subfields);
 				CmdEditSubfieldsRemoveText_Activated(this, new EventArgs());
 				this.Close();
 			}else{
                 this.IsTask = true;
 				this.cmdEditSubfieldsReplaceText.Enabled = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_subfields)));
-				RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_subfields));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_subfields);
+				RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.edit_subfields);
 				
 				this.Window.Title = "Task Edit: Edit Subfields Task";
 				this.Window.Center();
@@ -1453,10 +1453,10 @@ namespace Mac_MarcEdit
 			this.txtEditSubfieldFieldData.StringValue = sFind;
 			this.txtEditSubfieldReplaceWith.StringValue = sReplace;
 			this.SuppressMessages = true;
-			if (Convert.ToInt32(meedit60.meedit60.TextCompare.vbRegExCompare) == lOption){
+			if ((int)meedit60.meedit60.TextCompare.vbRegExCompare == lOption){
 				this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
 				this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
-			}else if (Convert.ToInt32(meedit60.meedit60.TextCompare.vbBinaryCompare) == lOption){
+			}else if ((int)meedit60.meedit60.TextCompare.vbBinaryCompare == lOption){
 				this.ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
 				this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
 			}else{
@@ -1485,14 +1485,14 @@ namespace Mac_MarcEdit
 			
 			if (brun == true){
                 this.Window.IsVisible = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_subfields)));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_subfields);
 				CmdEditSubfieldsReplaceText_Activated(this, new EventArgs());
 				Close();
 			}else{
                 this.IsTask = true;
 				this.cmdEditSubfieldsRemoveText.Enabled = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_subfields)));
-				RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_subfields));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_subfields);
+				RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.edit_subfields);
 				
 				this.Window.Title = "Task Edit: Edit Subfields Task";
 				this.Window.Center();
@@ -1510,13 +1510,13 @@ namespace Mac_MarcEdit
 			
 			if (brun == true){
 				this.Window.IsVisible = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_indicators)));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_indicators);
 				this.CmdEditIndicatorsProcess_Activated(this, new EventArgs());
 				Close();
 			}else{
                 this.IsTask = true;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_indicators)));
-				RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.edit_indicators));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.edit_indicators);
+				RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.edit_indicators);
 				
 				this.Window.Title = "Task Edit: Edit Indicators Task";
 				this.Window.Center();
@@ -1585,13 +1585,13 @@ namespace Mac_MarcEdit
 			
 			if (brun == true){
                 this.Window.IsVisible = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.swap_fields)));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.swap_fields);
 				this.CmdSwapFieldsProcess_Activated(this, new EventArgs());
 				Close();
 			}else{
                 this.IsTask = true;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.swap_fields)));
-				RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.swap_fields));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.swap_fields);
+				RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.swap_fields);
 				
 				this.Window.Title = "Task Edit: Swap Task";
 				this.Window.Center();
@@ -1633,13 +1633,13 @@ namespace Mac_MarcEdit
 			
 			if (brun == true){
 				this.Window.IsVisible = false;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.copy_field)));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.copy_field);
 				CmdCopyProcess_Activated(this, new EventArgs());
 				Close();
 			}else{
                 this.IsTask = true;
-				this.tbEditTools.SelectAt((nint)(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.copy_field)));
-				RemoveTabs(Convert.ToInt32(frmMarcEditorBatchEditsController.tabpages.copy_field));
+				this.tbEditTools.SelectAt((nint)(int)frmMarcEditorBatchEditsController.tabpages.copy_field);
+				RemoveTabs((int)frmMarcEditorBatchEditsController.tabpages.copy_field);
 				
 				this.Window.Title = "Task Edit: Copy Field Task";
 				this.Window.Center();
