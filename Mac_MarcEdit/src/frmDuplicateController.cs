@@ -131,13 +131,13 @@ namespace Mac_MarcEdit {
 			int rec_count = 0;
 			string outFile = String.Empty;
 			meedit60.meedit60 oEdit = new meedit60.meedit60 ();
-			meedit60.meedit60.DedupOptions joiner = (meedit60.meedit60.DedupOptions)0;
+			meedit60.meedit60.DedupOptions joiner = meedit60.meedit60.DedupOptions.SaveDuplicates;
 
 			//Joiner?
 			if (ckSaveDedups.State == NSCellStateValue.On) {
-				joiner = (meedit60.meedit60.DedupOptions)0;
+				joiner = meedit60.meedit60.DedupOptions.SaveDuplicates;
 			} else {
-				joiner = (meedit60.meedit60.DedupOptions)1;
+				joiner = meedit60.meedit60.DedupOptions.NoDuplicatesFile;
 			}
 
 			bool fuzzy_match = false;
