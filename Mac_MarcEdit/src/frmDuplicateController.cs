@@ -27,24 +27,15 @@ namespace Mac_MarcEdit {
 		{
 			base.AwakeFromNib ();
 
-			NSControl xcmdNext = cmdNext;
-			xcmdNext.Activated += new EventHandler(CmdNext_Activated);
-			NSControl xcmdCancel = cmdCancel;
-			xcmdCancel.Activated += new EventHandler(CmdCancel_Activated);
-			NSControl xcmdClose = cmdClose;
-			xcmdClose.Activated += new EventHandler(CmdClose_Activated);
-			NSControl xcmdProcess = cmdProcess;
-			xcmdProcess.Activated += new EventHandler(CmdProcess_Activated);
-			NSControl xcmdOpenFiles = cmdOpenFiles;
-			xcmdOpenFiles.Activated += new EventHandler(CmdOpenFiles_Activated);
-			NSControl xcmdSaveFile = cmdSaveFile;
-			xcmdSaveFile.Activated += new EventHandler(CmdSaveFile_Activated);
-			NSControl xcmbControlField = cmbControlField;
-			xcmbControlField.Activated += new EventHandler(CmbControlField_Activated);
-			NSControl xcmbDedupField = cmbDedupField;
-			xcmbDedupField.Activated += new EventHandler(CmbDedupField_Activated);
-			NSControl xckSaveDedups = ckSaveDedups;
-			xckSaveDedups.Activated += new EventHandler(CkSaveDedups_Activated);
+			cmdNext.Activated += new EventHandler(CmdNext_Activated);
+			cmdCancel.Activated += new EventHandler(CmdCancel_Activated);
+			cmdClose.Activated += new EventHandler(CmdClose_Activated);
+			cmdProcess.Activated += new EventHandler(CmdProcess_Activated);
+			cmdOpenFiles.Activated += new EventHandler(CmdOpenFiles_Activated);
+			cmdSaveFile.Activated += new EventHandler(CmdSaveFile_Activated);
+			cmbControlField.Activated += new EventHandler(CmbControlField_Activated);
+			cmbDedupField.Activated += new EventHandler(CmbDedupField_Activated);
+			ckSaveDedups.Activated += new EventHandler(CkSaveDedups_Activated);
 
 			// The items the nib held.
 			foreach (string sItem in new string[] { "Custom", "001", "020$a", "022$a", "245$a" })
@@ -65,16 +56,12 @@ namespace Mac_MarcEdit {
 		void CkSaveDedups_Activated (object sender, EventArgs e)
 		{
 			if (ckSaveDedups.State == NSCellStateValue.On) {
-				NSControl xtxtSaveDedups = txtSaveDedups;
-				xtxtSaveDedups.Enabled = true;
-				NSControl xcmdSaveDedup = cmdSaveDedup;
-				xcmdSaveDedup.Enabled = true;
+				txtSaveDedups.Enabled = true;
+				cmdSaveDedup.Enabled = true;
 			} else {
-				NSControl xtxtSaveDedups = txtSaveDedups;
-				xtxtSaveDedups.Enabled = false;
-				xtxtSaveDedups.StringValue = "";
-				NSControl xcmdSaveDedup = cmdSaveDedup;
-				xcmdSaveDedup.Enabled = false;
+				txtSaveDedups.Enabled = false;
+				txtSaveDedups.StringValue = "";
+				cmdSaveDedup.Enabled = false;
 			}
 
 		}
