@@ -1096,7 +1096,7 @@ namespace Mac_MarcEdit
             int lnHits = 0;
             // The range start is 0, meaning every record is processed.
             lnArrayVal[0] = 0;  //Start = ""
-            lnArrayVal[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.Binary);
+            lnArrayVal[1] = (int)meedit60.meedit60.TextCompare.Binary;
                 
             lcReturn = oMarcEditor.Edit_Subfield(ref lcFile, ref lmArrayVal, ref lnArrayVal, ref lnHits);
             // The undo point is recorded only when something changed. With zero hits, the temp
