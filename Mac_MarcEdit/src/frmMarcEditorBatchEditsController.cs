@@ -15,7 +15,7 @@ namespace Mac_MarcEdit
 	{
 		private frmMarcEditorController pCaller;
 		private bool pSuppressMessages = false;
-        private nint ptab = (nint)0;
+        private nint ptab = 0;
         private int pTaskIndex = -1;
         public bool SuppressMessages
         {
