@@ -773,17 +773,17 @@ namespace Mac_MarcEdit
                 this.txt_change = true;
 
                 //0.0.4.9
-                int myInt = 0;
+                int lnCharset = 0;
                 // The "always save UTF-8" setting wins over "always save MARC-8". A non-zero
                 // cOptions passed by the caller overrides both.
                 cxmlini.GetSettings(loHelpers.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref lcOuput);
                 if (lcOuput == "1")
-                    myInt = 3;
+                    lnCharset = 3;
                 else
                 {
                     cxmlini.GetSettings(loHelpers.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref lcOuput);
                     if (lcOuput == "1")
-                        myInt = 2;
+                        lnCharset = 2;
                 }
 
 
@@ -791,7 +791,7 @@ namespace Mac_MarcEdit
 
                 //0.0.4.9
                 if (cOptions != 0)
-                    myInt = cOptions;
+                    lnCharset = cOptions;
 
                 if (lcOuput.Length == 0)
                     return;
@@ -806,9 +806,9 @@ namespace Mac_MarcEdit
                 TimeSpan elapsed;
                             
                 ldStart = DateTime.Now;
-                // The engine's mode numbers are swapped relative to myInt: myInt 2 (MARC-8) passes
-                // 3, and myInt 3 (UTF-8) passes 2.
-                switch (myInt)
+                // The engine's mode numbers are swapped relative to lnCharset: lnCharset 2 (MARC-8) passes
+                // 3, and lnCharset 3 (UTF-8) passes 2.
+                switch (lnCharset)
                 {
                     case 0:
                     case 1:
@@ -865,15 +865,15 @@ namespace Mac_MarcEdit
                 SaveFile(lcSource, false, false, false);
 
                 //0.0.4.9
-                int myInt = 0;
+                int lnCharset = 0;
                 cxmlini.GetSettings(loHelpers.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref lcOuput);
                 if (lcOuput == "1")
-                    myInt = 3;
+                    lnCharset = 3;
                 else
                 {
                     cxmlini.GetSettings(loHelpers.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref lcOuput);
                     if (lcOuput == "1")
-                        myInt = 2;
+                        lnCharset = 2;
                 }
 
 
@@ -883,7 +883,7 @@ namespace Mac_MarcEdit
 
                 //0.0.4.9
                 if (cOptions != 0)
-                    myInt = cOptions;
+                    lnCharset = cOptions;
 
                 mengine60.mengine60 oMarcEngine = loHelpers.CreateMARCEngine();
                 int lnRecords = 0, lnErrorFlag = 0;
@@ -892,7 +892,7 @@ namespace Mac_MarcEdit
                 DateTime ldEnd;
                 TimeSpan elapsed;
                 ldStart = DateTime.Now;
-                switch (myInt)
+                switch (lnCharset)
                 {
                     case 0:
                     case 1:
@@ -1249,11 +1249,11 @@ namespace Mac_MarcEdit
                     // are preferred.
                     if (lcText.IndexOf("=LDR", lnStart) > -1 || (lcText.IndexOf("=000", lnStart) > -1))
                     {
-                        int lcStart = lcText.IndexOf("=LDR", lnStart);
-                        if (lcStart == -1)
-                            lcStart = lcText.IndexOf("=000", lnStart);
+                        int lnMarker = lcText.IndexOf("=LDR", lnStart);
+                        if (lnMarker == -1)
+                            lnMarker = lcText.IndexOf("=000", lnStart);
 
-                        lnStart = lcStart + 1;
+                        lnStart = lnMarker + 1;
                         // The scroll range starts one character past the marker's "=".
                         if ((lnRecord == lnIndex))
                         {
