@@ -280,7 +280,7 @@ namespace Mac_MarcEdit
                 oai2.OAI oOAIQuery = new oai2.OAI(this.cmdServer.StringValue);
                 oai2.ListRecord oList = null;
                 oai2.Record oRecord = new oai2.Record();
-                oOAIQuery.Timeout = Convert.ToInt32("100000");
+                oOAIQuery.Timeout = 100000;
 
                 //Determine search behavior
                 if (this.txtGetRecordNumber.StringValue.Length > 0)
