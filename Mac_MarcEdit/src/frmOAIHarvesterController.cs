@@ -420,7 +420,7 @@ namespace Mac_MarcEdit
                     // token, or when a page sets no bNextToken.
                     while (oList.token.resumptionToken != null)
                     {
-                        if (oList.token.resumptionToken.ToString().Trim().Length == 0)
+                        if (oList.token.resumptionToken.Trim().Length == 0)
                         {
                             break;
                         }
@@ -513,7 +513,7 @@ namespace Mac_MarcEdit
                                                 //Continue only while another resumption token is present
                                                 if (oList != null &&
                                                     oList.token.resumptionToken != null &&
-                                                    oList.token.resumptionToken.ToString().Trim().Length != 0)
+                                                    oList.token.resumptionToken.Trim().Length != 0)
                                                 {
                                                     bNextToken = true;
                                                 }
