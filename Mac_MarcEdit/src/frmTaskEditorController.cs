@@ -502,8 +502,8 @@ namespace Mac_MarcEdit
 				};
                 AddDel.LoadWindow(); 
 
-                string sField = "", sData = "", sSubfields = "", sSubfieldData = "", sAction = "";
-                int iIndicator = -1;
+                string sField = "", sData = "", sDup = "", sRemove = "", sBatch = "";
+                int iOption = -1;
 
                 //Populate if this is an edit...
                 if (args != "")
@@ -512,21 +512,21 @@ namespace Mac_MarcEdit
 
                     sField = perms[1];
 					sData = perms[2];
-					iIndicator = Convert.ToInt32(perms[3]);
-					// Subfields, subfield data and action are optional trailing fields, read only
-					// when present.
+					iOption = Convert.ToInt32(perms[3]);
+					// The duplicate, remove and batch values are optional trailing fields, read
+					// only when present.
 					if (perms.Length >= 5)
-						sSubfields = perms[4];
+						sDup = perms[4];
 					if (perms.Length >= 6)
-						sSubfieldData = perms[5];
+						sRemove = perms[5];
 					if (perms.Length >= 7)
-						sAction = perms[6];
+						sBatch = perms[6];
 
-                    AddDel.PopulateAddDelete(sField, sData, iIndicator, stype, sSubfields, sSubfieldData, sAction, false);
+                    AddDel.PopulateAddDelete(sField, sData, iOption, stype, sDup, sRemove, sBatch, false);
                 }
                 else
                 {
-                    AddDel.PopulateAddDelete(sField, sData, iIndicator, stype, sSubfields, sSubfieldData, sAction, false);
+                    AddDel.PopulateAddDelete(sField, sData, iOption, stype, sDup, sRemove, sBatch, false);
                 }
 				return;
             }
@@ -545,7 +545,7 @@ namespace Mac_MarcEdit
                 };
                 EDF.LoadWindow();
 
-                string sField = "", sFind = "", sReplace = "", sOptions = "";
+                string sField = "", sFind = "", sReplace = "", sPosition = "";
                 int iFlags = 1;
 
                 //Populate if this is an edit...
@@ -560,11 +560,11 @@ namespace Mac_MarcEdit
                     if (perms.Length > 5)
                     {
                         sReplace = perms[4];
-                        sOptions = perms[5];
+                        sPosition = perms[5];
                     }
                 }
 
-                EDF.PopulateEditField(sField, sFind, sReplace, sOptions, iFlags, false);
+                EDF.PopulateEditField(sField, sFind, sReplace, sPosition, iFlags, false);
                 return;
 
             }
@@ -636,21 +636,21 @@ namespace Mac_MarcEdit
 				};
                 EDF.LoadWindow();
 
-                string sField = "", sInd = "", sFind = "", sReplace = "";
+                string sField = "", sFind = "", sInd = "", sReplace = "";
 
                 //Populate if this is an edit...
                 if (args != "")
                 {
                     string[] perms = args.Split("\t".ToCharArray());
                     sField = perms[1];
-					// The indicator position is the fourth field and the find text the third, the
-					// reverse of their order in the populate call.
-					sInd = perms[3];
-					sFind = perms[2];
+					// The indicator is the third field and the find text the fourth, the order the
+					// populate call takes them in.
+					sFind = perms[3];
+					sInd = perms[2];
 					sReplace = perms[4];
                 }
                 
-                EDF.PopulateIndicator(sField, sFind, sInd, sReplace, false);
+                EDF.PopulateIndicator(sField, sInd, sFind, sReplace, false);
                 return;
             }
             #endregion
@@ -668,66 +668,66 @@ namespace Mac_MarcEdit
 
                 EDF.SuppressMessages = true;
 
-                string sSrcField = "";
-                string sSrcData = "";
-                string sSrcInd = "";
-                string sSrcSfs = "";
-                string sDestField = "";
-                string sDestData = "";
-                string sDestInd = "";
-                int sDestSfs = 0;
-                int perm6 = 0;
-                int perm7 = 1;
-                int perm8 = 0;
-                int perm9 = 0;
-                string sSrcCompData = "";
-                bool perm11 = false;
+                string sOrigField = "";
+                string sOrigInd = "";
+                string sOrigSubfields = "";
+                string sOrigFind = "";
+                string sModField = "";
+                string sModInd = "";
+                string sModSubfields = "";
+                int iCopySource = 0;
+                int iAddToExisting = 0;
+                int iSortModField = 1;
+                int iOnePerSwap = 0;
+                int iRegEx = 0;
+                string sModFind = "";
+                bool bMatchAll = false;
 
 
                 //Populate if this is an edit...
                 if (args != "")
                 {
                     string[] perms = args.Split("\t".ToCharArray());
-                    sSrcField = perms[1];
-                    sSrcData = perms[2];
-                    sSrcInd = perms[3];
-                    sSrcSfs = perms[4];
-                    sDestField = perms[5];
-                    sDestData = perms[6];
-                    sDestInd = perms[7];
-                    sDestSfs = Convert.ToInt32(perms[8]);
-                    perm6 = Convert.ToInt32(perms[9]);
+                    sOrigField = perms[1];
+                    sOrigInd = perms[2];
+                    sOrigSubfields = perms[3];
+                    sOrigFind = perms[4];
+                    sModField = perms[5];
+                    sModInd = perms[6];
+                    sModSubfields = perms[7];
+                    iCopySource = Convert.ToInt32(perms[8]);
+                    iAddToExisting = Convert.ToInt32(perms[9]);
 
                     // Fields after the tenth are optional and default to 1, 0, 0 and false when
                     // absent.
-                    perm7 = 1;
-                    perm8 = 0;
-                    perm9 = 0;
+                    iSortModField = 1;
+                    iOnePerSwap = 0;
+                    iRegEx = 0;
                     if (perms.Length >= 11)
                     {
-                        perm7 = Convert.ToInt32(perms[10]);
+                        iSortModField = Convert.ToInt32(perms[10]);
                     }
                     if (perms.Length >= 12)
                     {
-                        sSrcCompData = perms[11];
+                        sModFind = perms[11];
                     }
                     if (perms.Length >= 13)
                     {
-                        perm8 = Convert.ToInt32(perms[12]);
+                        iOnePerSwap = Convert.ToInt32(perms[12]);
                     }
                     if (perms.Length >= 14)
                     {
-                        perm9 = Convert.ToInt32(perms[13]);
+                        iRegEx = Convert.ToInt32(perms[13]);
                     }
                     if (perms.Length >= 15)
                     {
                         // The last field is stored as 0 (match all) or 1.
-                        perm11 = Convert.ToInt32(perms[14]) == 0;
+                        bMatchAll = Convert.ToInt32(perms[14]) == 0;
                     }
                     
                 }
-                EDF.PopulateSwapField(sSrcField, sSrcData, sSrcInd, sSrcSfs, sDestField, sDestData, sDestInd, sSrcCompData, sDestSfs, 
-                                      perm6, perm7, perm8, perm9, false, perm11);
+                EDF.PopulateSwapField(sOrigField, sOrigInd, sOrigSubfields, sOrigFind, sModField, sModInd, sModSubfields, sModFind, iCopySource, 
+                                      iAddToExisting, iSortModField, iOnePerSwap, iRegEx, false, bMatchAll);
                 return;
             }
             #endregion
@@ -743,32 +743,32 @@ namespace Mac_MarcEdit
 				EDF.SuppressMessages = true;
 
                 string sSrcField = "";
-                string sSrcData = "";
-                string sSrcInd = "";
-                string perm5 = "";
-                string perm6 = "";
-                string perm7 = "false";
+                string sDestField = "";
+                string sDeleteSource = "";
+                string sFind = "";
+                string sRegexText = "";
+                string sUseRegex = "false";
 
                 //Populate if this is an edit...
                 if (args != "")
                 {
                     string[] perms = args.Split("\t".ToCharArray());
                     sSrcField = perms[1];
-                    sSrcData = perms[2];
-                    sSrcInd = perms[3];
-                    perm5 = "";
-                    perm6 = "";
-                    perm7 = "false";
+                    sDestField = perms[2];
+                    sDeleteSource = perms[3];
+                    sFind = "";
+                    sRegexText = "";
+                    sUseRegex = "false";
                     // Trailing fields default to "", "" and "false" when the row is shorter.
                     if (perms.Length >= 5 && perms[4] != null)
-                        perm5 = perms[4];
+                        sFind = perms[4];
                     if (perms.Length >= 6 && perms[5] != null)
-                        perm6 = perms[5];
+                        sRegexText = perms[5];
                     if (perms.Length >= 7 && perms[6] != null)
-                        perm7 = perms[6];
+                        sUseRegex = perms[6];
                 }
 
-                EDF.PopulateCopy(sSrcField, sSrcData, sSrcInd, perm5, perm6, perm7, false);
+                EDF.PopulateCopy(sSrcField, sDestField, sDeleteSource, sFind, sRegexText, sUseRegex, false);
                 return;
 
             }
