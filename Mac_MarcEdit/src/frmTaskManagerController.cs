@@ -245,20 +245,20 @@ namespace Mac_MarcEdit
 				foreach (string file in files)
 				{
 					string filename = System.IO.Path.GetFileName(file);
-					string extension = "";
+					string original_name = "";
 					if (filename.IndexOf(".-") > -1)
 					{
 						filename = filename.Substring(0, filename.IndexOf(".-"));
-						extension = System.IO.Path.GetFileName(file).Substring((filename.Length + 2));
+						original_name = System.IO.Path.GetFileName(file).Substring((filename.Length + 2));
 					}
 
 					string tmp_filename = h.TaskDataPath(false) + "tasksfile-" + System.Guid.NewGuid().ToString("N") + ".txt";
 
 					// Two imported files with the same original file name cannot both be remapped,
 					// so only the first is recorded and the user is warned.
-					if (!htable.ContainsKey(extension))
+					if (!htable.ContainsKey(original_name))
 					{
-						htable.Add(extension, tmp_filename);
+						htable.Add(original_name, tmp_filename);
 					}
 					else
 					{
@@ -566,10 +566,10 @@ namespace Mac_MarcEdit
 		private void RdRelinkTasks_Activated(object sender, EventArgs e)
 		{
 			helpers h = new helpers();
-			string Name = h.OpenDialogMultipleFiles(this, "Link Files", h.TaskDataPath(false), new string[] { "txt" }, true);
+			string selected_files = h.OpenDialogMultipleFiles(this, "Link Files", h.TaskDataPath(false), new string[] { "txt" }, true);
 			// The dialog returns the chosen files joined by '|'. Each file is appended to the
 			// index with its file name used as both the task name and the path.
-			if (Name.Length > 0)
+			if (selected_files.Length > 0)
 			{
 				string taskcontents = System.IO.File.ReadAllText(h.TaskDataPath(false) + "_tasks.txt", Encoding.UTF8);
 				if (!taskcontents.EndsWith(Environment.NewLine))
@@ -577,7 +577,7 @@ namespace Mac_MarcEdit
 					taskcontents += Environment.NewLine;
 				}
 
-				foreach (string line in Name.Split("|".ToCharArray()))
+				foreach (string line in selected_files.Split("|".ToCharArray()))
 				{
 					taskcontents += System.IO.Path.GetFileName(line) + "\t" + System.IO.Path.GetFileName(line) + "\t" + Environment.NewLine;
 				}
@@ -644,11 +644,11 @@ namespace Mac_MarcEdit
 		/// prefix. It is empty if there is no such prefix, or if the file cannot be read or is
 		/// empty, since a null line throws and is caught.
 		/// </summary>
-		private string GetDescription(string p)
+		private string GetDescription(string task_file)
 		{
 			try
 			{
-				StreamReader sr = new StreamReader(p);
+				StreamReader sr = new StreamReader(task_file);
 				string line = sr.ReadLine();
 				sr.Close();
 				if (line.StartsWith("#DESCRIPTION#"))
