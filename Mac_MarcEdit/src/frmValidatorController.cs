@@ -510,24 +510,24 @@ namespace Mac_MarcEdit
         {
 
             sResults = String.Empty;
-            string cLeader = "";
+            string cDirectory = "";
             // Splits on character 30, the field terminator, so recData[0] is the directory and
             // later items are the fields in order.
             string[] recData = s.Substring(24).Split((char)30);
             if (recData.Length > 1)
             {
-                cLeader = recData[0];
+                cDirectory = recData[0];
                 int count = 1;
-                while (cLeader.Length > 0)
+                while (cDirectory.Length > 0)
                 {
-                    string fData = cLeader.Substring(0, 3);
-                    cLeader = cLeader.Remove(0, 3);
+                    string fTag = cDirectory.Substring(0, 3);
+                    cDirectory = cDirectory.Remove(0, 3);
 
-                    string fLen = cLeader.Substring(0, 4);
-                    cLeader = cLeader.Remove(0, 4);
+                    string fLen = cDirectory.Substring(0, 4);
+                    cDirectory = cDirectory.Remove(0, 4);
 
-                    string fStart = cLeader.Substring(0, 5);
-                    cLeader = cLeader.Remove(0, 5);
+                    string fStart = cDirectory.Substring(0, 5);
+                    cDirectory = cDirectory.Remove(0, 5);
                     try
                     {
                         // A malformed length or more entries than fields throws and is treated as
