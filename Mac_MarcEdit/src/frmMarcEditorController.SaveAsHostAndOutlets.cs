@@ -90,13 +90,13 @@ namespace Mac_MarcEdit
 					if (prior_file == sSaveFile)
 					{
 						sSaveFile = objResourceManager.GenerateTempFile();
-						Consolidate_TempFiles(prior_file, sSaveFile, (int)Convert.ToInt32(temp_record_preference));
+						Consolidate_TempFiles(prior_file, sSaveFile, Convert.ToInt32(temp_record_preference));
                         System.IO.File.Copy(sSaveFile, file_to_move, true);
 						sSaveFile = file_to_move;
 					}
 					else
 					{
-						Consolidate_TempFiles(prior_file, sSaveFile, (int)Convert.ToInt32(temp_record_preference));
+						Consolidate_TempFiles(prior_file, sSaveFile, Convert.ToInt32(temp_record_preference));
 					}
 
 					// The modified-pages file is only removed after the merge has read it.
@@ -240,7 +240,7 @@ namespace Mac_MarcEdit
 						CheckChanges();
 					}
 
-					Consolidate_TempFiles(file_to_save, sfilename, (int)Convert.ToInt32(temp_record_preference));
+					Consolidate_TempFiles(file_to_save, sfilename, Convert.ToInt32(temp_record_preference));
 					// The page counts are kept in the pback_ fields before MaxPage and
 					// TotalRecords are zeroed.
 					pback_maxpage = MaxPage;
@@ -383,7 +383,7 @@ namespace Mac_MarcEdit
 						CheckChanges();
 					}
 
-					Consolidate_TempFiles(file_to_save, sfilename, (int)Convert.ToInt32(temp_record_preference));
+					Consolidate_TempFiles(file_to_save, sfilename, Convert.ToInt32(temp_record_preference));
 					// With bSetPages true the counters stay as they are, so the current paging
 					// survives this save.
 					if (bSetPages == false)
