@@ -491,7 +491,7 @@ namespace Mac_MarcEdit
 				oOptions ["RULESFILE"] = ohelpers.ConfigPath() + "linked_data_profile.xml";
 			}
 
-			testFile = oEditor.BuildLinks (source, testFile, (Hashtable)oOptions);
+			testFile = oEditor.BuildLinks (source, testFile, oOptions);
 			// An empty path from BuildLinks means nothing was written.
 			if (testFile == "") {
 				if (!SuppressMessages) {

@@ -164,7 +164,7 @@ namespace Mac_MarcEdit
 					// Blank lines are skipped so they never become entries or shift row indexes.
 					if (sline.Trim().Length > 0){
 						sarr = new String[7];
-						((String[])sline.Split('\t')).CopyTo(sarr, 0);
+						sline.Split('\t').CopyTo(sarr, 0);
 						objFunct.sname = sarr[0];
 						// Expands the {XSLT} placeholder to the stylesheet folder without a
 						// trailing separator. For example "{XSLT}/a.xsl" becomes
