@@ -341,7 +341,7 @@ namespace Mac_MarcEdit {
             {
                 string rs = "";
                 string[] tMarker;
-                string myUtf = "";
+                string fName = "";
                 string tLine = "";
                 string tSlash = System.IO.Path.DirectorySeparatorChar.ToString();
                 System.IO.StreamReader sr = new System.IO.StreamReader(oHelper.ConfigPath() + "function_list.dat");
@@ -365,9 +365,9 @@ namespace Mac_MarcEdit {
                             }
                         }
 
-                        myUtf = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
-                        if (System.IO.File.Exists(oHelper.XSLTPath() + myUtf)) {
-                            tMarker[1] = oHelper.XSLTPath() + myUtf;
+                        fName = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
+                        if (System.IO.File.Exists(oHelper.XSLTPath() + fName)) {
+                            tMarker[1] = oHelper.XSLTPath() + fName;
                         }
                         
                     
@@ -402,7 +402,7 @@ namespace Mac_MarcEdit {
             {
                 string rs = "";
                 string[] tMarker;
-                string myUtf = "";
+                string fName = "";
                 string tLine = "";
                 string tSlash = System.IO.Path.DirectorySeparatorChar.ToString();
                 System.IO.StreamReader sr = new System.IO.StreamReader(oHelper.ConfigPath() + "harvester.txt");
@@ -424,10 +424,10 @@ namespace Mac_MarcEdit {
                             }
                         }
 
-                        myUtf = tMarker[2].Substring(tMarker[2].LastIndexOf(tSlash) + 1);
-                        if (System.IO.File.Exists(oHelper.XSLTPath() + myUtf))
+                        fName = tMarker[2].Substring(tMarker[2].LastIndexOf(tSlash) + 1);
+                        if (System.IO.File.Exists(oHelper.XSLTPath() + fName))
                         {
-                            tMarker[2] = oHelper.XSLTPath() + myUtf;
+                            tMarker[2] = oHelper.XSLTPath() + fName;
                         }
 
 
@@ -462,7 +462,7 @@ namespace Mac_MarcEdit {
             {
                 string rs = "";
                 string[] tMarker;
-                string myUtf = "";
+                string fName = "";
                 string tLine = "";
                 string nData = "";
                 string tSlash = System.IO.Path.DirectorySeparatorChar.ToString();
@@ -486,8 +486,8 @@ namespace Mac_MarcEdit {
                         }
 
                         
-                        myUtf = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
-                        tMarker[1] = oHelper.TaskDataPath(false) + myUtf;
+                        fName = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
+                        tMarker[1] = oHelper.TaskDataPath(false) + fName;
                         nData = String.Join("\t", tMarker);
                         tLine += (nData) + System.Environment.NewLine;
                     }
@@ -526,8 +526,8 @@ namespace Mac_MarcEdit {
                         }
 
 
-                        myUtf = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
-                        tMarker[1] = oHelper.TaskDataPath(false) + myUtf;
+                        fName = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
+                        tMarker[1] = oHelper.TaskDataPath(false) + fName;
                         nData = String.Join("\t", tMarker);
                         tLine += (nData) + System.Environment.NewLine;
                     }
