@@ -464,7 +464,6 @@ namespace Mac_MarcEdit {
                 string[] tMarker;
                 string fName = "";
                 string tLine = "";
-                string nData = "";
                 string tSlash = System.IO.Path.DirectorySeparatorChar.ToString();
                 System.IO.StreamReader sr = new System.IO.StreamReader(oHelper.TaskDataPath(false) + "_macros.txt");
                 while (sr.Peek() > -1)
@@ -488,8 +487,7 @@ namespace Mac_MarcEdit {
                         
                         fName = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
                         tMarker[1] = oHelper.TaskDataPath(false) + fName;
-                        nData = String.Join("\t", tMarker);
-                        tLine += (nData) + System.Environment.NewLine;
+                        tLine += String.Join("\t", tMarker) + System.Environment.NewLine;
                     }
                 }
                 sr.Close();
@@ -528,8 +526,7 @@ namespace Mac_MarcEdit {
 
                         fName = tMarker[1].Substring(tMarker[1].LastIndexOf(tSlash) + 1);
                         tMarker[1] = oHelper.TaskDataPath(false) + fName;
-                        nData = String.Join("\t", tMarker);
-                        tLine += (nData) + System.Environment.NewLine;
+                        tLine += String.Join("\t", tMarker) + System.Environment.NewLine;
                     }
                 }
                 sr.Close();
