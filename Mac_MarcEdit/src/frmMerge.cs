@@ -39,16 +39,11 @@ namespace Mac_MarcEdit {
 			base.AwakeFromNib ();
 			SetInitialValues ();
 
-			NSControl xcmdProcess = cmdProcess;
-			xcmdProcess.Activated += new EventHandler(CmdProcess_Activated);
-			NSControl xcmdSource = cmdSource;
-			xcmdSource.Activated += new EventHandler(CmdSource_Activated);
-			NSControl xcmdMerge = cmdMerge;
-			xcmdMerge.Activated += new EventHandler (CmdMerge_Activated);
-			NSControl xcmdSave = cmdSave;
-			xcmdSave.Activated += new EventHandler (CmdSave_Activated);
-			NSControl xcmdClose = cmdClose;
-			xcmdClose.Activated += new EventHandler (CmdClose_Activated);
+			cmdProcess.Activated += new EventHandler(CmdProcess_Activated);
+			cmdSource.Activated += new EventHandler(CmdSource_Activated);
+			cmdMerge.Activated += new EventHandler (CmdMerge_Activated);
+			cmdSave.Activated += new EventHandler (CmdSave_Activated);
+			cmdClose.Activated += new EventHandler (CmdClose_Activated);
 
 			// The items the nib held.
 			foreach (string sItem in new string[] { "marc21", "001", "020$a", "022$a", "035$a" })
