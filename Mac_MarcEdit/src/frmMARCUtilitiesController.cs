@@ -1165,9 +1165,7 @@ namespace Mac_MarcEdit
 		void cmdJoinSave_Activated (object sender, EventArgs e)
 		{
 			helpers h = new helpers();
-			string filesave = string.Empty;
-			filesave = h.SaveDialog(this.Window, "Save File", "", new string[]{"mrc"});
-			this.txtJoinSave.StringValue = filesave;
+			this.txtJoinSave.StringValue = h.SaveDialog(this.Window, "Save File", "", new string[]{"mrc"});
 		}
 
 		void cmdJoinOpen_Activated(object sender,EventArgs e)

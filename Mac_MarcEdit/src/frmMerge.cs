@@ -65,8 +65,7 @@ namespace Mac_MarcEdit {
 		{
 			helpers oHelper = new helpers ();
 
-			string outFile = oHelper.SaveDialog (this.Window, "Save File", "", new string[] {"mrk"});
-			txtSave.StringValue = outFile;
+			txtSave.StringValue = oHelper.SaveDialog (this.Window, "Save File", "", new string[] {"mrk"});
 		}
 
 		void CmdMerge_Activated (object sender, EventArgs e)

@@ -70,8 +70,7 @@ namespace Mac_MarcEdit
 		private void CmdOpenBatchFile_Activated(object sender, EventArgs e)
 		{
 			helpers gen_Helper = new helpers();
-			string temp = gen_Helper.OpenDialog(this.Window, "Open Batch Search File", "", new string[] { "txt" }, true);
-			txtSearch.StringValue = "FILE#:" + temp;
+			txtSearch.StringValue = "FILE#:" + gen_Helper.OpenDialog(this.Window, "Open Batch Search File", "", new string[] { "txt" }, true);
 		}
 
 		private void CmbSpecials_Activated(object sender, EventArgs e)
@@ -1092,8 +1091,7 @@ namespace Mac_MarcEdit
 		private void CmdOpen_Activated(object sender, EventArgs e)
 		{
 			helpers gen_Helper = new helpers();
-			string temp = gen_Helper.OpenDialog(this.Window, "Open File", "", new string[] { "mrc", "mrk", "txt" }, true);
-			txtSource.StringValue = temp;
+			txtSource.StringValue = gen_Helper.OpenDialog(this.Window, "Open File", "", new string[] { "mrc", "mrk", "txt" }, true);
 		}
 
 		private void CmdClose_Activated(object sender, EventArgs e)

@@ -81,8 +81,7 @@ namespace Mac_MarcEdit
             string path = "";
             // The default is the shared documents folder when no save path is stored.
             cxmlini.GetSettings(h.XMLPath(), "settings", "save", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), ref path);
-            string FilePath = h.SaveDialog(Window, "Save File", path, new string[]{ "mrc", "*.*" });
-            this.txtDest.StringValue = FilePath;
+            this.txtDest.StringValue = h.SaveDialog(Window, "Save File", path, new string[]{ "mrc", "*.*" });
         }
 
         private void CmdOpen_Activated(object sender, EventArgs e)
@@ -90,8 +89,7 @@ namespace Mac_MarcEdit
             helpers h = new helpers();
             string path = "";
             cxmlini.GetSettings(h.XMLPath(), "settings", "open", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), ref path);
-            string FilePath = h.OpenDialog(this, "Open File", path, new string[] { "mrc", "*.*" }, true);
-            this.txtSource.StringValue = FilePath;
+            this.txtSource.StringValue = h.OpenDialog(this, "Open File", path, new string[] { "mrc", "*.*" }, true);
         }
 
         private void CmdProcess_Activated(object sender, EventArgs e)
