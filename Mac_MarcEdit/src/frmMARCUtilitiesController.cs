@@ -1421,8 +1421,7 @@ namespace Mac_MarcEdit
 						else
 						{
 
-							char stemp11 = Path.DirectorySeparatorChar;
-							string stemp1 = stemp11.ToString();
+							string stemp1 = Path.DirectorySeparatorChar.ToString();
 
 							try
 							{
@@ -1620,8 +1619,7 @@ namespace Mac_MarcEdit
 					return;
 				}
 
-				char temp = Path.DirectorySeparatorChar;
-				string temp1 = temp.ToString();
+				string temp1 = Path.DirectorySeparatorChar.ToString();
 
 				try
 				{
