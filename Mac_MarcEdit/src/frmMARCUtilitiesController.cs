@@ -1332,8 +1332,8 @@ namespace Mac_MarcEdit
 			string sExtensions;
 			string sTestFile;
 			int retCode;
-			int sr;
-			string dir;
+			int lError;
+			string sXsltPath;
 
 			char stemp = Path.DirectorySeparatorChar;
 			// A separator is always appended here. The later EndsWith check prevents a double
@@ -1342,8 +1342,8 @@ namespace Mac_MarcEdit
 			sExtensions = this.txtBatchFileTypes.StringValue;
 			sTestFile = string.Empty;
 			retCode = 0;
-			sr = 0;
-			dir = "";
+			lError = 0;
+			sXsltPath = "";
 			bool remote = false;
 			this.rec_count = 0;
 
@@ -1368,13 +1368,13 @@ namespace Mac_MarcEdit
 			this.txtBatchTextEditorFrame.Hidden = false;
 			this.txtBatchResults.Value = "Processing files...Please Wait.";
 
-			bool lret = false;
+			bool bSubfolders = false;
 
 			if(this.ckLoadTasks.State == NSCellStateValue.Off)
 			{
 				if (this.ckBatchProcessIncludeSubfolders.State == NSCellStateValue.On)
 				{
-					lret = true;
+					bSubfolders = true;
 				}
 
 				try
@@ -1382,33 +1382,33 @@ namespace Mac_MarcEdit
 				switch (this.cmbBatchFunction.SelectedIndex)
 				{
 					case 0:
-						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcBreaker, out sr,lret);
+						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcBreaker, out lError,bSubfolders);
 						break;
 					case 1:
-						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcMaker, out sr,lret);
+						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcMaker, out lError,bSubfolders);
 						break;
 					case 2:
-						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcToMarcXML, out sr,lret);
+						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcToMarcXML, out lError,bSubfolders);
 						break;
 					case 3:
 						string sval = "";
-						cxmlini.GetSettings(objHelps2.XMLPath(),"xslt","marcxml","",ref dir);
+						cxmlini.GetSettings(objHelps2.XMLPath(),"xslt","marcxml","",ref sXsltPath);
 						cxmlini.GetSettings(objHelps2.XMLPath(),"settings","marcxml_sax","1",ref sval);
 
 						// When marcxml_sax is "1" the stylesheet path is cleared. The engine then
 						// receives an empty path for MARCXML to MARC.
 						if (sval == "1")
 						{
-							dir = "";
+							sXsltPath = "";
 						}
 
-						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, ref dir, mengine60.mengine60.BATCH_FUNCTIONS.MarcXMLToMarc, out sr,lret);
+						retCode = objMARC.BatchProcess(ref sSourceDir, ref sExtensions, ref sXsltPath, mengine60.mengine60.BATCH_FUNCTIONS.MarcXMLToMarc, out lError,bSubfolders);
 						break;
 					default:
 
-						string sInputFolder = "";
+						string sInputFile = "";
 
-						sr = 0;
+						lError = 0;
 
 						if (sSourceDir.Length == 0)
 						{
@@ -1478,19 +1478,19 @@ namespace Mac_MarcEdit
 							// file at a time below.
 							if (objMARCXML.start == helpers.xml_type.mnemonic && objMARCXML.end == helpers.xml_type.xmlmarc)
                             {
-								retCode = objMARC.BatchProcess(ref sSourceDir,ref  sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcToMarcXML, out sr,lret); 
+								retCode = objMARC.BatchProcess(ref sSourceDir,ref  sExtensions, mengine60.mengine60.BATCH_FUNCTIONS.MarcToMarcXML, out lError,bSubfolders); 
 							}
 							else if (objMARCXML.start == helpers.xml_type.xmlmarc && objMARCXML.end == helpers.xml_type.mnemonic)
                             {
-								cxmlini.GetSettings(objHelps2.XMLPath(),"xslt","marcxml","",ref dir);
-								retCode = objMARC.BatchProcess(ref sSourceDir,ref sExtensions,ref dir,mengine60.mengine60.BATCH_FUNCTIONS.MarcXMLToMarc, out sr,lret);
+								cxmlini.GetSettings(objHelps2.XMLPath(),"xslt","marcxml","",ref sXsltPath);
+								retCode = objMARC.BatchProcess(ref sSourceDir,ref sExtensions,ref sXsltPath,mengine60.mengine60.BATCH_FUNCTIONS.MarcXMLToMarc, out lError,bSubfolders);
 							}
 							else
                             {
 								retCode = 0;
 								string errorFiles = "";
 								string[] sDirs;
-								if (lret == false)
+								if (bSubfolders == false)
 								{
 									sDirs = new string[1];
 									sDirs[0] = sSourceDir;
@@ -1500,13 +1500,13 @@ namespace Mac_MarcEdit
 									sDirs = this.ProcessBatchDirectory(sSourceDir).TrimEnd("|".ToCharArray()).Split("|".ToCharArray());
 								}
 								
-								foreach (string s3 in sDirs)
+								foreach (string sDir in sDirs)
 								{
-									foreach (string file in Directory.GetFiles(s3))
+									foreach (string file in Directory.GetFiles(sDir))
 									{
 										objMARC_UpdateStatus(this, new EventArgs());
 
-										sInputFolder = "";
+										sInputFile = "";
 										if (objMARC.b_CancelEvent == true)
 										{
 											break;
@@ -1516,22 +1516,22 @@ namespace Mac_MarcEdit
 										// the match is a case-insensitive suffix test.
 										if (arrExtensions.Length == 1 && arrExtensions[0] == "")
 										{
-											sInputFolder = file;
+											sInputFile = file;
 										}
 
-										if (sInputFolder.Length == 0)
+										if (sInputFile.Length == 0)
 										{
 											foreach (string ext in arrExtensions)
 											{
 												if (file.ToLower().EndsWith(ext.ToLower()))
 												{
-													sInputFolder = file;
+													sInputFile = file;
 													break;
 												}
 											}
 										} 
 
-										if (sInputFolder != "")
+										if (sInputFile != "")
 										{
 											
 											if (objMARCXML.start == helpers.xml_type.mnemonic && objMARCXML.end == helpers.xml_type.other)
@@ -1541,8 +1541,8 @@ namespace Mac_MarcEdit
 												// being overwritten when two inputs share a base
 												// name.
 												sTestFile = objHelps2.NextAvailableFilename(sTestFile);
-												dir = objMARCXML.spath;
-												retCode = objMARC.ReadMARCtoXML(ref sInputFolder,ref sTestFile,ref dir,remote,out sr);
+												sXsltPath = objMARCXML.spath;
+												retCode = objMARC.ReadMARCtoXML(ref sInputFile,ref sTestFile,ref sXsltPath,remote,out lError);
 											}
 											else if (objMARCXML.start == helpers.xml_type.xmlmarc || objMARCXML.start == helpers.xml_type.other)
 											{
@@ -1551,14 +1551,14 @@ namespace Mac_MarcEdit
 													sTestFile = sSourceDir + "processed_files" + stemp1 + Path.GetFileNameWithoutExtension(file) + ".xml";
 													sTestFile = objHelps2.NextAvailableFilename(sTestFile);
 													string sxslt = objMARCXML.spath;
-													retCode = objMARC.ReadXMLtoXML(ref sInputFolder, ref  sTestFile, ref sxslt, remote, out sr,null,null);	
+													retCode = objMARC.ReadXMLtoXML(ref sInputFile, ref  sTestFile, ref sxslt, remote, out lError,null,null);	
 												}
 												else if (objMARCXML.start == helpers.xml_type.other && objMARCXML.end == helpers.xml_type.mnemonic)
 												{
-													dir = "";
+													sXsltPath = "";
 													string sxslt = objMARCXML.spath;
 													
-													cxmlini.GetSettings(objHelps2.XMLPath(),"xslt","marcxml","",ref dir);
+													cxmlini.GetSettings(objHelps2.XMLPath(),"xslt","marcxml","",ref sXsltPath);
 													sTestFile = sSourceDir + "processed_files" + stemp1 + Path.GetFileNameWithoutExtension(file) + ".mrc";
 													sTestFile = objHelps2.NextAvailableFilename(sTestFile);
 
@@ -1567,18 +1567,18 @@ namespace Mac_MarcEdit
 													// ReadXMLtoMARC.
 													if (objMARCXML.toMarc8.ToLower() == "yes")
 													{
-														retCode = objMARC.ReadXMLtoMARC(ref sInputFolder, ref sTestFile, ref sxslt, ref dir, remote, out sr, 5, null);
+														retCode = objMARC.ReadXMLtoMARC(ref sInputFile, ref sTestFile, ref sxslt, ref sXsltPath, remote, out lError, 5, null);
 													}
 													else
 													{
-														retCode = objMARC.ReadXMLtoMARC(ref sInputFolder, ref sTestFile, ref sxslt, ref dir, remote, out sr, 1, null);
+														retCode = objMARC.ReadXMLtoMARC(ref sInputFile, ref sTestFile, ref sxslt, ref sXsltPath, remote, out lError, 1, null);
 													}
 												}
 											}
 
 											if (retCode < 0)
 											{
-												errorFiles = errorFiles + sInputFolder + System.Environment.NewLine;
+												errorFiles = errorFiles + sInputFile + System.Environment.NewLine;
 											}
 										}
 									}
@@ -1606,7 +1606,7 @@ namespace Mac_MarcEdit
 			{
 				string[] fileEntries = null;
 				string s = "";
-				sr = 0;
+				lError = 0;
 
 				if (sSourceDir.Length == 0)
 				{
@@ -1642,7 +1642,7 @@ namespace Mac_MarcEdit
 				string[] arrExtensions = sExtensions.Split(";".ToCharArray());
 				// In task mode the payload is the task file path that ckLoadTasks_Activated
 				// stored.
-				string dir1 = (string)this.sortedList[this.cmbBatchFunction.SelectedValue.ToString()];
+				string sTaskFile = (string)this.sortedList[this.cmbBatchFunction.SelectedValue.ToString()];
 				glret = 0;
 				string errorFiles = "";
 
@@ -1685,7 +1685,7 @@ namespace Mac_MarcEdit
 								frmMarcEditorController editor = new frmMarcEditorController();
 								editor.LoadWindow();
 								editor.LoadFile(s,false,true,false);
-								editor.RunTask(dir1, true);
+								editor.RunTask(sTaskFile, true);
 								sTestFile = sSourceDir + "processed_files" + temp1 + Path.GetFileNameWithoutExtension(s) + ".mrk";
 								sTestFile = objHelps2.NextAvailableFilename(sTestFile);
 								editor.SaveFile(sTestFile, true, true, false);
@@ -1756,10 +1756,10 @@ namespace Mac_MarcEdit
 			stemp = Path.DirectorySeparatorChar;
 			string temp1 = stemp.ToString();
 
-			string dir1 = (string)this.sortedList[this.cmbBatchFunction.SelectedValue.ToString()];
+			string sTaskFile = (string)this.sortedList[this.cmbBatchFunction.SelectedValue.ToString()];
 			string errorFiles = "";
 			string sTestFile = "";
-			string sInputFolder = "";
+			string sInputFile = "";
 
 			mengine60.mengine60 engine = objHelps.CreateMARCEngine();
 			if (engine.b_CancelEvent == true)
@@ -1771,16 +1771,16 @@ namespace Mac_MarcEdit
 
 			if (arr_Extensions.Length == 1 && arr_Extensions[0] == "")
 			{
-				sInputFolder = path;
+				sInputFile = path;
 			}
 
-			if (sInputFolder.Length == 0)
+			if (sInputFile.Length == 0)
 			{
 				foreach (string ext in arr_Extensions)
 				{
 					if (path.ToLower().EndsWith(ext.ToLower()))
 					{
-						sInputFolder = path;
+						sInputFile = path;
 						break;
 					}
 				}
@@ -1789,14 +1789,14 @@ namespace Mac_MarcEdit
 			// This editor is created even when the file is skipped.
 			frmMarcEditorController fm = new frmMarcEditorController();
 
-			if (sInputFolder != "")
+			if (sInputFile != "")
 			{
 				try
 				{
 					fm.LoadWindow();
-					fm.LoadFile(sInputFolder,false,true,false);
-					fm.RunTask(dir1, true);
-					sTestFile = sSourceDir + "processed_files" + temp1 + Path.GetFileNameWithoutExtension(sInputFolder) + ".mrk";
+					fm.LoadFile(sInputFile,false,true,false);
+					fm.RunTask(sTaskFile, true);
+					sTestFile = sSourceDir + "processed_files" + temp1 + Path.GetFileNameWithoutExtension(sInputFile) + ".mrk";
 					sTestFile = objHelps.NextAvailableFilename(sTestFile);
 					fm.SaveFile(sTestFile, true, true, false);
 					fm.Dispose();
@@ -1804,7 +1804,7 @@ namespace Mac_MarcEdit
 				}
 				catch
 				{
-					errorFiles = errorFiles + sInputFolder + System.Environment.NewLine;
+					errorFiles = errorFiles + sInputFile + System.Environment.NewLine;
 				}
 			}
 
