@@ -954,17 +954,17 @@ namespace Mac_MarcEdit
 		void cmdSplitProcess_Activated (object sender, EventArgs e)
 		{
 			helpers h = new helpers();
-			string s = this.txtSplitSource.StringValue;
-			string f = this.txtSplitSaveFolder.StringValue;
+			string sSource = this.txtSplitSource.StringValue;
+			string sDestFolder = this.txtSplitSaveFolder.StringValue;
 			int ret = 0;
-			int i = 1000;
-			int t = 0;
+			int iRecords = 1000;
+			int iStart = 0;
 			mengine60.mengine60 objMARCEngine = h.CreateMARCEngine();
 
 			this.txtSplitResultsText.Value = "";
 
 
-			if (String.IsNullOrEmpty(s) || String.IsNullOrEmpty(f))
+			if (String.IsNullOrEmpty(sSource) || String.IsNullOrEmpty(sDestFolder))
 			{
 				h.MessageBox(this,"The Source File and Save Folder must be defined before you can continue.","File Path Error");
 				return;
@@ -972,7 +972,7 @@ namespace Mac_MarcEdit
 
 			if (h.IsNumeric(this.txtSplitRecsPerFile.StringValue))
 			{
-				i = Convert.ToInt32(this.txtSplitRecsPerFile.StringValue);
+				iRecords = Convert.ToInt32(this.txtSplitRecsPerFile.StringValue);
 			}
 
 			int maxFiles = -1;
@@ -993,7 +993,7 @@ namespace Mac_MarcEdit
 
 			try
 			{
-				ret = objMARCEngine.Split_MARCFile(ref s, ref f, i,maxFiles,"",t);
+				ret = objMARCEngine.Split_MARCFile(ref sSource, ref sDestFolder, iRecords,maxFiles,"",iStart);
 			}
 			catch (Exception ex)
 			{
