@@ -465,8 +465,8 @@ namespace Mac_MarcEdit
             string zIsbn = "";
             string zIssn = "";
             bool bSummary = true;
-            bool s = false;
-            bool v = false;
+            bool bHas650 = false;
+            bool bHas651 = false;
             helpers hh = null;
             fast_subjects = "";
             // Without FAST the service is asked for a summary only; with FAST the full response is
@@ -555,9 +555,9 @@ namespace Mac_MarcEdit
                 } else if (f.StartsWith("=650")) {
                     // These flags record whether the record already has 650 or 651 headings, for
                     // the "only when there are no subjects" FAST option.
-                    s = true;
+                    bHas650 = true;
                 } else if (f.StartsWith("=651")) {
-                    v = true;
+                    bHas651 = true;
                 }else if (f.StartsWith("=776")) {
                     
                     // Linking subfields are sorted by the source named inside them, so "(OCoLC)"
@@ -783,7 +783,7 @@ namespace Mac_MarcEdit
                             // With the "only when there are no subjects" option, topical headings
                             // are added only if the record has no 650, and place headings only if
                             // it has no 651.
-                            if (!bFastAlways && !s) {
+                            if (!bFastAlways && !bHas650) {
                                 System.Xml.XmlNodeList listALF = xmlOut.SelectNodes("/mx:record/mx:datafield[@tag='150']/mx:subfield", ns);
                                 try
                                 {
@@ -813,7 +813,7 @@ namespace Mac_MarcEdit
                                 }
                             } catch { }
                         } else {
-                            if (!bFastAlways && !v) {
+                            if (!bFastAlways && !bHas651) {
                                 System.Xml.XmlNodeList listALF = xmlOut.SelectNodes("/mx:record/mx:datafield[@tag='151']/mx:subfield", ns);
                                 try
                                 {
