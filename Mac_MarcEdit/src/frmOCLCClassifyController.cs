@@ -91,7 +91,7 @@ namespace Mac_MarcEdit
           
             bool bundZ = false;
 
-            int size = 0;
+            int iTypedTag = 0;
 
             string sFASTSubjects = string.Empty;
             string tFilename = string.Empty;
@@ -104,8 +104,8 @@ namespace Mac_MarcEdit
             try {
                 // The typed call number field must parse as an integer; it is compared with each
                 // line's tag as a number.
-                size = System.Convert.ToInt32(this.txtCallNumberField.StringValue);
-                int_callnumber = size;
+                iTypedTag = System.Convert.ToInt32(this.txtCallNumberField.StringValue);
+                int_callnumber = iTypedTag;
             }
             catch {
                 hh.MessageBox(this, "Program assumes that the classification should be in a numeric field.  If this assumption isn't correct, please contact the author for an enhancement request.", "Classify Input Error", false, false);
@@ -131,7 +131,7 @@ namespace Mac_MarcEdit
             if (this.rdDewey.State == NSCellStateValue.On) {
                 ct = oclc_api_classify.Class_Type.Dewey;
                 // For Dewey the target tag becomes 82 whatever was typed in the field box, and
-                // 'size' still holds the typed value, which is what the threshold is reset to
+                // 'iTypedTag' still holds the typed value, which is what the threshold is reset to
                 // after each record.
                 int_callnumber = 82;
             }
@@ -307,12 +307,12 @@ namespace Mac_MarcEdit
                             sINSERT = "";
                             // The threshold is put back to the typed tag for the next record,
                             // since the insert above raised it to 99999.
-                            int_callnumber = size;
+                            int_callnumber = iTypedTag;
                         } else {
                             sINSERT = string.Join(System.Environment.NewLine, recLines);
                             sw.WriteLine(sINSERT);
                             sINSERT = "";
-                            int_callnumber = size;
+                            int_callnumber = iTypedTag;
                         }
                         processed++;
                         this.lbStatus.StringValue = "Records Processed: " + processed.ToString();
