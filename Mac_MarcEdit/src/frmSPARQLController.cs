@@ -106,21 +106,21 @@ namespace Mac_MarcEdit
                 h.MessageBox(this, "You must define a valid SPARQL Endpoint.  Quitting.", "", false, false);
                 return;
             }
-            string GetValue = this.txtQuery.Value;
+            string sQuery = this.txtQuery.Value;
             this.txtResults.Value = "";
             // The query is escaped and appended directly, so the endpoint text has to end with its
             // own query parameter, as in "...?query=".
-            GetValue = System.Uri.EscapeDataString(GetValue);
+            sQuery = System.Uri.EscapeDataString(sQuery);
 
             // ReadUri returns an empty string on any failure, so network errors and an empty reply
             // both end up here.
-            string Temp = ReadUri(txtEndpoint.StringValue + GetValue);
-            if (Temp.Trim().Length == 0)
+            string sResponse = ReadUri(txtEndpoint.StringValue + sQuery);
+            if (sResponse.Trim().Length == 0)
             {
                 h.MessageBox(this, "No results returned.", "", false, false);
                 return;
             }
-            if (Temp.Trim().Length == 0)
+            if (sResponse.Trim().Length == 0)
             {
                 h.MessageBox(this, "No results returned from the specified query.", "", false, false);
                 return;
@@ -128,10 +128,10 @@ namespace Mac_MarcEdit
             string tempfile = h.GenerateTempFile();
             string output = cmbOutput.StringValue.ToLower();
             // The returned data is written to the temp file for every output choice.
-            if (Temp.Length > 0)
+            if (sResponse.Length > 0)
             {
                 StreamWriter f = new StreamWriter(tempfile, false, new UTF8Encoding(false));
-                f.Write(Temp);
+                f.Write(sResponse);
                 f.Close();
             }
             if (System.IO.File.Exists(tempfile))
@@ -217,14 +217,14 @@ namespace Mac_MarcEdit
                 LeaveDotsAndSlashesEscaped();
                 // Proxies are turned off both globally and on this request.
                 WebRequest.DefaultWebProxy = null;
-                HttpWebRequest GetData = (HttpWebRequest)WebRequest.Create(uri);
-                GetData.Proxy = null;
-                GetData.UserAgent = "MarcEdit 6.2 Headings Retrieval (caching)";
-                GetData.Proxy = null;
-                GetData.Accept = "*/*";
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+                request.Proxy = null;
+                request.UserAgent = "MarcEdit 6.2 Headings Retrieval (caching)";
+                request.Proxy = null;
+                request.Accept = "*/*";
                 // A 30 second timeout; a timeout ends in the catch and returns "".
-                GetData.Timeout = 30000;
-                System.Net.WebResponse Response = GetData.GetResponse();
+                request.Timeout = 30000;
+                System.Net.WebResponse Response = request.GetResponse();
                 // The reply is read as UTF-8 whatever the server declares.
                 StreamReader data = new StreamReader(Response.GetResponseStream(), Encoding.UTF8);
                 string content = data.ReadToEnd().Trim();
