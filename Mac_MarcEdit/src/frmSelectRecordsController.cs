@@ -882,7 +882,7 @@ namespace Mac_MarcEdit
 			string displayField = txtDisplayField.StringValue;
 			string data = "";
 			string[] subs;
-			string tempDIR = "";
+			string tempFile = "";
 			string field = "";
 			string output = "";
 			string objOutput = "";
@@ -924,16 +924,16 @@ namespace Mac_MarcEdit
 					mengine60.mengine60 FromMARC = new mengine60.mengine60();
 					FromMARC.UTFNormalization = clsGlobal.UTF8Normalization;
 					FromMARC.IsMARC21 = clsGlobal.IsMARC21;
-					tempDIR = gen_Helper.GenerateTempFile();
+					tempFile = gen_Helper.GenerateTempFile();
 					// gTempFile is set before conversion, so it points at the temp path even if
 					// the conversion fails.
-					gTempFile = tempDIR;
-					if (FromMARC.ReadMarc(ref sourceFile, ref tempDIR, out errorNum) <= 0)
+					gTempFile = tempFile;
+					if (FromMARC.ReadMarc(ref sourceFile, ref tempFile, out errorNum) <= 0)
 					{
 						gen_Helper.MessageBox(this, "Undefined processing error.  Please make certain that this file is structurally valid MARC.", "Processing Error", false, false);
 						return;
 					}
-					sourceFile = tempDIR;  //Drop down to the compiled source file...
+					sourceFile = tempFile;  //Drop down to the compiled source file...
 				}
 
 
