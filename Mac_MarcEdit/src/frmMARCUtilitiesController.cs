@@ -1335,10 +1335,9 @@ namespace Mac_MarcEdit
 			int lError;
 			string sXsltPath;
 
-			char stemp = Path.DirectorySeparatorChar;
 			// A separator is always appended here. The later EndsWith check prevents a double
 			// separator only when the field did not already end with one.
-			sSourceDir = strSourceDir + stemp.ToString();
+			sSourceDir = strSourceDir + Path.DirectorySeparatorChar.ToString();
 			sExtensions = this.txtBatchFileTypes.StringValue;
 			sTestFile = string.Empty;
 			retCode = 0;
@@ -1751,10 +1750,8 @@ namespace Mac_MarcEdit
 		{
 			helpers objHelps = new helpers();
 			string strSourceDir = this.txtBatchSourceDir.StringValue;
-			char stemp = Path.DirectorySeparatorChar;
-			string sSourceDir = strSourceDir + stemp.ToString();
-			stemp = Path.DirectorySeparatorChar;
-			string temp1 = stemp.ToString();
+			string sSourceDir = strSourceDir + Path.DirectorySeparatorChar.ToString();
+			string temp1 = Path.DirectorySeparatorChar.ToString();
 
 			string sTaskFile = (string)this.sortedList[this.cmbBatchFunction.SelectedValue.ToString()];
 			string errorFiles = "";
