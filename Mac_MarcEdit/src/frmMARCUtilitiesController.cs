@@ -1020,7 +1020,6 @@ namespace Mac_MarcEdit
 		void cmdJoinProcess_Activated (object sender, EventArgs e)
 		{
 			string strFiles = string.Empty;
-			string strComplete = string.Empty;
 			helpers h = new helpers();
 			mengine60.mengine60 objMARCEngine = h.CreateMARCEngine();
 
@@ -1098,9 +1097,7 @@ namespace Mac_MarcEdit
 				strFiles = strFind.Replace("|",System.Environment.NewLine);
 			}
 			
-			strComplete = "Files have been joined to: " + strSave + System.Environment.NewLine + "Joined Files: " + System.Environment.NewLine + strFiles;
-			
-			this.txtJoinResults.Value = strComplete;
+			this.txtJoinResults.Value = "Files have been joined to: " + strSave + System.Environment.NewLine + "Joined Files: " + System.Environment.NewLine + strFiles;
 			this.cmdEditFile.Enabled = true;
 		}
 

@@ -118,10 +118,9 @@ namespace Mac_MarcEdit
 
             if (iRet > 0)
             {
-                UTF8Encoding n = new UTF8Encoding(false);
                 // Opens the destination before the reader; if the reader fails, the writer is left
                 // open.
-                StreamWriter sout = new StreamWriter(dest, false, n);
+                StreamWriter sout = new StreamWriter(dest, false, new UTF8Encoding(false));
                 XmlTextReader xtr;
                 try
                 {
