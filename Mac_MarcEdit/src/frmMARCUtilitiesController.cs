@@ -411,11 +411,11 @@ namespace Mac_MarcEdit
 		/// </summary>
 		void ckExportBatch_Activated (object sender, EventArgs e)
 		{
-			bool b = true;
+			bool bHidden = true;
 
 			if (this.ckExportBatch.State == NSCellStateValue.On)
 			{
-				b = false;
+				bHidden = false;
 				this.lbExportSource.StringValue = "Input Dir.";
 				this.lbExportDest.StringValue = "Ouput Dir.";
 			}
@@ -425,8 +425,8 @@ namespace Mac_MarcEdit
 				this.lbExportSource.StringValue = "MARC File:";
 			}
 
-			this.lbExportExtension.Hidden = b;
-			this.txtExportExtension.Hidden = b;
+			this.lbExportExtension.Hidden = bHidden;
+			this.txtExportExtension.Hidden = bHidden;
 			this.txtDelimitedSource.StringValue = "";
 			this.txtDelimitedSave.StringValue = "";
 			this.txtExportExtension.StringValue = "";
