@@ -126,7 +126,6 @@ namespace Mac_MarcEdit
                 return;
             }
             string tempfile = h.GenerateTempFile();
-            string output = cmbOutput.StringValue.ToLower();
             // The returned data is written to the temp file for every output choice.
             if (sResponse.Length > 0)
             {
