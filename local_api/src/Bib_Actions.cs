@@ -706,14 +706,14 @@ namespace local_api
 			catch
 			{
 				sqlTransaction1.Rollback();
+				throw;
+			}
+			finally
+			{
 				gconn.Close();
 				gconn.Dispose();
 				gconn = null;
-				throw;
 			}
-			gconn.Close();
-			gconn.Dispose();
-			gconn = null;
 		}
 
 		private string FieldTable(string field)
