@@ -22,6 +22,12 @@ namespace Mac_MarcEdit
 		{
 			helpers help = new helpers();
 
+			if (string.IsNullOrEmpty(txtSource.StringValue) || string.IsNullOrEmpty(txtSave.StringValue))
+			{
+				help.MessageBox(this, "Please select a source file and a save file.");
+				return;
+			}
+
 			string sTemp = "";
 			string sMetaKey = "", sSecretKey = "", sPrincipalID = "", sPrincipalNS = "", strInst = "", strHolding = "", strSchema = "";
 
@@ -61,12 +67,6 @@ namespace Mac_MarcEdit
 			mengine60.mengine60 me = help.CreateMARCEngine();
 			string sXsltFile = "";
 			cxmlini.GetSettings(help.XMLPath(), "xslt", "marcxml", "", ref sXsltFile);
-
-			if (string.IsNullOrEmpty(txtSource.StringValue) || string.IsNullOrEmpty(txtSave.StringValue))
-			{
-				help.MessageBox(this, "Please select a source file and a save file.");
-				return;
-			}
 
 			System.IO.StreamReader sr = new System.IO.StreamReader(txtSource.StringValue);
 			// UTF8Encoding(false) writes no byte-order mark, so the MARC output starts directly

@@ -79,6 +79,11 @@ namespace Mac_MarcEdit
 				}
 				else {sReturn_Value = sFile;}
 
+				if (sReturn_Value.Trim().Length == 0) {
+					h_methods.MessageBox(this, "No record numbers were found to process.");
+					return;
+				}
+
 				string sMetaKey = "", sSecretKey = "", sPrincipalID = "", sPrincipalNS = "", sTemp="";
 
 				// Get the metadata key
@@ -96,11 +101,6 @@ namespace Mac_MarcEdit
 				// Get principal ns
 				cxmlini.GetSettings(h_methods.XMLPath(), "oclcapi", "principalIDNS", "", ref sTemp);
 				sPrincipalNS = h_methods.Decrypt(sTemp, "ENCRYPTION_KEY_PLACEHOLDER");
-
-				if (sReturn_Value.Trim().Length == 0) {
-					h_methods.MessageBox(this, "No record numbers were found to process.");
-					return;
-				}
 
 				// Open the file to read the record numbers
 				System.IO.StreamReader oFileReader = new System.IO.StreamReader(sReturn_Value, System.Text.Encoding.GetEncoding(1252));

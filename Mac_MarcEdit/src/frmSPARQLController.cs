@@ -127,12 +127,9 @@ namespace Mac_MarcEdit
             }
             string tempfile = h.GenerateTempFile();
             // The returned data is written to the temp file for every output choice.
-            if (sResponse.Length > 0)
-            {
-                StreamWriter f = new StreamWriter(tempfile, false, new UTF8Encoding(false));
-                f.Write(sResponse);
-                f.Close();
-            }
+            StreamWriter f = new StreamWriter(tempfile, false, new UTF8Encoding(false));
+            f.Write(sResponse);
+            f.Close();
             if (System.IO.File.Exists(tempfile))
             {
                 StreamReader t = new StreamReader(tempfile);
