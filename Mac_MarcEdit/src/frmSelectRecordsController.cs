@@ -75,7 +75,7 @@ namespace Mac_MarcEdit
 
 		private void CmbSpecials_Activated(object sender, EventArgs e)
 		{
-			bool hideButton = false;
+			bool hideButton = true;
 			switch (cmbSpecials.StringValue.ToLower())
 			{
 				case "size": //Search by size;
@@ -83,7 +83,7 @@ namespace Mac_MarcEdit
 					break;
 				case "file": //Search by file
 					txtSearch.StringValue = "FILE#:";
-					hideButton = true;
+					hideButton = false;
 					break;
 				case "range":
 					txtSearch.StringValue = "R#:";
