@@ -20,8 +20,8 @@ namespace Mac_MarcEdit
     {
         /// <summary>
         /// Must be set by whoever opens this window. A successful harvest ends by calling LoadFile
-        /// on it, and that call sits inside a catch-all, so a missing caller silently drops the
-        /// result.
+        /// on it, and that call sits inside a catch-all, so a missing caller shows the exception
+        /// in place of the result.
         /// </summary>
         public frmMarcEditorController pCaller;
         /// <summary>
@@ -781,7 +781,7 @@ namespace Mac_MarcEdit
                                             "Last ResumptionToken Processed: " + sLastToken + "\n" +
                                             sErrorMessage, frmResultsController.LOAD_TYPE.message_type);
                 }
-                catch { }
+                catch (Exception ex) { h.MessageBox(this, ex.ToString(), "", false, false); }
 
             }
 
