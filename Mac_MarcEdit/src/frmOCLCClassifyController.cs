@@ -131,9 +131,9 @@ namespace Mac_MarcEdit
             if (this.rdDewey.State == NSCellStateValue.On) {
                 ct = oclc_api_classify.Class_Type.Dewey;
                 // For Dewey the target tag becomes 82 whatever was typed in the field box, and
-                // 'iTypedTag' still holds the typed value, which is what the threshold is reset to
-                // after each record.
-                int_callnumber = 82;
+                // 'iTypedTag' becomes 82 too, since the threshold is reset to it after each
+                // record.
+                int_callnumber = iTypedTag = 82;
             }
 
            
@@ -305,7 +305,7 @@ namespace Mac_MarcEdit
                             }
                             sw.WriteLine(sINSERT);
                             sINSERT = "";
-                            // The threshold is put back to the typed tag for the next record,
+                            // The threshold is put back to the target tag for the next record,
                             // since the insert above raised it to 99999.
                             int_callnumber = iTypedTag;
                         } else {

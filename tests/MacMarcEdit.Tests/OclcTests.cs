@@ -126,7 +126,7 @@ namespace MacMarcEdit.Tests
                     "=LDR  00000nam  2200000 a 4500\n=001  ocm99999\n=020  \\\\$a012345678905\n=245  00$aTunes.\n=500  \\\\$aLast line.");
                 string output = run.Run("click mnuToolsGenerateCallNumbers\nset txtCallNumberField 50\nset txtCallNumberIndicators 00\nset txtCallNumberSubfield a\n" +
                     "check ckCalcCutters\ncheck ckAlwaysFast\ncheck ckUseSubfieldZforMatching\nclick cmdClassify\nprint rEdit\nclick mnuEditSpecialUndo\nprint rEdit\n" +
-                    "click mnuToolsGenerateCallNumbers\nset txtCallNumberField 82\nset txtCallNumberIndicators 04\nset txtCallNumberSubfield a\ncheck rdDewey\ncheck ckFastWhenNoSubject\n" +
+                    "click mnuToolsGenerateCallNumbers\nset txtCallNumberField 50\nset txtCallNumberIndicators 04\nset txtCallNumberSubfield a\ncheck rdDewey\ncheck ckFastWhenNoSubject\n" +
                     "click cmdClassify\nprint rEdit\nquit\n", mrk).Replace("\r", "");
                 Assert.Contains("alert: Call numbers found and inserted: 7", output);
                 Assert.Contains("=050  00$aZA4080$b.M37 2005\n=100  1\\$aMarlowe, Edith.\n=245  10$aKeeping digital collections.\n=650  \\7$aDigital libraries$0(OCoLC)893542$2fast\n", output);
@@ -136,7 +136,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=050  00$aZA4080$b.B9\n", output);
                 Assert.Contains("=050  00$aZA4080$b.C36\n=245  00$aCancelled numbers.\n", output);
                 Assert.Contains("=050  00$aM1630.18$b.T86\n=245  00$aTunes.\n=500  \\\\$aLast line.\n", output);
-                // Special Undo brings back the text as it was; Dewey, FAST only where no subject is present.
+                // Special Undo brings back the text as it was; Dewey (082 in every record, whatever field is typed), FAST only where no subject is present.
                 Assert.Contains("=245  10$aKeeping digital collections.\n=700  1\\$aSomeone.\n", output);
                 Assert.Contains("alert: Call numbers found and inserted: 6", output.Substring(output.LastIndexOf("window: frmOCLCClassify")));
                 Assert.Contains("=082  04$a025.00285\n", output);
