@@ -500,7 +500,7 @@ namespace Mac_MarcEdit
                     // prefixes and backslashes are stripped, keeping only the number after the
                     // six-character tag and indicator prefix.
                     if (f.IndexOf("ocn") > -1 || f.IndexOf("ocm") > -1 || f.IndexOf("oca") > -1 || f.IndexOf("oc") > -1) {
-                        sOclc = sOclc + f.Substring(6).Replace("ocm", "").Replace("oca", "").Replace("\\", "").Replace("oc", "") + ";";
+                        sOclc = sOclc + f.Substring(6).Replace("ocm", "").Replace("ocn", "").Replace("oca", "").Replace("\\", "").Replace("oc", "") + ";";
                     }
                 } else if (f.StartsWith("=008")) {
                     // Positions 7 to 10 of the 008 data hold the first date; with the "=008  "
