@@ -227,12 +227,12 @@ namespace Mac_MarcEdit
             XmlElement oElParent;
             XmlElement oElNode;
             XmlText oTextnode;
-            string pElName = "";
+            string pElName = sParent;
             string pAttrb = "";
             string pAttrbValue = "";
             // Splits a parent such as task[@id='7'] into the element name task, the attribute id
-            // and the value 7, dropping the single quotes. A parent without @ leaves pElName
-            // empty.
+            // and the value 7, dropping the single quotes. A parent without @ is itself the
+            // element name.
             if (sParent.IndexOf("@") > -1)
             {
                 pElName = sParent.Substring(0, sParent.IndexOf("["));
@@ -250,8 +250,7 @@ namespace Mac_MarcEdit
 
                 //Check if Parent Exists
                 oNode = oDoc.SelectSingleNode("/mebatch_db/" + sParent);
-                // Creating the parent uses pElName. If sParent had no @, this is an empty name,
-                // CreateElement throws, and the method returns false.
+                // Creating the parent uses pElName. If sParent had no @, this is sParent itself.
                 if (oNode == null)
                 {
                     //Create Parent

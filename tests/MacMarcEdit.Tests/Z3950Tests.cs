@@ -122,6 +122,12 @@ namespace MacMarcEdit.Tests
                 Assert.Equal("srw", doc.SelectSingleNode("/mebatch_db/service[@id='4']/search_syntax").InnerText);
                 Assert.Equal("marcxml", doc.SelectSingleNode("/mebatch_db/service[@id='4']/syntax").InnerText);
                 Assert.Equal("ILS server", doc.SelectSingleNode("/mebatch_db/service[@id='5']/name").InnerText);
+                // A list without its config block: picking a server creates it.
+                doc.DocumentElement.RemoveChild(doc.SelectSingleNode("/mebatch_db/config"));
+                doc.Save(run.UserData + "configs/mebatch_db.xml");
+                run.Run("click mnuToolsZ3950Client\nclick mnuSettingsSelectDatabase\nselect tableDatabaseList 0\nclick tableDatabaseList\nquit\n");
+                doc.Load(run.UserData + "configs/mebatch_db.xml");
+                Assert.Equal("3", doc.SelectSingleNode("/mebatch_db/config/current_id")?.InnerText);
             }
         }
 
