@@ -1700,8 +1700,8 @@ namespace Mac_MarcEdit
                     {
                         try
                         {
-                            a = Assembly.ReflectionOnlyLoadFrom(st);
                             b = null;
+                            a = Assembly.ReflectionOnlyLoadFrom(st);
                             if(domains.ContainsKey(a.GetName().Name) == true)
                             {
                                 b = ((plugin_funct)domains[a.GetName().Name]).assembly;

@@ -164,11 +164,15 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("PlugA\t" + plugins + "/PlugA.dll", File.ReadAllText(plugins + "/_remove.txt"));
                 Assert.Contains("PlugC\t" + plugins + "/PlugC.dll", File.ReadAllText(plugins + "/_remove.txt"));
 
-                // The next start removes PlugA and installs PlugB, whose menu item then runs it.
+                // The next start removes PlugA and installs PlugB, whose menu item then runs it; files that are no plug-in are removed.
+                foreach (string name in new[] { "Old1", "Old2", "Old3" })
+                    File.WriteAllText(plugins + "/" + name + ".dll", "not a plug-in");
                 output = run.Run("select mnuPlugins 0\nquit\n");
                 Assert.False(File.Exists(plugins + "/PlugA.dll") || File.Exists(plugins + "/PlugC.dll"));
                 Assert.True(File.Exists(plugins + "/PlugB.dll"));
                 Assert.Equal("B", File.ReadAllText(outB));
+                Assert.Empty(Directory.GetFiles(plugins, "Old*"));
+                Assert.Contains("alert: Some of the plug-ins need to be updated to load.", output);
             }
         }
 
