@@ -958,6 +958,12 @@ namespace Mac_MarcEdit
           }
           sfilename = tempfile1;
           ReadRichTextStream(rEdit, tempfile1);
+
+          if (File.Exists(tempfile) == true)
+            File.Delete(tempfile);
+
+          if (File.Exists(tempfile2) == true)
+            File.Delete(tempfile2);
         }
         else
         {

@@ -185,9 +185,14 @@ namespace MacMarcEdit.Tests
                 string sNotes = run.TempFile("n.xml", "<notes><n>one</n></notes>");
                 run.Run("quit\n");
                 run.EditConfig("<xslt>", "<xslt><translations><mods><tomarc>" + sXsl + "</tomarc></mods></translations>");
-                string output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + sMods + "\nprint rEdit\n" +
+                string output = run.Run("click MarcEditorButton\nclick mnuFileOpen\n" + sMods + "\nprint rEdit\nclick mnuFilePackage4Debugging\n" +
                     "click mnuFileOpen\n" + sNotes + "\nset rEdit <notes><n>two</n></notes>\nclick mnuFileSave\nquit\n");
                 Assert.Contains("=245  00$aMods title", output);
+                // Of the conversion's temporary files only the loaded mnemonic copy is left (the debugging package holds them all).
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(run.Home + "/Desktop/debugging.zip"))
+                {
+                    Assert.Equal(1, zip.Count);
+                }
                 // Other XML opens as its text, and Save writes the edited text back.
                 Assert.Equal("<notes><n>two</n></notes>", File.ReadAllText(sNotes));
             }
