@@ -573,9 +573,13 @@ namespace Mac_MarcEdit
             //Need to break the lcValue into the field and the limit
             string[] lmValue = lcValue.Split("=".ToCharArray());
             lcField = lmValue[0];
-            // Input must look like "945=100". A missing "=" throws IndexOutOfRange and a
-            // non-number throws FormatException, and neither is caught here.
-            lnMaxField = Convert.ToInt32(lmValue[1]);
+            // Input must look like "945=100"; a missing "=" or a limit that is not a number is
+            // reported and nothing is changed.
+            if (lmValue.Length < 2 || !Int32.TryParse(lmValue[1], out lnMaxField))
+            {
+                loHelpers.MessageBox(this, "Field/limit data must be a field and a number: e.g. 945=100", "User Input Error");
+                return;
+            }
 
             //Source and Target File
             string lcSource = loHelpers.GenerateTempFile();

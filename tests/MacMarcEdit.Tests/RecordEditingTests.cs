@@ -246,6 +246,10 @@ namespace MacMarcEdit.Tests
                 Assert.Contains(@"=650  \0$aCats$vFiction." + "\n\n", File.ReadAllText(run.Home + "/records.mrk"));
                 output = Edit(run, "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=1\nclick cmdOK\nprint rEdit\n", Records.TrimEnd('\n'));
                 Assert.Contains(@"=500  \\$aA note." + "\n", output);
+                // A limit without "=" or with no number is reported, not thrown.
+                output = Edit(run, "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 650\nclick cmdOK\nclick mnuEditFieldEditsLimitFieldNumber\nset txtInput 650=x\nclick cmdOK\n");
+                Assert.DoesNotContain("error:", output);
+                Assert.Contains("alert: Field/limit data must be a field and a number: e.g. 945=100", output);
                 // Mark Records keeps and marks the last record of a text with no blank line at its end.
                 output = Edit(run, "click mnuEditShortcutsMarkRecords\nprint rEdit\n", Records.TrimEnd('\n'));
                 Assert.Contains("# Record Number: 2\n\n=LDR  00000cem  2200000   4500\n=001  rec2\n", output);
