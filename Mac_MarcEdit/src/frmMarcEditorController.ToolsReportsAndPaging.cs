@@ -45,15 +45,12 @@ namespace Mac_MarcEdit
 				buffer = str.ToString().Substring((int)lineRange.Location, (int)lineRange.Length);
 				sLine = buffer;
 				var CurRange = lineRange;
-				// Walks backwards one line at a time until a leader line is found; stops before
-				// offset 0, so a leader on the very first line of the text is never matched and
-				// sLDR stays empty.
+				// Walks backwards one line at a time, from the line before the caret's, until a
+				// leader line is found (the first line of the text is the last one tested).
 				while (CurRange.Location - 1 > 0)
 				{
 					CurRange = str.LineRangeForRange(new NSRange(CurRange.Location - 1, 0));
-					// The substring length is the caret line's length, not the current line's, so
-					// a shorter earlier line near the end of the text can make Substring throw.
-					string sLineTest = str.ToString().Substring((int)CurRange.Location, (int)lineRange.Length);
+					string sLineTest = str.ToString().Substring((int)CurRange.Location, (int)CurRange.Length);
 					if (sLineTest.StartsWith("=LDR") || sLineTest.StartsWith("=000"))
 					{
 						// Drops the six-character "=LDR  " or "=000  " prefix so only the leader

@@ -227,6 +227,9 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("=001  rec1\n=008  991231s1999\\\\\\\\xxu" + new string('\\', 22) + "\n=020", output);
                 Assert.Contains("=001  rec2\n=006  c" + new string('\\', 17) + "\n=020", output);
                 Assert.Contains("alert: The insert field must be an 006 or 008 field.  Entered field label is invalid.", output);
+                // An 008 line shorter than the leader line still gets the whole leader (type from leader/06-07).
+                output = run.Run("select rEdit 35\nclick mnuEdit006Edit\nprint lbField\nquit\n", run.TempFile("s.mrk", "=LDR  00000nam  2200000 a 4500\n=008  200101\n"));
+                Assert.Contains("\n008 (Book)\n", output);
             }
         }
 
