@@ -276,11 +276,11 @@ namespace Mac_MarcEdit
 					oData.Append(objRich.Value);
 
 					// The marks added on load are removed before writing, so they never reach the
-					// saved file. This happens only when a mark was added.
+					// saved file; marks the file held are kept. This happens only when a mark was
+					// added.
 					if (pbHasRight2Left)
 					{
-						oData = oData.Replace('\u200E'.ToString(), "");
-						oData = oData.Replace('\u200F'.ToString(), "");
+						oData = new StringBuilder(Right2LeftMarksRemoved(oData.ToString()));
 					}
 
 					stW.Write(oData.ToString());
@@ -877,6 +877,38 @@ namespace Mac_MarcEdit
 
 				int width = char.IsSurrogatePair(toLoad, i) ? 2 : 1;
 				output.Append(toLoad, i, width);
+				i += width;
+			}
+			return output.ToString();
+		}
+
+		/// <summary>
+		/// Undoes Right2Left: a left-to-right mark is dropped only where the load put one, just
+		/// before a '$', CR or LF that follows a right-to-left character.
+		/// </summary>
+		private string Right2LeftMarksRemoved(string toSave)
+		{
+			bool inRightToLeft = false;
+			StringBuilder output = new StringBuilder();
+			int i = 0;
+			while (i < toSave.Length)
+			{
+				if (IsRightToLeft(char.ConvertToUtf32(toSave, i)))
+				{
+					inRightToLeft = true;
+				}
+				if (toSave[i] == '$' || toSave[i] == '\r' || toSave[i] == '\n')
+				{
+					inRightToLeft = false;
+				}
+
+				int width = char.IsSurrogatePair(toSave, i) ? 2 : 1;
+				bool added = toSave[i] == '\u200E' && inRightToLeft && i + 1 < toSave.Length &&
+					(toSave[i + 1] == '$' || toSave[i + 1] == '\r' || toSave[i + 1] == '\n');
+				if (!added)
+				{
+					output.Append(toSave, i, width);
+				}
 				i += width;
 			}
 			return output.ToString();

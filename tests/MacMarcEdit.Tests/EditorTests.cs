@@ -104,6 +104,11 @@ namespace MacMarcEdit.Tests
                     new string('x', 100000) + "\\n\nclick mnuFileSave\nquit\n");
                 Assert.Contains("alert: Error Number: -7", output);
                 Assert.Equal(bMrc, File.ReadAllBytes(h + "b.mrc"));
+
+                // Save drops only the marks the load added; the direction marks the file held are kept.
+                string sRtl = "=LDR  00000nam  2200000 a 4500\n=245  10$a\u05e9\u05dc\u05d5\u05dd\u200F$b\u05d0\u200E$c\u200Eb.\n";
+                run.Run("click mnuFileSave\nquit\n", run.TempFile("r.mrk", sRtl));
+                Assert.Equal(sRtl, File.ReadAllText(h + "r.mrk"));
             }
         }
 
