@@ -1025,6 +1025,7 @@ namespace Mac_MarcEdit
 			string sTempFile = "";
 			string sMsg = "";
 			string sMessage = "";
+			string sIfPresent = this.txtAddDeleteIfPresent.StringValue;
 			int i = 0;
 			int iOption = 0;
 			meedit60.meedit60 ME60 = new meedit60.meedit60();
@@ -1049,11 +1050,11 @@ namespace Mac_MarcEdit
 				iOption = 105;
 			}else if (this.ckAddFieldIfPresent.State == NSCellStateValue.On){
 				iOption = 106;
-				// Wraps the if-present text in slashes and writes it back to the box, so
-				// PopulateAddDelete can recognise a regex from the "/.../" form. Running the
-				// method twice wraps the text twice.
+				// Wraps the if-present text in slashes, so PopulateAddDelete can recognise a
+				// regex from the "/.../" form. The box keeps the text as typed, so running the
+				// method twice does not wrap it twice.
 				if (this.ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On){
-					this.txtAddDeleteIfPresent.StringValue = "/" + this.txtAddDeleteIfPresent.StringValue + "/";
+					sIfPresent = "/" + sIfPresent + "/";
 				}
 			}
 			
@@ -1062,7 +1063,7 @@ namespace Mac_MarcEdit
 			sMsg = "=" + this.cmdAddDeleteField.StringValue + "  " + this.txtAddDeleteFieldData.StringValue;
 
             if (this.IsTask){
-                string task = "ADD\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + iOption.ToString() + "\t" + this.txtAddDeleteIfPresent.StringValue;
+                string task = "ADD\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + iOption.ToString() + "\t" + sIfPresent;
                 this.TaskEditor_Window.SetTask(task, this.TaskIndex);
                 this.Close();
                 return;
@@ -1075,7 +1076,7 @@ namespace Mac_MarcEdit
 			// If the if-present box has any non-blank text, the overload that takes extra text is
 			// called with the if-present text.
 			if (this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0){
-				string sDupIfPresent = this.txtAddDeleteIfPresent.StringValue;
+				string sDupIfPresent = sIfPresent;
 				sMessage = ME60.AddField(ref sTempFile, ref sMsg, iOption, sDupIfPresent, ref i);
 			}else{
 				sMessage = ME60.AddField(ref sTempFile, ref sMsg, iOption, ref i);

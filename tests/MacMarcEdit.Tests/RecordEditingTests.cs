@@ -146,6 +146,8 @@ namespace MacMarcEdit.Tests
                     "check ckAddDeleteInsertBefore\nset cmdAddDeleteField 650\nset txtAddDeleteFieldData \\0$aBirds.\nclick cmdAddDelete_AddField\nuncheck ckAddDeleteInsertBefore\n" +
                     "check ckAddDeleteInsertLast\nset cmdAddDeleteField 035\nset txtAddDeleteFieldData \\\\$a(x)1\nclick cmdAddDelete_AddField\nuncheck ckAddDeleteInsertLast\n" +
                     "check ckAddFieldIfPresent\nclick ckAddFieldIfPresent\ncheck ckAddDeleteUseRegularExpressions\nset txtAddDeleteIfPresent ^=001  rec2\nset cmdAddDeleteField 590\nset txtAddDeleteFieldData \\\\$aTwo.\nclick cmdAddDelete_AddField\n" +
+                    // a second run keeps the regex as typed, not wrapped in slashes again
+                    "set cmdAddDeleteField 020\nclick cmdAddDelete_AddField\n" +
                     "uncheck ckAddFieldIfPresent\nclick ckAddFieldIfPresent\nuncheck ckAddDeleteUseRegularExpressions\n" +
                     "check ckbatchdelete\nclick ckbatchdelete\nset cmdAddDeleteField 6xx\nset txtAddDeleteFieldData " + list + "\nclick cmdAddDelete_DeleteField\nuncheck ckbatchdelete\n" +
                     "check ckAddDeleteRemoveIfDataDoesNotMatch\nset cmdAddDeleteField 500\nset txtAddDeleteFieldData Added\nclick cmdAddDelete_DeleteField\n" +
@@ -155,6 +157,7 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("alert: 2 fields were deleted. [OK]\nalert: 1 fields were deleted. [OK]\n", output);
                 Assert.Contains("=245  10$aThe first title /$cJohn Smith.\n" + @"=500  \\$aAdded." + "\n" + @"=650  \0$aBirds." + "\n" + @"=035  \\$a(x)1" + "\n\n", output);
                 Assert.Contains("=245  00$aSecond book :$bsubtitle.\n" + @"=500  \\$aAdded." + "\n" + @"=650  \0$aBirds." + "\n" + @"=035  \\$a(x)1" + "\n" + @"=590  \\$aTwo." + "\n\n", output);
+                Assert.Contains(@"fre\d" + "\n" + @"=020  \\$aTwo." + "\n=245  00", output);
             }
         }
 
