@@ -636,8 +636,11 @@ namespace Mac_MarcEdit
       }
       catch (Exception er)
       {
+        // A task run passes the error on to the task runner; from the button it is shown.
         // Rethrowing with throw er resets the stack trace to this line.
-        throw er;
+        if (SuppressMessages)
+          throw er;
+        h.MessageBox(this, er.ToString(), "Processing Error", false, false);
       }
 
     }

@@ -72,7 +72,9 @@ namespace MacMarcEdit.Tests
                     "set txtReplaceFind (note|Dogs)\nset txtReplaceReplace lcase(X)ucase($1)\nclick cmdReplaceAll\n" +
                     "uncheck ckPerformConditional\nclick ckPerformConditional\nuncheck ckReplaceUseRegularExpressions\nclick ckReplaceUseRegularExpressions\n" +
                     "check ckFile\nclick ckFile\nset txtReplaceFind " + finds + "\nset txtReplaceReplace " + replaces + "\nclick cmdReplaceAll\n" +
-                    "print rEdit\n");
+                    "print rEdit\nset txtReplaceFind " + run.TempFile("missing.txt") + "\nclick cmdReplaceAll\n");
+                // A list file that cannot be read is reported, not left to escape the button.
+                Assert.Contains("alert: System.IO.FileNotFoundException", output);
                 Assert.Contains("alert: 0 modifications were made. [OK]", output);
                 Assert.Contains("alert: 1 modifications were made.", output);
                 Assert.Contains("alert: 2 modifications were made.", output);
