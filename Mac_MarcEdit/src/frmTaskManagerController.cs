@@ -582,6 +582,7 @@ namespace Mac_MarcEdit
 					taskcontents += System.IO.Path.GetFileName(line) + "\t" + System.IO.Path.GetFileName(line) + "\t" + Environment.NewLine;
 				}
 				System.IO.File.WriteAllText(h.TaskDataPath(false) + "_tasks.txt", taskcontents, Encoding.UTF8);
+				LoadMacros();
 				h.MessageBox(this, "Selected files have been added to the current task index at: \nFile: " + h.TaskDataPath(false) + "_tasks.txt", "");
 
 			}

@@ -78,6 +78,12 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("_tasks.txt", backup);
                 Assert.Contains("loose1.txt", backup);
                 Assert.Equal(3, backup.Count(e => e.StartsWith("tasksfile-")));
+
+                // A rename after a relink keeps the relinked entry in the index.
+                File.WriteAllText(run.UserData + "macros/loose3.txt", "\n");
+                run.Run("click mnuToolsManageTasks\nclick rdRelinkTasks\n" + run.UserData + "macros/loose3.txt\n" +
+                    "select TaskListTableView 0\nclick rdRenameTask\nset txtInput Again\nclick cmdOK\nquit\n", records);
+                Assert.Contains("loose3.txt\tloose3.txt\t", File.ReadAllText(run.UserData + "macros/_tasks.txt"));
             }
         }
 
