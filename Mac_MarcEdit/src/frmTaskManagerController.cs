@@ -341,8 +341,9 @@ namespace Mac_MarcEdit
 					foreach (string key in htable.Keys)
 					{
 						// This assumes every TASK_LIST line has at least three tab-separated
-						// fields; a shorter line throws here.
-						if (data[2].IndexOf(key) > -1)
+						// fields; a shorter line throws here. The empty key of a plain file,
+						// which has no original name, matches nothing.
+						if (key.Length > 0 && data[2].IndexOf(key) > -1)
 						{
 							data[2] = htable[key].ToString();
 							break;

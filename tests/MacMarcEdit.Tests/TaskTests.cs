@@ -79,11 +79,14 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("loose1.txt", backup);
                 Assert.Equal(3, backup.Count(e => e.StartsWith("tasksfile-")));
 
-                // A rename after a relink keeps the relinked entry in the index.
+                // A rename after a relink keeps the relinked entry in the index; a plain task file
+                // imported alone keeps its task list references.
                 File.WriteAllText(run.UserData + "macros/loose3.txt", "\n");
+                File.WriteAllText(run.Home + "/plain.txt", "TASK_LIST\tOther\ttasksfile-other.txt\t\n");
                 run.Run("click mnuToolsManageTasks\nclick rdRelinkTasks\n" + run.UserData + "macros/loose3.txt\n" +
-                    "select TaskListTableView 0\nclick rdRenameTask\nset txtInput Again\nclick cmdOK\nquit\n", records);
+                    "select TaskListTableView 0\nclick rdRenameTask\nset txtInput Again\nclick cmdOK\nclick rdImportTask\n" + run.Home + "/plain.txt\nquit\n", records);
                 Assert.Contains("loose3.txt\tloose3.txt\t", File.ReadAllText(run.UserData + "macros/_tasks.txt"));
+                Assert.Contains(Directory.GetFiles(run.UserData + "macros", "tasksfile-*.txt").Select(File.ReadAllText), t => t.StartsWith("TASK_LIST\tOther\ttasksfile-other.txt\t"));
             }
         }
 
