@@ -1176,7 +1176,12 @@ namespace Mac_MarcEdit
 			if (this.ckbatchdelete.State == NSCellStateValue.Off){
 				sMessage = ME60.DeleteField(ref sTempFile, ref sField, ref sMsg, CompareType, bDup, bRemove, ref i);
 			}else{
-				sMessage = ME60.DeleteFieldBatch(ref sTempFile, ref sField, ref sMsg, CompareType, ref i);
+				try{
+					sMessage = ME60.DeleteFieldBatch(ref sTempFile, ref sField, ref sMsg, CompareType, ref i);
+				}catch (Exception ex){
+					h.MessageBox(this, ex.ToString(), "Processing Error");
+					return;
+				}
 			}
 			
 			if (i > 0 && sMessage.Length > 0){

@@ -153,13 +153,15 @@ namespace MacMarcEdit.Tests
                     "uncheck ckAddFieldIfPresent\nclick ckAddFieldIfPresent\nuncheck ckAddDeleteUseRegularExpressions\n" +
                     "check ckbatchdelete\nclick ckbatchdelete\nset cmdAddDeleteField 6xx\nset txtAddDeleteFieldData " + list + "\nclick cmdAddDelete_DeleteField\nuncheck ckbatchdelete\n" +
                     "check ckAddDeleteRemoveIfDataDoesNotMatch\nset cmdAddDeleteField 500\nset txtAddDeleteFieldData Added\nclick cmdAddDelete_DeleteField\n" +
-                    "print rEdit\n");
+                    "check ckbatchdelete\nset txtAddDeleteFieldData " + run.TempFile("missing.txt") + "\nclick cmdAddDelete_DeleteField\nprint rEdit\n");
                 // 101 adds to record 1 only, 108 to record 2 only, 100 and 105 to both, 106 to record 2.
                 Assert.Contains("alert: 1 fields were added. [OK]\nalert: 1 fields were added. [OK]\nalert: 2 fields were added. [OK]\nalert: 2 fields were added. [OK]\nalert: 1 fields were added. [OK]\n", output);
                 Assert.Contains("alert: 2 fields were deleted. [OK]\nalert: 1 fields were deleted. [OK]\n", output);
                 Assert.Contains("=245  10$aThe first title /$cJohn Smith.\n" + @"=500  \\$aAdded." + "\n" + @"=650  \0$aBirds." + "\n" + @"=035  \\$a(x)1" + "\n\n", output);
                 Assert.Contains("=245  00$aSecond book :$bsubtitle.\n" + @"=500  \\$aAdded." + "\n" + @"=650  \0$aBirds." + "\n" + @"=035  \\$a(x)1" + "\n" + @"=590  \\$aTwo." + "\n\n", output);
                 Assert.Contains(@"fre\d" + "\n" + @"=020  \\$aTwo." + "\n=245  00", output);
+                // A list file that cannot be read is reported, not left to escape the button.
+                Assert.Contains("alert: System.IO.FileNotFoundException", output);
             }
         }
 
