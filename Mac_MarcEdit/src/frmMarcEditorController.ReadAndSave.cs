@@ -883,32 +883,34 @@ namespace Mac_MarcEdit
 		}
 
 		/// <summary>
-		/// Undoes Right2Left: a left-to-right mark is dropped only where the load put one, just
-		/// before a '$', CR or LF that follows a right-to-left character.
+		/// Undoes Right2Left: the left-to-right mark just before a '$', CR or LF that closes a
+		/// right-to-left run is the one the load put there, and only that mark is dropped.
 		/// </summary>
 		private string Right2LeftMarksRemoved(string toSave)
 		{
+			char lrm = '\u200E';
 			bool inRightToLeft = false;
 			StringBuilder output = new StringBuilder();
 			int i = 0;
 			while (i < toSave.Length)
 			{
-				if (IsRightToLeft(char.ConvertToUtf32(toSave, i)))
+				int codePoint = char.ConvertToUtf32(toSave, i);
+				if (IsRightToLeft(codePoint))
 				{
 					inRightToLeft = true;
 				}
-				if (toSave[i] == '$' || toSave[i] == '\r' || toSave[i] == '\n')
+
+				if ((toSave[i] == '$' || toSave[i] == '\r' || toSave[i] == '\n') && inRightToLeft)
 				{
+					if (output.Length > 0 && output[output.Length - 1] == lrm)
+					{
+						output.Length--;
+					}
 					inRightToLeft = false;
 				}
 
 				int width = char.IsSurrogatePair(toSave, i) ? 2 : 1;
-				bool added = toSave[i] == '\u200E' && inRightToLeft && i + 1 < toSave.Length &&
-					(toSave[i + 1] == '$' || toSave[i + 1] == '\r' || toSave[i + 1] == '\n');
-				if (!added)
-				{
-					output.Append(toSave, i, width);
-				}
+				output.Append(toSave, i, width);
 				i += width;
 			}
 			return output.ToString();
