@@ -1000,14 +1000,15 @@ namespace Mac_MarcEdit
 									string sTrackingInfo = objA.GetRecordId(sRecord, sControlField, sControlSubfield);
 									if (sTrackingInfo.Trim() == "")
 									{
-										objA.CreateRecord(sRecord);
+										if (objA.CreateRecord(sRecord) == false)
+											objHelper.MessageBox(this, "Failed Upload: \n" + objA.Error_Message, "MarcEdit ILS Integration Error", false, false);
 									}
 									else
 									{
-										// The result is not checked here, so a failed create or
-										// update gives no message and still counts in the
-										// processed total.
-										objA.UpdateRecord(sRecord, sTrackingInfo, bUpdateItemData);
+										// A refused create or update is shown with Koha's answer;
+										// the processed total counts the records read.
+										if (objA.UpdateRecord(sRecord, sTrackingInfo, bUpdateItemData) == false)
+											objHelper.MessageBox(this, "Failed Upload: \n" + objA.Error_Message, "MarcEdit ILS Integration Error", false, false);
 									}
 								}
 								builderA.Remove(0, sData.Length);

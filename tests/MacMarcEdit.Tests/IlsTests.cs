@@ -67,9 +67,12 @@ namespace MacMarcEdit.Tests
             {
                 Settings(run, "<ils_name>koha</ils_name><ils_hostname>" + svc.BaseUrl + "</ils_hostname><ils_username>cat</ils_username><ils_password>secret</ils_password>");
                 string mrk = run.TempFile("koha.mrk", "=LDR  00000nam  2200000 a 4500\n=100  1\\$aTwain, Mark.\n=245  10$aTom Sawyer /$cMark Twain.\n\n" +
-                    "=LDR  00000nam  2200000 a 4500\n=100  1\\$aAusten, Jane.\n=245  10$aPride and prejudice, revised /$cJane Austen.\n=999  \\\\$c1$d1\n\n");
+                    "=LDR  00000nam  2200000 a 4500\n=100  1\\$aAusten, Jane.\n=245  10$aPride and prejudice, revised /$cJane Austen.\n=999  \\\\$c1$d1\n\n" +
+                    "=LDR  00000nam  2200000 a 4500\n=245  10$aGone.\n=999  \\\\$c99$d99\n\n");
                 string output = run.Run("click mnuILSUpdate\nquit\n", mrk);
-                Assert.Contains("alert: Records Processed: 2", output);
+                // Koha has no biblionumber 99: the refused update is reported.
+                Assert.Contains("alert: Failed Upload: \n404 <response><status>failed</status><error>Bibliographic record not found", output.Replace("\r", ""));
+                Assert.Contains("alert: Records Processed: 3", output);
                 string config = File.ReadAllText(run.Config);
                 Assert.Contains("<ils_control_field>999</ils_control_field>", config);
                 Assert.Contains("<ils_control_field_subfield>d</ils_control_field_subfield>", config);
