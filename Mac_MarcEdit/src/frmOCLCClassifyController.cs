@@ -282,11 +282,10 @@ namespace Mac_MarcEdit
                                     if (hh.IsNumeric(r.Substring(1, 3), "")) {
                                         if (System.Convert.ToInt32(r.Substring(1, 3)) >= int_callnumber) {
 
-                                            // The call number line is built as "=0" plus the tag
-                                            // number, so 82 becomes "=082" and 90 becomes "=090";
-                                            // a tag of 100 or more would come out with four
-                                            // digits.
-                                            sINSERT = sINSERT + "=0" + int_callnumber.ToString() + "  " + this.txtCallNumberIndicators.StringValue + "$" + this.txtCallNumberSubfield.StringValue + sClass + System.Environment.NewLine + r + System.Environment.NewLine;
+                                            // The call number line is built as "=" plus the tag
+                                            // number in three digits, so 82 becomes "=082" and 949
+                                            // stays "=949".
+                                            sINSERT = sINSERT + "=" + int_callnumber.ToString("000") + "  " + this.txtCallNumberIndicators.StringValue + "$" + this.txtCallNumberSubfield.StringValue + sClass + System.Environment.NewLine + r + System.Environment.NewLine;
                                             // Raising the threshold above any three-digit tag
                                             // means the call number is inserted only once per
                                             // record, before the first field whose tag is at least

@@ -123,9 +123,10 @@ namespace MacMarcEdit.Tests
                     "=LDR  00000nam  2200000 a 4500\n=010  \\\\$a2005012345\n=245  00$aBy LCCN.\n=776  08$w(DLC)99999999\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=020  \\\\$a9999999999\n=245  00$aUnknown.\n\n" +
                     "=LDR  00000nam  2200000 a 4500\n=010  \\\\$z99999\n=010  \\\\$z12345\n=245  00$aCancelled numbers.\n\n" +
-                    "=LDR  00000nam  2200000 a 4500\n=001  ocm99999\n=020  \\\\$a012345678905\n=245  00$aTunes.\n=500  \\\\$aLast line.");
+                    "=LDR  00000nam  2200000 a 4500\n=001  ocm99999\n=020  \\\\$a012345678905\n=245  00$aTunes.\n=500  \\\\$aLast line.\n=999  \\\\$aLocal.");
                 string output = run.Run("click mnuToolsGenerateCallNumbers\nset txtCallNumberField 50\nset txtCallNumberIndicators 00\nset txtCallNumberSubfield a\n" +
                     "check ckCalcCutters\ncheck ckAlwaysFast\ncheck ckUseSubfieldZforMatching\nclick cmdClassify\nprint rEdit\nclick mnuEditSpecialUndo\nprint rEdit\n" +
+                    "click mnuToolsGenerateCallNumbers\nset txtCallNumberField 949\nset txtCallNumberSubfield a\nclick cmdClassify\nprint rEdit\n" +
                     "click mnuToolsGenerateCallNumbers\nset txtCallNumberField 50\nset txtCallNumberIndicators 04\nset txtCallNumberSubfield a\ncheck rdDewey\ncheck ckFastWhenNoSubject\n" +
                     "click cmdClassify\nprint rEdit\nquit\n", mrk).Replace("\r", "");
                 Assert.Contains("alert: Call numbers found and inserted: 7", output);
@@ -141,6 +142,8 @@ namespace MacMarcEdit.Tests
                 Assert.Contains("alert: Call numbers found and inserted: 6", output.Substring(output.LastIndexOf("window: frmOCLCClassify")));
                 Assert.Contains("=082  04$a025.00285\n", output);
                 Assert.Contains("=082  04$a973.05\n", output);
+                // A local tag of 100 or more keeps its three digits.
+                Assert.Contains("=949  \\\\$aM1630.18\n=999  \\\\$aLocal.", output);
             }
         }
     }
