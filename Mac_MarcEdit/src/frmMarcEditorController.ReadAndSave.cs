@@ -280,7 +280,7 @@ namespace Mac_MarcEdit
 					// added.
 					if (pbHasRight2Left)
 					{
-						oData = new StringBuilder(Right2LeftMarksRemoved(oData.ToString()));
+						oData = new StringBuilder(Right2Left(oData.ToString(), true));
 					}
 
 					stW.Write(oData.ToString());
@@ -851,9 +851,10 @@ namespace Mac_MarcEdit
 		/// <summary>
 		/// Once a right-to-left character is seen, a left-to-right mark is inserted before the next
 		/// '$', CR or LF, so the next subfield or line starts left to right. Surrogate pairs are
-		/// copied whole.
+		/// copied whole. With removeMarks the same walk undoes this on save: the mark just before
+		/// such a '$', CR or LF is the one the load put there, and only that mark is dropped.
 		/// </summary>
-		private string Right2Left(string toLoad)
+		private string Right2Left(string toLoad, bool removeMarks = false)
 		{
 			char lrm = '\u200E';
 			bool inRightToLeft = false;
@@ -870,9 +871,19 @@ namespace Mac_MarcEdit
 				//close a right to left run before a subfield or a line end
 				if ((toLoad[i] == '$' || toLoad[i] == '\r' || toLoad[i] == '\n') && inRightToLeft)
 				{
-					output.Append(lrm);
+					if (removeMarks)
+					{
+						if (output.Length > 0 && output[output.Length - 1] == lrm)
+						{
+							output.Length--;
+						}
+					}
+					else
+					{
+						output.Append(lrm);
+						pbHasRight2Left = true;
+					}
 					inRightToLeft = false;
-					pbHasRight2Left = true;
 				}
 
 				int width = char.IsSurrogatePair(toLoad, i) ? 2 : 1;
@@ -882,39 +893,6 @@ namespace Mac_MarcEdit
 			return output.ToString();
 		}
 
-		/// <summary>
-		/// Undoes Right2Left: the left-to-right mark just before a '$', CR or LF that closes a
-		/// right-to-left run is the one the load put there, and only that mark is dropped.
-		/// </summary>
-		private string Right2LeftMarksRemoved(string toSave)
-		{
-			char lrm = '\u200E';
-			bool inRightToLeft = false;
-			StringBuilder output = new StringBuilder();
-			int i = 0;
-			while (i < toSave.Length)
-			{
-				int codePoint = char.ConvertToUtf32(toSave, i);
-				if (IsRightToLeft(codePoint))
-				{
-					inRightToLeft = true;
-				}
-
-				if ((toSave[i] == '$' || toSave[i] == '\r' || toSave[i] == '\n') && inRightToLeft)
-				{
-					if (output.Length > 0 && output[output.Length - 1] == lrm)
-					{
-						output.Length--;
-					}
-					inRightToLeft = false;
-				}
-
-				int width = char.IsSurrogatePair(toSave, i) ? 2 : 1;
-				output.Append(toSave, i, width);
-				i += width;
-			}
-			return output.ToString();
-		}
 		public void MnuFileSave_Activated(object sender, EventArgs e) {
 			//'Turn off auto timer to prevent actions when the auto prompt is up
 			helpers clsH = new helpers();
