@@ -998,6 +998,8 @@ namespace Mac_MarcEdit
 									sr2.Close();
 
 									string sTrackingInfo = objA.GetRecordId(sRecord, sControlField, sControlSubfield);
+									// A refused create or update is shown with Koha's answer;
+									// the processed total counts the records read.
 									if (sTrackingInfo.Trim() == "")
 									{
 										if (objA.CreateRecord(sRecord) == false)
@@ -1005,8 +1007,6 @@ namespace Mac_MarcEdit
 									}
 									else
 									{
-										// A refused create or update is shown with Koha's answer;
-										// the processed total counts the records read.
 										if (objA.UpdateRecord(sRecord, sTrackingInfo, bUpdateItemData) == false)
 											objHelper.MessageBox(this, "Failed Upload: \n" + objA.Error_Message, "MarcEdit ILS Integration Error", false, false);
 									}
